@@ -1,0 +1,45 @@
+using Infrastructure;
+using Nini.Config;
+using Infrastructure.Base;
+using Infrastructure.Annotations;
+
+namespace ComponentsWPF.Device.ViewModels
+{
+    public class CursorUnitListItemViewModel : ViewModelBase
+    {
+        internal object ParentList { get; set; }
+
+        internal ViewModelBase Parent { get; private set; }
+
+        public CursorUnitType CursorUnit { get; private set; }
+
+        public string Header { get; private set; }
+
+        /// <summary>
+        /// Exposes the item itself so a binding can pass the whole item as a command parameter.
+        /// </summary>
+        public object ThisObject
+        {
+            get
+            {
+                return this;
+            }
+        }
+
+        public bool IsChecked { get; set; }
+
+        public bool IsEnabled { get; set; }
+
+        /// <summary>
+        /// New items start enabled; only the check state comes from the caller.
+        /// </summary>
+        public CursorUnitListItemViewModel(CursorUnitType cut, string hdr, bool chk, ViewModelBase p)
+        {
+            this.CursorUnit = cut;
+            this.Header = hdr;
+            this.IsChecked = chk;
+            this.Parent = p;
+            this.IsEnabled = true;
+        }
+    }
+}

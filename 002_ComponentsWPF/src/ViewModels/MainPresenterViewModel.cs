@@ -1,0 +1,15 @@
+using Infrastructure;
+using Nini.Config;
+using Infrastructure.Base;
+using Infrastructure.Annotations;
+
+namespace ComponentsWPF.ViewModels
+{
+    public class MainPresenterViewModel : ViewModelBase
+    {
+        /// <summary>
+        /// No state or behaviour; it only gives the presenter a view model.
+        /// </summary>
+        public MainPresenterViewModel() { }
+    }
+}

@@ -1,0 +1,25 @@
+using ComponentsWPF.ViewModels;
+using Infrastructure.Base;
+using System.Windows;
+using System.Windows.Controls;
+using System.ComponentModel;
+
+namespace ComponentsWPF.Views
+{
+  /// <summary>
+  /// Interaction logic for MainPresenterView.xaml
+  /// </summary>
+  public partial class MainPresenterView : UserControl
+  {
+    /// <summary>
+    /// The view model is resolved only at run time and only when no DataContext was supplied from
+    /// outside, so the designer and explicit bindings are left alone.
+    /// </summary>
+    public MainPresenterView()
+    {
+      InitializeComponent();
+      if (!DesignerProperties.GetIsInDesignMode(this) && this.DataContext == null)
+        this.DataContext = ViewModelBase.CurrentCoordinator.ResolveViewModel<MainPresenterViewModel>(this);
+    }
+  }
+}

@@ -1,0 +1,77 @@
+using Infrastructure.Interfaces;
+using Infrastructure.MeasureExtraData;
+
+namespace Infrastructure.Calculations
+{
+    /// <summary>
+    /// Split vector to a few component
+    /// </summary>
+    public class BalanceVectorComponents
+    {
+        public static byte MaxComponentsCount = 2;
+
+        private readonly IHardware hardware;
+
+        public bool IsVectorComponentsSplit
+        {
+            // Reads the first history entry; the cast result is null when ExtraData is not
+            // BalanceExtraData.
+            get { return (hardware.History[0].ExtraData as BalanceExtraData).VectorSplitCount > 1;}
+        }
+
+        private int SplitCount;
+
+        public BalanceVectorComponents(IHardware hardware)
+        {
+            this.hardware = hardware;
+        }
+
+        /// <summary>
+        /// Splits result.Vector into two components on neighbouring multiples of 360 /
+        /// VectorSplitCount degrees; with a count of 0 or 1 result is left unchanged.
+        /// </summary>
+        public void Get(ref BalanceCalculation.Result result)
+        {
+            int[] splitAngle = new int[2];
+
+            int angleStep = 60; // angleD - default value
+
+            SplitCount = (hardware.History[0].ExtraData as BalanceExtraData).VectorSplitCount;
+
+            if (SplitCount <= 1)
+            {
+                return;
+            }
+
+            // Integer division: a count of 3 gives 120-degree steps, a count of 7 gives 51.
+            angleStep = 360 / SplitCount;
+
+            // Rounds down to a step boundary: angle 130 with step 120 gives 120, then 240 for the
+            // second component.
+            splitAngle[0] = (result.Angle / angleStep) * angleStep;
+
+            splitAngle[1] = splitAngle[0] + angleStep;
+
+            // Fraction of the step past the lower boundary: (130 - 120) / 120 gives about 0.083.
+            double angleRatio = (double)System.Math.Abs(result.Angle - splitAngle[0]) / angleStep;
+
+            result.VectorComponent[0] = result.VectorComponent[0].ToComplex(angleRatio * result.Ratio, splitAngle[0]);
+
+            Complex component1Invert = new Complex(0, 0);
+
+            component1Invert = component1Invert.ToComplex(1, splitAngle[1]);
+
+            // Dividing by a unit vector at splitAngle[1] rotates the remainder onto that axis, and
+            // its magnitude becomes the second component's length.
+            result.VectorComponent[1] = result.VectorComponent[1].ToComplex(((result.Vector - result.VectorComponent[0]) / component1Invert).Abs(), splitAngle[1]);
+
+            result.VectorComponentAngle[0] = splitAngle[0];
+
+            result.VectorComponentRatio[0] = result.VectorComponent[0].Abs();
+
+            result.VectorComponentAngle[1] = splitAngle[1];
+
+            result.VectorComponentRatio[1] = result.VectorComponent[1].Abs();
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+
+namespace Infrastructure.Converters
+{
+    public class DoubleHalfConverter : IValueConverter
+    {
+        #region IValueConverter Members
+
+        /// <summary>
+        /// For example, 10 becomes 5. Binding back is not supported and throws.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var percentage = System.Convert.ToDouble(value);
+            var result = percentage / 2;
+            return result;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+
+        #endregion
+    }
+}
