@@ -2,7 +2,7 @@ using System.Windows;
 
 using Infrastructure;
 using Nini.Config;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace DAQ
 {

@@ -4,7 +4,7 @@ namespace LogicDAQ
   using CC = Common.Calculations;
   using CVM = ComponentsWPF.Device.ViewModels;
 
-  using Microsoft.Practices.ServiceLocation;
+  using CommonServiceLocator;
   using System.Windows;
   using Infrastructure.Base;
   using Infrastructure;

@@ -2,7 +2,7 @@ namespace LogicDAQ
 {
 
   using Microsoft.Practices.Prism.Modularity;
-  using Microsoft.Practices.ServiceLocation;
+  using CommonServiceLocator;
   using Infrastructure;
   using System.IO;
   using System;

@@ -8,7 +8,7 @@ using Infrastructure.Calculations;
 using Infrastructure.Interfaces;
 
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using ScopeDAQ.ViewModels;
 

@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Windows;
 using Infrastructure.Interfaces;
 using Microsoft.Practices.Prism.Modularity;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using ScopeDAQ.Hardware;
 using ScopeDAQ.Views;
 using Infrastructure.Base;

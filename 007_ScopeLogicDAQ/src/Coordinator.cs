@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using Infrastructure;
 using Infrastructure.Interfaces;

@@ -5,7 +5,7 @@ using System.Reflection;
 using System.IO;
 
 using Microsoft.Practices.Prism.Modularity;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using ScopeLogicDAQ.Hardware;
 using ScopeLogicDAQ.Views;

@@ -19,7 +19,7 @@ using VibroDAQ.Hardware;
 using VibroDAQ.ViewModels;
 using VibroDAQ.Views;
 
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 
 namespace VibroDAQ

@@ -4,7 +4,7 @@ using System.Diagnostics.Contracts;
 using System.IO;
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.Modularity;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Infrastructure;
 using Infrastructure.Base;
 using Infrastructure.Events;

@@ -1,7 +1,7 @@
 using Infrastructure;
 using Infrastructure.Base;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Linq;
 using System.Text;

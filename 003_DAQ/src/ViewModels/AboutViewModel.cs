@@ -4,7 +4,7 @@ using System.Windows;
 using Infrastructure;
 using Infrastructure.Base;
 using Infrastructure.Resources;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 
 namespace DAQ.ViewModels

@@ -7,7 +7,7 @@ using Infrastructure;
 using Infrastructure.Base;
 using Infrastructure.Events;
 using Infrastructure.Resources;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Microsoft.Practices.Prism.Events;
 using System.Windows.Controls;
 namespace DAQ.ViewModels

@@ -3,7 +3,7 @@ using Infrastructure.Base;
 using Infrastructure.Events;
 using Infrastructure.Resources;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Collections.Generic;
 using System.Linq;

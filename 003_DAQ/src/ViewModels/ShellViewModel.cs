@@ -2,7 +2,7 @@ using Infrastructure.Base;
 using Infrastructure.Events;
 using Infrastructure.Resources;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 
 namespace DAQ.ViewModels

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Infrastructure.Base;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using DAQ.ViewModels;
 
 namespace DAQ.Views

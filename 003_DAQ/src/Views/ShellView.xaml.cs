@@ -3,7 +3,7 @@ using DAQ.ViewModels;
 using Infrastructure;
 using Infrastructure.Commands;
 using Infrastructure.Resources;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Nini.Config;
 using System;
 using System.ComponentModel;

@@ -9,7 +9,7 @@ using System.Windows.Threading;
 using Microsoft.Practices.Prism;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Nini.Config;
 using Microsoft.Win32;
 using System.Drawing.Imaging;

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using Microsoft.Practices.Prism.Commands;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Infrastructure.CommandWrappers;
 using Infrastructure.Commands;
 using Infrastructure.Interfaces;

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using Infrastructure.Calculations.Enums;
 using Infrastructure.Interfaces;
 using Infrastructure.MeasureExtraData;
-using Microsoft.Practices.Unity;
-using Microsoft.Practices.ServiceLocation;
+using Unity;
+using CommonServiceLocator;
 
 namespace Infrastructure.Calculations
 {

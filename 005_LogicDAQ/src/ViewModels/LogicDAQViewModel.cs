@@ -1,6 +1,6 @@
 using Infrastructure.Base;
 using Infrastructure.Interfaces;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace LogicDAQ.ViewModels
 {

@@ -5,7 +5,7 @@ namespace ScopeDAQ.ViewModels
     using Infrastructure.Calculations;
     using Infrastructure.Interfaces;
     using Microsoft.Practices.Prism.Commands;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     using System.Windows.Threading;
     using System.Windows;

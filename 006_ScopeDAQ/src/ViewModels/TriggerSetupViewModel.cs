@@ -13,7 +13,7 @@ using Infrastructure.Resources;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Infrastructure.Calculations;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace ScopeDAQ.ViewModels
 {

@@ -2,7 +2,7 @@ using System.Windows.Threading;
 using Infrastructure;
 using Infrastructure.Base;
 using Infrastructure.Interfaces;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Infrastructure.Calculations;
    
 namespace ScopeLogicDAQ.ViewModels

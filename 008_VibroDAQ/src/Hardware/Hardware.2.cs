@@ -9,8 +9,8 @@ using Infrastructure.MeasureExtraData;
 using Infrastructure.Resources;
 
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using Unity;
 
 namespace VibroDAQ.Hardware
 {

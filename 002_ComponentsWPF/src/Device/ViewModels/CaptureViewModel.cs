@@ -1,6 +1,6 @@
 using Microsoft.Win32;
 using Microsoft.Practices.Prism;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using Components;
 using Infrastructure;

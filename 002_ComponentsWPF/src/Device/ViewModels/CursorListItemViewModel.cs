@@ -9,7 +9,7 @@ namespace ComponentsWPF.Device.ViewModels
     using Infrastructure.Events.Payloads;
     using Microsoft.Practices.Prism.Commands;
     using Microsoft.Practices.Prism.Regions;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     /// <summary>
     /// One selectable cursor entry. All values except ParentList and IsChecked are fixed at

@@ -9,7 +9,7 @@ using Infrastructure.Events;
 using Infrastructure.Calculations;
 using System.Collections.ObjectModel;
 using Infrastructure.Resources;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Microsoft.Practices.Prism.Commands;
 
 namespace ComponentsWPF.Device.ViewModels

@@ -9,7 +9,7 @@ namespace ComponentsWPF.Device.ViewModels
 
 	using Microsoft.Practices.Prism;
 	using Microsoft.Practices.Prism.Commands;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
 	using Components;
 	using Infrastructure;

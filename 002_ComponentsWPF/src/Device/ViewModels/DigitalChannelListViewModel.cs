@@ -7,7 +7,7 @@ using System.Windows.Input;
 
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.Commands;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using Infrastructure;
 using Infrastructure.Base;

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using Infrastructure;
 using Infrastructure.Base;

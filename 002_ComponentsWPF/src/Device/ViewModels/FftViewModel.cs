@@ -7,7 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using ComponentsWPF.Controls;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Nini.Config;
 using Infrastructure;
 using Infrastructure.Base;

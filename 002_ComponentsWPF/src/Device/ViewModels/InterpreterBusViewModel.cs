@@ -14,7 +14,7 @@ namespace ComponentsWPF.Device.ViewModels
     using Microsoft.Practices.Prism.Events;
     using Microsoft.Practices.Prism.Regions;
     using Microsoft.Practices.Prism.Modularity;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     using Infrastructure;
     using Infrastructure.Base;

@@ -14,7 +14,7 @@ using Infrastructure.Events;
 using Infrastructure.Interfaces;
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Color = System.Drawing.Color;
 using Constants = Infrastructure.Constants;
 using Line = System.Windows.Shapes.Line;

@@ -1,5 +1,5 @@
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using Infrastructure.DaqService.Dtos;
 using Infrastructure.DaqService.Events;
 using Infrastructure.DaqService.Interfaces.Repositories;
