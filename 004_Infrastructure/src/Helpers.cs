@@ -25,14 +25,14 @@ namespace Infrastructure
         /// Scales a value into the base unit by the integer multiplier stored in the chosen
         /// option's PayLoad; e.g. 5 with a PayLoad of 1000 gives 5000.
         /// </summary>
-        public static double NormalizedTime(double val, int unitidx, Calculations.Enums.OptionList units)
+        public static double NormalizedTime(double val, int unitidx, OptionList units)
         {
             long mpy = Convert.ToInt64(units[unitidx].PayLoad);
             double res = val * mpy;
             return res;
         }
 
-        public static double NormalizedMass(double val, int unitidx, Calculations.Enums.OptionList units)
+        public static double NormalizedMass(double val, int unitidx, OptionList units)
         {
             return NormalizedTime(val, unitidx, units);
         }
@@ -42,7 +42,7 @@ namespace Infrastructure
         /// multiple of ten; e.g. 12345.7 becomes 12340. Negative results are not clamped before the
         /// cast to uint.
         /// </summary>
-        public static double LimitedNormalizedTime(double val, int unitidx, Calculations.Enums.OptionList units)
+        public static double LimitedNormalizedTime(double val, int unitidx, OptionList units)
         {
             long mpy = Convert.ToInt64(units[unitidx].PayLoad);
             double res = val * mpy;
@@ -61,7 +61,7 @@ namespace Infrastructure
         /// This calls NormalizedMass, so mass values get no clamping and no rounding to a multiple
         /// of ten.
         /// </summary>
-        public static double LimitedNormalizedMass(double val, int unitidx, Calculations.Enums.OptionList units)
+        public static double LimitedNormalizedMass(double val, int unitidx, OptionList units)
         {
             return NormalizedMass(val, unitidx, units);
         }
@@ -72,7 +72,7 @@ namespace Infrastructure
         /// PayLoads 1, 1000 and 1000000, a value of 2500000 gives 2.5 with unitidx 2, and 500 gives
         /// 500 with unitidx 0.
         /// </summary>
-        public static double DenormalizedTime(double val, out int unitidx, Calculations.Enums.OptionList units)
+        public static double DenormalizedTime(double val, out int unitidx, OptionList units)
         {
             double res = val;
             unitidx = 0;
@@ -92,12 +92,12 @@ namespace Infrastructure
             return res;
         }
 
-        public static double DenormalizedMass(double val, out int unitidx, Calculations.Enums.OptionList units)
+        public static double DenormalizedMass(double val, out int unitidx, OptionList units)
         {
             return DenormalizedTime(val, out unitidx, units);
         }
 
-        public static double NormalizedFrequency(double val, int unitidx, Calculations.Enums.OptionList units)
+        public static double NormalizedFrequency(double val, int unitidx, OptionList units)
         {
             long mpy = Convert.ToInt64(units[unitidx].PayLoad);
             double res = val * mpy;
@@ -108,7 +108,7 @@ namespace Infrastructure
         /// Works the same way as DenormalizedTime: units must be ordered by rising PayLoad, and
         /// values below the second unit's PayLoad stay in unit 0.
         /// </summary>
-        public static double DenormalizedFrequency(double val, out int unitidx, Calculations.Enums.OptionList units)
+        public static double DenormalizedFrequency(double val, out int unitidx, OptionList units)
         {
             double res = val;
             unitidx = 0;
@@ -180,6 +180,14 @@ namespace Infrastructure
             // just written.
             stream.Position = 0;
             return formatter.Deserialize(stream);
+        }
+
+        /// <summary>
+        /// The name of the property a lambda such as () => Name reads.
+        /// </summary>
+        public static string GetPropertyName<T>(System.Linq.Expressions.Expression<Func<T>> property)
+        {
+            return ((System.Linq.Expressions.MemberExpression)property.Body).Member.Name;
         }
 
         private static readonly char[] VersionSeparators = new char[] { Helpers.VersionSeparatorChar };

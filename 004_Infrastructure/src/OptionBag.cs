@@ -43,8 +43,7 @@ namespace Infrastructure {
                 return false;
             }
 
-            if (!hrd.UpgradeOptionsOk(this, ov, 1)) return false;
-            return false;
+            return hrd.UpgradeOptionsOk(this, ov, 1);
         }
 
 
@@ -145,39 +144,39 @@ namespace Infrastructure {
             return (string)GetOption(k, idx, idy);
         }
 
-        public object GetItemOption(string k, IHardware hrd, OptionListKey olk, object arg) {
+        public object GetItemOption(string k, IHardware hrd, OptionListKey olk, object arg = null) {
             return GetItemObject(IntOption(k), hrd, olk, arg);
         }
 
-        public object GetItemOption(string k, int idx, IHardware hrd, OptionListKey olk, object arg) {
+        public object GetItemOption(string k, int idx, IHardware hrd, OptionListKey olk, object arg = null) {
             return GetItemObject(IntOption(k, idx), hrd, olk, arg);
         }
 
-        public object GetItemOption(string k, int idx, int idy, IHardware hrd, OptionListKey olk, object arg) {
+        public object GetItemOption(string k, int idx, int idy, IHardware hrd, OptionListKey olk, object arg = null) {
             return GetItemObject(IntOption(k, idx, idy), hrd, olk, arg);
         }
 
-        public int IntItemOption(string k, IHardware hrd, OptionListKey olk, object arg) {
+        public int IntItemOption(string k, IHardware hrd, OptionListKey olk, object arg = null) {
             return (int)GetItemOption(k, hrd, olk, arg);
         }
 
-        public int IntItemOption(string k, int idx, IHardware hrd, OptionListKey olk, object arg) {
+        public int IntItemOption(string k, int idx, IHardware hrd, OptionListKey olk, object arg = null) {
             return (int)GetItemOption(k, idx, hrd, olk, arg);
         }
 
-        public int IntItemOption(string k, int idx, int idy, IHardware hrd, OptionListKey olk, object arg) {
+        public int IntItemOption(string k, int idx, int idy, IHardware hrd, OptionListKey olk, object arg = null) {
             return (int)GetItemOption(k, idx, idy, hrd, olk, arg);
         }
 
-        public string StringItemOption(string k, IHardware hrd, OptionListKey olk, object arg) {
+        public string StringItemOption(string k, IHardware hrd, OptionListKey olk, object arg = null) {
             return (string)GetItemOption(k, hrd, olk, arg);
         }
 
-        public string StringItemOption(string k, int idx, IHardware hrd, OptionListKey olk, object arg) {
+        public string StringItemOption(string k, int idx, IHardware hrd, OptionListKey olk, object arg = null) {
             return (string)GetItemOption(k, idx, hrd, olk, arg);
         }
 
-        public string StringItemOption(string k, int idx, int idy, IHardware hrd, OptionListKey olk, object arg) {
+        public string StringItemOption(string k, int idx, int idy, IHardware hrd, OptionListKey olk, object arg = null) {
             return (string)GetItemOption(k, idx, idy, hrd, olk, arg);
         }
 

@@ -297,7 +297,7 @@ namespace Infrastructure
         /// must handle null. The lazy checks take no lock, so two threads calling at once may each
         /// build a list and one result is overwritten.
         /// </summary>
-        public static OptionList GetOptionList(OptionListKey olk, object arg, bool forceclone = false)
+        public static OptionList GetOptionList(OptionListKey olk, object arg = null, bool forceclone = false)
         {
             switch (olk)
             {

@@ -156,7 +156,7 @@ namespace Infrastructure.Base
 
         public abstract OptionBag GetDefaultOptions();
 
-        public abstract object GetOption(OptionKey hok, object arg);
+        public abstract object GetOption(OptionKey hok, object arg = null);
 
         public abstract OptionList GetOptionList(OptionListKey holk, object arg, bool forceclone = false);
 

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq.Expressions;
 using Infrastructure.Events;
 using Microsoft.Practices.Prism.Events;
 
@@ -21,6 +22,16 @@ namespace Infrastructure.Base
             : this()
         {
             Tag = tg;
+        }
+
+        /// <summary>
+        /// Takes the given coordinator instead of the shared one; null leaves the view model
+        /// without a coordinator.
+        /// </summary>
+        public ViewModelBase(ViewModelCoordinatorBase crd)
+        {
+            DisplayName = ToString();
+            Coordinator = crd;
         }
 
         public static ViewModelCoordinatorBase CurrentCoordinator { get; set; }
@@ -117,6 +128,11 @@ namespace Infrastructure.Base
             var handler = PropertyChanged;
             if (handler != null)
                 handler(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        protected void RaisePropertyChanged<T>(Expression<Func<T>> property)
+        {
+            RaisePropertyChanged(Helpers.GetPropertyName(property));
         }
 
         protected void RaisePropertyChanged(params string[] propertyNames)

@@ -642,7 +642,7 @@ namespace Infrastructure.Base
 		/// Keys above 1000 are shared lists served by OptionLists; lower keys come from the
 		/// connected hardware.
 		/// </summary>
-		public OptionList GetOptionList(OptionListKey olk, Object arg, bool forceclone=false)
+		public OptionList GetOptionList(OptionListKey olk, Object arg = null, bool forceclone=false)
 		{
 		    if ((int)olk > 1000)
 		    {

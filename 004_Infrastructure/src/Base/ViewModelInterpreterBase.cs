@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Media;
 using Microsoft.Practices.Prism.Commands;
 using CommonServiceLocator;
-using Infrastructure.CommandWrappers;
 using Infrastructure.Commands;
 using Infrastructure.Interfaces;
 

@@ -153,7 +153,10 @@ namespace Infrastructure.Calculations
 
         private BalanceHeadCalculation headPoints;
         private BalanceVectorComponents vectorComponents;
-        private BalanceVectorAverage vectorAverages;
+        /// <summary>
+        /// One running average for each plane, so one plane's vectors never enter another's.
+        /// </summary>
+        private BalanceVectorAverage[] vectorAverages = new BalanceVectorAverage[BalancePlane.MaxCount];
         private BalanceIso1940Calculation iso1940;
 
 
@@ -186,7 +189,8 @@ namespace Infrastructure.Calculations
             headPoints = new BalanceHeadCalculation(this.hardware);
             vectorComponents = new BalanceVectorComponents(this.hardware);
             iso1940 = new BalanceIso1940Calculation(this.hardware);
-            vectorAverages = new BalanceVectorAverage(this.hardware);
+            for (int i = 0; i < vectorAverages.Length; i++)
+                vectorAverages[i] = new BalanceVectorAverage(this.hardware);
         }
 
         /// <summary>
@@ -417,10 +421,12 @@ namespace Infrastructure.Calculations
         {
             this.measurementNumber = measurementNumber;
 
+            // planesCount must come from the stored data before HistoryIndexGet, Description,
+            // MeasurementTypeGet or ResultGet run, because all of them read it. The first run's
+            // record always exists and holds the session's plane count.
+            this.planesCount = (byte)(hardware.History[0].ExtraData as BalanceExtraData).PlanesCount;
             BalanceExtraData extraData = hardware.History[HistoryIndexGet(this.measurementNumber)].ExtraData as BalanceExtraData;
-            // planesCount must come from the stored data before Description, MeasurementTypeGet or
-            // ResultGet run, because all of them read it.
-            this.planesCount = (byte)extraData.PlanesCount;
+            this.lightPlace = extraData.MassPlace;
             Measurement[] retArray = new Measurement[this.planesCount];
             Complex[] measurementVector = new Complex[this.planesCount];
             Result[] measurementResult = new Result[this.planesCount];
@@ -443,9 +449,9 @@ namespace Infrastructure.Calculations
                 {
                     case MeasurementTypeEnum.Mesurement:
                         measurementVector[i] = ScalarProduct(i);
-                        if (vectorAverages.IsVectorAverages == true)
+                        if (vectorAverages[i].IsVectorAverages == true)
                         {
-                            measurementVector[i] = vectorAverages.Get(measurementVector[i]);
+                            measurementVector[i] = vectorAverages[i].Get(measurementVector[i]);
                         }
                         if (extraData != null)
                         {
@@ -458,40 +464,26 @@ namespace Infrastructure.Calculations
                     case MeasurementTypeEnum.Result:
 
                         // ResultGet computes every plane each time, so the whole array is replaced
-                        // on each iteration.
+                        // on each iteration; the split and the ISO check run on the last one, in
+                        // the second pass.
                         measurementResult = ResultGet();
-                        if (vectorComponents.IsVectorComponentsSplit == true)
-                        {
-                            vectorComponents.Get(ref measurementResult[i]);
-                        }
-                        if (iso1940.IsEnable == true)
-                        {
-                            retArray[i].IsIso1940 = iso1940.Get();
-                        }
 
                         break;
 
                     case MeasurementTypeEnum.Tunning:
                         measurementVector[i] = ScalarProduct(i);
+                        if (vectorAverages[i].IsVectorAverages == true)
+                        {
+                            measurementVector[i] = vectorAverages[i].Get(measurementVector[i]);
+                        }
                         if (extraData != null)
                         {
-                            // This is stored before ResultGet so that the tuning result uses the
-                            // current run's vector.
+                            // The averaged vector is stored before ResultGet so that the tuning
+                            // result uses the current run's vector. Only the last plane's pass
+                            // sees every plane's vector, so its results are the ones kept.
                             extraData.BalanceVector[i] = measurementVector[i];
                         }
                         measurementResult = ResultGet();
-                        if (vectorComponents.IsVectorComponentsSplit == true)
-                        {
-                            vectorComponents.Get(ref measurementResult[i]);
-                        }
-                        if (vectorAverages.IsVectorAverages == true)
-                        {
-                            measurementVector[i] = vectorAverages.Get(measurementVector[i]);
-                        }
-                        if (iso1940.IsEnable == true)
-                        {
-                            retArray[i].IsIso1940 = iso1940.Get();
-                        }
                         break;
 
                     default:
@@ -527,12 +519,18 @@ namespace Infrastructure.Calculations
                         break;
                 }
 
-                if (vectorComponents.IsVectorComponentsSplit == true)
+                if (retArray[i].MeasurementType == MeasurementTypeEnum.Result || retArray[i].MeasurementType == MeasurementTypeEnum.Tunning)
                 {
-                    if (retArray[i].MeasurementType == MeasurementTypeEnum.Result || retArray[i].MeasurementType == MeasurementTypeEnum.Tunning)
+                    if (vectorComponents.IsVectorComponentsSplit == true)
                     {
+                        vectorComponents.Get(ref measurementResult[i]);
                         retArray[i].VectorComponentAngle = measurementResult[i].VectorComponentAngle;
                         retArray[i].VectorComponentRatio = measurementResult[i].VectorComponentRatio;
+                    }
+                    if (iso1940.IsEnable == true)
+                    {
+                        // The correction mass is the ratio times the test mass.
+                        retArray[i].IsIso1940 = iso1940.Get(i, measurementResult[i].Ratio * extraData.MassTest);
                     }
                 }
 
@@ -585,14 +583,17 @@ namespace Infrastructure.Calculations
             {
                 // расположить на датчике со знаком "-". 
                 // Расположить на датчике со знаком "+" означает изменить угол на 180 градусов в результате умножения отношения на -1
-                if (lightPlace == PlaceType.Head)
+                // The vector is the unbalance itself (the heavy place); a mass added at the light
+                // place goes opposite it.
+                if (lightPlace == PlaceType.Light)
                 {
                     // Negating both parts turns the vector through 180 degrees.
                     ret[0].Vector.real *= (-1.0f);
                     ret[0].Vector.imaginary *= (-1.0f);
-                    ret[0].Angle = ret[0].Vector.Angle();
-                    ret[0].Ratio = ret[0].Vector.Abs();
                 }
+                // The angle and ratio are taken after the optional negation, as for two planes.
+                ret[0].Angle = ret[0].Vector.Angle();
+                ret[0].Ratio = ret[0].Vector.Abs();
             }
             else
             {
@@ -664,7 +665,7 @@ namespace Infrastructure.Calculations
             {
                 // расположить на датчике со знаком "-". 
                 // Расположить на датчике со знаком "+" означает изменить угол на 180 градусов в результате умножения отношения на -1
-                if (lightPlace == PlaceType.Head)
+                if (lightPlace == PlaceType.Light)
                 {
                     ret[0].Vector.real *= (-1.0f);
                     ret[0].Vector.imaginary *= (-1.0f);
@@ -687,7 +688,7 @@ namespace Infrastructure.Calculations
             {
                 // расположить на датчике со знаком "-". 
                 // Расположить на датчике со знаком "+" означает изменить угол на 180 градусов в результате умножения отношения на -1
-                if (lightPlace == PlaceType.Head)
+                if (lightPlace == PlaceType.Light)
                 {
                     ret[1].Vector.real *= (-1.0f);
                     ret[1].Vector.imaginary *= (-1.0f);

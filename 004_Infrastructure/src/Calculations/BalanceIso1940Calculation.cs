@@ -27,10 +27,10 @@ namespace Infrastructure.Calculations
         private Double s;
 
         /// <summary>
-        /// Get writes into this array by index; it must be allocated with room for two planes
-        /// before Get is called.
+        /// Permissible residual unbalance of planes A and B as a mass at the plane's radius (dA,
+        /// dB). Get writes into this array by index.
         /// </summary>
-        public double[] MaxPlaneDisbalance;
+        public double[] MaxPlaneDisbalance = new double[2];
 
         /// <summary>
         /// ISO 1940 grade values G in mm/s, from G4000 down to G0.4.
@@ -54,23 +54,25 @@ namespace Infrastructure.Calculations
             }
         }
 
-        public Boolean Get()
+        /// <summary>
+        /// True when the correction mass of the plane (0 for A, 1 for B) is within that plane's
+        /// permissible residual unbalance. Mass is in kg, Speed in revolutions per second and the
+        /// radii in mm, so the limits and correctionMass are in g.
+        /// </summary>
+        public Boolean Get(byte plane, double correctionMass)
         {
-            // Rotor data is read only on the first measurement; later calls reuse the cached
-            // fields.
-            if (hardware.MeasurementNumber == 0)
-            {
-                Type = (hardware.History[0].ExtraData as BalanceExtraData).Type;
-                Mass = (hardware.History[0].ExtraData as BalanceExtraData).Mass;
-                Speed = (hardware.History[0].ExtraData as BalanceExtraData).RotorSpeed;
-                BalancingClass = (hardware.History[0].ExtraData as BalanceExtraData).BalancingClass;
-                dA = (hardware.History[0].ExtraData as BalanceExtraData).dA;
-                dB = (hardware.History[0].ExtraData as BalanceExtraData).dB;
-                a = (hardware.History[0].ExtraData as BalanceExtraData).a;
-                b = (hardware.History[0].ExtraData as BalanceExtraData).b;
-                l = (hardware.History[0].ExtraData as BalanceExtraData).l;
-                s = (hardware.History[0].ExtraData as BalanceExtraData).s;
-            }
+            // Rotor data comes from the first run's record on every call.
+            Type = (hardware.History[0].ExtraData as BalanceExtraData).Type;
+            Mass = (hardware.History[0].ExtraData as BalanceExtraData).Mass;
+            RotorMassCenter = (hardware.History[0].ExtraData as BalanceExtraData).MassCenter;
+            Speed = (hardware.History[0].ExtraData as BalanceExtraData).RotorSpeed;
+            BalancingClass = (hardware.History[0].ExtraData as BalanceExtraData).BalancingClass;
+            dA = (hardware.History[0].ExtraData as BalanceExtraData).dA;
+            dB = (hardware.History[0].ExtraData as BalanceExtraData).dB;
+            a = (hardware.History[0].ExtraData as BalanceExtraData).a;
+            b = (hardware.History[0].ExtraData as BalanceExtraData).b;
+            l = (hardware.History[0].ExtraData as BalanceExtraData).l;
+            s = (hardware.History[0].ExtraData as BalanceExtraData).s;
 
             // Converts the speed to angular velocity, ω = 2π·Speed. The result is only right if
             // Speed is in revolutions per second.
@@ -103,8 +105,7 @@ namespace Infrastructure.Calculations
                     Double Coeff1;
                     Double Coeff2;
 
-                    // RotorMassCenter is never assigned, so it stays false and the defaults below
-                    // always apply.
+                    // RotorMassCenter tells whether the mass-centre position s is known.
                     if (RotorMassCenter)
                     {
                         Coeff1 = (s - a)/(a + b - s);
@@ -144,10 +145,10 @@ namespace Infrastructure.Calculations
                     break;
 
                 case RotorType.RotorUnknown:
-                    break;
+                    return true;
             }
 
-            return true;
+            return correctionMass <= MaxPlaneDisbalance[plane];
         }
     }
 }

@@ -28,7 +28,8 @@ namespace Infrastructure.Calculations
 
         /// <summary>
         /// Splits result.Vector into two components on neighbouring multiples of 360 /
-        /// VectorSplitCount degrees; with a count of 0 or 1 result is left unchanged.
+        /// VectorSplitCount degrees that add up to it; with a count of 0 or 1 result is left
+        /// unchanged. A count of 2 puts the two directions opposite, so no split exists.
         /// </summary>
         public void Get(ref BalanceCalculation.Result result)
         {
@@ -52,8 +53,9 @@ namespace Infrastructure.Calculations
 
             splitAngle[1] = splitAngle[0] + angleStep;
 
-            // Fraction of the step past the lower boundary: (130 - 120) / 120 gives about 0.083.
-            double angleRatio = (double)System.Math.Abs(result.Angle - splitAngle[0]) / angleStep;
+            // Share of the first component by the sine rule, sin(second - angle) / sin(step): 130
+            // between 120 and 240 gives sin 110° / sin 120°, about 1.085.
+            double angleRatio = System.Math.Sin((splitAngle[1] - result.Angle) * System.Math.PI / 180) / System.Math.Sin(angleStep * System.Math.PI / 180);
 
             result.VectorComponent[0] = result.VectorComponent[0].ToComplex(angleRatio * result.Ratio, splitAngle[0]);
 

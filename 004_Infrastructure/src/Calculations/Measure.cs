@@ -36,7 +36,7 @@ namespace Infrastructure.Calculations
         /// values if the hardware settings change later. Every analog slot starts as null and has
         /// to be filled before any calculation reads it.
         /// </summary>
-        public Measure(IHardware hardwareBase, object extraData)
+        public Measure(IHardware hardwareBase, object extraData = null)
         {
             ExtraData = extraData;
             this.UsedHardware = hardwareBase;
@@ -337,7 +337,7 @@ namespace Infrastructure.Calculations
         /// <param name="sample">Analog or FFT sample number</param>
         /// <param name="isFft">false for analog, true for FFT</param>
         /// <returns>value under the cursor (analog sample)</returns>
-        public double GetVoltage(int chn, int sample, bool isFft)
+        public double GetVoltage(int chn, int sample, bool isFft = false)
         {
             // out of range
             if (chn < 0 || chn >= AnalogChannelsCount)
@@ -407,13 +407,12 @@ namespace Infrastructure.Calculations
             // The two cursors can come in either order; a is the lower one and b the higher.
             int a = (FftCursor0 <= FftCursor1) ? FftCursor0 : FftCursor1;
             int b = (FftCursor0 >= FftCursor1) ? FftCursor0 : FftCursor1;
-            // The DC bin counts at full weight here, and the loop below adds it again at half
-            // weight when a is 0.
+            // The DC bin counts at full weight, and the loop below takes only the other bins.
             if (a == 0)
                 RMS = Math.Pow(AData[a], 2);
             if (b == 0)
                 return Math.Sqrt(RMS);
-            for (int i = a; i <= b; i++)
+            for (int i = Math.Max(a, 1); i <= b; i++)
             {
                 // Non-DC bins hold twice the amplitude, so halving the square gives the sine RMS.
                 // A bin of 2 adds 2.

@@ -27,6 +27,13 @@ namespace Infrastructure.Commands
         {
         }
 
+        public CoordinatorDelegateCommand(ViewModelCoordinatorBase crd, Action<T> executeMethod, Func<T, bool> canExecuteMethod)
+            : base(executeMethod, canExecuteMethod)
+        {
+            coordinator = crd;
+            coordinator.IsActiveChanged += coordinator_IsActiveChanged;
+        }
+
         /// <summary>
         /// Active state is read from the coordinator on each query, so it cannot drift from the
         /// screen's state.
@@ -67,6 +74,13 @@ namespace Infrastructure.Commands
         public CoordinatorDelegateCommand(ViewModelCoordinatorBase crd, Action executeMethod)
             : this(crd, executeMethod, () => true)
         {
+        }
+
+        public CoordinatorDelegateCommand(ViewModelCoordinatorBase crd, Action executeMethod, Func<bool> canExecuteMethod)
+            : base(executeMethod, canExecuteMethod)
+        {
+            coordinator = crd;
+            coordinator.IsActiveChanged += coordinator_IsActiveChanged;
         }
 
         /// <summary>

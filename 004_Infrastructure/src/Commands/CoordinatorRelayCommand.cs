@@ -14,6 +14,13 @@ namespace Infrastructure.Commands
         
         public CoordinatorRelayCommand(ViewModelCoordinatorBase crd, Action<T> executeMethod) : this(crd, executeMethod, o => true) { }
 
+        public CoordinatorRelayCommand(ViewModelCoordinatorBase crd, Action<T> executeMethod, Predicate<T> canExecuteMethod)
+            : base(executeMethod, canExecuteMethod)
+        {
+            coordinator = crd;
+            coordinator.IsActiveChanged += coordinator_IsActiveChanged;
+        }
+
         /// <summary>
         /// The setter is ignored because the active state belongs to the coordinator.
         /// </summary>

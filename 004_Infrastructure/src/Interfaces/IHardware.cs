@@ -43,7 +43,7 @@ namespace Infrastructure.Interfaces
 		/// Options go through OptionBag objects keyed by OptionKey and OptionListKey.
 		/// </summary>
 		OptionBag GetDefaultOptions();
-		object GetOption(OptionKey hok, object arg);
+		object GetOption(OptionKey hok, object arg = null);
 		/// <summary>
 		/// forceclone defaults to false, so callers that leave it out share the default behavior.
 		/// </summary>

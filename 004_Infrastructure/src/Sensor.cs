@@ -1,0 +1,31 @@
+using System;
+
+namespace Infrastructure
+{
+    /// <summary>
+    /// One entry of the sensor database. Sensitivity1 turns the measured voltage vector into the
+    /// sensor's unit (BalanceCalculation divides by it).
+    /// </summary>
+    [Serializable]
+    public class Sensor
+    {
+        public Sensor(string name, string description, double sensitivity1, double sensitivity2, SensorTypeType sensorType)
+        {
+            Name = name;
+            Description = description;
+            Sensitivity1 = sensitivity1;
+            Sensitivity2 = sensitivity2;
+            SensorType = sensorType;
+        }
+
+        public string Name { get; set; }
+
+        public string Description { get; set; }
+
+        public double Sensitivity1 { get; set; }
+
+        public double Sensitivity2 { get; set; }
+
+        public SensorTypeType SensorType { get; set; }
+    }
+}

@@ -1,0 +1,53 @@
+using System;
+using Infrastructure.Calculations;
+using Xunit;
+
+namespace DAQ.Tests
+{
+    public class MeasureTests
+    {
+        // 256 samples at 10 kHz; bin 16 is 16 · 10000 / 256 = 625 Hz.
+        private const int Length = 256;
+        private const int Bin = 16;
+
+        /// <summary>
+        /// x(k) = 0.5 + 2·cos(2π·16·k/256) on both channels, channel A through the rectangle
+        /// window, channel B through the Hanning window (item 6 of the window list).
+        /// </summary>
+        [Fact]
+        public void AnalogValuesSpectrumAndBandRms()
+        {
+            var hardware = new RunHistory { BufferSize = Length };
+            hardware.FrozenOptions.SetOption("AnalogFftWindow", 1, 6);
+            var m = new Measure(hardware);
+            for (int ch = 0; ch < 2; ch++)
+            {
+                m.AnalogBuffer[ch] = new double[Length];
+                for (int k = 0; k < Length; k++)
+                    m.AnalogBuffer[ch][k] = 0.5 + 2 * Math.Cos(2 * Math.PI * Bin * k / Length);
+            }
+
+            double rms, avg, pkPk, max, min;
+            m.CalculateAnalogValues(0, out rms, out avg, out pkPk, out max, out min);
+            // RMS² = DC² + A²/2 = 0.25 + 2.
+            Assert.Equal(1.5, rms, 9);
+            Assert.Equal(0.5, avg, 9);
+            Assert.Equal(4, pkPk, 9);
+            Assert.Equal(2.5, max, 9);
+            Assert.Equal(-1.5, min, 9);
+
+            m.DoFFT();
+            double[] spectrum = m.GetFftDataBuffer(0);
+            Assert.Equal(0.5, spectrum[0], 9);
+            Assert.Equal(2, spectrum[Bin], 9);
+            Assert.Equal(625, m.getAnalogSignalFrequency(0), 9);
+            // The whole band gives the time-domain RMS; the band around the line gives A/√2.
+            Assert.Equal(1.5, m.FftRmsBandwitdh(0, 0, Length / 2 - 1), 9);
+            Assert.Equal(Math.Sqrt(2), m.FftRmsBandwitdh(0, 20, 10), 9);
+
+            // The Hanning window halves the line (its coherent gain) and keeps its frequency.
+            Assert.Equal(625, m.getAnalogSignalFrequency(1), 9);
+            Assert.Equal(1, m.GetFftDataBuffer(1)[Bin], 2);
+        }
+    }
+}
