@@ -4,21 +4,6 @@ using Microsoft.Practices.Unity.InterceptionExtension;
 
 namespace Infrastructure.DaqService.Attributes
 {
-    /// <summary>
-    /// simple note over any method, which may require differeent access levels
-    /// to succeds
-    /// </summary>
-    [AttributeUsage(AttributeTargets.Method, Inherited = true, AllowMultiple = false)]
-    public class AccessCheckAttribute : Attribute
-    {
-        public AccessCheckAttribute(AccessLevel al)
-        {
-            AccessLevel = al;
-        }
-
-        public AccessLevel AccessLevel { get; set; }
-    }
-
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
     public class ProxyPrefixAttribute : Attribute
     {

@@ -33,8 +33,7 @@ namespace Infrastructure.DaqService.Behaviors {
             {
                 var attribute = input.MethodBase.GetAttr<AccessCheckAttribute>();
 
-                // If no user is logged in, this dereferences null.
-                if (lUser.User.AccessLevel < attribute.AccessLevel || !lUser.User.IsActive)
+                if (lUser.User == null || lUser.User.AccessLevel < attribute.AccessLevel || !lUser.User.IsActive)
                 {
                     throw new UnauthorizedAccessException(Strings.DAQServiceInsufficientAccessLevel);    
                 }

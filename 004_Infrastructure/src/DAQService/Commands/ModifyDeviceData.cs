@@ -63,10 +63,10 @@ namespace Infrastructure.DaqService.Commands
                 }
 
                 deviceRepo.Update(device);
-            }
 
-            aggregator.GetEvent<CompositePresentationEvent<PullDeviceBySerialEventArgs>>().Publish(new PullDeviceBySerialEventArgs(parameter.WriteDto.Serial));
-            aggregator.GetEvent<StatusChangedEvent>().Publish(string.Format(Strings.DAQServiceDeviceModifiedStatus, parameter.WriteDto.Serial));
+                aggregator.GetEvent<CompositePresentationEvent<PullDeviceBySerialEventArgs>>().Publish(new PullDeviceBySerialEventArgs(parameter.WriteDto.Serial));
+                aggregator.GetEvent<StatusChangedEvent>().Publish(string.Format(Strings.DAQServiceDeviceModifiedStatus, parameter.WriteDto.Serial));
+            }
         }
 
         public override bool CanExecute(RwDevicesDto parameter)

@@ -3,7 +3,7 @@ using Infrastructure.DaqService.Attributes;
 using Infrastructure.DaqService.Interfaces;
 using Microsoft.Practices.Prism.ViewModel;
 
-namespace DAQService.Infrastructure
+namespace Infrastructure.DaqService.Infrastructure
 {
     public class EventSearchParameters : NotificationObject, IEventSearchParameters
     {

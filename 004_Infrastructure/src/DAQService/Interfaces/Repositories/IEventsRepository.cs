@@ -5,7 +5,7 @@ using Infrastructure.DaqService.Models;
 
 namespace Infrastructure.DaqService.Interfaces.Repositories
 {
-    public interface IEventsRepository : IRepository<Models.Event>
+    public interface IEventsRepository : IRepository<Event>
     {
         IEnumerable<Event> GetEventsForDevice(int id);
 
