@@ -17,6 +17,7 @@ using Infrastructure.Base;
 using Infrastructure.Calculations;
 using Infrastructure.Events;
 using Infrastructure.Interfaces;
+using CursorType = Infrastructure.CursorType;
 
 namespace ComponentsWPF
 {
@@ -92,12 +93,12 @@ public class SignalViewModel : ViewModelBase
     triggerEnabledB = false;
     quietTrigger = false;
     quietTriggerB = false;
-    dragMode = TriggerDragModeType.TDM_NONE;
-    dragModeB = TriggerDragModeType.TDM_NONE;
+    dragMode = TriggerDragModeType.tdmtNone;
+    dragModeB = TriggerDragModeType.tdmtNone;
     AnalogGraphSize = new Size(1,1);
     DigitalGraphSize = new Size(1,1);
-    CurrentDeviceMode = DeviceModeType.dmtAB;
-    PendingDeviceMode = DeviceModeType.dmtAB;
+    CurrentDeviceMode = DeviceModeType.dmtBasicAx2Dx16Rx1;
+    PendingDeviceMode = DeviceModeType.dmtBasicAx2Dx16Rx1;
     IsContinued = false;
     AnalogGraphRowY = 5000;
     DigitalGraphRowY = 5000;
@@ -124,7 +125,7 @@ public class SignalViewModel : ViewModelBase
     if (Coordinator != null)
     {
     //
-      ChannelDisplaySetsList = Coordinator.GetOptionList(OptionListKey.ChannelDisplaySets, null, true);
+      ChannelDisplaySetsList = Coordinator.GetOptionList(OptionListKey.olkChannelDisplaySet, null, true);
       if (cdslwm != 0)
       {
         ChannelDisplaySetsList.WorkMode = cdslwm;
@@ -1089,23 +1090,23 @@ public class SignalViewModel : ViewModelBase
       if (UsedMeasure == null)
       {
         Tuple<int, int> val;
-        val = Coordinator.HardwareOptions.GetItemOption("SamplingClock", Coordinator.UsedHardware, OptionListKey.MinMaxInts) as Tuple<int, int>;
+        val = Coordinator.HardwareOptions.GetItemOption("SamplingClock", Coordinator.UsedHardware, OptionListKey.olkSamplingRates) as Tuple<int, int>;
         samplingRate = val.Item1;
         if (samplingRate == 0)
         {
           samplingRate = Coordinator.HardwareOptions.IntOption("GIFValue");
         }
         //
-        GainA = Coordinator.HardwareOptions.IntItemOption("AnalogChannelGain", 0, Coordinator.UsedHardware, OptionListKey.GainList);
-        GainB = Coordinator.HardwareOptions.IntItemOption("AnalogChannelGain", 1, Coordinator.UsedHardware, OptionListKey.GainList);
+        GainA = Coordinator.HardwareOptions.IntItemOption("AnalogChannelGain", 0, Coordinator.UsedHardware, OptionListKey.olkChannelGain);
+        GainB = Coordinator.HardwareOptions.IntItemOption("AnalogChannelGain", 1, Coordinator.UsedHardware, OptionListKey.olkChannelGain);
         if (IsBalanceDevice)
         {
           ProbeA = ProbeB = 1;
         }
         else
         {
-          ProbeA = Coordinator.HardwareOptions.IntItemOption("AnalogChannelProbe", 0, Coordinator.UsedHardware, OptionListKey.ProbeList);
-          ProbeB = Coordinator.HardwareOptions.IntItemOption("AnalogChannelProbe", 1, Coordinator.UsedHardware, OptionListKey.ProbeList);
+          ProbeA = Coordinator.HardwareOptions.IntItemOption("AnalogChannelProbe", 0, Coordinator.UsedHardware, OptionListKey.olkChannelProbe);
+          ProbeB = Coordinator.HardwareOptions.IntItemOption("AnalogChannelProbe", 1, Coordinator.UsedHardware, OptionListKey.olkChannelProbe);
         }
       }
       Image img;
@@ -1160,8 +1161,8 @@ public class SignalViewModel : ViewModelBase
       // The pending mode is consumed and cleared here. After that, InitDeviceMode stops deferring
       // and applies modes directly.
       DeviceModeType dmt = PendingDeviceMode;
-      PendingDeviceMode = DeviceModeType.dmtUnspecified;
-      CurrentDeviceMode = DeviceModeType.dmtUnspecified;
+      PendingDeviceMode = DeviceModeType.dmtNone;
+      CurrentDeviceMode = DeviceModeType.dmtNone;
       OnSetupVisibility(dmt);
     }
     OnSetupVisibility(CurrentDeviceMode);
@@ -1198,31 +1199,31 @@ public class SignalViewModel : ViewModelBase
       triggerEnabledB = false;
       quietTrigger = false;
       quietTriggerB = false;
-      dragMode = TriggerDragModeType.TDM_NONE;
-      dragModeB = TriggerDragModeType.TDM_NONE;
+      dragMode = TriggerDragModeType.tdmtNone;
+      dragModeB = TriggerDragModeType.tdmtNone;
       //
       ActualCursorX = ActualCursorY = ActualCursorZ = ActualCursorT = -1;
       //
       BufferLength = 0;
       XBegin = XEnd = 0;
       Tuple<int, int> val;
-      val = Coordinator.HardwareOptions.GetItemOption("SamplingClock", Coordinator.UsedHardware, OptionListKey.MinMaxInts) as Tuple<int, int>;
+      val = Coordinator.HardwareOptions.GetItemOption("SamplingClock", Coordinator.UsedHardware, OptionListKey.olkSamplingRates) as Tuple<int, int>;
       samplingRate = val.Item1;
       if(samplingRate==0)
       {
         samplingRate = Coordinator.HardwareOptions.IntOption("GIFValue");
       }
       //
-      GainA = Coordinator.HardwareOptions.IntItemOption("AnalogChannelGain", 0, Coordinator.UsedHardware, OptionListKey.GainList);
-      GainB = Coordinator.HardwareOptions.IntItemOption("AnalogChannelGain", 1, Coordinator.UsedHardware, OptionListKey.GainList);
+      GainA = Coordinator.HardwareOptions.IntItemOption("AnalogChannelGain", 0, Coordinator.UsedHardware, OptionListKey.olkChannelGain);
+      GainB = Coordinator.HardwareOptions.IntItemOption("AnalogChannelGain", 1, Coordinator.UsedHardware, OptionListKey.olkChannelGain);
       if (IsBalanceDevice)
       {
         ProbeA = ProbeB = 1;
       }
       else
       {
-        ProbeA = Coordinator.HardwareOptions.IntItemOption("AnalogChannelProbe", 0, Coordinator.UsedHardware, OptionListKey.ProbeList);
-        ProbeB = Coordinator.HardwareOptions.IntItemOption("AnalogChannelProbe", 1, Coordinator.UsedHardware, OptionListKey.ProbeList);
+        ProbeA = Coordinator.HardwareOptions.IntItemOption("AnalogChannelProbe", 0, Coordinator.UsedHardware, OptionListKey.olkChannelProbe);
+        ProbeB = Coordinator.HardwareOptions.IntItemOption("AnalogChannelProbe", 1, Coordinator.UsedHardware, OptionListKey.olkChannelProbe);
       }
       //
       return;
@@ -1262,11 +1263,11 @@ public class SignalViewModel : ViewModelBase
     AnalogDataBufferA = UsedMeasure.GetAnalogDataBuffer(0);
     AnalogDataBufferB = UsedMeasure.GetAnalogDataBuffer(1);
     DigitalDataBuffer = UsedMeasure.GetDigitalDataBuffer(0);
-    OnSetupVisibility((DeviceModeType)UsedMeasure.CaptureOptions.IntItemOption("DeviceMode", Coordinator.UsedHardware, OptionListKey.DeviceModes));
+    OnSetupVisibility((DeviceModeType)UsedMeasure.CaptureOptions.IntItemOption("DeviceMode", Coordinator.UsedHardware, OptionListKey.olkDeviceMode));
     //
     samplingRate = UsedMeasure.SamplingRate;
-    GainA = UsedMeasure.CaptureOptions.IntItemOption("AnalogChannelGain", 0, Coordinator.UsedHardware, OptionListKey.GainList);
-    GainB = UsedMeasure.CaptureOptions.IntItemOption("AnalogChannelGain", 1, Coordinator.UsedHardware, OptionListKey.GainList);
+    GainA = UsedMeasure.CaptureOptions.IntItemOption("AnalogChannelGain", 0, Coordinator.UsedHardware, OptionListKey.olkChannelGain);
+    GainB = UsedMeasure.CaptureOptions.IntItemOption("AnalogChannelGain", 1, Coordinator.UsedHardware, OptionListKey.olkChannelGain);
     if (IsBalanceDevice)
     {
       ProbeA = ProbeB = 1;
@@ -1359,7 +1360,7 @@ public class SignalViewModel : ViewModelBase
     if (auto)
     {
       int gainSel = UsedMeasure.CaptureOptions.IntOption("AnalogChannelGain", (int)channel);
-      int gainCnt = Coordinator.UsedHardware.GetOptionList(OptionListKey.GainList, null, false).Count;
+      int gainCnt = Coordinator.UsedHardware.GetOptionList(OptionListKey.olkChannelGain, null, false).Count;
       if (!UsedMeasure.IsOverRanged((int)channel))
       {
         // gainCnt - 1 is the highest index in the gain list, so the index never steps past it.
@@ -1388,7 +1389,7 @@ public class SignalViewModel : ViewModelBase
   private void CalculateProbeDif(Channel channel, ref double probeDif, ref int probe, ref bool hadOverRange)
   {
     int local_probe;
-    local_probe = UsedMeasure.CaptureOptions.IntItemOption("AnalogChannelProbe", (int)channel, Coordinator.UsedHardware, OptionListKey.ProbeList);
+    local_probe = UsedMeasure.CaptureOptions.IntItemOption("AnalogChannelProbe", (int)channel, Coordinator.UsedHardware, OptionListKey.olkChannelProbe);
     probeDif = (double)local_probe / (double)probe;
     if (probeDif != 1)
     {
@@ -1441,10 +1442,10 @@ public class SignalViewModel : ViewModelBase
   public void InitDeviceMode(DeviceModeType dmt)
   {
     // While InitViewInterface has not consumed a pending mode, later modes only replace that
-    // pending value. dmtUnspecified never overwrites it.
-    if (PendingDeviceMode != DeviceModeType.dmtUnspecified)
+    // pending value. dmtNone never overwrites it.
+    if (PendingDeviceMode != DeviceModeType.dmtNone)
     {
-      if (dmt != DeviceModeType.dmtUnspecified)
+      if (dmt != DeviceModeType.dmtNone)
       {
         PendingDeviceMode = dmt;
       }
@@ -1478,16 +1479,16 @@ public class SignalViewModel : ViewModelBase
     // X sits 5 px from the left, Y 5 px from the right, and Z at one third of the width.
     if (w > 30)
     {
-      InitCursorSamplesPosition(CursorType.crX, InitialCursorMargin, w);
-      InitCursorSamplesPosition(CursorType.crY, w - InitialCursorMargin, w);
-      InitCursorSamplesPosition(CursorType.crZ, w / 3, w);
+      InitCursorSamplesPosition(CursorType.X, InitialCursorMargin, w);
+      InitCursorSamplesPosition(CursorType.Y, w - InitialCursorMargin, w);
+      InitCursorSamplesPosition(CursorType.Z, w / 3, w);
       CursorInitialized = true;
     }
     else
     {
-      InitCursorSamplesPosition(CursorType.crX, 0, w);
-      InitCursorSamplesPosition(CursorType.crY, w - 1, w);
-      InitCursorSamplesPosition(CursorType.crZ, w / 3, w);
+      InitCursorSamplesPosition(CursorType.X, 0, w);
+      InitCursorSamplesPosition(CursorType.Y, w - 1, w);
+      InitCursorSamplesPosition(CursorType.Z, w / 3, w);
     }
   }
   //
@@ -1528,45 +1529,36 @@ public class SignalViewModel : ViewModelBase
     }
     switch (CurrentDeviceMode)
     {
-      case DeviceModeType.dmtAB:
+      case DeviceModeType.dmtBasicAx2Dx16Rx1:
         AnalogGraphVisible = Visibility.Visible;
         DigitalGraphVisible = Visibility.Visible;
         break;
-      case DeviceModeType.dmtA:
-        AnalogGraphVisible = Visibility.Visible;
-        DigitalGraphVisible = Visibility.Collapsed;
-        break;
-      case DeviceModeType.dmtD:
-        AnalogGraphVisible = Visibility.Collapsed;
-        DigitalGraphVisible = Visibility.Visible;
-        break;
-      case DeviceModeType.dmtAB_D:
-        AnalogGraphVisible = Visibility.Visible;
-        DigitalGraphVisible = Visibility.Visible;
-        break;
-      case DeviceModeType.dmtV_Envelope_V:
-        AnalogGraphVisible = Visibility.Visible;
-        DigitalGraphVisible = Visibility.Visible;
-        break;
-      case DeviceModeType.dmtV:
-        AnalogGraphVisible = Visibility.Collapsed;
-        DigitalGraphVisible = Visibility.Visible;
-        break;
-      case DeviceModeType.dmtV_D:
-        AnalogGraphVisible = Visibility.Collapsed;
-        DigitalGraphVisible = Visibility.Visible;
-        break;
-      case DeviceModeType.dmtV_D_PG:
-        AnalogGraphVisible = Visibility.Collapsed;
-        DigitalGraphVisible = Visibility.Visible;
-        break;
-      case DeviceModeType.dmtZ:
+      case DeviceModeType.dmtBasicAx2Dx0Rx2:
+      case DeviceModeType.dmtBasicAx2Dx0Rx2Pl1:
+      case DeviceModeType.dmtBasicAx2Dx0Rx2Pl2:
         AnalogGraphVisible = Visibility.Visible;
         DigitalGraphVisible = Visibility.Collapsed;
         break;
-      case DeviceModeType.dmtFFT:
+      case DeviceModeType.dmtStandardAx0Dx16Rx2:
+        AnalogGraphVisible = Visibility.Collapsed;
+        DigitalGraphVisible = Visibility.Visible;
+        break;
+      case DeviceModeType.dmtAdvancedAx2PGx16Rx1:
+      case DeviceModeType.dmtAdvancedAx2PGx8Dx8Rx1:
         AnalogGraphVisible = Visibility.Visible;
-        DigitalGraphVisible = Visibility.Collapsed;
+        DigitalGraphVisible = Visibility.Visible;
+        break;
+      case DeviceModeType.dmtBasicAx0Dx32Rx1:
+        AnalogGraphVisible = Visibility.Collapsed;
+        DigitalGraphVisible = Visibility.Visible;
+        break;
+      case DeviceModeType.dmtAdvancedAx0PGx16Dx16Rx1:
+        AnalogGraphVisible = Visibility.Collapsed;
+        DigitalGraphVisible = Visibility.Visible;
+        break;
+      case DeviceModeType.dmtAdvancedAx0PGx32Dx0Rx1:
+        AnalogGraphVisible = Visibility.Collapsed;
+        DigitalGraphVisible = Visibility.Visible;
         break;
       default:
         AnalogGraphVisible = Visibility.Visible;
@@ -1699,6 +1691,7 @@ public class SignalViewModel : ViewModelBase
   private void OnChannelDisplaySetChanged(int t)
   {
     DisplayChannelSet = (ChannelDisplaySetType)t;
+    RaisePropertyChanged("SignalParametersAVisibility", "SignalParametersBVisibility");
     Coordinator.OnChannelDisplaySetChanged(DisplayChannelSet);
     // Changing the channel set needs new analog traces and both Y legends, because gains and
     // saturation lines depend on the set.
@@ -1775,26 +1768,26 @@ public class SignalViewModel : ViewModelBase
           int new_pos = tp.Item3;
           switch (tp.Item2)
           {
-            case CursorType.crX:
+            case CursorType.X:
               // A cursor move redraws only if the old or new position lies inside XBegin..XEnd.
               // Moves that stay entirely off screen cost nothing.
               RenderRequired = ActualCursorX != new_pos && ((ActualCursorX >= XBegin && ActualCursorX <= XEnd) || (new_pos >= XBegin && new_pos <= XEnd));
               ActualCursorX = new_pos;
               break;
-            case CursorType.crY:
+            case CursorType.Y:
               RenderRequired = ActualCursorY != new_pos && ((ActualCursorY >= XBegin && ActualCursorY <= XEnd) || (new_pos >= XBegin && new_pos <= XEnd));
               ActualCursorY = new_pos;
               break;
-            case CursorType.crZ:
+            case CursorType.Z:
               RenderRequired = ActualCursorZ != new_pos && ((ActualCursorZ >= XBegin && ActualCursorZ <= XEnd) || (new_pos >= XBegin && new_pos <= XEnd));
               ActualCursorZ = new_pos;
               break;
-            case CursorType.crTG2:
+            case CursorType.T:
               RenderRequired = ActualCursorT != new_pos && ((ActualCursorT >= XBegin && ActualCursorT <= XEnd) || (new_pos >= XBegin && new_pos <= XEnd));
               ActualCursorT = new_pos;
               break;
             // A selection-cursor move always redraws, because it is drawn on the digital graph.
-            case CursorType.crSelection:
+            case CursorType.S:
               RenderRequired = true;
               break;
           }
@@ -1809,7 +1802,7 @@ public class SignalViewModel : ViewModelBase
   }
   private void OnAnalogTriggerMoved(AnalogTriggerMovedEventArgs args)
   {
-    if (args != null && TriggerEnabled)
+    if (args != null && (args.Channel == Channel.A ? TriggerEnabled : TriggerEnabledB))
     {
       Channel channel = args.Channel;
       switch (channel)
@@ -1853,8 +1846,8 @@ public class SignalViewModel : ViewModelBase
   }
   private void OnCursorSRequest(int obj)
   {
-    UsedCursorGroup.SetCursorPositionSamples(CursorType.crSelection, obj);
-    Coordinator.LocalEventAggregator.GetEvent<NewCursorPosition>().Publish(new Tuple<bool, CursorType, int, CursorGroup>(false, CursorType.crSelection, obj, UsedCursorGroup));
+    UsedCursorGroup.SetCursorPositionSamples(CursorType.S, obj);
+    Coordinator.LocalEventAggregator.GetEvent<NewCursorPosition>().Publish(new Tuple<bool, CursorType, int, CursorGroup>(false, CursorType.S, obj, UsedCursorGroup));
   }
   //
   private void OnRefreshScrollBars(object ob)
@@ -1885,11 +1878,11 @@ public class SignalViewModel : ViewModelBase
     {
       if (hs.Name == "TriggerSlider")
       {
-        ProcessTriggerSliderDragging(TriggerDragModeType.TDM_START);
+        ProcessTriggerSliderDragging(TriggerDragModeType.tdmtStart);
       }
       else
       {
-        ProcessTriggerSliderDraggingB(TriggerDragModeType.TDM_START);
+        ProcessTriggerSliderDraggingB(TriggerDragModeType.tdmtStart);
       }
     }
   }
@@ -1900,11 +1893,11 @@ public class SignalViewModel : ViewModelBase
     {
       if (hs.Name == "TriggerSlider")
       {
-        ProcessTriggerSliderDragging(TriggerDragModeType.TDM_DRAG);
+        ProcessTriggerSliderDragging(TriggerDragModeType.tdmtContinue);
       }
       else
       {
-        ProcessTriggerSliderDraggingB(TriggerDragModeType.TDM_DRAG);
+        ProcessTriggerSliderDraggingB(TriggerDragModeType.tdmtContinue);
       }
     }
   }
@@ -1915,13 +1908,13 @@ public class SignalViewModel : ViewModelBase
     {
       if (hs.Name == "TriggerSlider")
       {
-        ProcessTriggerSliderDragging(TriggerDragModeType.TDM_COMPLETED);
-        dragMode = TriggerDragModeType.TDM_NONE;
+        ProcessTriggerSliderDragging(TriggerDragModeType.tdmtStop);
+        dragMode = TriggerDragModeType.tdmtNone;
       }
       else
       {
-        ProcessTriggerSliderDraggingB(TriggerDragModeType.TDM_COMPLETED);
-        dragModeB = TriggerDragModeType.TDM_NONE;
+        ProcessTriggerSliderDraggingB(TriggerDragModeType.tdmtStop);
+        dragModeB = TriggerDragModeType.tdmtNone;
       }
     }
   }
@@ -2237,7 +2230,7 @@ public class SignalViewModel : ViewModelBase
         // changes reuse them.
         if (newData || XRegionChange || AWchanged)
         {
-          PrepareBuffers((int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.physicalwidth), false);
+          PrepareBuffers((int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelWidth), false);
         }
         AnalogGraphPresenter.BeginDrawing();
         AnalogGraphPresenter.Clear(Constants.GraphsBackground);
@@ -2297,7 +2290,7 @@ public class SignalViewModel : ViewModelBase
         {
           // The digital graph rebuilds the shared caches at its own width. The analog graph's
           // cache content from this pass is replaced by that.
-          PrepareBuffers((int)DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.physicalwidth), false);
+          PrepareBuffers((int)DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelWidth), false);
         }
         DigitalGraphPresenter.BeginDrawing();
         DigitalGraphPresenter.Clear(Constants.GraphsBackground);
@@ -2315,11 +2308,11 @@ public class SignalViewModel : ViewModelBase
     PendingRenderingRequests = RenderChangeType.rctNone;
     // A mode change queued during rendering is applied only after drawing finishes, with the
     // current mode first reset so the change is always treated as new.
-    if (PendingDeviceMode != DeviceModeType.dmtUnspecified)
+    if (PendingDeviceMode != DeviceModeType.dmtNone)
     {
-      CurrentDeviceMode = DeviceModeType.dmtUnspecified;
+      CurrentDeviceMode = DeviceModeType.dmtNone;
       OnSetupVisibility(PendingDeviceMode);
-      PendingDeviceMode = DeviceModeType.dmtUnspecified;
+      PendingDeviceMode = DeviceModeType.dmtNone;
     }
   }
   //
@@ -2330,18 +2323,18 @@ public class SignalViewModel : ViewModelBase
       return;
     }
     int grw, grh;
-    grh = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.physicalheight);
-    grw = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.physicalwidth);
+    grh = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelHeight);
+    grw = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelWidth);
     switch (dragMode)
     {
-      case TriggerDragModeType.TDM_START:
+      case TriggerDragModeType.tdmtStart:
         RenderTrigger(grw, grh, triggerLevel*probe, yMax, yMin, yShiftFactor, lineTrigger);
         lineTrigger.Visibility = Visibility.Visible;
         break;
-      case TriggerDragModeType.TDM_DRAG:
+      case TriggerDragModeType.tdmtContinue:
         RenderTrigger(grw, grh, triggerLevel*probe, yMax, yMin, yShiftFactor, lineTrigger);
         break;
-      case TriggerDragModeType.TDM_COMPLETED:
+      case TriggerDragModeType.tdmtStop:
         lineTrigger.Visibility = Visibility.Hidden;
         break;
     }
@@ -2375,9 +2368,9 @@ public class SignalViewModel : ViewModelBase
     RecalculateAnalogSlots();
     bool IsRunning = true;
     int gw, gh, Y, X;
-    gh = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.physicalheight);
-    gw = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.physicalwidth);
-    AnalogGraphPresenter.SetParameter(IGraphDrawingParameters.brushcolor, Constants.GridLinesColor);
+    gh = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelHeight);
+    gw = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelWidth);
+    AnalogGraphPresenter.SetParameter(IGraphDrawingParameters.igdpDrawColor, Constants.GridLinesColor);
 
     int i = 1;
     while (IsRunning)
@@ -2450,9 +2443,9 @@ public class SignalViewModel : ViewModelBase
     RecalculateDigitalSlots();
     bool IsRunning = true;
     int gw, gh, Y, X;
-    gh = (int)DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.physicalheight);
-    gw = (int)DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.physicalwidth);
-    DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.brushcolor, Constants.GridLinesColor);
+    gh = (int)DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelHeight);
+    gw = (int)DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelWidth);
+    DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.igdpDrawColor, Constants.GridLinesColor);
 
     int i = 1;
     while (IsRunning)
@@ -2476,7 +2469,7 @@ public class SignalViewModel : ViewModelBase
   //
   private void RenderAnalogSignal(double[] DataMin, double[] DataMax, double ymin, double ymax, double yshiftfactor, System.Windows.Media.Color clr)
   {
-    AnalogGraphPresenter.SetParameter(IGraphDrawingParameters.brushcolor, clr);
+    AnalogGraphPresenter.SetParameter(IGraphDrawingParameters.igdpDrawColor, clr);
     int w = TLength;
     int bufiw = XEnd - XBegin + 1;
     // Widths at or below the 4 px pad, or an empty range, draw nothing.
@@ -2491,7 +2484,7 @@ public class SignalViewModel : ViewModelBase
       return;
     }
     double ref_value = (ymax + ymin) / 2;
-    int h = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.physicalheight);
+    int h = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelHeight);
     double acgh = AnalogGraphSize.Height;
     double acgh2 = acgh / 2;
     double yshift = acgh * (yshiftfactor - 0.5);
@@ -2556,7 +2549,7 @@ public class SignalViewModel : ViewModelBase
     System.Windows.Media.Pen dpen;
     //
     int ch = 0;
-    ih = (int)DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.physicalheight);
+    ih = (int)DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelHeight);
     int w = TLength;
     int bufiw = XEnd - XBegin + 1;
     if (w <= DigitalChannelSignalPad || bufiw <= 0)
@@ -2660,7 +2653,7 @@ public class SignalViewModel : ViewModelBase
           //
           if (!IsRepeatingLine)
           {
-            DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.brushcolor, br.Color);
+            DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.igdpDrawColor, br.Color);
             if ((pt_dataI_x - iXn) > 1)
             {
               // Blocks are drawn as hexagons. The slanted part tq is capped at half the block
@@ -2686,19 +2679,19 @@ public class SignalViewModel : ViewModelBase
               points[12] = iXn;
               points[13] = halfdheight;
               DigitalGraphPresenter.FillPolygon(points);
-              DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.brushcolor, it.EnvelopeBrush.Color);
+              DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.igdpDrawColor, it.EnvelopeBrush.Color);
               DigitalGraphPresenter.DrawPolyline(points);
             }
             else if (iXnn != iXn)
             {
-              DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.brushcolor, it.EnvelopeBrush.Color);
+              DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.igdpDrawColor, it.EnvelopeBrush.Color);
               DigitalGraphPresenter.DrawVerticalLine(iXn, iavil, iavi);
               iXnn = iXn;
             }
           }
           if (IsRepeatingLine)
           {
-            DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.brushcolor, it.EnvelopeBrush.Color);
+            DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.igdpDrawColor, it.EnvelopeBrush.Color);
             if ((pt_dataI_x - iXn) > 1)
             {
               DigitalGraphPresenter.DrawHorizontalLine(iXn, pt_dataI_x, halfdheight);
@@ -2757,7 +2750,7 @@ public class SignalViewModel : ViewModelBase
       }
       else
       {
-        DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.brushcolor, dcm.DigitalChannelBrush.Color);
+        DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.igdpDrawColor, dcm.DigitalChannelBrush.Color);
         pinID = 1 << dcm.PinID;
         pt_dataI_x = 0;
         pt_dataI_y = iavil;
@@ -2864,13 +2857,13 @@ public class SignalViewModel : ViewModelBase
     PrepareXACursorLegend();
     //
     int w, h;
-    h = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.physicalheight);
-    w = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.physicalwidth);
+    h = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelHeight);
+    w = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelWidth);
     //
-    RenderOneCursor(ACursorX, CursorType.crX, w, h);
-    RenderOneCursor(ACursorY, CursorType.crY, w, h);
-    RenderOneCursor(ACursorZ, CursorType.crZ, w, h);
-    RenderOneCursor(ACursorT, CursorType.crTG2, w, h);
+    RenderOneCursor(ACursorX, CursorType.X, w, h);
+    RenderOneCursor(ACursorY, CursorType.Y, w, h);
+    RenderOneCursor(ACursorZ, CursorType.Z, w, h);
+    RenderOneCursor(ACursorT, CursorType.T, w, h);
   }
   //
   private void RenderDigitalCursors()
@@ -2883,14 +2876,14 @@ public class SignalViewModel : ViewModelBase
     PrepareXDCursorLegend();
     //
     int w, h;
-    h = (int)DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.physicalheight);
-    w = (int)DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.physicalwidth);
+    h = (int)DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelHeight);
+    w = (int)DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelWidth);
     //
-    RenderOneCursor(DCursorX, CursorType.crX, w, h);
-    RenderOneCursor(DCursorY, CursorType.crY, w, h);
-    RenderOneCursor(DCursorZ, CursorType.crZ, w, h);
-    RenderOneCursor(DCursorT, CursorType.crTG2, w, h);
-    RenderOneCursor(DigitalCursorS, CursorType.crSelection, w, h);
+    RenderOneCursor(DCursorX, CursorType.X, w, h);
+    RenderOneCursor(DCursorY, CursorType.Y, w, h);
+    RenderOneCursor(DCursorZ, CursorType.Z, w, h);
+    RenderOneCursor(DCursorT, CursorType.T, w, h);
+    RenderOneCursor(DigitalCursorS, CursorType.S, w, h);
   }
   //
   private void RenderTrigger(int w, int h, int triggerLevel, double yMax, double yMin, double yShiftFactor, Line lineTrigger)
@@ -2991,10 +2984,10 @@ public class SignalViewModel : ViewModelBase
       XAnalogCursorLegendCanvas.Height = XAnalogCursorLegendHeight;
       XAnalogCursorLegendCanvas.Width = AnalogGraphSize.Width;
       //
-      CursorLegend(XAnalogCursorLegendCanvas, CursorType.crTG2, "T", Constants.CursorTColor);
-      CursorLegend(XAnalogCursorLegendCanvas, CursorType.crZ, "Z", Constants.CursorZColor);
-      CursorLegend(XAnalogCursorLegendCanvas, CursorType.crY, "Y", Constants.CursorYColor);
-      CursorLegend(XAnalogCursorLegendCanvas, CursorType.crX, "X", Constants.CursorXColor);
+      CursorLegend(XAnalogCursorLegendCanvas, CursorType.T, "T", Constants.CursorTColor);
+      CursorLegend(XAnalogCursorLegendCanvas, CursorType.Z, "Z", Constants.CursorZColor);
+      CursorLegend(XAnalogCursorLegendCanvas, CursorType.Y, "Y", Constants.CursorYColor);
+      CursorLegend(XAnalogCursorLegendCanvas, CursorType.X, "X", Constants.CursorXColor);
     }
   }
   //
@@ -3016,10 +3009,10 @@ public class SignalViewModel : ViewModelBase
       XDigitalCursorLegendCanvas.Height = XDigitalCursorLegendHeight;
       XDigitalCursorLegendCanvas.Width = DigitalGraphSize.Width;
       //
-      CursorLegend(XDigitalCursorLegendCanvas, CursorType.crTG2, "T", Constants.CursorTColor);
-      CursorLegend(XDigitalCursorLegendCanvas, CursorType.crZ, "Z", Constants.CursorZColor);
-      CursorLegend(XDigitalCursorLegendCanvas, CursorType.crY, "Y", Constants.CursorYColor);
-      CursorLegend(XDigitalCursorLegendCanvas, CursorType.crX, "X", Constants.CursorXColor);
+      CursorLegend(XDigitalCursorLegendCanvas, CursorType.T, "T", Constants.CursorTColor);
+      CursorLegend(XDigitalCursorLegendCanvas, CursorType.Z, "Z", Constants.CursorZColor);
+      CursorLegend(XDigitalCursorLegendCanvas, CursorType.Y, "Y", Constants.CursorYColor);
+      CursorLegend(XDigitalCursorLegendCanvas, CursorType.X, "X", Constants.CursorXColor);
     }
   }
   //
@@ -3337,7 +3330,7 @@ public class SignalViewModel : ViewModelBase
       {
         int w;
         double ymax, yymax, iy;
-        w = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.physicalwidth);
+        w = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelWidth);
         ALine0V.X1 = 0;
         ALine0V.X2 = w;
         ALine0V.Y1 = ALine0V.Y2 = fch / 2 + yshift;
@@ -3457,7 +3450,7 @@ public class SignalViewModel : ViewModelBase
       {
         int w;
         double ymax, yymax, iy;
-        w = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.physicalwidth);
+        w = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelWidth);
         ALine0VB.X1 = 0;
         ALine0VB.X2 = w;
         ALine0VB.Y1 = ALine0VB.Y2 = fch / 2 + yshift;
@@ -3747,8 +3740,8 @@ public class SignalViewModel : ViewModelBase
   private int LastTLength;
   private int LastXBegin;
   private int LastXEnd;
-  private TriggerDragModeType dragMode = TriggerDragModeType.TDM_NONE;
-  private TriggerDragModeType dragModeB = TriggerDragModeType.TDM_NONE;
+  private TriggerDragModeType dragMode = TriggerDragModeType.tdmtNone;
+  private TriggerDragModeType dragModeB = TriggerDragModeType.tdmtNone;
   public override bool ZoomAreaChecked()
   {
     return ZoomAreaMode;
@@ -3761,15 +3754,15 @@ public class SignalViewModel : ViewModelBase
     }
     switch (zt)
     {
-      case ZoomType.ZoomOutFull:
+      case ZoomType.ztAll:
         return true;
-      case ZoomType.ZoomOut:
+      case ZoomType.ztIn:
         return XEnd - XBegin > 10;
-      case ZoomType.ZoomIn:
+      case ZoomType.ztOut:
         return XBegin > 0 || XEnd < BufferLength - 1;
-      case ZoomType.ZoomIter:
-        return UsedCursorGroup.GetCursorDifferenceSamples(CursorType.crX, CursorType.crY) > 0;
-      case ZoomType.ZoomArea:
+      case ZoomType.ztInXY:
+        return UsedCursorGroup.GetCursorDifferenceSamples(CursorType.X, CursorType.Y) > 0;
+      case ZoomType.ztArea:
         return XEnd - XBegin > 10;
       default:
         return false;
@@ -3790,7 +3783,7 @@ public class SignalViewModel : ViewModelBase
     int jk;
     switch (zt)
     {
-      case ZoomType.ZoomOutFull:
+      case ZoomType.ztAll:
         XBegin = 0;
         XEnd = BufferLength - 1;
         // Full zoom-out also drops any fixed Y range and unlocks the triggers that an area zoom
@@ -3800,19 +3793,19 @@ public class SignalViewModel : ViewModelBase
         triggersLocked = false;
         RaisePropertyChanged("TriggerEnabled", "TriggerEnabledB");
         break;
-      case ZoomType.ZoomOut:
+      case ZoomType.ztIn:
         XBegin = middlepos - halfviewport;
         XEnd = middlepos + halfviewport;
         ZoomChanges = RenderChangeType.rctXRegion;
         break;
-      case ZoomType.ZoomIn:
+      case ZoomType.ztOut:
         XBegin = middlepos - iViewPort;
         XEnd = middlepos + iViewPort;
         ZoomChanges = RenderChangeType.rctXRegion;
         break;
-      case ZoomType.ZoomIter:
-        XBegin = UsedCursorGroup.GetCursorPositionSamples(CursorType.crX);
-        XEnd = UsedCursorGroup.GetCursorPositionSamples(CursorType.crY);
+      case ZoomType.ztInXY:
+        XBegin = UsedCursorGroup.GetCursorPositionSamples(CursorType.X);
+        XEnd = UsedCursorGroup.GetCursorPositionSamples(CursorType.Y);
         if (XBegin > XEnd)
         {
           jk = XEnd;
@@ -3821,7 +3814,7 @@ public class SignalViewModel : ViewModelBase
         }
         ZoomChanges = RenderChangeType.rctXRegion;
         break;
-      case ZoomType.ZoomArea:
+      case ZoomType.ztArea:
         ZoomAreaMode = !ZoomAreaMode;
         break;
     }
@@ -4097,7 +4090,7 @@ public class SignalViewModel : ViewModelBase
     {
       return rct;
     }
-    if (zt == ZoomType.ZoomArea)
+    if (zt == ZoomType.ztArea)
     {
       return rct;
     }
@@ -4239,7 +4232,7 @@ public class SignalViewModel : ViewModelBase
               // On the digital graph, Y is set to -1 so ZoomToArea keeps the Y ranges.
               StartZoomAreaPoint.Y = EndZoomAreaPoint.Y = -1;
             }
-            if (CanZoom(ZoomType.ZoomArea))
+            if (CanZoom(ZoomType.ztArea))
             {
               ZoomToArea(img.ActualWidth, img.ActualHeight);
             }
@@ -4265,21 +4258,21 @@ public class SignalViewModel : ViewModelBase
           {
             if (ctrke)
             {
-              SetCursorSamplesPosition(CursorType.crZ, e.GetPosition(img).X, imageActualWidth);
+              SetCursorSamplesPosition(CursorType.Z, e.GetPosition(img).X, imageActualWidth);
             }
             else
             {
-              SetCursorSamplesPosition(CursorType.crX, e.GetPosition(img).X, imageActualWidth);
+              SetCursorSamplesPosition(CursorType.X, e.GetPosition(img).X, imageActualWidth);
             }
           }
           // set ycursor
           if (e.ChangedButton == System.Windows.Input.MouseButton.Right && !ctrke)
           {
-            SetCursorSamplesPosition(CursorType.crY, e.GetPosition(img).X, imageActualWidth);
+            SetCursorSamplesPosition(CursorType.Y, e.GetPosition(img).X, imageActualWidth);
           }
           if (e.ChangedButton == System.Windows.Input.MouseButton.Middle)
           {
-            SetCursorSamplesPosition(CursorType.crZ, e.GetPosition(img).X, imageActualWidth);
+            SetCursorSamplesPosition(CursorType.Z, e.GetPosition(img).X, imageActualWidth);
           }
         }
       }
@@ -4347,16 +4340,16 @@ public class SignalViewModel : ViewModelBase
       int d = e.Delta; 
       if (d > 0)
       {
-        if(CanZoom(ZoomType.ZoomOut))
+        if(CanZoom(ZoomType.ztIn))
         {
-          Zoom(ZoomType.ZoomOut, 1);
+          Zoom(ZoomType.ztIn, 1);
         }
       }
       else if(d<0)
       {
-        if(CanZoom(ZoomType.ZoomIn))
+        if(CanZoom(ZoomType.ztOut))
         {
-          Zoom(ZoomType.ZoomIn, 1);
+          Zoom(ZoomType.ztOut, 1);
         }
       }
     }
@@ -4380,7 +4373,7 @@ public class SignalViewModel : ViewModelBase
         {
           case MouseMoveType.None:
             break;
-          case MouseMoveType.DisplayCursor:
+          case MouseMoveType.Enter:
             ALineCursorY.X1 = 0;
             ALineCursorY.X2 = AnalogGraphContener.ActualWidth;
             ALineCursorY.Y1 = ALineCursorY.Y2 = p.Y - 0;
@@ -4392,10 +4385,10 @@ public class SignalViewModel : ViewModelBase
             DLineCursorX.X1 = DLineCursorX.X2 = p.X;
             ALineCursorY.Visibility = ALineCursorX.Visibility = DLineCursorX.Visibility = Visibility.Visible;
             break;
-          case MouseMoveType.HideCursor:
+          case MouseMoveType.Leave:
             ALineCursorY.Visibility = ALineCursorX.Visibility = DLineCursorX.Visibility = Visibility.Hidden;
             break;
-          case MouseMoveType.SelVerticalOnly:
+          case MouseMoveType.Move:
             ALineCursorY.X1 = 0;
             ALineCursorY.X2 = AnalogGraphContener.ActualWidth;
             ALineCursorY.Y1 = ALineCursorY.Y2 = p.Y - 0;
@@ -4415,7 +4408,7 @@ public class SignalViewModel : ViewModelBase
         {
           case MouseMoveType.None:
             break;
-          case MouseMoveType.DisplayCursor:
+          case MouseMoveType.Enter:
             ALineCursorX.Y1 = 0;
             ALineCursorX.Y2 = AnalogGraphContener.ActualHeight;
             ALineCursorX.X1 = ALineCursorX.X2 = p.X;
@@ -4424,10 +4417,10 @@ public class SignalViewModel : ViewModelBase
             DLineCursorX.X1 = DLineCursorX.X2 = p.X;
             ALineCursorX.Visibility = DLineCursorX.Visibility = Visibility.Visible;
             break;
-          case MouseMoveType.HideCursor:
+          case MouseMoveType.Leave:
             ALineCursorX.Visibility = DLineCursorX.Visibility = Visibility.Hidden;
             break;
-          case MouseMoveType.SelVerticalOnly:
+          case MouseMoveType.Move:
             ALineCursorX.Y1 = 0;
             ALineCursorX.Y2 = AnalogGraphContener.ActualHeight;
             ALineCursorX.X1 = ALineCursorX.X2 = p.X;

@@ -51,7 +51,15 @@ namespace Infrastructure
         okMaxBufferSize,
         okOptionsText,
         okFPGAPresent,
-        okDigitalChannelsMaxCount
+        okDigitalChannelsMaxCount,
+        okAnalogChannelsMaxCount,
+        okTriggerOffset,
+        okAUXDividerResolutionFactor,
+        okMaxFftBufferSize,
+        okPGChannelsMaxCount,
+        okTestsOnlyOptionsDisplayable,
+        okAUXDividerBaseFactor,
+        okAUXDividerValueMaximum
     }
 
     /// <summary>
@@ -64,6 +72,21 @@ namespace Infrastructure
         olkChannelGain,
         olkChannelProbe,
         olkFftBufLengths,
+        olkChannelDisplaySet,
+        olkFftChannelDisplaySet,
+        olkChannelCoupling,
+        olkChannelEdge,
+        olkDeviceMode,
+        olkPGResolution,
+        olkLevelCondition,
+        olkNoiseRejection,
+        olkCaptureMode,
+        olkInterLevelCondition,
+        olkPinAuxConnection,
+        olkDigitalInputTreshold,
+        olkDigitalOutputTreshold,
+        olkWindowTension,
+        olkBufferSize,
 
         olkSensorType = 1001,
         olkMassUnits,
@@ -106,7 +129,15 @@ namespace Infrastructure
         dmtAdvancedAx2PGx8Dx8Rx1,
         dmtBasicAx0Dx32Rx1,
         dmtAdvancedAx0PGx16Dx16Rx1,
-        dmtAdvancedAx0PGx32Dx0Rx1
+        dmtAdvancedAx0PGx32Dx0Rx1,
+        /// <summary>Window-size modes the shell switches on; no mode list offers them.</summary>
+        MTLogic1ch,
+        MTScope1ch,
+        MTScope2ch,
+        MTScopeMixed,
+        /// <summary>Modes whose capture takes twice the buffer time; no mode list offers them.</summary>
+        TriAxial,
+        HiPrecDual
     }
 
     /// <summary>
@@ -137,7 +168,8 @@ namespace Infrastructure
         X,
         Y,
         Z,
-        T
+        T,
+        S
     }
 
     public enum CursorUnitType
@@ -324,7 +356,9 @@ namespace Infrastructure
         CH_GAIN_200mV,
         CH_GAIN_500mV,
         CH_GAIN_1V,
-        CH_GAIN_2V
+        CH_GAIN_2V,
+        CH_GAIN_5V,
+        CH_GAIN_2_5V
     }
 
     public enum OperationResult

@@ -27,7 +27,7 @@ namespace Infrastructure
         private static readonly OptionItem[] MassUnits = new OptionItem[]
         {
             new OptionItem(OptionListKey.olkMassUnits, 10, "g", 1),
-            new OptionItem(OptionListKey.olkMassUnits, 20, "deg", 10),
+            new OptionItem(OptionListKey.olkMassUnits, 20, "dag", 10),
             new OptionItem(OptionListKey.olkMassUnits, 30, "kg", 1000)
         };
 

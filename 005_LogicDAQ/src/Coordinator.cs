@@ -1,7 +1,7 @@
 namespace LogicDAQ
 {
   using Common = Infrastructure;
-  using CC = Common.Calculations;
+  using CC = Infrastructure.Calculations;
   using CVM = ComponentsWPF.Device.ViewModels;
 
   using CommonServiceLocator;
@@ -105,7 +105,7 @@ namespace LogicDAQ
         // Each entry gets the tag 110 plus its index and a signature made from its index, so index
         // 0 gives "A_A" and index 1 gives "A_B".
         mCursorDiffViewModel[cd] = RegisterViewModel(new CVM.CursorsDifferenceViewModel((int)ViewModelTags.vmtCursorDiffViewModelA + cd,
-          false, Common.CursorType.COSC_CURSOR_X, Common.CursorType.COSC_CURSOR_Y, Common.CursorUnitType.cutUT_TIME)
+          false, Common.CursorType.X, Common.CursorType.Y, Common.CursorUnitType.Time)
         {
           Signature = string.Format("{0}_{1}", "A", Convert.ToChar(Convert.ToInt32('A') + cd)),
           UsedCursorGroup = mCursorGroupViewModel
@@ -115,7 +115,7 @@ namespace LogicDAQ
       for (int cp = 0; cp < CursorPosControls; cp++)
       {
         mCursorPosViewModel[cp] = RegisterViewModel(new CVM.CursorPositionViewModel((int)ViewModelTags.vmtCursorPosViewModelA + cp,
-          false, Common.CursorType.COSC_CURSOR_X, Common.CursorUnitType.cutUT_TIME)
+          false, Common.CursorType.X, Common.CursorUnitType.Time)
         {
           Signature = string.Format("{0}_{1}", "A", Convert.ToChar(Convert.ToInt32('A') + cp)),
           UsedCursorGroup = mCursorGroupViewModel
@@ -135,13 +135,13 @@ namespace LogicDAQ
       Zoomer = mZoomViewModel;
 
       object objMaxChn = null;
-      // Without hardware, or without a voltages option, the channel list is built with 0 voltages.
-      if (UsedHardware != null) objMaxChn = UsedHardware.GetOption(Common.OptionKey.OkMaxChn);
-      object objVoltages = null;
-      if (UsedHardware != null) objVoltages = UsedHardware.GetOption(Common.OptionKey.OkVoltages);
-      int voltages = 0; if (objVoltages != null) voltages = (int)objVoltages;
+      // Without hardware the channel list is built with 0 channels; the device mode sets the count
+      // in use (NewChannelsCount), which numbers the per-channel trigger options as the hardware
+      // reads them.
+      if (UsedHardware != null) objMaxChn = UsedHardware.GetOption(Common.OptionKey.okDigitalChannelsMaxCount);
+      int maxchn = 0; if (objMaxChn != null) maxchn = (int)objMaxChn;
 
-      mDigitalChannelListViewModel = RegisterViewModel(new CVM.DigitalChannelListViewModel((int)ViewModelTags.vmtDigitalChannelListViewModel, voltages, actualPGChannelsCount)
+      mDigitalChannelListViewModel = RegisterViewModel(new CVM.DigitalChannelListViewModel((int)ViewModelTags.vmtDigitalChannelListViewModel, maxchn, actualPGChannelsCount)
       {
         LogicOptionsEnabled = digitalEnabled,
         ScopeOptionsEnabled = analogEnabled,

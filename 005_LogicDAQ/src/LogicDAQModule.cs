@@ -1,3 +1,5 @@
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("DAQ.Tests")]
+
 namespace LogicDAQ
 {
 
@@ -9,6 +11,7 @@ namespace LogicDAQ
   using System.Collections.Generic;
   using System.Reflection;
   using Infrastructure.Interfaces;
+  using Infrastructure.Base;
 
   public class LogicDAQModule : IModule, IDeviceModule
   {

@@ -4,7 +4,7 @@ using System.Xaml;
 
 using ComponentsWPF.Device.ViewModels;
 using ComponentsWPF.ViewModels;
-using ComponentsWPF.ViewModels.Converters;
+using BalanceViewModel = ComponentsWPF.Device.ViewModels.BalanceViewModel;
 
 using Infrastructure;
 using Infrastructure.Base;
@@ -209,9 +209,9 @@ namespace VibroDAQ
         mCursorDiffViewModel[i] = RegisterViewModel(new CursorsDifferenceViewModel(
           (int)ViewModelTags.vmtCursorDiffViewModelA + i,
           false,
-          CursorType.ctDC,
-          CursorType.ctAC,
-          CursorUnitType.ctMs)
+          CursorType.X,
+          CursorType.Y,
+          CursorUnitType.Time)
         {
           Signature = String.Format("A_{0}", new string((Char)(Convert.ToInt32('A') + i), 1)),
           UsedCursorGroup = mCursorGroupViewModel
@@ -226,8 +226,8 @@ namespace VibroDAQ
         mCursorPosViewModel[i] = RegisterViewModel(new CursorPositionViewModel(
           (int)ViewModelTags.vmtCursorPosViewModelA + i,
           false,
-          CursorType.ctDC,
-          CursorUnitType.ctMs)
+          CursorType.X,
+          CursorUnitType.Time)
         {
           Signature = String.Format("A_{0}", new string((Char)(Convert.ToInt32('A') + i), 1)),
           UsedCursorGroup = mCursorGroupViewModel
@@ -241,9 +241,9 @@ namespace VibroDAQ
         mFFTCursorDiffViewModel[i] = RegisterViewModel(new CursorsDifferenceViewModel(
           (int)ViewModelTags.vmtFFTCursorDiffViewModelA + i,
           true,
-          CursorType.ctDC,
-          CursorType.ctAC,
-          CursorUnitType.ctHz)
+          CursorType.X,
+          CursorType.Y,
+          CursorUnitType.Frequency)
         {
           Signature = String.Format("B_{0}", new string((Char)(Convert.ToInt32('A') + i), 1)),
           UsedCursorGroup = mFftCursorGroupViewModel
@@ -258,8 +258,8 @@ namespace VibroDAQ
         mFFTCursorPosViewModel[i] = RegisterViewModel(new CursorPositionViewModel(
           (int)ViewModelTags.vmtFFTCursorPosViewModelA + i,
           true,
-          CursorType.ctDC,
-          CursorUnitType.ctHz)
+          CursorType.X,
+          CursorUnitType.Frequency)
         {
           Signature = String.Format("B_{0}", new string((Char)(Convert.ToInt32('A') + i), 1)),
           UsedCursorGroup = mFftCursorGroupViewModel
@@ -307,7 +307,7 @@ namespace VibroDAQ
       int cfgChannelsCount = 0;
       if (UsedHardware != null)
       {
-        var usd = UsedHardware.GetOption(OptionKey.AIChannelsCount, null);
+        var usd = UsedHardware.GetOption(OptionKey.okAnalogChannelsMaxCount, null);
         if (usd != null)
           cfgChannelsCount = (Int32)usd;
       }
@@ -352,7 +352,7 @@ namespace VibroDAQ
       int digChnCount = 0;
       if (null != UsedHardware)
       {
-        var usd = UsedHardware.GetOption(OptionKey.DIChannelsCount, null);
+        var usd = UsedHardware.GetOption(OptionKey.okDigitalChannelsMaxCount, null);
         if (null != usd)
           digChnCount = (Int32)usd;
       }
@@ -562,9 +562,9 @@ namespace VibroDAQ
       }
 
       int planesCount = 1;
-      // dmt_IsoHard is the only mode that gives two balancing planes. The new count is pushed to
+      // The 2-plane balancing mode is the only mode that gives two balancing planes. The new count is pushed to
       // every view that depends on it.
-      if (dmt == DeviceModeType.dmt_IsoHard)
+      if (dmt == DeviceModeType.dmtBasicAx2Dx0Rx2Pl2)
       {
         planesCount = 2;
       }
@@ -756,26 +756,26 @@ namespace VibroDAQ
     }
 
     /// <summary>
-    /// Multi-channel displays write channel B before channel A. NoneChannel and unknown sets write
+    /// Multi-channel displays write channel B before channel A. None and unknown sets write
     /// nothing.
     /// </summary>
     protected override Channel[] GetOrderedAnalogChannelsToWrite()
     {
       switch (mSignalViewModel.DisplayChannelSet)
       {
-        case ChannelDisplaySetType.ScopeChannel:
-        case ChannelDisplaySetType.SplitChannels:
-        case ChannelDisplaySetType.SplitAC:
-        case ChannelDisplaySetType.SplitFFT:
-          return new Channel[] { Channel.ChannelB, Channel.ChannelA };
+        case ChannelDisplaySetType.Both:
+        case ChannelDisplaySetType.Sum:
+        case ChannelDisplaySetType.Diff:
+        case ChannelDisplaySetType.XY:
+          return new Channel[] { Channel.B, Channel.A };
 
-        case ChannelDisplaySetType.ChannelB:
-          return new Channel[] { Channel.ChannelB };
+        case ChannelDisplaySetType.B:
+          return new Channel[] { Channel.B };
 
-        case ChannelDisplaySetType.ChannelA:
-          return new Channel[] { Channel.ChannelA };
+        case ChannelDisplaySetType.A:
+          return new Channel[] { Channel.A };
 
-        case ChannelDisplaySetType.NoneChannel:
+        case ChannelDisplaySetType.None:
         default:
           return new Channel[] { };
       }

@@ -8,7 +8,6 @@ using CommonServiceLocator;
 using Infrastructure;
 using Infrastructure.Base;
 using Infrastructure.Events;
-using Infrastructure.Events.Modules;
 using Infrastructure.Interfaces;
 
 namespace VibroDAQ

@@ -164,8 +164,8 @@ namespace ComponentsWPF.Controls
             {
                 // The value is unboxed, so it must be exactly a bool for antialias and a Color for
                 // the draw color, or the cast throws.
-                case IGraphDrawingParameters.gdpAntialias: Antialias = (bool)val; break;
-                case IGraphDrawingParameters.gdpDrawColor: DrawColor = (Color)val; break;
+                case IGraphDrawingParameters.igdpAntialias: Antialias = (bool)val; break;
+                case IGraphDrawingParameters.igdpDrawColor: DrawColor = (Color)val; break;
             }
         }
 
@@ -175,11 +175,11 @@ namespace ComponentsWPF.Controls
             object res = null;
             switch (igdp)
             {
-                case IGraphDrawingParameters.gdpAntialias: res = Antialias; break;
-                case IGraphDrawingParameters.gdpDrawColor: res = DrawColor; break;
+                case IGraphDrawingParameters.igdpAntialias: res = Antialias; break;
+                case IGraphDrawingParameters.igdpDrawColor: res = DrawColor; break;
                 // Reports pixel size, which is known only after ReSize has created the bitmap.
-                case IGraphDrawingParameters.gdpBitmapWidth: res = GraphBitmap.PixelWidth; break;
-                case IGraphDrawingParameters.gdpBitmapHeight: res = GraphBitmap.PixelHeight; break;
+                case IGraphDrawingParameters.igdpPixelWidth: res = GraphBitmap.PixelWidth; break;
+                case IGraphDrawingParameters.igdpPixelHeight: res = GraphBitmap.PixelHeight; break;
             }
             return res;
         }

@@ -15,7 +15,7 @@ namespace ComponentsWPF.Interpreters
 
         public override InterpreterType GetInterpreterType()
         {
-            return InterpreterType.BUS;
+            return InterpreterType.itBus;
         }
 
         public override int RunConfiguration(ViewModelCoordinatorBase crd, int itemnumber, object DigitalChannelList, object ilist, object inactiveilist, object dchannel)
@@ -80,11 +80,10 @@ namespace ComponentsWPF.Interpreters
                 case InterpreterFormatType.BIN:
                     return Convert.ToString(val, 2) + "b";
                 case InterpreterFormatType.ASCII:
-                    // One character per started byte of bus width, but each is taken from the low
-                    // byte of the value, so 9 to 16 channels repeat the same character.
+                    // One character per started byte of bus width, low byte first.
                     for (int i = 0; i < (this.ChannelList.Count + 7) / 8; i++)
                     {
-                        res += ASCII_table[(byte)val];
+                        res += ASCII_table[(byte)(val >> (8 * i))];
                     }
                     break;
             }

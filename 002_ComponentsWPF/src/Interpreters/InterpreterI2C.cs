@@ -181,7 +181,7 @@ namespace ComponentsWPF.Interpreters
             // and any other mode starts with 7-bit address decoding.
             I2C_Stage = I2CStageType.ADDRESS_7BIT_STAGE;
 
-            if (AddressMode == I2CAddressModeType.MODE_8BIT)
+            if (AddressMode == I2CAddressModeType.iamt8bitsRW)
             {
                 I2C_Stage = I2CStageType.ADDRESS_8BIT_STAGE;
             }
@@ -641,7 +641,7 @@ namespace ComponentsWPF.Interpreters
 
         public override InterpreterType GetInterpreterType()
         {
-            return InterpreterType.I2C;
+            return InterpreterType.itI2c;
         }
 
         public override Int32 RunConfiguration(ViewModelCoordinatorBase crd, Int32 itemnumber, Object DigitalChannelList, Object ilist, Object inactiveilist, Object dchannel)
@@ -938,7 +938,9 @@ namespace ComponentsWPF.Interpreters
                                         value.value = 0;
                                         value.control = (DataElement.nack == true) ? I2CPayloadControlType.NACK_PREFIX : I2CPayloadControlType.ACK_PREFIX;
                                         AddInterpreterItem(DataElement.position_nack, value);
-                                        I2C_Stage = I2CStageType.COMMAND_STAGE;
+                                        // Bit 0 is R/W: a read goes straight to data bytes, as in
+                                        // 7-bit mode.
+                                        I2C_Stage = (DataElement.value & 1) != 0 ? I2CStageType.DATA_STAGE : I2CStageType.COMMAND_STAGE;
                                         break;
                                 }
 
@@ -1021,7 +1023,9 @@ namespace ComponentsWPF.Interpreters
                                                 value.control = (DataElement.nack == true) ? I2CPayloadControlType.NACK_PREFIX : I2CPayloadControlType.ACK_PREFIX;
                                                 AddInterpreterItem(DataElement.position_nack, value);
 
-                                                I2C_Stage = I2CStageType.ADDRESS_10BIT_STAGE;
+                                                // A read header (after Sr) carries no second
+                                                // address byte: data bytes follow.
+                                                I2C_Stage = DataElement.readmode == true ? I2CStageType.DATA_STAGE : I2CStageType.ADDRESS_10BIT_STAGE;
                                                 break;
 
                                             default:                                            // 7bit address mode

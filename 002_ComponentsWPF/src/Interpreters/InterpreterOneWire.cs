@@ -289,6 +289,7 @@ namespace ComponentsWPF.Interpreters
                             // Both slots alike means a conflict between devices or no response;
                             // the value is abandoned and reported as an error.
                             CurrentValue.searcherror = true;
+                            CurrentValue.bitcount = -1;
                             return true;
                         }
                         break;
@@ -310,6 +311,7 @@ namespace ComponentsWPF.Interpreters
                         else
                         {
                             CurrentValue.searcherror = true;
+                            CurrentValue.bitcount = -1;
                             return true;
                         }
                         break;
@@ -431,7 +433,7 @@ namespace ComponentsWPF.Interpreters
 
         public override Infrastructure.InterpreterType GetInterpreterType()
         {
-            return Infrastructure.InterpreterType.ONE_WIRE;
+            return Infrastructure.InterpreterType.itOneWire;
         }
 
 
@@ -1101,13 +1103,13 @@ namespace ComponentsWPF.Interpreters
 
             switch (Format)
             {
-                case Infrastructure.InterpreterFormatType.HEXADECIMAL:
+                case Infrastructure.InterpreterFormatType.HEX:
                     // The mask keeps the 48 bits of a serial number; X2 pads bytes to two digits
                     // and X12 pads serials to twelve.
                     return String.Format(prefix + HexPrefix + hexformat + HexSuffix + suffix, payload.value & 0xFFFFFFFFFFFF);
-                case Infrastructure.InterpreterFormatType.BINARY:
-                    return prefix + BinPrefix + Convert.ToString(payload.value & 0x3FF, 2) + BinSuffix + suffix;
-                case Infrastructure.InterpreterFormatType.DECIMAL:
+                case Infrastructure.InterpreterFormatType.BIN:
+                    return prefix + BinPrefix + Convert.ToString(payload.value & 0xFFFFFFFFFFFF, 2) + BinSuffix + suffix;
+                case Infrastructure.InterpreterFormatType.DEC:
                     return prefix + Convert.ToString(payload.value & 0xFFFFFFFFFFFF) + suffix;
                 case Infrastructure.InterpreterFormatType.ASCII:
                     // Only items with control value 0 are treated as plain data characters; others

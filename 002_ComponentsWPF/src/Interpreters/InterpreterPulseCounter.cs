@@ -31,14 +31,14 @@ namespace ComponentsWPF.Interpreters
         public override void SetDefaults(OptionBag bag, int pin)
         {
             base.SetDefaults(bag, pin);
-            bag.SetOption(OptionNameVersion("ChannelInterpreterFormat"), pin, InterpreterFormatType.ifDecimal);
+            bag.SetOption(OptionNameVersion("ChannelInterpreterFormat"), pin, InterpreterFormatType.DEC);
 
             // The defaults are: sync off, add mode, reset on sync, counted channel 0 and sync
             // channel 1.
             int lineSyncPresent = 0;
             bag.SetOption(OptionNameVersion("PCLineSyncPresent"), pin, lineSyncPresent);
-            bag.SetOption(OptionNameVersion("PCPulseOption"), pin, (int)PCPulseOptionType.poManualStartAutostopAdd);
-            bag.SetOption(OptionNameVersion("PCSyncAndSelectOption"), pin, (int)PCSyncAndSelectOption.pysSyncNotPresentThenReset);
+            bag.SetOption(OptionNameVersion("PCPulseOption"), pin, (int)PCPulseOptionType.petPositivePulse);
+            bag.SetOption(OptionNameVersion("PCSyncAndSelectOption"), pin, (int)PCSyncAndSelectOption.pltLow);
             int[] chnls = new int[] { 0, 1 };
             bag.SetOption(OptionNameVersion("ChannelInterpreterArray"), pin, chnls);
         }
@@ -65,7 +65,7 @@ namespace ComponentsWPF.Interpreters
 
         public override Infrastructure.InterpreterType GetInterpreterType()
         {
-            return InterpreterType.PulseCounter;
+            return InterpreterType.itPulseCounter;
         }
 
         public override int RunConfiguration(ViewModelCoordinatorBase crd, int itemnumber, object DigitalChannelList, object ilist, object inactiveilist, object dchannel)
@@ -123,10 +123,10 @@ namespace ComponentsWPF.Interpreters
                 {
                     switch (PCSelectOption)
                     {
-                        case PCSyncAndSelectOption.pysSyncNotPresentThenReset:
+                        case PCSyncAndSelectOption.pltLow:
                             if ((Data[i] & smask) != 0) continue;
                             break;
-                        case PCSyncAndSelectOption.pysSyncNotPresentThenIgnore:
+                        case PCSyncAndSelectOption.pltHigh:
                             if ((Data[i] & smask) == 0) continue;
                             break;
                     }
@@ -134,9 +134,9 @@ namespace ComponentsWPF.Interpreters
                 //Отловим пульс
                 switch (PCPulseOption)
                 {
-                    case PCPulseOptionType.poManualStartAutostopReset:  startpulse =  !c && cprev;  break;
-                    case PCPulseOptionType.poAutostartManualStopReset:  startpulse =   c && !cprev; break;
-                    case PCPulseOptionType.poRisingAndFalling:          startpulse =   c ^ cprev;   break;
+                    case PCPulseOptionType.petRisingEdge:  startpulse =  !c && cprev;  break;
+                    case PCPulseOptionType.petFallingEdge:  startpulse =   c && !cprev; break;
+                    case PCPulseOptionType.petAnyEdge:          startpulse =   c ^ cprev;   break;
                 }
                 if (startpulse)
                 {
@@ -169,7 +169,7 @@ namespace ComponentsWPF.Interpreters
                     switch (PCSelectOption)
                     {
                         //sync линия присутствует значит сбрасываем импульсы
-                        case PCSyncAndSelectOption.pysSyncNotPresentThenReset: 
+                        case PCSyncAndSelectOption.pltLow: 
                             if ((Data[i] & smask) != 0)
                             {
                                 // A skipped sample also restarts numbering, so the count begins
@@ -179,7 +179,7 @@ namespace ComponentsWPF.Interpreters
                             };
                             break;
                         //sync нет, значит сбрасываем импульсы
-                        case PCSyncAndSelectOption.pysSyncNotPresentThenIgnore:
+                        case PCSyncAndSelectOption.pltHigh:
                             if ((Data[i] & smask) == 0)
                             {
                                 ch_cnt = 0;
@@ -191,7 +191,7 @@ namespace ComponentsWPF.Interpreters
                 //Проверяем по какой схеме мы начинаем и заканчиваем счет импульсов
                 switch (PCPulseOption)
                 {
-                    case PCPulseOptionType.poManualStartAutostopReset:
+                    case PCPulseOptionType.petRisingEdge:
                         if (c || !cprev) continue;
                         // The item spans useless samples on each side of the edge, clamped to
                         // begin..end. With useless 4, edge 12 and begin 10, it runs from 10 to 16.
@@ -200,14 +200,14 @@ namespace ComponentsWPF.Interpreters
                         AddInterpreterItem(pos, ++ch_cnt);
                         AddInterpreterItem(ttt);
                         break;
-                    case PCPulseOptionType.poAutostartManualStopReset:
+                    case PCPulseOptionType.petFallingEdge:
                         if (!(c && !cprev)) continue;
                         pos = i - useless; if (pos < begin) pos = begin;
                         ttt = i + useless; if (ttt > end) ttt = end;
                         AddInterpreterItem(pos, ++ch_cnt);
                         AddInterpreterItem(ttt);
                         break;
-                    case PCPulseOptionType.poRisingAndFalling:
+                    case PCPulseOptionType.petAnyEdge:
                         if (!(c ^ cprev)) continue;
                         pos = i - useless; if (pos < begin) pos = begin;
                         ttt = i + useless; if (ttt > end) ttt = end;
@@ -216,14 +216,14 @@ namespace ComponentsWPF.Interpreters
                         break;
                     // The first pass tracks no edges in this mode, so oldpos is still begin here.
                     // A rising edge before any falling edge therefore opens its item at begin.
-                    case PCPulseOptionType.poManualStartManualStopReset:
+                    case PCPulseOptionType.petRisingPeriod:
                         //Нашли задний фронт, запоминаем позицию
                         if (c && !cprev) { oldpos = i; continue; }
                         //Нашли передний фронт
                         if (!(!c && cprev)) continue;
                         AddInterpreterItem(oldpos, ++ch_cnt);
                         break;
-                    case PCPulseOptionType.poAutostartAutostopSelect:
+                    case PCPulseOptionType.petFallingPeriod:
                         //Нашли передний фронт, запоминаем позицию
                         if (!c && cprev) { oldpos = i; continue; }
                         //Нашли задний фронт.
@@ -232,13 +232,13 @@ namespace ComponentsWPF.Interpreters
                         break;
                     // Each counted edge opens an item holding the count. The opposite edge adds a
                     // boundary item with no count.
-                    case PCPulseOptionType.poManualStartAutostopAdd:
+                    case PCPulseOptionType.petPositivePulse:
                         //переход к началу пульса
                         if (!c && cprev) AddInterpreterItem(i, ++ch_cnt);
                         //Переход к концу пульса
                         if (c && !cprev) AddInterpreterItem(i);
                         break;
-                    case PCPulseOptionType.poAutostartManualStopAdd:
+                    case PCPulseOptionType.petNegativePulse:
                         //переход к концу пульса
                         if (c && !cprev) AddInterpreterItem(i, ++ch_cnt);
                         //Переход к началу пульса
@@ -258,16 +258,15 @@ namespace ComponentsWPF.Interpreters
             string res = "";
             switch (Format)
             {
-                case InterpreterFormatType.ifHex:
+                case InterpreterFormatType.HEX:
                     // X2 pads to at least two hex digits: 10 gives 0x0A, and 300 gives 0x12C.
                     res = string.Format("0x{0:X2}", val);
                     break;
-                case InterpreterFormatType.ifBinary:
+                case InterpreterFormatType.BIN:
                     // For example, 5 gives "101b".
                     res = Convert.ToString(val, 2) + "b";
                     break;
-                case InterpreterFormatType.ifDecimal:
-                case InterpreterFormatType.ifUnsigned:
+                case InterpreterFormatType.DEC:
                     res = string.Format("{0}", val);
                     break;
             }

@@ -214,7 +214,7 @@ namespace ComponentsWPF.Interpreters
 
         public override InterpreterType GetInterpreterType()
         {
-            return (InterpreterType.RS232);
+            return (InterpreterType.itRs232);
         }
 
 
@@ -254,15 +254,16 @@ namespace ComponentsWPF.Interpreters
               return;
             }
 
-            // Stop bit time still to wait after the first stop bit, counted from its middle. 0.5
-            // gives one stop bit and 1.0 gives two. Other stop bit settings keep 0.
+            // Stop bit time still to wait after the first stop bit, counted from its middle. One
+            // stop bit keeps 0, so a start bit right after it is not swallowed; 0.5 gives one and
+            // a half and 1.0 gives two.
             double stopbitcount = 0;
             switch (StopBits)
             {
-                case RS232StopBitType.STOPBITS_1:
+                case RS232StopBitType.rpt1_5Bits:
                     stopbitcount = 0.5;
                     break;
-                case RS232StopBitType.STOPBITS_2:
+                case RS232StopBitType.rpt2Bits:
                     stopbitcount = 1.0;
                     break;
             }
@@ -282,13 +283,13 @@ namespace ComponentsWPF.Interpreters
             ResetInterpreter();
 
             switch (Type) {
-              case RS232StandardType.TYPE_RS232:
+              case RS232StandardType.Rs232:
                 // RS232 is read inverted and RS485 as sampled, so rs_state true always means the
                 // logic level 1.
                 rs_state = ((Data[begin] & (int)check_it) == 0);
                 break;
 
-              case RS232StandardType.TYPE_RS485:
+              case RS232StandardType.Uart:
                 rs_state = ((Data[begin] & (int)check_it) != 0);
                 break;
             }
@@ -297,11 +298,11 @@ namespace ComponentsWPF.Interpreters
             {
                 prev_rs_state = rs_state;
                 switch (Type) {
-                  case RS232StandardType.TYPE_RS232:
+                  case RS232StandardType.Rs232:
                     rs_state = ((Data[current_sample] & (int)check_it) == 0);
                     break;
 
-                  case RS232StandardType.TYPE_RS485:
+                  case RS232StandardType.Uart:
                     rs_state = ((Data[current_sample] & (int)check_it) != 0);
                     break;
                 }
@@ -346,11 +347,11 @@ namespace ComponentsWPF.Interpreters
                                 position = begin;
                             }
                             switch (Type) {
-                              case RS232StandardType.TYPE_RS232:
+                              case RS232StandardType.Rs232:
                                 tmp_rs_state = ((Data[position] & (int)check_it) == 0);
                                 break;
 
-                              case RS232StandardType.TYPE_RS485:
+                              case RS232StandardType.Uart:
                                 tmp_rs_state = ((Data[position] & (int)check_it) != 0);
                                 break;
                             }
@@ -362,11 +363,11 @@ namespace ComponentsWPF.Interpreters
                                 position = end;
                             }
                             switch (Type) {
-                              case RS232StandardType.TYPE_RS232:
+                              case RS232StandardType.Rs232:
                                 tmp_rs_state = ((Data[position] & (int)check_it) == 0);
                                 break;
 
-                              case RS232StandardType.TYPE_RS485:
+                              case RS232StandardType.Uart:
                                 tmp_rs_state = ((Data[position] & (int)check_it) != 0);
                                 break;
                             }
@@ -378,12 +379,12 @@ namespace ComponentsWPF.Interpreters
                         // as bit DataLength-1.
                         switch (Order)
                         {
-                            case RS232OrderType.LittleEndian:
+                            case RS232OrderType.rotLSBFirst:
                                 if (rs_state == true) {
                                     interpreter_value |= (1 << bit_counter);
                                 }
                                 break;
-                            case RS232OrderType.BigEndian:
+                            case RS232OrderType.rotMSBFirst:
                                 if (rs_state == true) {
                                     interpreter_value |= (1 << (DataLength - 1 - bit_counter));
                                 }
@@ -400,7 +401,7 @@ namespace ComponentsWPF.Interpreters
                         continue;
                     }
                 }
-                if (Parity != RS232ParityType.NONE) {
+                if (Parity != RS232ParityType.rptNone) {
                     if (!interpreter_parity_valid) {
                         if (rs_bit_position < 1.0) {
                             current_sample++;
@@ -412,10 +413,10 @@ namespace ComponentsWPF.Interpreters
                     }
                     bool computed_parity = GetParity(interpreter_value);
                     switch (Parity) {
-                        case RS232ParityType.EVEN:
+                        case RS232ParityType.rptEven:
                             parity_error = (computed_parity != interpreter_parity);
                             break;
-                        case RS232ParityType.ODD:
+                        case RS232ParityType.rptOdd:
                             // Odd parity is wrong when the parity bit equals the computed
                             // odd-count flag. Even parity is wrong when they differ.
                             parity_error = (computed_parity == interpreter_parity);
@@ -492,16 +493,16 @@ namespace ComponentsWPF.Interpreters
           }
           switch ( Format )
           {
-            case InterpreterFormatType.Hex:
+            case InterpreterFormatType.HEX:
               return
                       (string.Format(
                           ofs + HexPrefix + "{0:X2}" + HexSuffix + ofe,
                           (payload.value & 511)));
-            case InterpreterFormatType.Decimal:
+            case InterpreterFormatType.DEC:
               return
                       (ofs + System.Convert.ToString(
                           (payload.value & 511)) + ofe);
-            case InterpreterFormatType.Binary:
+            case InterpreterFormatType.BIN:
               return
                       (ofs + BinPrefix + System.Convert.ToString(
                           (payload.value & 511), 2) + BinSuffix + ofe);

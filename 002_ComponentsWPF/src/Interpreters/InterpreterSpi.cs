@@ -2,7 +2,6 @@ using System.Linq;
 
 using Infrastructure;
 using Infrastructure.Base;
-using Infrastructure.DataDrivenConfiguration;
 
 using ComponentsWPF.Device.ViewModels;
 using Infrastructure.Calculations;
@@ -70,11 +69,11 @@ namespace ComponentsWPF.Interpreters
       int zero = 0;
 
       bag.SetOption(OptionNameVersion("SPILineSyncPresent"), pin, zero);
-      bag.SetOption(OptionNameVersion("SPIBitOrder"), pin, (int)SPIBitOrderType.LSB);
+      bag.SetOption(OptionNameVersion("SPIBitOrder"), pin, (int)SPIBitOrderType.sbotLSB);
       bag.SetOption(OptionNameVersion("SPIDataSize"), pin, 8);
-      bag.SetOption(OptionNameVersion("SPIDataEdge"), pin, (int)SPIDataEdgeType.RISING);
-      bag.SetOption(OptionNameVersion("SPIDataValidSCK"), pin, (int)SPIDataValidSCKType.SCK_FIRST);
-      bag.SetOption(OptionNameVersion("SPISelectOption"), pin, (int)SPISelectOptionType.ALWAYS_SELECTED);
+      bag.SetOption(OptionNameVersion("SPIDataEdge"), pin, (int)SPIDataEdgeType.sdetRising);
+      bag.SetOption(OptionNameVersion("SPIDataValidSCK"), pin, (int)SPIDataValidSCKType.sdvst0);
+      bag.SetOption(OptionNameVersion("SPISelectOption"), pin, (int)SPISelectOptionType.ssetCSActiveZero);
       // Default inputs are pins 0, 1 and 2, for select, data and clock in that order.
       int[] ChannelList = { 0, 1, 2 };
       bag.SetOption(OptionNameVersion("ChannelInterpreterArray"), pin, ChannelList);
@@ -106,7 +105,7 @@ namespace ComponentsWPF.Interpreters
 
     public override InterpreterType GetInterpreterType()
     {
-      return InterpreterType.SPI;
+      return InterpreterType.itSpi;
     }
 
     public override int RunConfiguration(ViewModelCoordinatorBase crd, int itemnumber, object DigitalChannelList, object ilist, object inactiveilist, object dchannel)
@@ -154,16 +153,16 @@ namespace ComponentsWPF.Interpreters
       switch (SPISelectOption)
       {
         // reset high or reset & select high
-        case SPISelectOptionType.ALWAYS_SELECTED:
-        case SPISelectOptionType.RESET_SELECTED_CLK_HIGH:
+        case SPISelectOptionType.ssetCSActiveZero:
+        case SPISelectOptionType.ssetFalling:
           // Without a select line the first sample always counts as selected; inside the loop it
           // becomes unselected instead.
           SPISelect = SPILineSyncPresent ? (Data[begin] & SPIResetMask) != 0 : true;
           break;
 
         // reset low or reset & select low
-        case SPISelectOptionType.CLK_SELECTED:
-        case SPISelectOptionType.RESET_SELECTED_CLK_LOW:
+        case SPISelectOptionType.ssetCSActiveOne:
+        case SPISelectOptionType.ssetRising:
           SPISelect = SPILineSyncPresent ? (Data[begin] & SPIResetMask) == 0 : true;
           break;
       }
@@ -179,10 +178,10 @@ namespace ComponentsWPF.Interpreters
         bool DrivingEdgeBefore = DrivingEdge;
         switch (SPIDataEdge)
         {
-          case SPIDataEdgeType.RISING:
+          case SPIDataEdgeType.sdetRising:
             DrivingEdge = (Data[position] & SPIBitMask) != 0;
             break;
-          case SPIDataEdgeType.FALLING:
+          case SPIDataEdgeType.sdetFalling:
             DrivingEdge = (Data[position] & SPIBitMask) == 0;
             break;
         }
@@ -192,16 +191,16 @@ namespace ComponentsWPF.Interpreters
         switch (SPISelectOption)
         {
           // reset high or reset & select high
-          case SPISelectOptionType.ALWAYS_SELECTED:
-          case SPISelectOptionType.RESET_SELECTED_CLK_HIGH:
+          case SPISelectOptionType.ssetCSActiveZero:
+          case SPISelectOptionType.ssetFalling:
             // Without a select line SPISelect is always false here, so the select-edge branches
             // never run and words are framed only by bit count.
             SPISelect = SPILineSyncPresent ? ((Data[position] & SPIResetMask) != 0) : false;
             break;
 
           // reset low or reset & select low
-          case SPISelectOptionType.CLK_SELECTED:
-          case SPISelectOptionType.RESET_SELECTED_CLK_LOW:
+          case SPISelectOptionType.ssetCSActiveOne:
+          case SPISelectOptionType.ssetRising:
             SPISelect = SPILineSyncPresent ? ((Data[position] & SPIResetMask) == 0) : false;
             break;
         }
@@ -213,8 +212,8 @@ namespace ComponentsWPF.Interpreters
           // flushed once with an error marker and the start is cleared.
           switch (SPISelectOption)
           {
-            case SPISelectOptionType.ALWAYS_SELECTED:
-            case SPISelectOptionType.CLK_SELECTED:
+            case SPISelectOptionType.ssetCSActiveZero:
+            case SPISelectOptionType.ssetCSActiveOne:
 							// show errors immediately
               if (WasSelected == false && SPIInterpretStartPosition >= 0 && BitNumber > 0)
               {
@@ -256,7 +255,7 @@ namespace ComponentsWPF.Interpreters
           if (DataReadOffsetCounter == 0)
           {
             // which bit is it?
-            sbyte bitpos = SPIBitOrder == SPIBitOrderType.MSB ? (sbyte)(DSPIDataBits - BitNumber - 1) : BitNumber;
+            sbyte bitpos = SPIBitOrder == SPIBitOrderType.sbotMSB ? (sbyte)(DSPIDataBits - BitNumber - 1) : BitNumber;
 
             // set the bit from stream at the correct bit position in the data value
             if (CLK)
@@ -331,13 +330,13 @@ namespace ComponentsWPF.Interpreters
             string line = prefix;
             switch (SPIBitOrder)
             {
-              case SPIBitOrderType.LSB:
+              case SPIBitOrderType.sbotLSB:
                 // Prints one character per started byte. For example, 12 bits gives 2 characters,
                 // with the low byte printed first in LSB order and last in MSB order.
-                for (int n = 0; n < ((SPIDataSize + 7) / 8); n++) line += ASCII_table[payload.value >> (8 * n)];
+                for (int n = 0; n < ((SPIDataSize + 7) / 8); n++) line += ASCII_table[(payload.value >> (8 * n)) & 0xFF];
                 break;
-              case SPIBitOrderType.MSB:
-                for (int n = ((SPIDataSize + 7) / 8) - 1; n >= 0; n--) line += ASCII_table[payload.value >> (8 * n)];
+              case SPIBitOrderType.sbotMSB:
+                for (int n = ((SPIDataSize + 7) / 8) - 1; n >= 0; n--) line += ASCII_table[(payload.value >> (8 * n)) & 0xFF];
                 break;
             }
             return line;

@@ -1,7 +1,6 @@
 using Infrastructure;
 using Nini.Config;
 using Infrastructure.Base;
-using Infrastructure.Annotations;
 
 namespace ComponentsWPF.ViewModels
 {

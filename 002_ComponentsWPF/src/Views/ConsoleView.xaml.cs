@@ -6,8 +6,6 @@ using ComponentsWPF.ViewModels;
 using Infrastructure;
 using Infrastructure.Base;
 using Infrastructure.Events;
-using Infrastructure.Events.Args;
-using Infrastructure.Utils;
 
 namespace ComponentsWPF.Views
 {

@@ -71,60 +71,60 @@ namespace LogicDAQ.Hardware
         /// </summary>
         private static readonly OptionItem[] SamplingRates = new OptionItem[]
         {
-            new OptionItem(OptionListKey.SamplingRate,10,new Tuple<string,string>("400","MHz"),new Tuple<int,int>(400000000,0),0),
-            new OptionItem(OptionListKey.SamplingRate,20,new Tuple<string,string>("200","MHz"),new Tuple<int,int>(200000000,0),1),
-            new OptionItem(OptionListKey.SamplingRate,30,new Tuple<string,string>("100","MHz"),new Tuple<int,int>(100000000,0),1),
-            new OptionItem(OptionListKey.SamplingRate,40,new Tuple<string,string>("50","MHz"),new Tuple<int,int>(50000000,1),1),
-            new OptionItem(OptionListKey.SamplingRate,50,new Tuple<string,string>("20","MHz"),new Tuple<int,int>(20000000,4),1),
-            new OptionItem(OptionListKey.SamplingRate,60,new Tuple<string,string>("10","MHz"),new Tuple<int,int>(10000000,9),1),
-            new OptionItem(OptionListKey.SamplingRate,70,new Tuple<string,string>("5","MHz"),new Tuple<int,int>(5000000,19),1),
-            new OptionItem(OptionListKey.SamplingRate,80,new Tuple<string,string>("2","MHz"),new Tuple<int,int>(2000000,49),1),
-            new OptionItem(OptionListKey.SamplingRate,90,new Tuple<string,string>("1","MHz"),new Tuple<int,int>(1000000,99),1),
-            new OptionItem(OptionListKey.SamplingRate,100,new Tuple<string,string>("500","kHz"),new Tuple<int,int>(500000,199),1),
-            new OptionItem(OptionListKey.SamplingRate,110,new Tuple<string,string>("200","kHz"),new Tuple<int,int>(200000,499),1),
-            new OptionItem(OptionListKey.SamplingRate,120,new Tuple<string,string>("100","kHz"),new Tuple<int,int>(100000,999),1),
-            new OptionItem(OptionListKey.SamplingRate,130,new Tuple<string,string>("50","kHz"),new Tuple<int,int>(50000,1999),1),
-            new OptionItem(OptionListKey.SamplingRate,140,new Tuple<string,string>("20","kHz"),new Tuple<int,int>(20000,4999),1),
-            new OptionItem(OptionListKey.SamplingRate,150,new Tuple<string,string>("10","kHz"),new Tuple<int,int>(10000,9999),1),
-            new OptionItem(OptionListKey.SamplingRate,160,new Tuple<string,string>("5","kHz"),new Tuple<int,int>(5000,19999),1),
-            new OptionItem(OptionListKey.SamplingRate,170,new Tuple<string,string>("2","kHz"),new Tuple<int,int>(2000,49999),1),
-            new OptionItem(OptionListKey.SamplingRate,180,new Tuple<string,string>("1","kHz"),new Tuple<int,int>(1000,99999),1),
-            new OptionItem(OptionListKey.SamplingRate,190,new Tuple<string,string>("500","Hz"),new Tuple<int,int>(500,199999),1),
-            new OptionItem(OptionListKey.SamplingRate,200,new Tuple<string,string>("200","Hz"),new Tuple<int,int>(200,499999),1),
-            new OptionItem(OptionListKey.SamplingRate,210,new Tuple<string,string>("100","Hz"),new Tuple<int,int>(100,999999),1),
-            new OptionItem(OptionListKey.SamplingRate,220,new Tuple<string,string>("","AUX"),new Tuple<int,int>(0,0),1)
+            new OptionItem(OptionListKey.olkSamplingRates,10,new Tuple<string,string>("400","MHz"),new Tuple<int,int>(400000000,0),0),
+            new OptionItem(OptionListKey.olkSamplingRates,20,new Tuple<string,string>("200","MHz"),new Tuple<int,int>(200000000,0),1),
+            new OptionItem(OptionListKey.olkSamplingRates,30,new Tuple<string,string>("100","MHz"),new Tuple<int,int>(100000000,0),1),
+            new OptionItem(OptionListKey.olkSamplingRates,40,new Tuple<string,string>("50","MHz"),new Tuple<int,int>(50000000,1),1),
+            new OptionItem(OptionListKey.olkSamplingRates,50,new Tuple<string,string>("20","MHz"),new Tuple<int,int>(20000000,4),1),
+            new OptionItem(OptionListKey.olkSamplingRates,60,new Tuple<string,string>("10","MHz"),new Tuple<int,int>(10000000,9),1),
+            new OptionItem(OptionListKey.olkSamplingRates,70,new Tuple<string,string>("5","MHz"),new Tuple<int,int>(5000000,19),1),
+            new OptionItem(OptionListKey.olkSamplingRates,80,new Tuple<string,string>("2","MHz"),new Tuple<int,int>(2000000,49),1),
+            new OptionItem(OptionListKey.olkSamplingRates,90,new Tuple<string,string>("1","MHz"),new Tuple<int,int>(1000000,99),1),
+            new OptionItem(OptionListKey.olkSamplingRates,100,new Tuple<string,string>("500","kHz"),new Tuple<int,int>(500000,199),1),
+            new OptionItem(OptionListKey.olkSamplingRates,110,new Tuple<string,string>("200","kHz"),new Tuple<int,int>(200000,499),1),
+            new OptionItem(OptionListKey.olkSamplingRates,120,new Tuple<string,string>("100","kHz"),new Tuple<int,int>(100000,999),1),
+            new OptionItem(OptionListKey.olkSamplingRates,130,new Tuple<string,string>("50","kHz"),new Tuple<int,int>(50000,1999),1),
+            new OptionItem(OptionListKey.olkSamplingRates,140,new Tuple<string,string>("20","kHz"),new Tuple<int,int>(20000,4999),1),
+            new OptionItem(OptionListKey.olkSamplingRates,150,new Tuple<string,string>("10","kHz"),new Tuple<int,int>(10000,9999),1),
+            new OptionItem(OptionListKey.olkSamplingRates,160,new Tuple<string,string>("5","kHz"),new Tuple<int,int>(5000,19999),1),
+            new OptionItem(OptionListKey.olkSamplingRates,170,new Tuple<string,string>("2","kHz"),new Tuple<int,int>(2000,49999),1),
+            new OptionItem(OptionListKey.olkSamplingRates,180,new Tuple<string,string>("1","kHz"),new Tuple<int,int>(1000,99999),1),
+            new OptionItem(OptionListKey.olkSamplingRates,190,new Tuple<string,string>("500","Hz"),new Tuple<int,int>(500,199999),1),
+            new OptionItem(OptionListKey.olkSamplingRates,200,new Tuple<string,string>("200","Hz"),new Tuple<int,int>(200,499999),1),
+            new OptionItem(OptionListKey.olkSamplingRates,210,new Tuple<string,string>("100","Hz"),new Tuple<int,int>(100,999999),1),
+            new OptionItem(OptionListKey.olkSamplingRates,220,new Tuple<string,string>("","AUX"),new Tuple<int,int>(0,0),1)
         };
 
         private static readonly OptionItem[] CaptureMode = new OptionItem[]
         {
-            new OptionItem(OptionListKey.CaptureMode,10,Strings.TabOptionsTxtGeneralModeAuto,(int)GeneralModeType.GENERALMODE_AUTO),
-            new OptionItem(OptionListKey.CaptureMode,20,Strings.TabOptionsTxtGeneralModeSingle,(int)GeneralModeType.GENERALMODE_SINGLE),
-            new OptionItem(OptionListKey.CaptureMode,30,Strings.TabOptionsTxtGeneralModeRepeat,(int)GeneralModeType.GENERALMODE_REPEAT)
+            new OptionItem(OptionListKey.olkCaptureMode,10,Strings.TabOptionsTxtGeneralModeAuto,(int)GeneralModeType.GENERALMODE_AUTO),
+            new OptionItem(OptionListKey.olkCaptureMode,20,Strings.TabOptionsTxtGeneralModeSingle,(int)GeneralModeType.GENERALMODE_SINGLE),
+            new OptionItem(OptionListKey.olkCaptureMode,30,Strings.TabOptionsTxtGeneralModeRepeat,(int)GeneralModeType.GENERALMODE_REPEAT)
         };
 
         private static readonly OptionItem[] ChannelDisplaySets = new OptionItem[]
         {
-            new OptionItem(OptionListKey.ChannelDisplaySet,10,"A & B",(int)ChannelDisplaySetType.AandB,(int)ChannelCountType.Analog),
-            new OptionItem(OptionListKey.ChannelDisplaySet,20,"A",(int)ChannelDisplaySetType.OnlyA,(int)ChannelCountType.Analog),
-            new OptionItem(OptionListKey.ChannelDisplaySet,30,"B",(int)ChannelDisplaySetType.OnlyB,(int)ChannelCountType.Analog),
-            new OptionItem(OptionListKey.ChannelDisplaySet,40,"A + B",(int)ChannelDisplaySetType.APlusB,(int)ChannelCountType.Analog),
-            new OptionItem(OptionListKey.ChannelDisplaySet,50,"B + A",(int)ChannelDisplaySetType.BPlusA,(int)ChannelCountType.Analog),
-            new OptionItem(OptionListKey.ChannelDisplaySet,60,"A = f(B)",(int)ChannelDisplaySetType.XYOsciloscope,(int)ChannelCountType.Both)
+            new OptionItem(OptionListKey.olkChannelDisplaySet,10,"A & B",(int)ChannelDisplaySetType.Both,(int)ChannelCountType.Analog),
+            new OptionItem(OptionListKey.olkChannelDisplaySet,20,"A",(int)ChannelDisplaySetType.A,(int)ChannelCountType.Analog),
+            new OptionItem(OptionListKey.olkChannelDisplaySet,30,"B",(int)ChannelDisplaySetType.B,(int)ChannelCountType.Analog),
+            new OptionItem(OptionListKey.olkChannelDisplaySet,40,"A + B",(int)ChannelDisplaySetType.Sum,(int)ChannelCountType.Analog),
+            new OptionItem(OptionListKey.olkChannelDisplaySet,50,"B + A",(int)ChannelDisplaySetType.Diff,(int)ChannelCountType.Analog),
+            new OptionItem(OptionListKey.olkChannelDisplaySet,60,"A = f(B)",(int)ChannelDisplaySetType.XY,(int)ChannelCountType.Both)
         };
 
         private static readonly OptionItem[] FftChannelDisplaySets = new OptionItem[]
         {
-            new OptionItem(OptionListKey.FftChannelDisplaySet,10,"A & B",(int)FftChannelDisplaySetType.AandB),
-            new OptionItem(OptionListKey.FftChannelDisplaySet,20,"A",(int)FftChannelDisplaySetType.OnlyA),
-            new OptionItem(OptionListKey.FftChannelDisplaySet,30,"B",(int)FftChannelDisplaySetType.OnlyB)
+            new OptionItem(OptionListKey.olkFftChannelDisplaySet,10,"A & B",(int)ChannelDisplaySetType.Both),
+            new OptionItem(OptionListKey.olkFftChannelDisplaySet,20,"A",(int)ChannelDisplaySetType.A),
+            new OptionItem(OptionListKey.olkFftChannelDisplaySet,30,"B",(int)ChannelDisplaySetType.B)
         };
 
         private static readonly OptionItem[] InterLevelCondition = new OptionItem[]
         {
-            new OptionItem(OptionListKey.InterLevelCondition,10,"Level 1",(int)InterLevelConditionType.Level1_TRIG),
-            new OptionItem(OptionListKey.InterLevelCondition,20,"Level 2",(int)InterLevelConditionType.Level2_TRIG),
-            new OptionItem(OptionListKey.InterLevelCondition,30,"Level 1 OR Level 2",(int)InterLevelConditionType.L1_OR_L2_TRIG),
-            new OptionItem(OptionListKey.InterLevelCondition,40,"Level 1 THEN Level 2",(int)InterLevelConditionType.L1_THEN_L2_TRIG)
+            new OptionItem(OptionListKey.olkInterLevelCondition,10,"Level 1",(int)InterLevelConditionType.Level1_TRIG),
+            new OptionItem(OptionListKey.olkInterLevelCondition,20,"Level 2",(int)InterLevelConditionType.Level2_TRIG),
+            new OptionItem(OptionListKey.olkInterLevelCondition,30,"Level 1 OR Level 2",(int)InterLevelConditionType.L1_OR_L2_TRIG),
+            new OptionItem(OptionListKey.olkInterLevelCondition,40,"Level 1 THEN Level 2",(int)InterLevelConditionType.L1_THEN_L2_TRIG)
         };
 
         /// <summary>
@@ -133,50 +133,50 @@ namespace LogicDAQ.Hardware
         /// </summary>
         private static readonly OptionItem[] NoiseRejection = new OptionItem[]
         {
-            new OptionItem(OptionListKey.NoiseRejection,10,new Tuple<string,string>("Off",""),NoiseRejectionHistereze.OffValue),
-            new OptionItem(OptionListKey.NoiseRejection,20,new Tuple<string,string>("Low","3%"),NoiseRejectionHistereze.LowValue),
-            new OptionItem(OptionListKey.NoiseRejection,30,new Tuple<string,string>("Medium","5%"),NoiseRejectionHistereze.MediumValue),
-            new OptionItem(OptionListKey.NoiseRejection,40,new Tuple<string,string>("High","10%"),NoiseRejectionHistereze.HighValue)
+            new OptionItem(OptionListKey.olkNoiseRejection,10,new Tuple<string,string>("Off",""),NoiseRejectionHistereze.OffValue),
+            new OptionItem(OptionListKey.olkNoiseRejection,20,new Tuple<string,string>("Low","3%"),NoiseRejectionHistereze.LowValue),
+            new OptionItem(OptionListKey.olkNoiseRejection,30,new Tuple<string,string>("Medium","5%"),NoiseRejectionHistereze.MediumValue),
+            new OptionItem(OptionListKey.olkNoiseRejection,40,new Tuple<string,string>("High","10%"),NoiseRejectionHistereze.HighValue)
         };
 
         private static readonly OptionItem[] PinAux = new OptionItem[]
         {
-            new OptionItem(OptionListKey.PinAuxConnection,10,"Off",(int)PinAuxSourceType.Off),
-            new OptionItem(OptionListKey.PinAuxConnection,20,"Trigger output",(int)PinAuxSourceType.TrigOut),
-            new OptionItem(OptionListKey.PinAuxConnection,30,"Buffer full",(int)PinAuxSourceType.BufferFull),
-            new OptionItem(OptionListKey.PinAuxConnection,40,"Generator output",(int)PinAuxSourceType.GenOut)
+            new OptionItem(OptionListKey.olkPinAuxConnection,10,"Off",(int)PinAuxSourceType.Off),
+            new OptionItem(OptionListKey.olkPinAuxConnection,20,"Trigger output",(int)PinAuxSourceType.TrigOut),
+            new OptionItem(OptionListKey.olkPinAuxConnection,30,"Buffer full",(int)PinAuxSourceType.BufferFull),
+            new OptionItem(OptionListKey.olkPinAuxConnection,40,"Generator output",(int)PinAuxSourceType.GenOut)
         };
 
         private static readonly OptionItem[] DeviceMode = new OptionItem[]
         {
-           new OptionItem(OptionListKey.DeviceMode,30,"Digital 32ch, 1xRam size, max 200MHz",DeviceModeType.DigitalSlow,1),
-           new OptionItem(OptionListKey.DeviceMode,40,"Digital 16ch, 2xRam size, max 400MHz",DeviceModeType.DigitalFast,2),
-           new OptionItem(OptionListKey.DeviceMode,50,"PG 16ch, digital 16ch, 1xRam size, max 200MHz",DeviceModeType.DigitalSlowPG,0),
-           new OptionItem(OptionListKey.DeviceMode,60,"PG 32ch, 1xRam size, max 200MHz",DeviceModeType.DigitalSlowPGOnly,0)
+           new OptionItem(OptionListKey.olkDeviceMode,30,"Digital 32ch, 1xRam size, max 200MHz",DeviceModeType.dmtBasicAx0Dx32Rx1,1),
+           new OptionItem(OptionListKey.olkDeviceMode,40,"Digital 16ch, 2xRam size, max 400MHz",DeviceModeType.dmtStandardAx0Dx16Rx2,2),
+           new OptionItem(OptionListKey.olkDeviceMode,50,"PG 16ch, digital 16ch, 1xRam size, max 200MHz",DeviceModeType.dmtAdvancedAx0PGx16Dx16Rx1,0),
+           new OptionItem(OptionListKey.olkDeviceMode,60,"PG 32ch, 1xRam size, max 200MHz",DeviceModeType.dmtAdvancedAx0PGx32Dx0Rx1,0)
         };
 
         private static readonly OptionItem[] DigitalInputTreshold = new OptionItem[]
         {
-            new OptionItem(OptionListKey.DigitalInputTreshold,10,"3.0 V",DigitalInputTresholdType.TRESHOLD_19V_T190),
-            new OptionItem(OptionListKey.DigitalInputTreshold,20,"2.5 V",DigitalInputTresholdType.TRESHOLD_15V_T150),
-            new OptionItem(OptionListKey.DigitalInputTreshold,30,"1.8 V",DigitalInputTresholdType.TRESHOLD_9V_T95),
-            new OptionItem(OptionListKey.DigitalInputTreshold,40,"1.2 V",DigitalInputTresholdType.TRESHOLD_O)
+            new OptionItem(OptionListKey.olkDigitalInputTreshold,10,"3.0 V",DigitalInputTresholdType.TRESHOLD_19V_T190),
+            new OptionItem(OptionListKey.olkDigitalInputTreshold,20,"2.5 V",DigitalInputTresholdType.TRESHOLD_15V_T150),
+            new OptionItem(OptionListKey.olkDigitalInputTreshold,30,"1.8 V",DigitalInputTresholdType.TRESHOLD_9V_T95),
+            new OptionItem(OptionListKey.olkDigitalInputTreshold,40,"1.2 V",DigitalInputTresholdType.TRESHOLD_O)
         };
 
         private static readonly OptionItem[] DigitalOutputTreshold = new OptionItem[]
         {
-            new OptionItem(OptionListKey.DigitalOutputTreshold,10,"3.3 V",DigitalOutputTresholdType.TRESHOLD_O_T215),
-            new OptionItem(OptionListKey.DigitalOutputTreshold,20,"2.5 V",DigitalOutputTresholdType.TRESHOLD_O_T165)
+            new OptionItem(OptionListKey.olkDigitalOutputTreshold,10,"3.3 V",DigitalOutputTresholdType.TRESHOLD_O_T215),
+            new OptionItem(OptionListKey.olkDigitalOutputTreshold,20,"2.5 V",DigitalOutputTresholdType.TRESHOLD_O_T165)
         };
 
         private static readonly OptionItem[] LevelCondition = new OptionItem[]
         {
-            new OptionItem(OptionListKey.LevelCondition,10,"Edge",LevelConditionType.Edge,1),
-            new OptionItem(OptionListKey.LevelCondition,20,"Pattern",LevelConditionType.Pattern,1),
-            new OptionItem(OptionListKey.LevelCondition,30,"Edge AND Pattern",LevelConditionType.EdgeAndPattern,1),
-            new OptionItem(OptionListKey.LevelCondition,40,"Edge OR Pattern",LevelConditionType.EdgeOrPattern,1),
-            new OptionItem(OptionListKey.LevelCondition,50,"Analog Level A",LevelConditionType.AnalogA_TRIG,2),
-            new OptionItem(OptionListKey.LevelCondition,60,"Analog Level B",LevelConditionType.AnalogB_TRIG,2)
+            new OptionItem(OptionListKey.olkLevelCondition,10,"Edge",LevelConditionType.Edge,1),
+            new OptionItem(OptionListKey.olkLevelCondition,20,"Pattern",LevelConditionType.Pattern,1),
+            new OptionItem(OptionListKey.olkLevelCondition,30,"Edge AND Pattern",LevelConditionType.EdgeAndPattern,1),
+            new OptionItem(OptionListKey.olkLevelCondition,40,"Edge OR Pattern",LevelConditionType.EdgeOrPattern,1),
+            new OptionItem(OptionListKey.olkLevelCondition,50,"Analog Level A",LevelConditionType.AnalogA_TRIG,2),
+            new OptionItem(OptionListKey.olkLevelCondition,60,"Analog Level B",LevelConditionType.AnalogB_TRIG,2)
         };
 
         /// <summary>
@@ -184,46 +184,46 @@ namespace LogicDAQ.Hardware
         /// </summary>
         private static readonly OptionItem[] PGResolution = new OptionItem[]
         {
-            new OptionItem(OptionListKey.PGResolution,10,"5ns",5),
-            new OptionItem(OptionListKey.PGResolution,10,"10ns",10),
-            new OptionItem(OptionListKey.PGResolution,20,"20ns",20),
-            new OptionItem(OptionListKey.PGResolution,30,"50ns",50),
-            new OptionItem(OptionListKey.PGResolution,40,"100ns",100),
-            new OptionItem(OptionListKey.PGResolution,50,"200ns",200),
-            new OptionItem(OptionListKey.PGResolution,60,"500ns",500),
-            new OptionItem(OptionListKey.PGResolution,70,"1µs",1000),
-            new OptionItem(OptionListKey.PGResolution,80,"2µs",2000),
-            new OptionItem(OptionListKey.PGResolution,90,"5µs",5000),
-            new OptionItem(OptionListKey.PGResolution,100,"10µs",10000),
-            new OptionItem(OptionListKey.PGResolution,110,"20µs",20000),
-            new OptionItem(OptionListKey.PGResolution,120,"50µs",50000),
-            new OptionItem(OptionListKey.PGResolution,130,"100µs",100000),
-            new OptionItem(OptionListKey.PGResolution,140,"200µs",200000),
-            new OptionItem(OptionListKey.PGResolution,150,"500µs",500000),
-            new OptionItem(OptionListKey.PGResolution,160,"1ms",1000000),
-            new OptionItem(OptionListKey.PGResolution,170,"2ms",2000000),
-            new OptionItem(OptionListKey.PGResolution,180,"5ms",5000000),
-            new OptionItem(OptionListKey.PGResolution,190,"10ms",10000000),
-            new OptionItem(OptionListKey.PGResolution,200,"20ms",20000000),
-            new OptionItem(OptionListKey.PGResolution,210,"50ms",50000000),
-            new OptionItem(OptionListKey.PGResolution,220,"100ms",100000000)
+            new OptionItem(OptionListKey.olkPGResolution,10,"5ns",5),
+            new OptionItem(OptionListKey.olkPGResolution,10,"10ns",10),
+            new OptionItem(OptionListKey.olkPGResolution,20,"20ns",20),
+            new OptionItem(OptionListKey.olkPGResolution,30,"50ns",50),
+            new OptionItem(OptionListKey.olkPGResolution,40,"100ns",100),
+            new OptionItem(OptionListKey.olkPGResolution,50,"200ns",200),
+            new OptionItem(OptionListKey.olkPGResolution,60,"500ns",500),
+            new OptionItem(OptionListKey.olkPGResolution,70,"1µs",1000),
+            new OptionItem(OptionListKey.olkPGResolution,80,"2µs",2000),
+            new OptionItem(OptionListKey.olkPGResolution,90,"5µs",5000),
+            new OptionItem(OptionListKey.olkPGResolution,100,"10µs",10000),
+            new OptionItem(OptionListKey.olkPGResolution,110,"20µs",20000),
+            new OptionItem(OptionListKey.olkPGResolution,120,"50µs",50000),
+            new OptionItem(OptionListKey.olkPGResolution,130,"100µs",100000),
+            new OptionItem(OptionListKey.olkPGResolution,140,"200µs",200000),
+            new OptionItem(OptionListKey.olkPGResolution,150,"500µs",500000),
+            new OptionItem(OptionListKey.olkPGResolution,160,"1ms",1000000),
+            new OptionItem(OptionListKey.olkPGResolution,170,"2ms",2000000),
+            new OptionItem(OptionListKey.olkPGResolution,180,"5ms",5000000),
+            new OptionItem(OptionListKey.olkPGResolution,190,"10ms",10000000),
+            new OptionItem(OptionListKey.olkPGResolution,200,"20ms",20000000),
+            new OptionItem(OptionListKey.olkPGResolution,210,"50ms",50000000),
+            new OptionItem(OptionListKey.olkPGResolution,220,"100ms",100000000)
         };
 
         private static readonly OptionItem[] ChannelGain = new OptionItem[]
         {
-            new OptionItem(OptionListKey.ChannelGain,10,new Tuple<string,string>("2","V"),ChannelGainType.CH_GAIN_2V), 
-            new OptionItem(OptionListKey.ChannelGain,20,new Tuple<string,string>("1","V"),ChannelGainType.CH_GAIN_1V), 
-            new OptionItem(OptionListKey.ChannelGain,30,new Tuple<string,string>("500","mV"),ChannelGainType.CH_GAIN_500mV), 
-            new OptionItem(OptionListKey.ChannelGain,40,new Tuple<string,string>("200","mV"),ChannelGainType.CH_GAIN_200mV), 
-            new OptionItem(OptionListKey.ChannelGain,50,new Tuple<string,string>("100","mV"),ChannelGainType.CH_GAIN_100mV), 
-            new OptionItem(OptionListKey.ChannelGain,60,new Tuple<string,string>("50","mV"),ChannelGainType.CH_GAIN_50mV) 
+            new OptionItem(OptionListKey.olkChannelGain,10,new Tuple<string,string>("2","V"),ChannelGainType.CH_GAIN_2V), 
+            new OptionItem(OptionListKey.olkChannelGain,20,new Tuple<string,string>("1","V"),ChannelGainType.CH_GAIN_1V), 
+            new OptionItem(OptionListKey.olkChannelGain,30,new Tuple<string,string>("500","mV"),ChannelGainType.CH_GAIN_500mV), 
+            new OptionItem(OptionListKey.olkChannelGain,40,new Tuple<string,string>("200","mV"),ChannelGainType.CH_GAIN_200mV), 
+            new OptionItem(OptionListKey.olkChannelGain,50,new Tuple<string,string>("100","mV"),ChannelGainType.CH_GAIN_100mV), 
+            new OptionItem(OptionListKey.olkChannelGain,60,new Tuple<string,string>("50","mV"),ChannelGainType.CH_GAIN_50mV) 
         };
 
         private static readonly OptionItem[] ChannelCoupling = new OptionItem[]
         {
-            new OptionItem(OptionListKey.ChannelCoupling,10,"DC",ChannelCouplingType.DC),
-            new OptionItem(OptionListKey.ChannelCoupling,20,"AC",ChannelCouplingType.AC),
-            new OptionItem(OptionListKey.ChannelCoupling,30,"GND",ChannelCouplingType.GND)
+            new OptionItem(OptionListKey.olkChannelCoupling,10,"DC",ChannelCouplingType.DC),
+            new OptionItem(OptionListKey.olkChannelCoupling,20,"AC",ChannelCouplingType.AC),
+            new OptionItem(OptionListKey.olkChannelCoupling,30,"GND",ChannelCouplingType.GND)
         };
 
         /// <summary>
@@ -232,15 +232,15 @@ namespace LogicDAQ.Hardware
         /// </summary>
         private static readonly OptionItem[] ChannelEdge = new OptionItem[]
         {
-            new OptionItem(OptionListKey.ChannelEdge,10,"Rising",(byte)0),
-            new OptionItem(OptionListKey.ChannelEdge,20,"Falling",(byte)1)
+            new OptionItem(OptionListKey.olkChannelEdge,10,"Rising",(byte)0),
+            new OptionItem(OptionListKey.olkChannelEdge,20,"Falling",(byte)1)
         };
 
         private static readonly OptionItem[] ChannelProbe = new OptionItem[]
         {
-            new OptionItem(OptionListKey.ChannelProbe,10,"1:1",(int)ChannelProbeType.CH_PROBE_1),
-            new OptionItem(OptionListKey.ChannelProbe,20,"1:10",(int)ChannelProbeType.CH_PROBE_10),
-            new OptionItem(OptionListKey.ChannelProbe,30,"1:100",(int)ChannelProbeType.CH_PROBE_100)
+            new OptionItem(OptionListKey.olkChannelProbe,10,"1:1",(int)ChannelProbeType.CH_PROBE_1),
+            new OptionItem(OptionListKey.olkChannelProbe,20,"1:10",(int)ChannelProbeType.CH_PROBE_10),
+            new OptionItem(OptionListKey.olkChannelProbe,30,"1:100",(int)ChannelProbeType.CH_PROBE_100)
         };
 
         private static readonly String Message_CyUSBError = Strings.HardwareMessageOperation_CyUSBError;
@@ -505,7 +505,7 @@ namespace LogicDAQ.Hardware
         {
             switch (ok)
             {
-                case OptionKey.BufferSize:
+                case OptionKey.okMaxBufferSize:
                     // Convert.ToByte throws OverflowException outside 0..255. Any value other than
                     // 1, 2 or 3 gives 256 K.
                     byte sz = Convert.ToByte(arg);
@@ -520,7 +520,7 @@ namespace LogicDAQ.Hardware
                         default:
                             return 256 * 1024;
                     }
-                case OptionKey.GeneralMode:
+                case OptionKey.okOptionsText:
                     byte m = Convert.ToByte(arg);
                     switch (m)
                     {
@@ -531,17 +531,17 @@ namespace LogicDAQ.Hardware
                         default:
                             return Strings.OptionsTextBasic;
                     }
-                case OptionKey.MaxChannelCount:
+                case OptionKey.okAnalogChannelsMaxCount:
                     return AnalogChannelsMaxCount;
-                case OptionKey.MaxBufferSize:
+                case OptionKey.okDigitalChannelsMaxCount:
+                    return DigitalChannelsMaxCount;
+                case OptionKey.okMaxFftBufferSize:
                     return 32;
-                case OptionKey.MaxFftBufferSize:
-                    return 32;
-                case OptionKey.FPGAPresent:
+                case OptionKey.okFPGAPresent:
                     return true;
-                case OptionKey.HardwareType:
+                case OptionKey.okHardwareType:
                     return HardwareType;
-                case OptionKey.TriggerOffset:
+                case OptionKey.okTriggerOffset:
                     // Expects (device mode, coupling index); any other argument or an unlisted
                     // mode gives 0. Rows of Trigger.Offset follow typeMode: Slow, Fast, Slow with
                     // PG, PG only. An index past the 27 columns throws IndexOutOfRangeException.
@@ -552,16 +552,16 @@ namespace LogicDAQ.Hardware
                     int typeMode;
                     switch (tpl.Item1)
                     {
-                        case DeviceModeType.DigitalSlow:
+                        case DeviceModeType.dmtBasicAx0Dx32Rx1:
                             typeMode = 0;
                             break;
-                        case DeviceModeType.DigitalFast:
+                        case DeviceModeType.dmtStandardAx0Dx16Rx2:
                             typeMode = 1;
                             break;
-                        case DeviceModeType.DigitalSlowPG:
+                        case DeviceModeType.dmtAdvancedAx0PGx16Dx16Rx1:
                             typeMode = 2;
                             break;
-                        case DeviceModeType.DigitalSlowPGOnly:
+                        case DeviceModeType.dmtAdvancedAx0PGx32Dx0Rx1:
                             typeMode = 3;
                             break;
                         default:
@@ -571,7 +571,7 @@ namespace LogicDAQ.Hardware
                     if (typeMode < 0)
                         return 0;
                     return (int)Trigger.Offset[typeMode, analogCoupling];
-                case OptionKey.ResolutionFactor:
+                case OptionKey.okAUXDividerResolutionFactor:
                     return AUXDividerResolutionFactor;
                 default:
                     return null;
@@ -587,7 +587,7 @@ namespace LogicDAQ.Hardware
         {
             switch (olk)
             {
-                case OptionListKey.SamplingRate:
+                case OptionListKey.olkSamplingRates:
                     // Each list is built once, on first use, and then shared. forceclone returns a
                     // new OptionList on every call. Keys not handled here, WindowTension among
                     // them, return null.
@@ -596,93 +596,93 @@ namespace LogicDAQ.Hardware
                     if (!forceclone)
                         return mSamplingRates;
                     return new OptionList(SamplingRates, true);
-                case OptionListKey.CaptureMode:
+                case OptionListKey.olkCaptureMode:
                     if (mCaptureMode == null)
                         mCaptureMode = new OptionList(CaptureMode);
                     if (!forceclone)
                         return mCaptureMode;
                     return new OptionList(CaptureMode, true);
-                case OptionListKey.WindowTension:
+                case OptionListKey.olkWindowTension:
                     return null;
-                case OptionListKey.ChannelDisplaySet:
+                case OptionListKey.olkChannelDisplaySet:
                     if (mChannelDisplaySets == null)
                         mChannelDisplaySets = new OptionList(ChannelDisplaySets);
                     if (!forceclone)
                         return mChannelDisplaySets;
                     return new OptionList(ChannelDisplaySets, true);
-                case OptionListKey.FftChannelDisplaySet:
+                case OptionListKey.olkFftChannelDisplaySet:
                     if (mFftChannelDisplaySets == null)
                         mFftChannelDisplaySets = new OptionList(FftChannelDisplaySets);
                     if (!forceclone)
                         return mFftChannelDisplaySets;
                     return new OptionList(FftChannelDisplaySets, true);
-                case OptionListKey.InterLevelCondition:
+                case OptionListKey.olkInterLevelCondition:
                     if (mInterLevelCondition == null)
                         mInterLevelCondition = new OptionList(InterLevelCondition);
                     if (!forceclone)
                         return mInterLevelCondition;
                     return new OptionList(InterLevelCondition, true);
-                case OptionListKey.NoiseRejection:
+                case OptionListKey.olkNoiseRejection:
                     if (mNoiseRejection == null)
                         mNoiseRejection = new OptionList(NoiseRejection);
                     if (!forceclone)
                         return mNoiseRejection;
                     return new OptionList(NoiseRejection, true);
-                case OptionListKey.PinAuxConnection:
+                case OptionListKey.olkPinAuxConnection:
                     if (mPinAux == null)
                         mPinAux = new OptionList(PinAux);
                     if (!forceclone)
                         return mPinAux;
                     return new OptionList(PinAux, true);
-                case OptionListKey.DeviceMode:
+                case OptionListKey.olkDeviceMode:
                     if (mDeviceMode == null)
                         mDeviceMode = new OptionList(DeviceMode);
                     if (!forceclone)
                         return mDeviceMode;
                     return new OptionList(DeviceMode, true);
-                case OptionListKey.DigitalInputTreshold:
+                case OptionListKey.olkDigitalInputTreshold:
                     if (mDigitalInputTreshold == null)
                         mDigitalInputTreshold = new OptionList(DigitalInputTreshold);
                     if (!forceclone)
                         return mDigitalInputTreshold;
                     return new OptionList(DigitalInputTreshold, true);
-                case OptionListKey.DigitalOutputTreshold:
+                case OptionListKey.olkDigitalOutputTreshold:
                     if (mDigitalOutputTreshold == null)
                         mDigitalOutputTreshold = new OptionList(DigitalOutputTreshold);
                     if (!forceclone)
                         return mDigitalOutputTreshold;
                     return new OptionList(DigitalOutputTreshold, true);
-                case OptionListKey.LevelCondition:
+                case OptionListKey.olkLevelCondition:
                     if (mLevelCondition == null)
                         mLevelCondition = new OptionList(LevelCondition);
                     if (!forceclone)
                         return mLevelCondition;
                     return new OptionList(LevelCondition, true);
-                case OptionListKey.PGResolution:
+                case OptionListKey.olkPGResolution:
                     if (mPGResolution == null)
                         mPGResolution = new OptionList(PGResolution);
                     if (!forceclone)
                         return mPGResolution;
                     return new OptionList(PGResolution, true);
-                case OptionListKey.ChannelGain:
+                case OptionListKey.olkChannelGain:
                     if (mChannelGain == null)
                         mChannelGain = new OptionList(ChannelGain);
                     if (!forceclone)
                         return mChannelGain;
                     return new OptionList(ChannelGain, true);
-                case OptionListKey.ChannelCoupling:
+                case OptionListKey.olkChannelCoupling:
                     if (mChannelCoupling == null)
                         mChannelCoupling = new OptionList(ChannelCoupling);
                     if (!forceclone)
                         return mChannelCoupling;
                     return new OptionList(ChannelCoupling, true);
-                case OptionListKey.ChannelEdge:
+                case OptionListKey.olkChannelEdge:
                     if (mChannelEdge == null)
                         mChannelEdge = new OptionList(ChannelEdge);
                     if (!forceclone)
                         return mChannelEdge;
                     return new OptionList(ChannelEdge, true);
-                case OptionListKey.ChannelProbe:
+                case OptionListKey.olkChannelProbe:
                     if (mChannelProbe == null)
                         mChannelProbe = new OptionList(ChannelProbe);
                     if (!forceclone)
@@ -770,16 +770,16 @@ namespace LogicDAQ.Hardware
         {
             switch (olk)
             {
-                case OptionListKey.SamplingRate:
+                case OptionListKey.olkSamplingRates:
                     // arg must be a Tuple<int>; with anything else the as-cast gives null and the
                     // next line throws NullReferenceException. DigitalFast gives 0 and every other
                     // mode gives 1.
                     Tuple<int> ctag = arg as Tuple<int>;
                     DeviceModeType mode = (DeviceModeType)ctag.Item1;
-                    if (mode == DeviceModeType.DigitalFast)
+                    if (mode == DeviceModeType.dmtStandardAx0Dx16Rx2)
                         return 0;
                     return 1;
-                case OptionListKey.DeviceMode:
+                case OptionListKey.olkDeviceMode:
                     Tuple<string> dic = arg as Tuple<string>;
                     string hist = dic.Item1;
                     // Compared with the localized texts GetOption returns for GeneralMode:
@@ -789,9 +789,9 @@ namespace LogicDAQ.Hardware
                     if (hist == Strings.OptionsTextStandart)
                         return 3;
                     return 0;
-                case OptionListKey.WindowTension:
+                case OptionListKey.olkWindowTension:
                     return 0;
-                case OptionListKey.CaptureMode:
+                case OptionListKey.olkCaptureMode:
                     return 0;
                 default:
                     return 0;
@@ -1082,7 +1082,7 @@ namespace LogicDAQ.Hardware
         /// </summary>
         private Boolean SetDeviceMode(OptionBag bag)
         {
-            int val = bag.IntItemOption("DeviceMode", this, OptionListKey.DeviceMode, null);
+            int val = bag.IntItemOption("DeviceMode", this, OptionListKey.olkDeviceMode, null);
             if (DecodedHardwareOptions.DeviceMode == val)
                 return false;
             DecodedHardwareOptions.DeviceMode = val;
@@ -1094,17 +1094,17 @@ namespace LogicDAQ.Hardware
             // here sets an analog channel count.
             switch ((DeviceModeType)DecodedHardwareOptions.DeviceMode)
             {
-                case DeviceModeType.DigitalFast:
+                case DeviceModeType.dmtStandardAx0Dx16Rx2:
                     base.DigitalChannelCount = 16;
                     break;
-                case DeviceModeType.DigitalSlow:
+                case DeviceModeType.dmtBasicAx0Dx32Rx1:
                     base.DigitalChannelCount = 32;
                     break;
-                case DeviceModeType.DigitalSlowPG:
+                case DeviceModeType.dmtAdvancedAx0PGx16Dx16Rx1:
                     base.PGchannelCount = 16;
                     base.DigitalChannelCount = 16;
                     break;
-                case DeviceModeType.DigitalSlowPGOnly:
+                case DeviceModeType.dmtAdvancedAx0PGx32Dx0Rx1:
                     base.PGchannelCount = 32;
                     break;
             }
@@ -1127,7 +1127,7 @@ namespace LogicDAQ.Hardware
             // sets pg.Mode to 2.
             switch ((DeviceModeType)DecodedHardwareOptions.DeviceMode)
             {
-                case DeviceModeType.DigitalSlow:
+                case DeviceModeType.dmtBasicAx0Dx32Rx1:
                     sampling = bag.IntOption("SamplingClock");
                     if (sampling == 1)
                         mode = 4;
@@ -1136,7 +1136,7 @@ namespace LogicDAQ.Hardware
                     subm = 0;
                     pg = false;
                     break;
-                case DeviceModeType.DigitalFast:
+                case DeviceModeType.dmtStandardAx0Dx16Rx2:
                     sampling = bag.IntOption("SamplingClock");
                     if (sampling == 0)
                     {
@@ -1155,7 +1155,7 @@ namespace LogicDAQ.Hardware
                     }
                     pg = false;
                     break;
-                case DeviceModeType.DigitalSlowPG:
+                case DeviceModeType.dmtAdvancedAx0PGx16Dx16Rx1:
                     sampling = bag.IntOption("SamplingClock");
                     if (sampling == 1)
                         mode = 4;
@@ -1166,7 +1166,7 @@ namespace LogicDAQ.Hardware
                     pgm = 2;
                     pgsm = 1;
                     break;
-                case DeviceModeType.DigitalSlowPGOnly:
+                case DeviceModeType.dmtAdvancedAx0PGx32Dx0Rx1:
                     sampling = bag.IntOption("SamplingClock");
                     if (sampling == 1)
                     {
@@ -1218,7 +1218,7 @@ namespace LogicDAQ.Hardware
         /// </summary>
         private Boolean SetDividerFrequency(OptionBag bag)
         {
-            Tuple<int, int> ctag = (Tuple<int, int>)bag.GetItemOption("SamplingClock", this, OptionListKey.SamplingRate, null);
+            Tuple<int, int> ctag = (Tuple<int, int>)bag.GetItemOption("SamplingClock", this, OptionListKey.olkSamplingRates, null);
             // Item2 of the sampling entry is the internal divider reload, 100 MHz / rate − 1 for
             // rates up to 50 MHz. For example, 1 kHz gives 99999; the 100 MHz and faster entries
             // use 0.
@@ -1227,8 +1227,8 @@ namespace LogicDAQ.Hardware
             double dco = (double)f;
             double per = 1.0 / dco;
             // The external reload is half the AUX period in 5 ns steps. GOFValue 1000 gives 1 ms /
-            // 5 ns = 200000, halved to 100000.
-            int t = (int)(per / AUXDividerResolutionFactor) / 2;
+            // 5 ns = 200000, halved to 100000. GOFValue 0 (the default) has no period and gives 0.
+            int t = f == 0 ? 0 : (int)(per / AUXDividerResolutionFactor) / 2;
             if (DecodedHardwareOptions.divider.InternalReload == p && DecodedHardwareOptions.divider.ExternalReload == t)
                 return false;
             DecodedHardwareOptions.divider.InternalReload = p;
@@ -1241,7 +1241,7 @@ namespace LogicDAQ.Hardware
         /// </summary>
         private Boolean SetDividerMode(OptionBag bag)
         {
-            int val = bag.IntItemOption("PinAux", this, OptionListKey.PinAuxConnection, null);
+            int val = bag.IntItemOption("PinAux", this, OptionListKey.olkPinAuxConnection, null);
             if (DecodedHardwareOptions.divider.Mode == val)
                 return false;
             DecodedHardwareOptions.divider.Mode = val;
@@ -1253,8 +1253,8 @@ namespace LogicDAQ.Hardware
         /// </summary>
         private Boolean SetDigitalInOutTreshold(OptionBag bag)
         {
-            int todrive = bag.IntItemOption("DigitalOutputTreshold", this, OptionListKey.DigitalOutputTreshold, null);
-            int tosense = bag.IntItemOption("DigitalInputTreshold", this, OptionListKey.DigitalInputTreshold, null);
+            int todrive = bag.IntItemOption("DigitalOutputTreshold", this, OptionListKey.olkDigitalOutputTreshold, null);
+            int tosense = bag.IntItemOption("DigitalInputTreshold", this, OptionListKey.olkDigitalInputTreshold, null);
             int p = 0;
             // Cases are raw DeviceMode values. The input threshold goes in bits 0-7 (and again
             // from bit 16 in some modes), the output threshold in bits 8-15, and unlisted modes
@@ -1303,16 +1303,16 @@ namespace LogicDAQ.Hardware
             int[] ptrm = new int[LevelsMaxCount];
             int[] mode = new int[LevelsMaxCount];
             int AnalogSource = 0;
-            DeviceModeType wm = (DeviceModeType)bag.IntItemOption("DeviceMode", this, OptionListKey.DeviceMode, null);
+            DeviceModeType wm = (DeviceModeType)bag.IntItemOption("DeviceMode", this, OptionListKey.olkDeviceMode, null);
             // The channel count comes from the device mode in the bag, not the decoded one. Option
             // names are numbered by that count, which is why GetDefaultOptions creates both the
             // 32- and the 16-channel sets.
-            int ndigchs = wm == DeviceModeType.DigitalFast ? 16 : 32;
+            int ndigchs = wm == DeviceModeType.dmtStandardAx0Dx16Rx2 ? 16 : 32;
             for (int lvl = 0; lvl < LevelsMaxCount; lvl++)
             {
                 int skips = bag.IntOption("LevelEdgesToSkip", lvl);
                 int width = bag.IntOption("LevelPatternWidth", lvl);
-                int condition = bag.IntItemOption("LevelCondition", lvl, this, OptionListKey.LevelCondition, null);
+                int condition = bag.IntItemOption("LevelCondition", lvl, this, OptionListKey.olkLevelCondition, null);
                 AnalogSource = DecodedHardwareOptions.trigger.analog.Source;
                 { // digital section
                     for (int dch = 0, mdch = 1; dch < ndigchs; dch++, mdch <<= 1)
@@ -1430,7 +1430,7 @@ namespace LogicDAQ.Hardware
                             {
                                 // The (byte) cast unboxes the ChannelEdge item value; 1 is the
                                 // "Falling" entry.
-                                byte ch = (byte)bag.GetItemOption("AnalogChannelEdge", 0, this, OptionListKey.ChannelEdge, null);
+                                byte ch = (byte)bag.GetItemOption("AnalogChannelEdge", 0, this, OptionListKey.olkChannelEdge, null);
                                 AnalogSource = 0;
                                 if (ch == 1)
                                     mode[lvl] = 15;
@@ -1440,7 +1440,7 @@ namespace LogicDAQ.Hardware
                             break;
                         case LevelConditionType.AnalogB_TRIG:
                             {
-                                byte ch = (byte)bag.GetItemOption("AnalogChannelEdge", 1, this, OptionListKey.ChannelEdge, null);
+                                byte ch = (byte)bag.GetItemOption("AnalogChannelEdge", 1, this, OptionListKey.olkChannelEdge, null);
                                 AnalogSource = 1;
                                 if (ch == 1)
                                     mode[lvl] = 17;
@@ -1482,7 +1482,7 @@ namespace LogicDAQ.Hardware
         /// </summary>
         private Boolean SetInterLevelCondition(OptionBag bag)
         {
-            int val = bag.IntItemOption("InterlevelCondition", this, OptionListKey.InterLevelCondition, null);
+            int val = bag.IntItemOption("InterlevelCondition", this, OptionListKey.olkInterLevelCondition, null);
             // The delay is divided by 5 and clamped to the uint range. Convert.ToUInt32 rounds to
             // nearest with ties to even, so 1000 gives 200 and 12.5 gives 2.5, then 2. The
             // (double) cast is an unbox, so the option must hold a double.
@@ -1525,15 +1525,15 @@ namespace LogicDAQ.Hardware
             Boolean needrefresh = false;
             for (int ch = 0; ch < AnalogChannelsMaxCount; ch++)
             {
-                int cpl = bag.IntItemOption("AnalogChannelCoupling", ch, this, OptionListKey.ChannelCoupling, null);
+                int cpl = bag.IntItemOption("AnalogChannelCoupling", ch, this, OptionListKey.olkChannelCoupling, null);
                 Boolean cacdc = (cpl == (int)ChannelCouplingType.AC);
                 // The decoded values are only starting points; every branch of the switch
                 // overwrites them.
                 Boolean cdiv = DecodedHardwareOptions.trigger.analog.channel[ch].DIV;
                 int pwm = DecodedHardwareOptions.trigger.analog.channel[ch].PwmGain;
                 int rng = DecodedHardwareOptions.trigger.analog.channel[ch].Range;
-                int gn = bag.IntItemOption("AnalogChannelGain", ch, this, OptionListKey.ChannelGain, null);
-                int pb = bag.IntItemOption("AnalogChannelProbe", ch, this, OptionListKey.ChannelProbe, null);
+                int gn = bag.IntItemOption("AnalogChannelGain", ch, this, OptionListKey.olkChannelGain, null);
+                int pb = bag.IntItemOption("AnalogChannelProbe", ch, this, OptionListKey.olkChannelProbe, null);
                 ChannelGainType cs = (ChannelGainType)gn;
                 // Gains come in pairs: 50/100/200 mV run without the divider, and 500 mV/1 V/2 V
                 // with it, using the same PWM values 51/102/204 and ten times the Range.
@@ -1642,14 +1642,14 @@ namespace LogicDAQ.Hardware
         {
             Boolean needrefresh = false;
             int ch = 0;
-            int hist = bag.IntItemOption("NoiseRejection", ch, this, OptionListKey.NoiseRejection, null);
+            int hist = bag.IntItemOption("NoiseRejection", ch, this, OptionListKey.olkNoiseRejection, null);
             if (DecodedHardwareOptions.trigger.analog.channel[ch].Histereze != hist)
             {
                 DecodedHardwareOptions.trigger.analog.channel[ch].Histereze = hist;
                 needrefresh = true;
             }
             ch = 1;
-            hist = bag.IntItemOption("NoiseRejection", ch, this, OptionListKey.NoiseRejection, null);
+            hist = bag.IntItemOption("NoiseRejection", ch, this, OptionListKey.olkNoiseRejection, null);
             if (DecodedHardwareOptions.trigger.analog.channel[ch].Histereze != hist)
             {
                 DecodedHardwareOptions.trigger.analog.channel[ch].Histereze = hist;
@@ -1666,7 +1666,7 @@ namespace LogicDAQ.Hardware
             Boolean needrefresh = false;
             for (int ch = 0; ch < AnalogChannelsMaxCount; ch++)
             {
-                int wnd = bag.IntItemOption("AnalogFftWindow", ch, this, OptionListKey.FftWindow, null);
+                int wnd = bag.IntItemOption("AnalogFftWindow", ch, this, OptionListKey.olkChannelWindow, null);
                 if (DecodedHardwareOptions.FftWindow[ch] != wnd)
                 {
                     needrefresh = true;
@@ -1682,7 +1682,7 @@ namespace LogicDAQ.Hardware
         private Boolean SetPGOptions(OptionBag bag)
         {
             Boolean needrefresh = false;
-            int val = bag.IntItemOption("PGResolution", this, OptionListKey.PGResolution, null);
+            int val = bag.IntItemOption("PGResolution", this, OptionListKey.olkPGResolution, null);
             // The resolution in ns becomes a divider of ns / 5 − 1: 5 ns gives 0, 1 µs 199 and 100
             // ms 19999999.
             val = (val / 5) - 1;
@@ -2194,7 +2194,7 @@ namespace LogicDAQ.Hardware
 			// device thread is running the task in current implementation (using background worker) - GUI main thread only control and waits the device thread 
             OptionBag HOpts = base.FrozenOptions;
             int FpgaStatus = 0;
-            long dmd = HOpts.IntItemOption("DeviceMode", this, OptionListKey.DeviceMode, null); // not for written
+            long dmd = HOpts.IntItemOption("DeviceMode", this, OptionListKey.olkDeviceMode, null); // not for written
             SetStatusText(Strings.HardwareStatus_StartingMeasurements);
             DecodeOptions(HOpts);
             // prepare stop conditions
@@ -2245,7 +2245,7 @@ namespace LogicDAQ.Hardware
                 currentLoggerState.LogMaxTime = StopMaxTime;
                 currentLoggerState.LogRefreshGap = RefreshGap;
                 currentLoggerState.LogStartedTime = time;
-                Tuple<int, int> ctag = (Tuple<int, int>)HOpts.GetItemOption("SamplingClock", this, OptionListKey.SamplingRate, null);
+                Tuple<int, int> ctag = (Tuple<int, int>)HOpts.GetItemOption("SamplingClock", this, OptionListKey.olkSamplingRates, null);
                 currentLoggerState.SamplingRate = ctag.Item1;
                 // The AUX sampling entry has a rate of 0, so the rate is then taken from GIFValue.
                 if (currentLoggerState.SamplingRate == 0.0)
@@ -2265,13 +2265,21 @@ namespace LogicDAQ.Hardware
                 if (metalocker)
                     Monitor.Exit(stlocker);
             }
-            // here we start logger
+            // here we start logger; a failed start finishes the file like any USB failure below
             if (!SetCaptureParameters())
+            {
+                StopCond |= 16;
+                FinishLogfile(bw, HeaderStopPosition, BuffersWriten, BytesWriten, BufferIntSize, StopCond, dmd, Gain0, Gain1);
                 return SetErrorMessage(Message_CyUSBError);
+            }
             // StartCaptureInternal adds bit 4 to the start word because IsLogger was decoded true
             // above.
             if (!StartCaptureInternal())
+            {
+                StopCond |= 16;
+                FinishLogfile(bw, HeaderStopPosition, BuffersWriten, BytesWriten, BufferIntSize, StopCond, dmd, Gain0, Gain1);
                 return SetErrorMessage(Message_CyUSBError);
+            }
             // logger loop is finished by Stop conditions or stop command in global thread 
             for (; ; ) // measurement loop        
             {
@@ -2545,16 +2553,16 @@ namespace LogicDAQ.Hardware
             // DigitalBufferLength at 0 and BufferSize unchanged.
             switch ((DeviceModeType)DecodedHardwareOptions.DeviceMode)
             {
-                case DeviceModeType.DigitalFast:
+                case DeviceModeType.dmtStandardAx0Dx16Rx2:
                     DigitalBufferLength = BufferSize = RamSize << 1;
                     break;
-                case DeviceModeType.DigitalSlow:
+                case DeviceModeType.dmtBasicAx0Dx32Rx1:
                     DigitalBufferLength = BufferSize = RamSize;
                     break;
-                case DeviceModeType.DigitalSlowPG:
+                case DeviceModeType.dmtAdvancedAx0PGx16Dx16Rx1:
                     DigitalBufferLength = BufferSize = RamSize;
                     break;
-                case DeviceModeType.DigitalSlowPGOnly:
+                case DeviceModeType.dmtAdvancedAx0PGx32Dx0Rx1:
                     DigitalBufferLength = BufferSize = RamSize;
                     break;
             }
@@ -2593,9 +2601,8 @@ namespace LogicDAQ.Hardware
             Boolean conv = !isDemo;
             switch ((DeviceModeType)devMode)
             {
-                case DeviceModeType.Analog:
-                case DeviceModeType.MSignalMixed8:
-                case DeviceModeType.MSignalMixed8PG:
+                case DeviceModeType.dmtBasicAx2Dx16Rx1:
+                case DeviceModeType.dmtAdvancedAx2PGx8Dx8Rx1:
                     achb0 = new double[BufferSize];
                     achb1 = new double[BufferSize];
                     chb = new int[BufferSize];
@@ -2628,7 +2635,7 @@ namespace LogicDAQ.Hardware
                         }
                     }
                     break;
-                case DeviceModeType.MixedSignal:
+                case DeviceModeType.dmtBasicAx2Dx0Rx2:
                     achb0 = new double[BufferSize];
                     achb1 = new double[BufferSize];
                     measure.AnalogBuffer[0] = achb0;
@@ -2667,7 +2674,7 @@ namespace LogicDAQ.Hardware
                         }
                     }
                     break;
-                case DeviceModeType.DigitalFast:
+                case DeviceModeType.dmtStandardAx0Dx16Rx2:
                     chb = new int[BufferSize];
                     measure.DigitalBuffer.Add(chb);
                     if (conv)
@@ -2715,7 +2722,7 @@ namespace LogicDAQ.Hardware
                         }
                     }
                     break;
-                case DeviceModeType.DigitalSlow:
+                case DeviceModeType.dmtBasicAx0Dx32Rx1:
                     chb = new int[BufferSize];
                     if (conv)
                     {
@@ -2726,7 +2733,7 @@ namespace LogicDAQ.Hardware
                     }
                     measure.DigitalBuffer.Add(chb);
                     break;
-                case DeviceModeType.DigitalSlowPG:
+                case DeviceModeType.dmtAdvancedAx0PGx16Dx16Rx1:
                     chb = new int[BufferSize];
                     if (conv)
                     {
@@ -2735,7 +2742,7 @@ namespace LogicDAQ.Hardware
                     }
                     measure.DigitalBuffer.Add(chb);
                     break;
-                case DeviceModeType.DigitalSlowPGOnly:
+                case DeviceModeType.dmtAdvancedAx0PGx32Dx0Rx1:
                     chb = new int[BufferSize];
                     if (conv)
                     {

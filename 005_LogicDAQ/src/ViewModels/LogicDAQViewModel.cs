@@ -261,7 +261,7 @@ namespace LogicDAQ.ViewModels
                 this.CurrentTabPanel = LogicDAQViewModel.SignalTabPanelNumber;
 
             // Обработка вкладки PG:
-            this.PGInUse = (dmt == Infrastructure.DeviceModeType.Pattern) || (dmt == Infrastructure.DeviceModeType.Streaming); // Устанавливаем доступность PG по типу режима
+            this.PGInUse = (dmt == Infrastructure.DeviceModeType.dmtAdvancedAx0PGx16Dx16Rx1) || (dmt == Infrastructure.DeviceModeType.dmtAdvancedAx0PGx32Dx0Rx1); // Устанавливаем доступность PG по типу режима
             // Assigning through the property rather than the field lets the setter notify the view
             // and move off the pattern generator tab when it becomes unavailable.
             this.IsPGEnabled = this.PGInUse;

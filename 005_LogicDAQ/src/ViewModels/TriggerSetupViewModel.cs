@@ -36,16 +36,16 @@ namespace LogicDAQ.ViewModels
             // usable as a bare placeholder.
             if (Coordinator != null)
             {
-                DeviceModeList = Coordinator.GetOptionList(OptionListKey.DeviceModeKey, null);
-                SamplingRateList = Coordinator.GetOptionList(OptionListKey.SamplingRateKey, null);
-                InterLevelConditionList = Coordinator.GetOptionList(OptionListKey.InterLevelConditionKey, null, false);
-                DigitalInputTresholdList = Coordinator.GetOptionList(OptionListKey.DigitalInputTresholdKey, null, false);
-                NoiseRejectionList = Coordinator.GetOptionList(OptionListKey.NoiseRejectionKey, null, false);
-                PinAuxList = Coordinator.GetOptionList(OptionListKey.PinAuxKey, null, false);
-                PGResolutionList = Coordinator.GetOptionList(OptionListKey.PGResolutionKey, null, false);
-                DigitalOutputTresholdList = Coordinator.GetOptionList(OptionListKey.DigitalOutputTresholdKey, null, false);
-                TimeUnitsList = Coordinator.GetOptionList(OptionListKey.TimeUnitKey, null, false);
-                FrequencyUnitsList = Coordinator.GetOptionList(OptionListKey.FrequencyUnitKey, null, false);
+                DeviceModeList = Coordinator.GetOptionList(OptionListKey.olkDeviceMode, null);
+                SamplingRateList = Coordinator.GetOptionList(OptionListKey.olkSamplingRates, null);
+                InterLevelConditionList = Coordinator.GetOptionList(OptionListKey.olkInterLevelCondition, null, false);
+                DigitalInputTresholdList = Coordinator.GetOptionList(OptionListKey.olkDigitalInputTreshold, null, false);
+                NoiseRejectionList = Coordinator.GetOptionList(OptionListKey.olkNoiseRejection, null, false);
+                PinAuxList = Coordinator.GetOptionList(OptionListKey.olkPinAuxConnection, null, false);
+                PGResolutionList = Coordinator.GetOptionList(OptionListKey.olkPGResolution, null, false);
+                DigitalOutputTresholdList = Coordinator.GetOptionList(OptionListKey.olkDigitalOutputTreshold, null, false);
+                TimeUnitsList = Coordinator.GetOptionList(OptionListKey.olkTimeUnits, null, false);
+                FrequencyUnitsList = Coordinator.GetOptionList(OptionListKey.olkFrequencyUnits, null, false);
 
                 // The second argument asks Prism to keep a strong reference to the handler. The
                 // subscriptions therefore keep this object alive until DeregisterComponents
@@ -58,7 +58,7 @@ namespace LogicDAQ.ViewModels
                 // The device mode list must be filtered for the present hardware before
                 // CheckSelected runs. Otherwise the stored index could point at a mode this device
                 // does not offer.
-                DeviceModeList.WorkMode = Coordinator.UsedHardware.GetOptionListWorkMode(OptionListKey.DeviceModeKey,
+                DeviceModeList.WorkMode = Coordinator.UsedHardware.GetOptionListWorkMode(OptionListKey.olkDeviceMode,
                     new Tuple<string>(Coordinator.UsedDeviceInfo.OptionsText));
                 DeviceModeSelectedIndex = DeviceModeList.CheckSelected(DeviceModeSelectedIndex);
 
@@ -312,7 +312,6 @@ namespace LogicDAQ.ViewModels
                 {
                     _generatorinputfrequencyUnitSelectedIndex = value;
                     RaisePropertyChanged("GeneratorInputFrequencyUnitSelectedIndex");
-                    var gen = (double)Coordinator.UsedHardware.GetOption(OptionKey.GeneratorGenFreqMeasKey);
                     var t = Helpers.NormalizedFrequency(GeneratorInputFrequency, GeneratorInputFrequencyUnitSelectedIndex, FrequencyUnitsList);
                     var gff = t;
                     // The stored generator frequency is an int. Any fraction left after
@@ -363,7 +362,7 @@ namespace LogicDAQ.ViewModels
         }
         /// <summary>
         /// Combines the three GM flags into one mode number. The getter checks GM0 first, then GM1,
-        /// and returns 2 otherwise. The setter only turns on the matching flag.
+        /// and returns 2 otherwise. The setter turns the other flags off, then the matching one on.
         /// </summary>
         public int GeneralMode
         {
@@ -380,16 +379,19 @@ namespace LogicDAQ.ViewModels
         {
                         case 0:
                             {
+                                GM1 = GM2 = false;
                                 GM0 = true;
                                 break;
                             }
                         case 1:
                             {
+                                GM0 = GM2 = false;
                                 GM1 = true;
                                 break;
                             }
                         default:
                             {
+                                GM0 = GM1 = false;
                                 GM2 = true;
                                 break;
                             }
@@ -785,7 +787,6 @@ namespace LogicDAQ.ViewModels
             {
                 if (_generatorinputfrequency != value)
                 {
-                    var gen = (double)Coordinator.UsedHardware.GetOption(OptionKey.GeneratorGenFreqMeasKey);
                     var t = Helpers.NormalizedFrequency(value, GeneratorInputFrequencyUnitSelectedIndex, FrequencyUnitsList);
                     var gff = t;
                     // The stored and published generator frequency is truncated to whole base
@@ -937,7 +938,6 @@ namespace LogicDAQ.ViewModels
                 var rate = d.Item1;
                 if (rate == 0) // 0 = Generator
                 {
-                    double gcal = (double)Coordinator.UsedHardware.GetOption(OptionKey.GeneratorGenFreqMeasKey);
                     var freqins = Helpers.NormalizedFrequency(GeneratorInputFrequency, GeneratorInputFrequencyUnitSelectedIndex, FrequencyUnitsList);
                     var freq = freqins;
                     // In generator mode the rate is the generator input frequency, truncated to an
@@ -945,9 +945,7 @@ namespace LogicDAQ.ViewModels
                     rate = (int)freq;
                 }
                 var dmtype = (DeviceModeType)smsel.PayLoad;
-                var multiplier = 1;
-                if ((dmtype == DeviceModeType.LogicAnalyzer24) || (dmtype == DeviceModeType.LogicAnalyzer24PG))
-                    multiplier = 2; // LA24 requires double resources;
+                var multiplier = Helpers.RAMMultiplier(dmtype); // 2xRam modes require double resources;
                 // calculate acquisition time
                 if (rate != 0)
                 {
@@ -985,7 +983,7 @@ namespace LogicDAQ.ViewModels
             var osc = 0;
             // With no hardware, the offset is 0 and the cursor uses the pre-trigger count alone.
             if (Coordinator.UsedHardware != null)
-            osc = (int) Coordinator.UsedHardware.GetOption(OptionKey.OscillatorOffsetKey,
+            osc = (int) Coordinator.UsedHardware.GetOption(OptionKey.okTriggerOffset,
                     new Tuple<DeviceModeType, int>((DeviceModeType) Coordinator.UsedDeviceMode,
                         SamplingRateSelectedIndex));
             var multiplier = Helpers.RAMMultiplier((DeviceModeType)Coordinator.UsedDeviceMode);
@@ -998,7 +996,7 @@ namespace LogicDAQ.ViewModels
             }
             if (prect < 0) 
                 prect = 0;
-            Coordinator.LocalEventAggregator.GetEvent<NewCursorPosition>().Publish(new Tuple<bool, CursorType, int, CursorGroup>(false, CursorType.TriggerCursor, prect, UsedCursorGroup));
+            Coordinator.LocalEventAggregator.GetEvent<NewCursorPosition>().Publish(new Tuple<bool, CursorType, int, CursorGroup>(false, CursorType.T, prect, UsedCursorGroup));
         }
         /// <summary>
         /// An empty name means a full refresh after defaults or loaded options.
@@ -1012,7 +1010,7 @@ namespace LogicDAQ.ViewModels
                 // point into DeviceModeList.
                 var dmt = (DeviceModeType)DeviceModeList[_devicemodeselectedindex].PayLoad;
                 var smt = (string)DeviceModeList[_devicemodeselectedindex].DisplayValue;
-                var wsm = Coordinator.UsedHardware.GetOptionListWorkMode(OptionListKey.SamplingRateKey, new Tuple<int>((int)dmt));
+                var wsm = Coordinator.UsedHardware.GetOptionListWorkMode(OptionListKey.olkSamplingRates, new Tuple<int>((int)dmt));
                 SamplingRateList.WorkMode = wsm;
                 // The work mode is sent as "WM_" followed by its value, so that other view models
                 // can refilter their own lists.

@@ -75,27 +75,27 @@ namespace VibroDAQ.Hardware
         /// </summary>
         private static readonly OptionItem[] SamplingRates =
             {
-                new OptionItem(OptionListKey.SamplingClock, 110, new Tuple<String, String>("200", "kHz"), new Tuple<Int32, Int32>(200000, 0), 0),
-                new OptionItem(OptionListKey.SamplingClock, 120, new Tuple<String, String>("100", "kHz"), new Tuple<Int32, Int32>(100000, 1), 0),
-                new OptionItem(OptionListKey.SamplingClock, 130, new Tuple<String, String>("50", "kHz"), new Tuple<Int32, Int32>(50000, 2), 0),
-                new OptionItem(OptionListKey.SamplingClock, 140, new Tuple<String, String>("20", "kHz"), new Tuple<Int32, Int32>(20000, 3), 0),
-                new OptionItem(OptionListKey.SamplingClock, 150, new Tuple<String, String>("10", "kHz"), new Tuple<Int32, Int32>(10000, 4), 0),
-                new OptionItem(OptionListKey.SamplingClock, 160, new Tuple<String, String>("5", "kHz"), new Tuple<Int32, Int32>(5000, 5), 0),
-                new OptionItem(OptionListKey.SamplingClock, 170, new Tuple<String, String>("2", "kHz"), new Tuple<Int32, Int32>(2000, 6), 0),
-                new OptionItem(OptionListKey.SamplingClock, 180, new Tuple<String, String>("1", "kHz"), new Tuple<Int32, Int32>(1000, 6), 0),
-                new OptionItem(OptionListKey.SamplingClock, 190, new Tuple<String, String>("500", "Hz"), new Tuple<Int32, Int32>(500, 7), 0),
-                new OptionItem(OptionListKey.SamplingClock, 200, new Tuple<String, String>("200", "Hz"), new Tuple<Int32, Int32>(200, 8), 0),
-                new OptionItem(OptionListKey.SamplingClock, 210, new Tuple<String, String>("100", "Hz"), new Tuple<Int32, Int32>(100, 9), 0),
-                new OptionItem(OptionListKey.SamplingClock, 220, new Tuple<String, String>("50", "Hz"), new Tuple<Int32, Int32>(100, 10), 0),
-                new OptionItem(OptionListKey.SamplingClock, 230, new Tuple<String, String>("20", "Hz"), new Tuple<Int32, Int32>(100, 11), 0) 
+                new OptionItem(OptionListKey.olkSamplingRates, 110, new Tuple<String, String>("200", "kHz"), new Tuple<Int32, Int32>(200000, 0), 0),
+                new OptionItem(OptionListKey.olkSamplingRates, 120, new Tuple<String, String>("100", "kHz"), new Tuple<Int32, Int32>(100000, 1), 0),
+                new OptionItem(OptionListKey.olkSamplingRates, 130, new Tuple<String, String>("50", "kHz"), new Tuple<Int32, Int32>(50000, 2), 0),
+                new OptionItem(OptionListKey.olkSamplingRates, 140, new Tuple<String, String>("20", "kHz"), new Tuple<Int32, Int32>(20000, 3), 0),
+                new OptionItem(OptionListKey.olkSamplingRates, 150, new Tuple<String, String>("10", "kHz"), new Tuple<Int32, Int32>(10000, 4), 0),
+                new OptionItem(OptionListKey.olkSamplingRates, 160, new Tuple<String, String>("5", "kHz"), new Tuple<Int32, Int32>(5000, 5), 0),
+                new OptionItem(OptionListKey.olkSamplingRates, 170, new Tuple<String, String>("2", "kHz"), new Tuple<Int32, Int32>(2000, 6), 0),
+                new OptionItem(OptionListKey.olkSamplingRates, 180, new Tuple<String, String>("1", "kHz"), new Tuple<Int32, Int32>(1000, 6), 0),
+                new OptionItem(OptionListKey.olkSamplingRates, 190, new Tuple<String, String>("500", "Hz"), new Tuple<Int32, Int32>(500, 7), 0),
+                new OptionItem(OptionListKey.olkSamplingRates, 200, new Tuple<String, String>("200", "Hz"), new Tuple<Int32, Int32>(200, 8), 0),
+                new OptionItem(OptionListKey.olkSamplingRates, 210, new Tuple<String, String>("100", "Hz"), new Tuple<Int32, Int32>(100, 9), 0),
+                new OptionItem(OptionListKey.olkSamplingRates, 220, new Tuple<String, String>("50", "Hz"), new Tuple<Int32, Int32>(100, 10), 0),
+                new OptionItem(OptionListKey.olkSamplingRates, 230, new Tuple<String, String>("20", "Hz"), new Tuple<Int32, Int32>(100, 11), 0) 
                 
             };
 
         private static readonly OptionItem[] CaptureMode =
             {
-                new OptionItem(OptionListKey.GeneralMode, 10, Strings.TabOptionsTxtGeneralModeAuto, (Int32)GeneralModeType.Auto),
-                new OptionItem(OptionListKey.GeneralMode, 20, Strings.TabOptionsTxtGeneralModeSingle, (Int32)GeneralModeType.Single),
-                new OptionItem(OptionListKey.GeneralMode, 30, Strings.TabOptionsTxtGeneralModeRepeat, (Int32)GeneralModeType.Repeat)
+                new OptionItem(OptionListKey.olkCaptureMode, 10, Strings.TabOptionsTxtGeneralModeAuto, (Int32)GeneralModeType.GENERALMODE_AUTO),
+                new OptionItem(OptionListKey.olkCaptureMode, 20, Strings.TabOptionsTxtGeneralModeSingle, (Int32)GeneralModeType.GENERALMODE_SINGLE),
+                new OptionItem(OptionListKey.olkCaptureMode, 30, Strings.TabOptionsTxtGeneralModeRepeat, (Int32)GeneralModeType.GENERALMODE_REPEAT)
             };
 
         /// <summary>
@@ -103,63 +103,63 @@ namespace VibroDAQ.Hardware
         /// </summary>
         private static readonly OptionItem[] FftBufLengths =
             {
-                new OptionItem(OptionListKey.FftBufferSize, 10,    "256", 256, 31),
-                new OptionItem(OptionListKey.FftBufferSize, 10,    "512", 512, 31),
-                new OptionItem(OptionListKey.FftBufferSize, 10,  "1 024", 1024, 15),
-                new OptionItem(OptionListKey.FftBufferSize, 10,  "2 048", 2048, 7),
-                new OptionItem(OptionListKey.FftBufferSize, 10,  "4 096", 4096, 3),
-                new OptionItem(OptionListKey.FftBufferSize, 10,  "8 192", 8192, 1),
-                new OptionItem(OptionListKey.FftBufferSize, 10, "16 384", 16384, 0)
+                new OptionItem(OptionListKey.olkFftBufLengths, 10,    "256", 256, 31),
+                new OptionItem(OptionListKey.olkFftBufLengths, 10,    "512", 512, 31),
+                new OptionItem(OptionListKey.olkFftBufLengths, 10,  "1 024", 1024, 15),
+                new OptionItem(OptionListKey.olkFftBufLengths, 10,  "2 048", 2048, 7),
+                new OptionItem(OptionListKey.olkFftBufLengths, 10,  "4 096", 4096, 3),
+                new OptionItem(OptionListKey.olkFftBufLengths, 10,  "8 192", 8192, 1),
+                new OptionItem(OptionListKey.olkFftBufLengths, 10, "16 384", 16384, 0)
             };
 
         private static readonly OptionItem[] ChannelDisplaySets =
             {
-                  new OptionItem(OptionListKey.ChannelDisplaySet, 10, "A & B", 1, 1)
-                , new OptionItem(OptionListKey.ChannelDisplaySet, 20, "A", 2, 3)
-                , new OptionItem(OptionListKey.ChannelDisplaySet, 30, "B", 3, 1)
-                , new OptionItem(OptionListKey.ChannelDisplaySet, 40, "A + B", 4, 1)
-                , new OptionItem(OptionListKey.ChannelDisplaySet, 50, "B + A", 5, 1)
-                , new OptionItem(OptionListKey.ChannelDisplaySet, 60, "A = f(B)", 6, 0)
+                  new OptionItem(OptionListKey.olkChannelDisplaySet, 10, "A & B", 1, 1)
+                , new OptionItem(OptionListKey.olkChannelDisplaySet, 20, "A", 2, 3)
+                , new OptionItem(OptionListKey.olkChannelDisplaySet, 30, "B", 3, 1)
+                , new OptionItem(OptionListKey.olkChannelDisplaySet, 40, "A + B", 4, 1)
+                , new OptionItem(OptionListKey.olkChannelDisplaySet, 50, "B + A", 5, 1)
+                , new OptionItem(OptionListKey.olkChannelDisplaySet, 60, "A = f(B)", 6, 0)
             };
 
         private static readonly OptionItem[] FftChannelDisplaySets =
             {
-                  new OptionItem(OptionListKey.FftChannelDisplaySet, 10, "A & B", 1, 0)
-                , new OptionItem(OptionListKey.FftChannelDisplaySet, 20, "A", 2, 2)
-                , new OptionItem(OptionListKey.FftChannelDisplaySet, 30, "B", 3, 0)
+                  new OptionItem(OptionListKey.olkFftChannelDisplaySet, 10, "A & B", 1, 0)
+                , new OptionItem(OptionListKey.olkFftChannelDisplaySet, 20, "A", 2, 2)
+                , new OptionItem(OptionListKey.olkFftChannelDisplaySet, 30, "B", 3, 0)
             };
 
         private static readonly OptionItem[] DeviceMode =
             {
-                new OptionItem(OptionListKey.DeviceMode, 10, "1 plane balancing", DeviceModeType.Singleplane, 1),
-                new OptionItem(OptionListKey.DeviceMode, 20, "2 planes balancing", DeviceModeType.Twoplane, 1)
+                new OptionItem(OptionListKey.olkDeviceMode, 10, "1 plane balancing", DeviceModeType.dmtBasicAx2Dx0Rx2Pl1, 1),
+                new OptionItem(OptionListKey.olkDeviceMode, 20, "2 planes balancing", DeviceModeType.dmtBasicAx2Dx0Rx2Pl2, 1)
             };
 
         private static readonly OptionItem[] LevelCondition =
             {
-                new OptionItem(OptionListKey.LevelCondition, 10, "Edge", LevelConditionType.Edge, 1),
-                new OptionItem(OptionListKey.LevelCondition, 20, "Pattern", LevelConditionType.Pattern, 1),
-                new OptionItem(OptionListKey.LevelCondition, 30, "Edge AND Pattern", LevelConditionType.EdgeAndPattern, 1),
-                new OptionItem(OptionListKey.LevelCondition, 40, "Edge OR Pattern", LevelConditionType.EdgeOrPattern, 1),
-                new OptionItem(OptionListKey.LevelCondition, 50, "Analog Level A", LevelConditionType.LevelA, AnalogChannelsMaxCount),
-                new OptionItem(OptionListKey.LevelCondition, 60, "Analog Level B", LevelConditionType.LevelB, AnalogChannelsMaxCount)
+                new OptionItem(OptionListKey.olkLevelCondition, 10, "Edge", LevelConditionType.Edge, 1),
+                new OptionItem(OptionListKey.olkLevelCondition, 20, "Pattern", LevelConditionType.Pattern, 1),
+                new OptionItem(OptionListKey.olkLevelCondition, 30, "Edge AND Pattern", LevelConditionType.EdgeAndPattern, 1),
+                new OptionItem(OptionListKey.olkLevelCondition, 40, "Edge OR Pattern", LevelConditionType.EdgeOrPattern, 1),
+                new OptionItem(OptionListKey.olkLevelCondition, 50, "Analog Level A", LevelConditionType.AnalogA_TRIG, AnalogChannelsMaxCount),
+                new OptionItem(OptionListKey.olkLevelCondition, 60, "Analog Level B", LevelConditionType.AnalogB_TRIG, AnalogChannelsMaxCount)
             };
 
         private static readonly OptionItem[] ChannelGain =
             {
-                new OptionItem(OptionListKey.ChannelGain, 10, new Tuple<String, String>("5.0", "V"), ChannelGainType.Channel_Gain_5000M),
-                new OptionItem(OptionListKey.ChannelGain, 20, new Tuple<String, String>("2.5", "V"), ChannelGainType.Channel_Gain_2500M),
-                new OptionItem(OptionListKey.ChannelGain, 30, new Tuple<String, String>("1.0", "V"), ChannelGainType.Channel_Gain_1000M)
+                new OptionItem(OptionListKey.olkChannelGain, 10, new Tuple<String, String>("5.0", "V"), ChannelGainType.CH_GAIN_5V),
+                new OptionItem(OptionListKey.olkChannelGain, 20, new Tuple<String, String>("2.5", "V"), ChannelGainType.CH_GAIN_2_5V),
+                new OptionItem(OptionListKey.olkChannelGain, 30, new Tuple<String, String>("1.0", "V"), ChannelGainType.CH_GAIN_1V)
             };
 
         private static readonly OptionItem[] BufferSizes =
             {
-                new OptionItem(OptionListKey.BufferSize, 10, new Tuple<String, String>("16 384", ""), 16384),
-                new OptionItem(OptionListKey.BufferSize, 20, new Tuple<String, String>("8 192", ""), 8192),
-                new OptionItem(OptionListKey.BufferSize, 30, new Tuple<String, String>("4 096", ""), 4096),
-                new OptionItem(OptionListKey.BufferSize, 40, new Tuple<String, String>("2 048", ""), 2048),
-                new OptionItem(OptionListKey.BufferSize, 50, new Tuple<String, String>("1 024", ""), 1024),
-                new OptionItem(OptionListKey.BufferSize, 60, new Tuple<String, String>("512", ""), 512)
+                new OptionItem(OptionListKey.olkBufferSize, 10, new Tuple<String, String>("16 384", ""), 16384),
+                new OptionItem(OptionListKey.olkBufferSize, 20, new Tuple<String, String>("8 192", ""), 8192),
+                new OptionItem(OptionListKey.olkBufferSize, 30, new Tuple<String, String>("4 096", ""), 4096),
+                new OptionItem(OptionListKey.olkBufferSize, 40, new Tuple<String, String>("2 048", ""), 2048),
+                new OptionItem(OptionListKey.olkBufferSize, 50, new Tuple<String, String>("1 024", ""), 1024),
+                new OptionItem(OptionListKey.olkBufferSize, 60, new Tuple<String, String>("512", ""), 512)
             };
 
         private static readonly String Message_CyUSBError = Strings.HardwareMessageOperation_CyUSBError;
@@ -305,8 +305,17 @@ namespace VibroDAQ.Hardware
             internal Int32[] FftWindow = new Int32[2];
         }
 
+        /// <summary>
+        /// Drops the session's runs from History: all of them, or with RefineOnly the trim runs
+        /// after the initial and trial runs (slots 0 to planesCount).
+        /// </summary>
         public void VibroSessionClear(Boolean RefineOnly)
         {
+            var keep = RefineOnly ? this.planesCount + 1 : 0;
+            if (this.History.Count > keep)
+                this.History.RemoveRange(keep, this.History.Count - keep);
+            if (this.History.Count == 0)
+                this.History.Add(null);
         }
 
         /// <summary>
@@ -377,7 +386,7 @@ namespace VibroDAQ.Hardware
         {
             switch (ok)
             {
-                case OptionKey.BufSizeMaxForCurrentSamplingrate:
+                case OptionKey.okMaxBufferSize:
                     switch (Convert.ToByte(arg))
                     {
                         case (Byte)DeviceSpeedSettings.Hi:
@@ -393,7 +402,7 @@ namespace VibroDAQ.Hardware
                             return 1024 * 16;
                     }
 
-                case OptionKey.SpeedGroupText:
+                case OptionKey.okOptionsText:
                     switch (Convert.ToByte(arg))
                     {
                         case (Byte)DeviceSpeedSettings.Hi:
@@ -406,26 +415,37 @@ namespace VibroDAQ.Hardware
                             return Strings.OptionsTextBasic;
                     }
 
-                case OptionKey.MaximumChannelsCount:
+                case OptionKey.okAnalogChannelsMaxCount:
                     return AnalogChannelsMaxCount;
 
-                case OptionKey.MaximumDigitalChannelsCount:
+                case OptionKey.okDigitalChannelsMaxCount:
                     return DigitalChannelsMaxCount;
 
-                case OptionKey.MaximumPGChannelsCount:
+                case OptionKey.okPGChannelsMaxCount:
                     return PGChannelsMaxCount;
 
-                case OptionKey.TestsOnlyOptionsDisplayable:
+                case OptionKey.okTestsOnlyOptionsDisplayable:
                     return false;
 
-                case OptionKey.AUXDividerBaseFactor:
+                case OptionKey.okAUXDividerBaseFactor:
                     return 4;
 
-                case OptionKey.AUXDividerValueMaximum:
+                case OptionKey.okAUXDividerValueMaximum:
                     return 0;
 
-                case OptionKey.AUXDividerResolutionFactor:
+                case OptionKey.okAUXDividerResolutionFactor:
                     return AUXDividerResolutionFactor;
+
+                case OptionKey.okHardwareType:
+                    return HardwareType;
+
+                case OptionKey.okFPGAPresent:
+                    return FPGAPresentInHardware;
+
+                // The key-phasor cursor: a capture starts at the sync pulse, the phase reference of
+                // the balance vectors (sample 0).
+                case OptionKey.okTriggerOffset:
+                    return 0;
 
                 default:
                     return null;
@@ -440,47 +460,47 @@ namespace VibroDAQ.Hardware
         {
             switch (olk)
             {
-                case OptionListKey.SamplingClock:
+                case OptionListKey.olkSamplingRates:
                     if (this.mSamplingRates == null) this.mSamplingRates = new OptionList(SamplingRates);
                     if (!forceclone) return this.mSamplingRates;
                     return new OptionList(SamplingRates, true);
 
-                case OptionListKey.GeneralMode:
+                case OptionListKey.olkCaptureMode:
                     if (this.mCaptureMode == null) this.mCaptureMode = new OptionList(CaptureMode);
                     if (!forceclone) return this.mCaptureMode;
                     return new OptionList(CaptureMode, true);
 
-                case OptionListKey.FftBufferSize:
+                case OptionListKey.olkFftBufLengths:
                     if (this.mFftBufLengths == null) this.mFftBufLengths = new OptionList(FftBufLengths);
                     if (!forceclone) return this.mFftBufLengths;
                     return new OptionList(FftBufLengths, true);
 
-                case OptionListKey.ChannelDisplaySet:
+                case OptionListKey.olkChannelDisplaySet:
                     if (this.mChannelDisplaySets == null) this.mChannelDisplaySets = new OptionList(ChannelDisplaySets);
                     if (!forceclone) return this.mChannelDisplaySets;
                     return new OptionList(ChannelDisplaySets, true);
 
-                case OptionListKey.FftChannelDisplaySet:
+                case OptionListKey.olkFftChannelDisplaySet:
                     if (this.mFftChannelDisplaySets == null) this.mFftChannelDisplaySets = new OptionList(FftChannelDisplaySets);
                     if (!forceclone) return this.mFftChannelDisplaySets;
                     return new OptionList(FftChannelDisplaySets, true);
 
-                case OptionListKey.DeviceMode:
+                case OptionListKey.olkDeviceMode:
                     if (this.mDeviceMode == null) this.mDeviceMode = new OptionList(DeviceMode);
                     if (!forceclone) return this.mDeviceMode;
                     return new OptionList(DeviceMode, true);
 
-                case OptionListKey.LevelCondition:
+                case OptionListKey.olkLevelCondition:
                     if (this.mLevelCondition == null) this.mLevelCondition = new OptionList(LevelCondition);
                     if (!forceclone) return this.mLevelCondition;
                     return new OptionList(LevelCondition, true);
 
-                case OptionListKey.ChannelGain:
+                case OptionListKey.olkChannelGain:
                     if (this.mChannelGain == null) this.mChannelGain = new OptionList(ChannelGain);
                     if (!forceclone) return this.mChannelGain;
                     return new OptionList(ChannelGain, true);
 
-                case OptionListKey.BufferSize:
+                case OptionListKey.olkBufferSize:
                     if (this.mBufferSizes == null) this.mBufferSizes = new OptionList(BufferSizes);
                     if (!forceclone) return this.mBufferSizes;
                     return new OptionList(BufferSizes, true);
@@ -498,7 +518,7 @@ namespace VibroDAQ.Hardware
         public override OptionBag GetDefaultOptions()
         {
             var opts = new OptionBag();
-            opts.SetOption("GeneralMode", GeneralModeType.Auto);
+            opts.SetOption("GeneralMode", GeneralModeType.GENERALMODE_AUTO);
             opts.SetOption("VibroMeasurementNumber", 0);
             opts.SetOption("BufferSizeIndex", 0);
             opts.SetOption("BufferSize", this.usedDeviceInfo.MaxBufferSize);
@@ -518,11 +538,12 @@ namespace VibroDAQ.Hardware
             opts.SetOption("PGSequenceLength", 0);
             opts.SetOption("PGAutoLength", false);
             opts.SetOption("PGPattern", null);
-            opts.SetOption("PlaceType", PlaceType.Left);
+            opts.SetOption("PlaceType", PlaceType.Light);
             opts.SetOption("VectorSplitCount", 1);
             opts.SetOption("AutoLoadLastSession", false);
             opts.SetOption("AutoSaveSession", false);
             opts.SetOption("SessionSaveDirectory", ViewModelCoordinatorBase.CommonDataSubpath);
+            opts.SetOption("CaptureStartedOnTabNumber", 0);
 
             opts.SetOption("GeneratorEdge", 0);
             opts.SetOption("GIFValue", 0);
@@ -572,7 +593,7 @@ namespace VibroDAQ.Hardware
             opts.SetOption("SensorC", 0);
             opts.SetOption("SensorD", 0);
             opts.SetOption("RotorClass", RotorClass.G1);
-            opts.SetOption("RotorType", RotorType.LessThanTwo);
+            opts.SetOption("RotorType", RotorType.Rotor1P);
             opts.SetOption("RotorDisbalance", 0);
             opts.SetOption("SpeedTolerance", 0);
             opts.SetOption("AveragesCount", 1);
@@ -598,9 +619,9 @@ namespace VibroDAQ.Hardware
         {
             switch (olk)
             {
-                case OptionListKey.SamplingClock:
+                case OptionListKey.olkSamplingRates:
                     return 0;
-                case OptionListKey.DeviceMode:
+                case OptionListKey.olkDeviceMode:
                     // The argument must be a Tuple<String> carrying the speed-group title, or this
                     // throws NullReferenceException.
                     var tu = arg as Tuple<String>;
@@ -617,7 +638,7 @@ namespace VibroDAQ.Hardware
                 // Maps an FFT buffer length to a work-mode value. For example, 16384 or more gives
                 // 0, 8192 gives 1, 4096 gives 2, 2048 gives 4, 1024 gives 8, and anything smaller
                 // gives 16.
-                case OptionListKey.FftBufferSize:
+                case OptionListKey.olkFftBufLengths:
                     // соответствуют тектовому представлению
                     var val = (Int32) arg;
                     if (val >= 16384)
@@ -657,7 +678,7 @@ namespace VibroDAQ.Hardware
                                 HeadPointCount = this.headPointsCount,
                                 HeadTestShift = this.headTestShift,
                                 VectorSplitCount = this.vectorSplitCount,
-                                PlaneSensor = this.planeSensor,
+                                PlaneSensor = (Int32[])this.planeSensor.Clone(),
                                 MassPlace = this.massPlace,
                                 MassTest = this.massTest,
                                 Type = this.type,
@@ -781,7 +802,7 @@ namespace VibroDAQ.Hardware
                     var wrkr = sender as BackgroundWorker;
                     SetStatusText(Strings.HardwareStatus_WaitingTriggerL1);
                     Thread.Sleep(60);
-                    if (this.DecodedHardwareOptions.Mode == (Int32)GeneralModeType.Repeat)
+                    if (this.DecodedHardwareOptions.Mode == (Int32)GeneralModeType.GENERALMODE_REPEAT)
                         while (true)
                         {
                             if (wrkr.CancellationPending)
@@ -822,7 +843,7 @@ namespace VibroDAQ.Hardware
                     }
                     if (!dwea.Cancel)
                     {
-                        if (this.DecodedHardwareOptions.Mode == (Int32)GeneralModeType.Single)
+                        if (this.DecodedHardwareOptions.Mode == (Int32)GeneralModeType.GENERALMODE_SINGLE)
                         {
                             dwea.Result = 0;
                             break;
@@ -852,7 +873,9 @@ namespace VibroDAQ.Hardware
                 localHC = this.HardwareContextInUse;
             }
 
-            localHC.LocalEventAggregator.GetEvent<DeviceStatusTextChangedEvent>().Publish(txt);
+            // Outside a capture (the service tests and actions) no context is in use.
+            if (localHC != null)
+                localHC.LocalEventAggregator.GetEvent<DeviceStatusTextChangedEvent>().Publish(txt);
         }
 
         private Boolean SetErrorMessage(String txt)
@@ -909,8 +932,7 @@ namespace VibroDAQ.Hardware
             this.rotorSpeed = (Double) bag.GetOption("RotorSpeed");
 
             this.rotorDisbalance = (RotorDisbalance) bag.GetOption("RotorDisbalance");
-            // The test mass is taken from the "InterlevelDelayValue" option, not from "MassTest".
-            this.massTest = (Double) bag.GetOption("InterlevelDelayValue");
+            this.massTest = (Double) bag.GetOption("MassTest");
             this.averages = bag.IntOption("AveragesCount");
             this.autoSaveSession = (Boolean) bag.GetOption("AutoSaveSession");
             this.rotorMassCenter = (Boolean) bag.GetOption("RotorMassCenter");
@@ -966,10 +988,10 @@ namespace VibroDAQ.Hardware
 
             switch ((DeviceModeType)this.DecodedHardwareOptions.DeviceMode)
             {
-                case DeviceModeType.Singleplane:
+                case DeviceModeType.dmtBasicAx2Dx0Rx2Pl1:
                     pc = 1;
                     break;
-                case DeviceModeType.Twoplane:
+                case DeviceModeType.dmtBasicAx2Dx0Rx2Pl2:
                     pc = 2;
                     break;
                 default:
@@ -995,8 +1017,8 @@ namespace VibroDAQ.Hardware
             Int32 generalModeIndex = bag.IntOption("GeneralMode");
             if (this.DecodedHardwareOptions.Mode == generalModeIndex) return false;
 
-            if ((generalModeIndex != (int)GeneralModeType.Repeat) && (generalModeIndex != (int)GeneralModeType.Single))
-                generalModeIndex = (int)GeneralModeType.Auto;
+            if ((generalModeIndex != (int)GeneralModeType.GENERALMODE_REPEAT) && (generalModeIndex != (int)GeneralModeType.GENERALMODE_SINGLE))
+                generalModeIndex = (int)GeneralModeType.GENERALMODE_AUTO;
 
             this.DecodedHardwareOptions.Mode = generalModeIndex;
             
@@ -1022,7 +1044,7 @@ namespace VibroDAQ.Hardware
 
         private Boolean SetDeviceMode(OptionBag bag)
         {
-            Int32 smi = bag.IntItemOption("DeviceMode", this, OptionListKey.DeviceMode, null);
+            Int32 smi = bag.IntItemOption("DeviceMode", this, OptionListKey.olkDeviceMode, null);
             if (this.DecodedHardwareOptions.DeviceMode == smi) return false;
 
             this.DecodedHardwareOptions.DeviceMode = smi;
@@ -1034,7 +1056,7 @@ namespace VibroDAQ.Hardware
             Boolean re = false;
             for (Int32 i = 0; i < AnalogChannelsMaxCount; i++)
             {
-                var ffw = bag.IntItemOption("AnalogFftWindow", i, this, OptionListKey.FftWindow, null);
+                var ffw = bag.IntItemOption("AnalogFftWindow", i, this, OptionListKey.olkChannelWindow, null);
                 if (this.DecodedHardwareOptions.FftWindow[i] == ffw)
                     continue;
 
@@ -1272,7 +1294,7 @@ namespace VibroDAQ.Hardware
 
             // The device mode is kept as an Int64 because FinishLogfile writes it as one of the
             // 64-bit trailer fields.
-            Int64 DeviceMode = opts.IntItemOption("DeviceMode", this, OptionListKey.DeviceMode, null);
+            Int64 DeviceMode = opts.IntItemOption("DeviceMode", this, OptionListKey.olkDeviceMode, null);
             // The measurement number is reset so that logged snapshots always use History slot 0
             // rather than a balancing step.
             opts.SetOption("VibroMeasurementNumber", 0);
@@ -1324,7 +1346,7 @@ namespace VibroDAQ.Hardware
                 this.currentLoggerState.LogMaxTime = lg_MaxTime;
                 this.currentLoggerState.LogRefreshGap = lg_RefreshGap;
                 this.currentLoggerState.LogStartedTime = StartTime;
-                var sr = (Tuple<Int32, Int32>)opts.GetItemOption("SamplingClock", this, OptionListKey.SamplingClock, null);
+                var sr = (Tuple<Int32, Int32>)opts.GetItemOption("SamplingClock", this, OptionListKey.olkSamplingRates, null);
                 this.currentLoggerState.SamplingRate = sr.Item1;
                 // A sampling rate of 0 means an external clock, so the "GIFValue" option supplies
                 // the rate instead.

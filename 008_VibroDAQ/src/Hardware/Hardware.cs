@@ -3,12 +3,9 @@ using Infrastructure;
 using Infrastructure.Base;
 using Infrastructure.Calculations;
 using Infrastructure.Calculations.Enums;
-using Infrastructure.HistoryItems;
 using Infrastructure.Interfaces;
 using Infrastructure.MeasureExtraData;
-using Infrastructure.Presentation;
 using Infrastructure.SessionFileHandles;
-using Infrastructure.ValueItems;
 using VibroDAQ.SessionFileHandles;
 
 namespace VibroDAQ.Hardware
@@ -140,6 +137,16 @@ namespace VibroDAQ.Hardware
                               Sl = 0x01,        // Silab-устройство
                               CyGpif = 0x02;    // Cypress-устройство c использованием GPIF
         }
+    }
+    /// <summary>
+    /// The device's option group as its EEPROM mode byte gives it (DeviceInfo passes the RAM size
+    /// and the mode): 1 standard, 2 advanced, anything else basic.
+    /// </summary>
+    internal enum DeviceSpeedSettings : byte
+    {
+        Low = 0,
+        Hi = 1,
+        Mid = 2
     }
     internal class FpgaConst
     {

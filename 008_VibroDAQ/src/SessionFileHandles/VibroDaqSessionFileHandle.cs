@@ -191,6 +191,8 @@ namespace VibroDAQ.SessionFileHandles
         /// </summary>
         public override void Save( IList<Measure> history )
         {
+            // History keeps a null slot for a run not captured yet; only captured runs are saved.
+            history = history.Where( h => h != null ).ToList();
             using ( var fs = File.OpenWrite( path ) )
             using ( var bw = new BinaryWriter( fs ) )
             {

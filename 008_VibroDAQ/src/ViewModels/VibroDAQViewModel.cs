@@ -9,10 +9,8 @@ using Infrastructure.Base;
 using Infrastructure.Calculations;
 using Infrastructure.Calculations.Enums;
 using Infrastructure.Events;
-using Infrastructure.Events.UICommands;
 using Infrastructure.Interfaces;
 using Infrastructure.SessionFileHandles;
-using Infrastructure.ValueItems;
 using MEData = Infrastructure.MeasureExtraData;
 
 namespace VibroDAQ.ViewModels

@@ -1,6 +1,5 @@
 using ComponentsWPF.Device.ViewModels;
 using ComponentsWPF.Device.Views;
-using ComponentsWPF.Device.Views.VibroDAQ;
 using ComponentsWPF.Views.Windows;
 using Infrastructure;
 using Infrastructure.Base;
@@ -22,6 +21,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+using CursorType = Infrastructure.CursorType;
 using VibroDAQ.SessionFileHandles;
 
 
@@ -52,15 +52,15 @@ namespace VibroDAQ.ViewModels
             // including DeregisterComponents.
             if (Coordinator != null)
             {
-                DeviceModeList = Coordinator.GetOptionList(OptionListKey.DeviceMode, null, true);
-                SamplingRateList = Coordinator.GetOptionList(OptionListKey.SamplingClock, null, true);
-                FftBufLengthList = Coordinator.GetOptionList(OptionListKey.FftCalcSize, null, true);
-                ChannelWindowList = Coordinator.GetOptionList(OptionListKey.AnalogFftWindow, null, false);
-                BufferSizeList = Coordinator.GetOptionList(OptionListKey.BufferSize, null, false);
-                ChannelGainList = Coordinator.GetOptionList(OptionListKey.AnalogChannelGain, null, false);
-                HeadPointsList = Coordinator.GetOptionList(OptionListKey.HeadPoints, null, false);
-                TestShiftsList = Coordinator.GetOptionList(OptionListKey.TestShift, null, false);
-                MassUnitsList = Coordinator.GetOptionList(OptionListKey.MassUnits, null, false);
+                DeviceModeList = Coordinator.GetOptionList(OptionListKey.olkDeviceMode, null, true);
+                SamplingRateList = Coordinator.GetOptionList(OptionListKey.olkSamplingRates, null, true);
+                FftBufLengthList = Coordinator.GetOptionList(OptionListKey.olkFftBufLengths, null, true);
+                ChannelWindowList = Coordinator.GetOptionList(OptionListKey.olkChannelWindow, null, false);
+                BufferSizeList = Coordinator.GetOptionList(OptionListKey.olkBufferSize, null, false);
+                ChannelGainList = Coordinator.GetOptionList(OptionListKey.olkChannelGain, null, false);
+                HeadPointsList = Coordinator.GetOptionList(OptionListKey.olkHeadPoints, null, false);
+                TestShiftsList = Coordinator.GetOptionList(OptionListKey.olkTestShifts, null, false);
+                MassUnitsList = Coordinator.GetOptionList(OptionListKey.olkMassUnits, null, false);
                 SensorList = ServiceLocator.Current.GetInstance<IUnityContainer>().Resolve<SensorDB>();
                 checkableSensorList = new CheckableSensorDBWrapper(SensorList);
                 Coordinator.LocalEventAggregator.GetEvent<PropertyChangeRequest>().Subscribe(OnPropertyChangeRequest, true);
@@ -68,7 +68,7 @@ namespace VibroDAQ.ViewModels
                 Coordinator.LocalEventAggregator.GetEvent<OptionsSyncRequired>().Subscribe(OnOptionsSyncRequired, true);
                 // The device-mode work mode comes from the hardware options text. The saved
                 // selection is then revalidated against it.
-                DeviceModeList.WorkMode = Coordinator.UsedHardware.GetOptionListWorkMode(OptionListKey.DeviceMode, new Tuple<string>(Coordinator.UsedDeviceInfo.OptionsText));
+                DeviceModeList.WorkMode = Coordinator.UsedHardware.GetOptionListWorkMode(OptionListKey.olkDeviceMode, new Tuple<string>(Coordinator.UsedDeviceInfo.OptionsText));
                 DeviceModeSelectedIndex = DeviceModeList.CheckSelected(DeviceModeSelectedIndex);
                 AllOptionsEnabled = true;
                 PlanesCount = 1;
@@ -127,7 +127,7 @@ namespace VibroDAQ.ViewModels
                 var fileName = string.Format("{0}\\{1}.ses", DirectoryPath, sessionName);
                 var xx = VibroDaqCoordinator.UsedHardwareContext;
                 var sessionF = VibroDaqSessionFileHandle.Touch(fileName,
-                    xx.HardwareOptions.IntItemOption("DeviceMode", VibroDaqCoordinator.UsedVibroDaqHardware, OptionListKey.DeviceMode));
+                    xx.HardwareOptions.IntItemOption("DeviceMode", VibroDaqCoordinator.UsedVibroDaqHardware, OptionListKey.olkDeviceMode));
                 sessionFiles.Add(sessionF);
                 VibroDaqCoordinator.UsedHardwareContext.Session = sessionF;
             }
@@ -226,7 +226,7 @@ namespace VibroDAQ.ViewModels
                             sessionName = string.Format("Shutdown AutoSave {0}", DateTime.Now);
                         var fileName = string.Format("{0}\\{1}.ses", DirectoryPath, sessionName);
 
-                        var devmode = Coordinator.HardwareOptions.IntItemOption("DeviceMode", VibroDaqCoordinator.UsedVibroDaqHardware, OptionListKey.DeviceMode);
+                        var devmode = Coordinator.HardwareOptions.IntItemOption("DeviceMode", VibroDaqCoordinator.UsedVibroDaqHardware, OptionListKey.olkDeviceMode);
 
                         var sessionF = VibroDaqSessionFileHandle.Touch(fileName, devmode);
                         sessionF.Save(VibroDaqCoordinator.UsedHardware.History);
@@ -261,14 +261,14 @@ namespace VibroDAQ.ViewModels
             set
             {
                 directoryPath = value;
-                if (!String.IsNullOrWhiteSpace(directoryPath))
+                if (!String.IsNullOrWhiteSpace(directoryPath) && Directory.Exists(directoryPath))
                 {
-                    // Any non-empty path replaces the list with that folder's sessions, ordered
-                    // oldest first. An empty path keeps the old list but is still stored as the
-                    // option.
+                    // Any existing folder replaces the list with that folder's sessions, ordered
+                    // oldest first. An empty path or a folder deleted since keeps the old list but
+                    // is still stored as the option.
                     sessionFiles.Clear();
                     var ctx = VibroDaqCoordinator.UsedHardwareContext;
-                    var devMode = ctx.HardwareOptions.IntItemOption("DeviceMode", VibroDaqCoordinator.UsedVibroDaqHardware, OptionListKey.DeviceMode);
+                    var devMode = ctx.HardwareOptions.IntItemOption("DeviceMode", VibroDaqCoordinator.UsedVibroDaqHardware, OptionListKey.olkDeviceMode);
                     var fileNames = Directory.EnumerateFiles(directoryPath, "*.ses", SearchOption.TopDirectoryOnly);
                     var vds = fileNames
                         .Select(path => new {path, fh = VibroDaqSessionFileHandle.Open(path)})
@@ -889,7 +889,7 @@ namespace VibroDAQ.ViewModels
                     if (_buffersize < 512) _buffersize = 512;
                     if (Coordinator != null && Coordinator.UsedHardware != null)
                     {
-                        var fftwm = Coordinator.UsedHardware.GetOptionListWorkMode(OptionListKey.FftCalcSize, BufferSize);
+                        var fftwm = Coordinator.UsedHardware.GetOptionListWorkMode(OptionListKey.olkFftBufLengths, BufferSize);
                         FftBufLengthList.WorkMode = fftwm;
                         RequestOptionsSync(string.Format("WM1_{0}", fftwm));
                         // A new buffer size can shrink the allowed FFT lengths, so the FFT
@@ -951,11 +951,11 @@ namespace VibroDAQ.ViewModels
             {
                 if (_masstest != value)
                 {
-                    // Stored in the option store in normalized units, under the key
-                    // "InterlevelDelayValue", and with the limit applied. The displayed MassTest
+                    // Stored in the option store in normalized units, under the key "MassTest"
+                    // that the hardware reads, and with the limit applied. The displayed MassTest
                     // keeps the value as entered.
                     var demporm = Helpers.LimitedNormalizedMass(value, MassTestMassUnitsSelectedIndex, MassUnitsList);
-                    SetOption("InterlevelDelayValue", demporm);
+                    SetOption("MassTest", demporm);
                     _masstest = value;
                     RaisePropertyChanged("MassTest");
                     // Publishes the normalized mass so other views stay in step, unless this
@@ -1068,26 +1068,26 @@ namespace VibroDAQ.ViewModels
 
         public Visibility ImgRotorNoneVisible
         {
-            get { return SelectedRotorType == RotorType.Undefined ? Visibility.Visible : Visibility.Collapsed; }
+            get { return SelectedRotorType == RotorType.RotorUnknown ? Visibility.Visible : Visibility.Collapsed; }
         }
 
         public Visibility ImgRotorTypeAVisible
         {
-            get { return SelectedRotorType == RotorType.TypeA ? Visibility.Visible : Visibility.Collapsed; }
+            get { return SelectedRotorType == RotorType.RotorA ? Visibility.Visible : Visibility.Collapsed; }
         }
         public Visibility ImgRotorTypeBVisible
         {
-            get { return SelectedRotorType == RotorType.TypeB ? Visibility.Visible : Visibility.Collapsed; }
+            get { return SelectedRotorType == RotorType.RotorB ? Visibility.Visible : Visibility.Collapsed; }
         }
 
         public Visibility ImgRotorType1PVisible
         {
-            get { return SelectedRotorType == RotorType.TypeI ? Visibility.Visible : Visibility.Collapsed; }
+            get { return SelectedRotorType == RotorType.Rotor1P ? Visibility.Visible : Visibility.Collapsed; }
         }
 
         public Visibility ImgRotorTypeCVisible
         {
-            get { return SelectedRotorType == RotorType.TypeC ? Visibility.Visible : Visibility.Collapsed; }
+            get { return SelectedRotorType == RotorType.Rotor2P ? Visibility.Visible : Visibility.Collapsed; }
         }
 
         double _rotordima = 1;
@@ -1306,19 +1306,19 @@ namespace VibroDAQ.ViewModels
 
             RotorDimAEnabled = RotorDimBEnabled = RotorDimLEnabled = RotorDimSEnabled = RotordAEnabled = RotordBEnabled = RotorSpeedEnabled = RotorMassCenterEnabled = RotorMassEnabled = RotorClassListEnabled = RotorDisbalanceUnitsListEnabled = false;
 
-            if (drt == RotorType.TypeI)
+            if (drt == RotorType.Rotor1P)
             {
                 RotordAEnabled = RotorSpeedEnabled = RotorMassEnabled = RotorClassListEnabled = RotorDisbalanceUnitsListEnabled = true;
             }
-            else if (drt == RotorType.TypeA)
+            else if (drt == RotorType.RotorA)
             {
                 RotorDimBEnabled = RotorDimLEnabled = RotordAEnabled = RotordBEnabled = RotorSpeedEnabled = RotorMassEnabled = RotorClassListEnabled = RotorDisbalanceUnitsListEnabled = true;
             }
-            else if (drt == RotorType.TypeB)
+            else if (drt == RotorType.RotorB)
             {
                 RotorDimBEnabled = RotorDimLEnabled = RotordAEnabled = RotordBEnabled = RotorSpeedEnabled = RotorMassEnabled = RotorClassListEnabled = RotorDisbalanceUnitsListEnabled = true;
             }
-            else if (drt == RotorType.TypeC)
+            else if (drt == RotorType.Rotor2P)
             {
                 RotorDimAEnabled = RotorDimSEnabled = RotorDimBEnabled = RotorDimLEnabled = RotordAEnabled = RotordBEnabled = RotorSpeedEnabled = RotorMassEnabled = RotorMassCenterEnabled = RotorClassListEnabled = RotorDisbalanceUnitsListEnabled = true;
             }
@@ -1386,15 +1386,15 @@ namespace VibroDAQ.ViewModels
         {
             int ofs = 0;
             if (Coordinator.UsedHardware != null)
-                ofs = (int)Coordinator.UsedHardware.GetOption(OptionKey.TriggerPretrigger, new Tuple<DeviceModeType, int>(Coordinator.UsedDeviceMode, SamplingRateSelectedIndex));
-            var chnum = Helpers.RAMMultiplier(Coordinator.UsedDeviceMode);
+                ofs = (int)Coordinator.UsedHardware.GetOption(OptionKey.okTriggerOffset, new Tuple<DeviceModeType, int>((DeviceModeType)Coordinator.UsedDeviceMode, SamplingRateSelectedIndex));
+            var chnum = Helpers.RAMMultiplier((DeviceModeType)Coordinator.UsedDeviceMode);
             var shiftptr = ofs;
             // Clamps the pretrigger offset into the captured buffer, which holds
             // RAMMultiplier(mode) × BufferSize samples. With 2 × 1024, an offset of 5000 becomes
             // 2046.
             if (shiftptr >= chnum * BufferSize) shiftptr = chnum * BufferSize - 2;
             if (shiftptr < 0) shiftptr = 0;
-            Coordinator.LocalEventAggregator.GetEvent<NewCursorPosition>().Publish(new Tuple<bool, CursorType, int, CursorGroup>(false, CursorType.KeyPhasor, shiftptr, UsedCursorGroup));
+            Coordinator.LocalEventAggregator.GetEvent<NewCursorPosition>().Publish(new Tuple<bool, CursorType, int, CursorGroup>(false, CursorType.T, shiftptr, UsedCursorGroup));
         }
 
         void SetupDependencies(string propname)
@@ -1405,7 +1405,7 @@ namespace VibroDAQ.ViewModels
                 // DeviceModeSelectedIndex would fail here.
                 var devmode = (DeviceModeType)DeviceModeList[_devicemodeselectedindex].PayLoad;
                 var optname = (string)DeviceModeList[_devicemodeselectedindex].DisplayValue;
-                int WM = Coordinator.UsedHardware.GetOptionListWorkMode(OptionListKey.SamplingClock, new Tuple<int>((int)devmode));
+                int WM = Coordinator.UsedHardware.GetOptionListWorkMode(OptionListKey.olkSamplingRates, new Tuple<int>((int)devmode));
                 SamplingRateList.WorkMode = WM;
                 RequestOptionsSync(string.Format("WM_{0}", WM));
                 // Changing the device mode changes the allowed sampling clocks. The current
@@ -1431,21 +1431,21 @@ namespace VibroDAQ.ViewModels
             // the divisions in ISOcalculation when it runs before options are read.
             if (RotorSpeed == 0) return false;
             var rt = SelectedRotorType;
-            if (rt == RotorType.Undefined) return false;
+            if (rt == RotorType.RotorUnknown) return false;
 
-            if (rt == RotorType.TypeI)
+            if (rt == RotorType.Rotor1P)
             {
                 if (RotordA == 0) return false;
             }
-            if (rt == RotorType.TypeA)
+            if (rt == RotorType.RotorA)
             {
                 if (RotordA == 0 || RotordB == 0) return false;
             }
-            if (rt == RotorType.TypeB)
+            if (rt == RotorType.RotorB)
             {
                 if (RotordA == 0 || RotordB == 0 || RotorDimB == 0) return false;
             }
-            if (rt == RotorType.TypeC)
+            if (rt == RotorType.Rotor2P)
             {
                 if (RotorMassCenter)
                 {
@@ -1456,10 +1456,9 @@ namespace VibroDAQ.ViewModels
                 // it divides.
                 var XL = RotorMassCenter ? (RotorDimS - RotorDimA) / (RotorDimA + RotorDimB - RotorDimS) : 1;
                 var q1 = RotorDimL - RotorDimA + XL * (RotorDimL - RotorDimA - RotorDimB);
-                // This term uses the literal 1, not RotorDimL, exactly as the m12 denominator in
-                // ISOcalculation does. The two must stay identical or this check stops guarding
-                // that division.
-                var q2 = RotorDimL - RotorDimA - XL * (1 - RotorDimA - RotorDimB);
+                // The same denominator as m12 in ISOcalculation; the two must stay identical or this
+                // check stops guarding that division.
+                var q2 = RotorDimL - RotorDimA - XL * (RotorDimL - RotorDimA - RotorDimB);
                 var q3 = RotorDimA + XL * (RotorDimA + RotorDimB);
                 var q4 = RotorDimA - XL * (RotorDimA + RotorDimB);
                 if (q1 == 0) return false;
@@ -1487,21 +1486,21 @@ namespace VibroDAQ.ViewModels
             // Both planes are reset first, so a TypeI rotor always ends with DisbalanceB at 0.
             DisbalanceA = 0;
             DisbalanceB = 0;
-            if (rt == RotorType.TypeI)
+            if (rt == RotorType.Rotor1P)
             {
                 DisbalanceA = m0 / 2 / RotordA;
             }
-            if (rt == RotorType.TypeA)
+            if (rt == RotorType.RotorA)
             {
                 DisbalanceA = m0 / 2 / RotordA;
                 DisbalanceB = m0 / 2 / RotordB;
             }
-            if (rt == RotorType.TypeB)
+            if (rt == RotorType.RotorB)
             {
                 DisbalanceA = m0 / RotordA * (RotorDimL / RotorDimB / 2);
                 DisbalanceB = m0 / RotordB * (RotorDimL / RotorDimB / 2);
             }
-            if (rt == RotorType.TypeC)
+            if (rt == RotorType.Rotor2P)
             {
                 double XL, qk;
                 if (RotorMassCenter)
@@ -1515,7 +1514,7 @@ namespace VibroDAQ.ViewModels
                     qk = 0.5;
                 }
                 var m11 = Math.Abs(m0 * (qk * RotorDimL) / (RotorDimL - RotorDimA + XL * (RotorDimL - RotorDimA - RotorDimB)));
-                var m12 = Math.Abs(m0 * (qk * RotorDimL) / (RotorDimL - RotorDimA - XL * (1 - RotorDimA - RotorDimB)));
+                var m12 = Math.Abs(m0 * (qk * RotorDimL) / (RotorDimL - RotorDimA - XL * (RotorDimL - RotorDimA - RotorDimB)));
                 var m21 = Math.Abs(m0 * ((1 - qk) * RotorDimL) / (RotorDimA + XL * (RotorDimA + RotorDimB)));
                 var m22 = Math.Abs(m0 * ((1 - qk) * RotorDimL) / (RotorDimA - XL * (RotorDimA + RotorDimB)));
                 // The smallest of the four candidate imbalances is kept for plane A. Plane B gets
@@ -1543,7 +1542,7 @@ namespace VibroDAQ.ViewModels
                 case "100": return true;
                 case "101": return ExistsSelectedSensor();
                 case "102": return ExistsSelectedSensor() && SensorList.Count > 1;
-                case "103": return CheckableSensorList.Count(sw=>sw.IsSelected) >= 1; 
+                case "103": return CheckableSensorList.Count(sw=>sw.IsSelected) >= 1 && CheckableSensorList.Count(sw=>sw.IsSelected) <= 4; 
             }
             return false;
         }
@@ -1558,7 +1557,7 @@ namespace VibroDAQ.ViewModels
                 {
                     case "100":
                         addiUserAction = true;
-                        sensor = new Sensor("", "", 0, 0, SensorTypeType.Undefined);
+                        sensor = new Sensor("", "", 0, 0, SensorTypeType.sttA);
                         break;
                     case "101":
                         sensor = SelectedSensor.Sensor;
@@ -1604,9 +1603,8 @@ namespace VibroDAQ.ViewModels
                         return;
                     case "103":
                         int pta = 0;
-                        // Up to four checked sensors are sent, with their list positions in slot
-                        // order and unused slots left at -1. A fifth checked sensor would overflow
-                        // this array.
+                        // Up to four checked sensors are sent (CanCommandVibro allows no more), with
+                        // their list positions in slot order and unused slots left at -1.
                         int[] sits = new int[4] { -1, -1, -1, -1 };
                         for (var i = 0; i < CheckableSensorList.Count; i++)
                         {
@@ -1678,8 +1676,8 @@ namespace VibroDAQ.ViewModels
                         switch (t1.Item2)
                         {
                             case "ChannelGainSelectedIndex":
-                                ChannelGainASelectedIndex = Coordinator.HardwareOptions.IntOption("AnalogChannelGain", Channel.CH0.Idx());
-                                ChannelGainBSelectedIndex = Coordinator.HardwareOptions.IntOption("AnalogChannelGain", Channel.CH1.Idx());
+                                ChannelGainASelectedIndex = Coordinator.HardwareOptions.IntOption("AnalogChannelGain", Channel.A.Idx());
+                                ChannelGainBSelectedIndex = Coordinator.HardwareOptions.IntOption("AnalogChannelGain", Channel.B.Idx());
                                 break;
                             case "SamplingRateSelectedIndex":
                                 SamplingRateSelectedIndex = Coordinator.HardwareOptions.IntOption("SamplingClock");
@@ -1697,6 +1695,15 @@ namespace VibroDAQ.ViewModels
         {
             if (Coordinator != null)
                 Coordinator.Commandvibro.RaiseCanExecuteChanged();
+        }
+
+        /// <summary>
+        /// With auto-load on, the newest session of the folder is loaded when the workspace opens.
+        /// </summary>
+        public override void Start()
+        {
+            if (AutoLoadSession && sessionFiles.Count > 0)
+                LoadSessionExecute(sessionFiles.Last());
         }
 
         public override void SetDefaults(OptionBag bag)
@@ -1720,6 +1727,10 @@ namespace VibroDAQ.ViewModels
                 AutoLoadSession = (bool)bag.GetOption("AutoLoadLastSession");
             if (bag.HasOption("SessionSaveDirectory"))
                 DirectoryPath = (string)bag.GetOption("SessionSaveDirectory");
+            if (bag.HasOption("AutoSaveSession"))
+                AutoSaveSession = (bool)bag.GetOption("AutoSaveSession");
+            SelectedPlaceTypeValue = (PlaceType)bag.GetOption("PlaceType");
+            VectorSplitCount = bag.IntOption("VectorSplitCount");
             // The device mode is set before the sampling clock, because its setter re-filters the
             // clock list.
             DeviceModeSelectedIndex = bag.IntOption("DeviceMode");

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using ComponentsWPF.ViewModels;
-using ComponentsWPF.ViewModels.Converters;
 using Infrastructure;
 using Infrastructure.Base;
 using System.Xaml;
@@ -33,6 +32,14 @@ namespace VibroDAQ.Views
       {
         DataContext = ViewModelBase.CurrentCoordinator.ResolveViewModel<VibroDAQsetupViewModel>(this);
       }
+    }
+
+    /// <summary>
+    /// The edited description of the previewed session goes to its file.
+    /// </summary>
+    private void SessionSelect_DescrTextBoxBlur(object sender, System.EventArgs e)
+    {
+      OwnVM.SaveDescrChange.Execute(OwnVM.PreviewSession);
     }
   }
 }

@@ -64,7 +64,7 @@ namespace ComponentsWPF.Device.ViewModels
       TextTemperature = EmptyValue;
       SensorName = EmptyValue;
       Angle = EmptyValue;
-      SelectedUnit = UnitsVibration.VelRms;
+      SelectedUnit = UnitsVibration.Velocity;
       Disbalance = EmptyValue;
     }
 
@@ -245,7 +245,7 @@ namespace ComponentsWPF.Device.ViewModels
           }
           else
           {
-            UsedMeasure.CalculateAnalogValues(1, out RMSVal, out AVGVal, out PkPkVal, out MaxVal, out MinVal);
+            UsedMeasure.CalculateAnalogValues(planenum % 2, out RMSVal, out AVGVal, out PkPkVal, out MaxVal, out MinVal);
 
             string unitavg;
             // Values are divided by 1000 before scaling, so a reading of 2500 becomes 2.5 and is
@@ -317,14 +317,15 @@ namespace ComponentsWPF.Device.ViewModels
             ? string.Format("{0,6:0.00}°", measurement.VectorComponentAngle[1])
             : EmptyValue;
 
+          // As the row's own mass: the ratio times the test mass, in its unit.
           Component1Value = (measurement.IsResult || measurement.IsTunning) && IsVectorComponentsSplit
             ? string.Format(measurement.MassTest > 0.0 ? "m = {0:0.0000} {1}" : "k = {0:0.0000}", 
-            measurement.VectorComponentRatio[0])
+            measurement.VectorComponentRatio[0] * (measurement.MassTest > 0.0 ? measurement.MassTest : 1), measurement.MassUnit)
             : EmptyValue;
 
           Component2Value = (measurement.IsResult || measurement.IsTunning) && IsVectorComponentsSplit
             ? string.Format(measurement.MassTest > 0.0 ? "m = {0:0.0000} {1}" : "k = {0:0.0000}",
-            measurement.VectorComponentRatio[1])
+            measurement.VectorComponentRatio[1] * (measurement.MassTest > 0.0 ? measurement.MassTest : 1), measurement.MassUnit)
             : EmptyValue;
 
           IsNotResult = !measurement.IsResult;

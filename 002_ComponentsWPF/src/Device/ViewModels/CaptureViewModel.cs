@@ -9,10 +9,7 @@ using Infrastructure.Resources;
 using Infrastructure.Calculations;
 using Infrastructure.Base;
 using Infrastructure.Events;
-using Infrastructure.DataTransfer;
 
-using ComponentsWPF.Device.BaseClasses;
-using ComponentsWPF.Device.UserControls;
 using Microsoft.Practices.Prism.Commands;
 
 namespace ComponentsWPF.Device.ViewModels

@@ -6,7 +6,6 @@ namespace ComponentsWPF.Device.ViewModels
 
     using Infrastructure.Resources;
     using Infrastructure.Events;
-    using Infrastructure.Events.Payloads;
     using Microsoft.Practices.Prism.Commands;
     using Microsoft.Practices.Prism.Regions;
     using CommonServiceLocator;
@@ -37,7 +36,8 @@ namespace ComponentsWPF.Device.ViewModels
         /// Exposes the item itself as a property, so bindings can pass the whole item as a value.
         /// </summary>
         public object ThisObject { get { return this; } }
-        public bool IsChecked { get; set; }
+        private bool _ischecked;
+        public bool IsChecked { get { return _ischecked; } set { _ischecked = value; RaisePropertyChanged("IsChecked"); } }
 
     }
 }

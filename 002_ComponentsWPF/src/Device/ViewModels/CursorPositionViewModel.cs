@@ -11,6 +11,7 @@ using System.Collections.ObjectModel;
 using Infrastructure.Resources;
 using CommonServiceLocator;
 using Microsoft.Practices.Prism.Commands;
+using CursorType = Infrastructure.CursorType;
 
 namespace ComponentsWPF.Device.ViewModels
 {
@@ -79,10 +80,10 @@ namespace ComponentsWPF.Device.ViewModels
             }
             CursorList = temp;
             /*CursorLunits*/
-            ChannelAItem = new CursorUnitListItemViewModel(CursorUnitType.AnalogChannelAUnit, Strings.CursorUnitHeaderVoltageChannelA, cut == CursorUnitType.AnalogChannelAUnit, this);
-            ChannelBItem = new CursorUnitListItemViewModel(CursorUnitType.AnalogChanelBUnit, Strings.CursorUnitHeaderVoltageChannelB, cut == CursorUnitType.AnalogChanelBUnit, this);
-            FrequencyItem = new CursorUnitListItemViewModel(CursorUnitType.FrequencyUnit, Strings.CursorUnitHeaderFrequency, cut == CursorUnitType.FrequencyUnit, this);
-            TimeItem = new CursorUnitListItemViewModel(CursorUnitType.TimeUnit, Strings.CursorUnitHeaderTime, cut == CursorUnitType.TimeUnit, this);
+            ChannelAItem = new CursorUnitListItemViewModel(CursorUnitType.VoltageChannelA, Strings.CursorUnitHeaderVoltageChannelA, cut == CursorUnitType.VoltageChannelA, this);
+            ChannelBItem = new CursorUnitListItemViewModel(CursorUnitType.VoltageChannelB, Strings.CursorUnitHeaderVoltageChannelB, cut == CursorUnitType.VoltageChannelB, this);
+            FrequencyItem = new CursorUnitListItemViewModel(CursorUnitType.Frequency, Strings.CursorUnitHeaderFrequency, cut == CursorUnitType.Frequency, this);
+            TimeItem = new CursorUnitListItemViewModel(CursorUnitType.Time, Strings.CursorUnitHeaderTime, cut == CursorUnitType.Time, this);
                 
             ObservableCollection<CursorUnitListItemViewModel> temp1;
             // The first unit is frequency for FFT and time for scope; InitFromMeasure falls back
@@ -92,7 +93,7 @@ namespace ComponentsWPF.Device.ViewModels
                 temp1 = new ObservableCollection<CursorUnitListItemViewModel>
                 {
                     FrequencyItem,
-                    new CursorUnitListItemViewModel(CursorUnitType.SampleUnit, Strings.CursorUnitHeaderSamples, cut == CursorUnitType.SampleUnit, this),
+                    new CursorUnitListItemViewModel(CursorUnitType.SamplesCount, Strings.CursorUnitHeaderSamples, cut == CursorUnitType.SamplesCount, this),
                     ChannelAItem,
                     ChannelBItem
                 };
@@ -102,7 +103,7 @@ namespace ComponentsWPF.Device.ViewModels
                 temp1 = new ObservableCollection<CursorUnitListItemViewModel>
                 {
                     TimeItem,
-                    new CursorUnitListItemViewModel(CursorUnitType.SampleUnit, Strings.CursorUnitHeaderSamples, cut == CursorUnitType.SampleUnit, this),
+                    new CursorUnitListItemViewModel(CursorUnitType.SamplesCount, Strings.CursorUnitHeaderSamples, cut == CursorUnitType.SamplesCount, this),
                     ChannelAItem,
                     ChannelBItem
                 };
@@ -271,13 +272,13 @@ namespace ComponentsWPF.Device.ViewModels
 
         private void RecalculateVoltageLabel()
         {
-            if (CheckedCursorUnitItem.CursorUnit == CursorUnitType.AnalogChannelAUnit)
+            if (CheckedCursorUnitItem.CursorUnit == CursorUnitType.VoltageChannelA)
             {
                 VoltageChannelLabel = "A:";
                 VoltageLabelVisibility = Visibility.Visible;
                 return;
             }
-            if (CheckedCursorUnitItem.CursorUnit == CursorUnitType.AnalogChanelBUnit)
+            if (CheckedCursorUnitItem.CursorUnit == CursorUnitType.VoltageChannelB)
             {
                 VoltageChannelLabel = "B:";
                 VoltageLabelVisibility = Visibility.Visible;

@@ -1,7 +1,6 @@
 using Infrastructure;
 using Nini.Config;
 using Infrastructure.Base;
-using Infrastructure.Annotations;
 
 namespace ComponentsWPF.Device.ViewModels
 {
@@ -26,9 +25,11 @@ namespace ComponentsWPF.Device.ViewModels
             }
         }
 
-        public bool IsChecked { get; set; }
+        private bool _ischecked;
+        public bool IsChecked { get { return _ischecked; } set { _ischecked = value; RaisePropertyChanged("IsChecked"); } }
 
-        public bool IsEnabled { get; set; }
+        private bool _isenabled;
+        public bool IsEnabled { get { return _isenabled; } set { _isenabled = value; RaisePropertyChanged("IsEnabled"); } }
 
         /// <summary>
         /// New items start enabled; only the check state comes from the caller.

@@ -17,6 +17,7 @@ namespace ComponentsWPF.Device.ViewModels
 	using Infrastructure.Commands;
 	using Infrastructure.Calculations;
     using Infrastructure.Events;
+    using CursorType = Infrastructure.CursorType;
 
 	using Infrastructure.Resources;
 

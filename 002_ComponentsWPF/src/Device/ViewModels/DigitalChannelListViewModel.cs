@@ -17,6 +17,7 @@ using Infrastructure.Resources;
 using Infrastructure.Calculations;
 using Infrastructure.ExternalHelpers;
 using Infrastructure.Interfaces;
+using CursorType = Infrastructure.CursorType;
 
 
 namespace ComponentsWPF.Device.ViewModels
@@ -110,15 +111,15 @@ namespace ComponentsWPF.Device.ViewModels
                 for (int i = 0; i < initiallistlength; i++)
                 {
                     // The last pgcnt channels are built with the pattern-generator flag. For
-                    // example, chcnt 16 and pgcnt 4 flags indices 12 to 15. NewChannelsCount flags
-                    // the first pgchannels instead.
+                    // example, chcnt 16 and pgcnt 4 flags indices 12 to 15, as NewChannelsCount
+                    // does.
                     if (i >= initiallistlength - pgcnt)
                         digitalchannellist.Add(new DigitalChannelViewModel(i + 1, i, this, true));
                     else
                         digitalchannellist.Add(new DigitalChannelViewModel(i + 1, i, this, false));
                 }
 
-                LevelConditionList = Coordinator.GetOptionList(OptionListKey.LevelCondition);
+                LevelConditionList = Coordinator.GetOptionList(OptionListKey.olkLevelCondition);
 
                 commandlevel1 = new CoordinatorDelegateCommand<object>(Coordinator, CommandLevel1Execute, CommandLevel1CanExecute);
                 commandlevel2 = new CoordinatorDelegateCommand<object>(Coordinator, CommandLevel2Execute, CommandLevel2CanExecute);
@@ -550,10 +551,10 @@ namespace ComponentsWPF.Device.ViewModels
                 // is advanced but never read here.
                 for (int i = 0, mask = 1; i < DigitalChannelList.Count; i++, mask <<= 1)
                 {
-                    DigitalChannelList[i].ChangeCursorValue(CursorType.A, 0);
-                    DigitalChannelList[i].ChangeCursorValue(CursorType.B, 0);
-                    DigitalChannelList[i].ChangeCursorValue(CursorType.C, 0);
-                    DigitalChannelList[i].ChangeCursorValue(CursorType.D, 0);
+                    DigitalChannelList[i].ChangeCursorValue(CursorType.X, 0);
+                    DigitalChannelList[i].ChangeCursorValue(CursorType.Y, 0);
+                    DigitalChannelList[i].ChangeCursorValue(CursorType.Z, 0);
+                    DigitalChannelList[i].ChangeCursorValue(CursorType.T, 0);
                 }
 
                 return;
@@ -1256,19 +1257,19 @@ namespace ComponentsWPF.Device.ViewModels
             // throw instead of returning false.
             InterpreterType interpretertype = (InterpreterType)int.Parse(ct);
 
-            if (interpretertype == InterpreterType.SPI)
+            if (interpretertype == InterpreterType.itSpi)
                 return true;
-            if (interpretertype == InterpreterType.I2C)
+            if (interpretertype == InterpreterType.itI2c)
                 return true;
-            if (interpretertype == InterpreterType.UART)
+            if (interpretertype == InterpreterType.itRs232)
                 return true;
-            if (interpretertype == InterpreterType.CAN)
+            if (interpretertype == InterpreterType.itBus)
                 return true;
-            if (interpretertype == InterpreterType.ManchesterCoded)
+            if (interpretertype == InterpreterType.itOneWire)
                 return true;
-            if (interpretertype == InterpreterType.Qspi)
+            if (interpretertype == InterpreterType.itPulseCounter)
                 return true;
-            if (interpretertype == InterpreterType.Blf)
+            if (interpretertype == InterpreterType.itStateAnalyzer)
                 return true;
 
             return false;
@@ -1506,14 +1507,15 @@ namespace ComponentsWPF.Device.ViewModels
         /// <summary>Change the number of channels immediately.</summary>
         public void NewChannelsCount(int channels, bool ishalfdigitalchannels, int pgchannels)
         {
-            // An unchanged count is ignored, so this call cannot be used to reload the options.
-            if (DigitalChannelList.Count == channels)
+            // An unchanged layout is ignored, so this call cannot be used to reload the options.
+            if (DigitalChannelList.Count == channels && PGChannelsCount == pgchannels)
                 return;
 
             // The layout for the old count is saved under names numbered with that old count
             // before the list is rebuilt.
             WriteOptions(Coordinator.HardwareOptions);
             FirstInterpreterSlot = channels;
+            PGChannelsCount = pgchannels;
 
             List<DigitalChannelViewModel> digitalchannellist = new List<DigitalChannelViewModel>(initiallistlength);
 
@@ -1522,7 +1524,7 @@ namespace ComponentsWPF.Device.ViewModels
                 ViewModelBase.CurrentCoordinator = Coordinator;
                 for (int i = 0; i < channels; i++)
                 {
-                    if (i < pgchannels)
+                    if (i >= channels - pgchannels)
                         digitalchannellist.Add(new DigitalChannelViewModel(i + 1, i, this, true));
                     else
 

@@ -12,6 +12,7 @@ using Infrastructure.Interfaces;
 using System.Windows.Input;
 using Infrastructure.Events;
 using Infrastructure.Resources;
+using CursorType = Infrastructure.CursorType;
 
 namespace ComponentsWPF.Device.ViewModels
 {
@@ -32,7 +33,7 @@ namespace ComponentsWPF.Device.ViewModels
         static DigitalChannelViewModel()
         {
             edgeTexts = new string[] { "X", "↑", "↓", "↕" };
-            patternTexts = new string[] { "X", "1", "0" };
+            patternTexts = new string[] { "X", "0", "1" };
         }
 
         /// <summary>
@@ -253,8 +254,8 @@ namespace ComponentsWPF.Device.ViewModels
 
         public string PatternText 
         { 
-            // The order of DigitalChannelPatternType must match patternTexts (0 = "X", 1 = "1", 2
-            // = "0"). Values outside 0..2 throw.
+            // The order of DigitalChannelPatternType must match patternTexts (0 = "X", 1 = "0", 2
+            // = "1"). Values outside 0..2 throw.
             get { return patternTexts[(int)(_pattern[CurrentLevel])]; }
         }
 
@@ -361,7 +362,7 @@ namespace ComponentsWPF.Device.ViewModels
         internal void ResetEdge()
         {
             // Only the current level is cleared. The other level keeps its edge.
-            _edge[CurrentLevel] = DigitalChannelEdgeType.X;
+            _edge[CurrentLevel] = DigitalChannelEdgeType.NONE;
             _edgefontweight[CurrentLevel] = FontWeights.Normal;
 
             // The text and weight are raised together, since both change with the edge.
@@ -391,7 +392,7 @@ namespace ComponentsWPF.Device.ViewModels
 
         internal void NextPattern()
         {
-            // Advancing wraps after the last entry of patternTexts. For example, value 2 ("0")
+            // Advancing wraps after the last entry of patternTexts. For example, value 2 ("1")
             // plus 1 gives 3, which equals the length, so it becomes 0 ("X", dontcare).
             int i = (int)(_pattern[CurrentLevel]) + 1;
             if (i >= patternTexts.Length) i = 0;
@@ -461,7 +462,9 @@ namespace ComponentsWPF.Device.ViewModels
                 case CursorType.T:
                     CursorValueT = bitVal == 0 ? "0" : "1";
                     break;
-                // CursorValueS is never set here and keeps its initial "-".
+                case CursorType.S:
+                    CursorValueS = bitVal == 0 ? "0" : "1";
+                    break;
                 default: break;
             }
         }
@@ -488,8 +491,8 @@ namespace ComponentsWPF.Device.ViewModels
             // set by default.
             for (int l = 0; l < LevelsCount; l++)
             {
-                bag.SetOption(OwnList.OptionNameVersion("LevelChannelEdge"), l, PinID, DigitalChannelEdgeType.X);
-                bag.SetOption(OwnList.OptionNameVersion("LevelChannelPattern"), l, PinID, DigitalChannelPatternType.dontcare);
+                bag.SetOption(OwnList.OptionNameVersion("LevelChannelEdge"), l, PinID, DigitalChannelEdgeType.NONE);
+                bag.SetOption(OwnList.OptionNameVersion("LevelChannelPattern"), l, PinID, DigitalChannelPatternType.IGNORE);
             }
 
             if (Interpreter != null)

@@ -53,12 +53,12 @@ namespace ComponentsWPF.Device.ViewModels
         {
             if (Coordinator != null)
             {
-                ChannelGainList = Coordinator.GetOptionList(OptionListKey.AnalogChannelGain);
-                ChannelProbeList = Coordinator.GetOptionList(OptionListKey.AnalogChannelProbe);
-                ChannelCouplingList = Coordinator.GetOptionList(OptionListKey.AnalogChannelCoupling);
-                ChannelEdgeList = Coordinator.GetOptionList(OptionListKey.AnalogChannelEdge);
-                ChannelWindowList = Coordinator.GetOptionList(OptionListKey.AnalogFftWindow);//1007
-                NoiseRejectionList = Coordinator.GetOptionList(OptionListKey.NoiseRejection);
+                ChannelGainList = Coordinator.GetOptionList(OptionListKey.olkChannelGain);
+                ChannelProbeList = Coordinator.GetOptionList(OptionListKey.olkChannelProbe);
+                ChannelCouplingList = Coordinator.GetOptionList(OptionListKey.olkChannelCoupling);
+                ChannelEdgeList = Coordinator.GetOptionList(OptionListKey.olkChannelEdge);
+                ChannelWindowList = Coordinator.GetOptionList(OptionListKey.olkChannelWindow);//1007
+                NoiseRejectionList = Coordinator.GetOptionList(OptionListKey.olkNoiseRejection);
                 Coordinator.LocalEventAggregator.GetEvent<OptionsSyncRequired>().Subscribe(OnOptionsSyncRequired, true);
             }
             // Quiet from the start, so the initial trigger values are not published before the
@@ -261,7 +261,7 @@ namespace ComponentsWPF.Device.ViewModels
                     _triggerlevel = value;
                     TriggerValMoved();       
                     RaisePropertyChanged(new string[] { "TriggerLevel", "TriggerLevelHeader" });
-                    SetOption("AnalogTriggerLevel", TriggerLevel);
+                    SetOption("AnalogTriggerLevel", _channelnumber, TriggerLevel);
                 }
             }
         }

@@ -14,6 +14,7 @@ using Infrastructure.Base;
 using Infrastructure.Calculations;
 using Infrastructure.Events;
 using Infrastructure.Interfaces;
+using CursorType = Infrastructure.CursorType;
 
 namespace ComponentsWPF.Device.ViewModels
 {
@@ -175,7 +176,7 @@ namespace ComponentsWPF.Device.ViewModels
         private double _yamax;
         private double _ybmin;
         private double _ybmax;
-        private ChannelDisplaySetType FftDisplayChannelSet = ChannelDisplaySetType.dsBoth;
+        private ChannelDisplaySetType FftDisplayChannelSet = ChannelDisplaySetType.Both;
         private OptionList _fftchanneldisplaysetslist;
         private int _fftchanneldisplaysetsselectedindex;
 
@@ -200,7 +201,7 @@ namespace ComponentsWPF.Device.ViewModels
 
             AnalogGraphSize = new Size(1, 1);
 
-            CurrentDeviceMode = DeviceModeType.dmNormal;
+            CurrentDeviceMode = DeviceModeType.dmtNone;
             IsContinued = false;
 
             AllOptionsEnabled = true;
@@ -230,14 +231,14 @@ namespace ComponentsWPF.Device.ViewModels
             {
                 #region pick up last sets
 
-                FftChannelDisplaySetsList = Coordinator.GetOptionList(OptionListKey.clDisplaySets);
+                FftChannelDisplaySetsList = Coordinator.GetOptionList(OptionListKey.olkFftChannelDisplaySet);
 
                 if (cdslwm != 0)
                 {
                     FftChannelDisplaySetsList.WorkMode = cdslwm;
                 }
 
-                FftBufLengthList = Coordinator.GetOptionList(OptionListKey.clDataRecordLength);
+                FftBufLengthList = Coordinator.GetOptionList(OptionListKey.olkFftBufLengths);
 
                 FftChannelDisplaySetsSelectedIndex = FftChannelDisplaySetsList.CheckSelected(FftChannelDisplaySetsSelectedIndex);
 
@@ -864,7 +865,7 @@ namespace ComponentsWPF.Device.ViewModels
                 tmpobj = Coordinator.HardwareOptions.GetItemOption(
                             "SamplingClock",
                             Coordinator.UsedHardware,
-                            OptionListKey.clSamplingFrequency,
+                            OptionListKey.olkSamplingRates,
                             null);
                 sc = tmpobj as Tuple<int, int>;
                 SamplingRate = sc.Item1;
@@ -877,14 +878,14 @@ namespace ComponentsWPF.Device.ViewModels
                             "AnalogChannelGain",
                             0,
                             Coordinator.UsedHardware,
-                            OptionListKey.clAnalogRange,
+                            OptionListKey.olkChannelGain,
                             null);
 
                 GainB = Coordinator.HardwareOptions.IntItemOption(
                              "AnalogChannelGain",
                              1,
                              Coordinator.UsedHardware,
-                             OptionListKey.clAnalogRange,
+                             OptionListKey.olkChannelGain,
                              null);
 
                 if (IsBalanceDevice)
@@ -897,14 +898,14 @@ namespace ComponentsWPF.Device.ViewModels
                         "AnalogChannelProbe", 
                         0, 
                         Coordinator.UsedHardware, 
-                        OptionListKey.clCommonProbe, 
+                        OptionListKey.olkChannelProbe, 
                         null);
 
                     ProbeB = Coordinator.HardwareOptions.IntItemOption(
                         "AnalogChannelProbe",
                         1,
                         Coordinator.UsedHardware,
-                        OptionListKey.clCommonProbe,
+                        OptionListKey.olkChannelProbe,
                         null);
 
                 }
@@ -958,8 +959,6 @@ namespace ComponentsWPF.Device.ViewModels
                 XBeginMax = 0;
                 XBeginVal = 0;
 
-                AnalogGraphSize = new Size(1, 1);
-
                 ActualCursorX = ActualCursorY = ActualCursorZ = -1;
                 BufferLength = 0;
 
@@ -968,7 +967,7 @@ namespace ComponentsWPF.Device.ViewModels
                 object tmpobj = Coordinator.HardwareOptions.GetItemOption(
                             "SamplingClock",
                             Coordinator.UsedHardware,
-                            OptionListKey.clSamplingFrequency,
+                            OptionListKey.olkSamplingRates,
                             null);
                 Tuple<int, int> sc = tmpobj as Tuple<int, int>;
                 SamplingRate = sc.Item1;
@@ -981,14 +980,14 @@ namespace ComponentsWPF.Device.ViewModels
                             "AnalogChannelGain",
                             0,
                             Coordinator.UsedHardware,
-                            OptionListKey.clAnalogRange,
+                            OptionListKey.olkChannelGain,
                             null);
 
                 GainB = Coordinator.HardwareOptions.IntItemOption(
                              "AnalogChannelGain",
                              1,
                              Coordinator.UsedHardware,
-                             OptionListKey.clAnalogRange,
+                             OptionListKey.olkChannelGain,
                              null);
 
                 if (IsBalanceDevice)
@@ -1001,14 +1000,14 @@ namespace ComponentsWPF.Device.ViewModels
                         "AnalogChannelProbe",
                         0,
                         Coordinator.UsedHardware,
-                        OptionListKey.clCommonProbe,
+                        OptionListKey.olkChannelProbe,
                         null);
 
                     ProbeB = Coordinator.HardwareOptions.IntItemOption(
                         "AnalogChannelProbe",
                         1,
                         Coordinator.UsedHardware,
-                        OptionListKey.clCommonProbe,
+                        OptionListKey.olkChannelProbe,
                         null);
                 }
 
@@ -1053,7 +1052,7 @@ namespace ComponentsWPF.Device.ViewModels
             OnSetupVisibility((DeviceModeType)UsedMeasure.CaptureOptions.IntItemOption(
                                                 "DeviceMode",
                                                 Coordinator.UsedHardware,
-                                                OptionListKey.clWorkMode,
+                                                OptionListKey.olkDeviceMode,
                                                 null)
                               );
             
@@ -1065,14 +1064,14 @@ namespace ComponentsWPF.Device.ViewModels
                         "AnalogChannelGain",
                         0,
                         Coordinator.UsedHardware,
-                        OptionListKey.clAnalogRange,
+                        OptionListKey.olkChannelGain,
                         null);
 
             GainB = UsedMeasure.CaptureOptions.IntItemOption(
                         "AnalogChannelGain",
                         1,
                         Coordinator.UsedHardware,
-                        OptionListKey.clAnalogRange,
+                        OptionListKey.olkChannelGain,
                         null);
 
             if (IsBalanceDevice)
@@ -1085,14 +1084,14 @@ namespace ComponentsWPF.Device.ViewModels
                     "AnalogChannelProbe",
                     0,
                     Coordinator.UsedHardware,
-                    OptionListKey.clCommonProbe,
+                    OptionListKey.olkChannelProbe,
                     null);
 
                 ProbeB = UsedMeasure.CaptureOptions.IntItemOption(
                     "AnalogChannelProbe",
                     1,
                     Coordinator.UsedHardware,
-                    OptionListKey.clCommonProbe,
+                    OptionListKey.olkChannelProbe,
                     null);
             }
 
@@ -1146,16 +1145,16 @@ namespace ComponentsWPF.Device.ViewModels
             // the next request.
             if (gw > 30)
             {
-                InitCursorSamplesPosition(CursorType.ctXCursor, InitialCursorMargin, gw);
-                InitCursorSamplesPosition(CursorType.ctYCursor, gw - InitialCursorMargin, gw);
-                InitCursorSamplesPosition(CursorType.ctZCursor, gw/2, gw);
+                InitCursorSamplesPosition(CursorType.X, InitialCursorMargin, gw);
+                InitCursorSamplesPosition(CursorType.Y, gw - InitialCursorMargin, gw);
+                InitCursorSamplesPosition(CursorType.Z, gw/2, gw);
                 CursorInitialized = true;
             }
             else
             {
-                InitCursorSamplesPosition(CursorType.ctXCursor, 0, gw);
-                InitCursorSamplesPosition(CursorType.ctYCursor, gw - 1, gw);
-                InitCursorSamplesPosition(CursorType.ctZCursor, gw/2, gw);
+                InitCursorSamplesPosition(CursorType.X, 0, gw);
+                InitCursorSamplesPosition(CursorType.Y, gw - 1, gw);
+                InitCursorSamplesPosition(CursorType.Z, gw/2, gw);
             }
         }
 
@@ -1333,21 +1332,21 @@ namespace ComponentsWPF.Device.ViewModels
 
             switch (tmpob.Item2)
             {
-                case CursorType.ctXCursor:
+                case CursorType.X:
                     {
                         bRender = (ActualCursorX != iPosition) && ((ActualCursorX >= XBegin && ActualCursorX <= XEnd) || (iPosition >= XBegin && iPosition <= XEnd));
                         ActualCursorX = iPosition;
                         break;
                     }
 
-                case CursorType.ctYCursor:
+                case CursorType.Y:
                     {
                         bRender = (ActualCursorY != iPosition) && ((ActualCursorY >= XBegin && ActualCursorY <= XEnd) || (iPosition >= XBegin && iPosition <= XEnd));
                         ActualCursorY = iPosition;
                         break;
                     }
 
-                case CursorType.ctZCursor:
+                case CursorType.Z:
                     {
                         bRender = (ActualCursorZ != iPosition) && ((ActualCursorZ >= XBegin && ActualCursorZ <= XEnd) || (iPosition >= XBegin && iPosition <= XEnd));
                         ActualCursorZ = iPosition;
@@ -1398,7 +1397,7 @@ namespace ComponentsWPF.Device.ViewModels
                     {
                         if (tmpstr.StartsWith("WM1_"))
                         {
-                            string uIndex = tmpstr.Substring(3);
+                            string uIndex = tmpstr.Substring(4);
                             int index;
                             if (int.TryParse(uIndex, out index))
                             {
@@ -1617,7 +1616,7 @@ namespace ComponentsWPF.Device.ViewModels
                     // changed. Height and shift changes reuse them.
                     if (redata || rexrange || reanalogw)
                     {
-                        PrepareBuffers((int) AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.drWidth), false);
+                        PrepareBuffers((int) AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelWidth), false);
                     }
 
                     AnalogGraphPresenter.BeginDrawing();
@@ -1629,7 +1628,7 @@ namespace ComponentsWPF.Device.ViewModels
                     {
                         switch (FftDisplayChannelSet)
                         {
-                            case ChannelDisplaySetType.dsBoth:
+                            case ChannelDisplaySetType.Both:
                                 {
                                     if (AnalogDataBufferB != null)
                                     {
@@ -1643,7 +1642,7 @@ namespace ComponentsWPF.Device.ViewModels
                                     break;
                                 }
 
-                            case ChannelDisplaySetType.dsChannelAOnly:
+                            case ChannelDisplaySetType.A:
                                 {
                                     if (AnalogDataBufferA != null)
                                     {
@@ -1652,7 +1651,7 @@ namespace ComponentsWPF.Device.ViewModels
                                     break;
                                 }
 
-                            case ChannelDisplaySetType.dsChannelBOnly:
+                            case ChannelDisplaySetType.B:
                                 {
                                     if (AnalogDataBufferB != null)
                                     {
@@ -1693,10 +1692,10 @@ namespace ComponentsWPF.Device.ViewModels
 
             int iy, ix;
             bool tmpb = true;
-            int iyMax = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.drHeight);
-            int ixMax = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.drWidth);
+            int iyMax = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelHeight);
+            int ixMax = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelWidth);
 
-            AnalogGraphPresenter.SetParameter(IGraphDrawingParameters.drColor, Constants.GridLinesColor);
+            AnalogGraphPresenter.SetParameter(IGraphDrawingParameters.igdpDrawColor, Constants.GridLinesColor);
 
             int j = 1;
             while (tmpb)
@@ -1780,7 +1779,7 @@ namespace ComponentsWPF.Device.ViewModels
         /// </summary>
         private void RenderAnalogSignal(double[] DataMin, double[] DataMax, double ymin, double ymax, double yshiftfactor, Color clr)
         {
-            AnalogGraphPresenter.SetParameter(IGraphDrawingParameters.drColor, clr);
+            AnalogGraphPresenter.SetParameter(IGraphDrawingParameters.igdpDrawColor, clr);
 
             int tmplen = TLength;
             int tmpdatalen = XEnd + 1 - XBegin;
@@ -1916,12 +1915,12 @@ namespace ComponentsWPF.Device.ViewModels
 
             PrepareXACursorLegend();
 
-            int h = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.drHeight);
-            int w = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.drWidth);
+            int h = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelHeight);
+            int w = (int)AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelWidth);
 
-            RenderOneCursor(ACursorX, CursorType.ctXCursor, w, h);
-            RenderOneCursor(ACursorY, CursorType.ctYCursor, w, h);
-            RenderOneCursor(ACursorZ, CursorType.ctZCursor, w, h);
+            RenderOneCursor(ACursorX, CursorType.X, w, h);
+            RenderOneCursor(ACursorY, CursorType.Y, w, h);
+            RenderOneCursor(ACursorZ, CursorType.Z, w, h);
         }
 
         /// <summary>
@@ -2010,9 +2009,9 @@ namespace ComponentsWPF.Device.ViewModels
                 XAnalogCursorLegendCanvas.Width = AnalogGraphSize.Width;
 
                 // Z is added first and X last, so where letters overlap X is on top.
-                CursorLegend(XAnalogCursorLegendCanvas, CursorType.ctZCursor, "Z", Constants.CursorZColor);
-                CursorLegend(XAnalogCursorLegendCanvas, CursorType.ctYCursor, "Y", Constants.CursorYColor);
-                CursorLegend(XAnalogCursorLegendCanvas, CursorType.ctXCursor, "X", Constants.CursorXColor);
+                CursorLegend(XAnalogCursorLegendCanvas, CursorType.Z, "Z", Constants.CursorZColor);
+                CursorLegend(XAnalogCursorLegendCanvas, CursorType.Y, "Y", Constants.CursorYColor);
+                CursorLegend(XAnalogCursorLegendCanvas, CursorType.X, "X", Constants.CursorXColor);
             }
         }
 
@@ -2127,7 +2126,7 @@ namespace ComponentsWPF.Device.ViewModels
                     {
                         Width = YALegendWidth - 2,
                         Foreground = (Brush) Brushes.Black,
-                        Text = Helpers.RoundInUnit((hRef + hIndex * hDelta * factor)/1000).ToString(),
+                        Text = Helpers.RoundInUnit((hRef + hIndex * hDelta) * factor / 1000).ToString(),
                         TextAlignment = TextAlignment.Right,
                         VerticalAlignment = VerticalAlignment.Top
                     };
@@ -2193,7 +2192,7 @@ namespace ComponentsWPF.Device.ViewModels
                 {
                     Width = YBLegendWidth - 2,
                     Foreground = (Brush)Brushes.Black,
-                    Text = Helpers.RoundInUnit((hRef + hIndex * hDelta * factor) / 1000).ToString(),
+                    Text = Helpers.RoundInUnit((hRef + hIndex * hDelta) * factor / 1000).ToString(),
                     TextAlignment = TextAlignment.Left,
                     VerticalAlignment = VerticalAlignment.Top
                 };
@@ -2505,24 +2504,24 @@ namespace ComponentsWPF.Device.ViewModels
 
             switch (zt)
             {
-                case ZoomType.ztOneToOne:
+                case ZoomType.ztAll:
                     {
                         return true;
                     }
 
-                case ZoomType.ztZoomIn:
+                case ZoomType.ztIn:
                     {
                         return (XEnd - XBegin) > 10;
                     }
 
-                case ZoomType.ztZoomOut:
+                case ZoomType.ztOut:
                     {
                         return XBegin > 0 || XEnd < BufferLength - 1;
                     }
 
-                case ZoomType.ztCursor:
+                case ZoomType.ztInXY:
                     {
-                        return UsedCursorGroup.GetCursorDifferenceSamples(CursorType.ctXCursor,CursorType.ctYCursor) > 0;
+                        return UsedCursorGroup.GetCursorDifferenceSamples(CursorType.X,CursorType.Y) > 0;
                     }
 
                 case ZoomType.ztArea:
@@ -2552,7 +2551,7 @@ namespace ComponentsWPF.Device.ViewModels
 
             switch (zt)
             {
-                case ZoomType.ztOneToOne:
+                case ZoomType.ztAll:
                     {
                         XBegin = 0;
                         XEnd = BufferLength - 1;
@@ -2564,7 +2563,7 @@ namespace ComponentsWPF.Device.ViewModels
                         break;
                     }
 
-                case ZoomType.ztZoomIn:
+                case ZoomType.ztIn:
                     {
                         XBegin = tmpxmid - tmpMargin;
                         XEnd = tmpxmid + tmpMargin;
@@ -2572,17 +2571,17 @@ namespace ComponentsWPF.Device.ViewModels
                         break;
                     }
 
-                case ZoomType.ztZoomOut:
+                case ZoomType.ztOut:
                     {
                         XBegin = tmpxmid - tmpHalfMargin;
                         XEnd = tmpxmid + tmpHalfMargin;
                         rc = RenderChangeType.rctXRegion;
                         break;
                     }
-                case ZoomType.ztCursor:
+                case ZoomType.ztInXY:
                     {
-                        XBegin = UsedCursorGroup.GetCursorPositionSamples(CursorType.ctXCursor);
-                        XEnd = UsedCursorGroup.GetCursorPositionSamples(CursorType.ctYCursor);
+                        XBegin = UsedCursorGroup.GetCursorPositionSamples(CursorType.X);
+                        XEnd = UsedCursorGroup.GetCursorPositionSamples(CursorType.Y);
                         if (XBegin > XEnd)
                         {
                             int tmp = XEnd;
@@ -2806,7 +2805,7 @@ namespace ComponentsWPF.Device.ViewModels
                 return false;
             }
 
-            if (ct == CursorType.ctTriggerCursor)
+            if (ct == CursorType.T)
             {
                 return false;
             }
@@ -3058,20 +3057,20 @@ namespace ComponentsWPF.Device.ViewModels
                     {
                         if (ctrl)
                         {
-                            SetCursorSamplesPosition(CursorType.ctZCursor, e.GetPosition(img).X, w);
+                            SetCursorSamplesPosition(CursorType.Z, e.GetPosition(img).X, w);
                         }
                         else
                         {
-                            SetCursorSamplesPosition(CursorType.ctXCursor, e.GetPosition(img).X, w);
+                            SetCursorSamplesPosition(CursorType.X, e.GetPosition(img).X, w);
                         }
                     }
                     if (e.ChangedButton == System.Windows.Input.MouseButton.Right && !ctrl)
                     {
-                        SetCursorSamplesPosition(CursorType.ctYCursor, e.GetPosition(img).X, w);
+                        SetCursorSamplesPosition(CursorType.Y, e.GetPosition(img).X, w);
                     }
                     if (e.ChangedButton == System.Windows.Input.MouseButton.Middle)
                     {
-                        SetCursorSamplesPosition(CursorType.ctZCursor, e.GetPosition(img).X, w);
+                        SetCursorSamplesPosition(CursorType.Z, e.GetPosition(img).X, w);
                     }
 
 
@@ -3146,16 +3145,16 @@ namespace ComponentsWPF.Device.ViewModels
 
                 if (delta > 0)
                 {
-                    if (CanZoom(ZoomType.ztZoomIn))
+                    if (CanZoom(ZoomType.ztIn))
                     {
-                        Zoom(ZoomType.ztZoomIn, 1);
+                        Zoom(ZoomType.ztIn, 1);
                     }
                 }
                 else if (delta < 0)
                 {
-                    if (CanZoom(ZoomType.ztZoomOut))
+                    if (CanZoom(ZoomType.ztOut))
                     {
-                        Zoom(ZoomType.ztZoomOut, 1);
+                        Zoom(ZoomType.ztOut, 1);
                     }
                 }
 
@@ -3181,7 +3180,7 @@ namespace ComponentsWPF.Device.ViewModels
 
                     switch (mmt)
                     {
-                        case MouseMoveType.CheckPosition:
+                        case MouseMoveType.Enter:
                             {
                                 ALineCursorY.X1 = 0;
                                 ALineCursorY.X2 = AnalogGraphContener.ActualWidth;

@@ -19,7 +19,6 @@ namespace ComponentsWPF.Device.ViewModels
     using Infrastructure;
     using Infrastructure.Base;
     using Infrastructure.Events;
-    using Infrastructure.Events.Payloads;
     using Infrastructure.Interfaces;
     using Infrastructure.Resources;
 
@@ -298,11 +297,15 @@ namespace ComponentsWPF.Device.ViewModels
             }
             SourceDigitalChannelList = SourceChannelsList;
             TargetDigitalChannelList = TargetChannelsList;
+            // The buttons were queried before the list boxes were bound; ask again.
+            commandeditinterpreterdialog.RaiseCanExecuteChanged();
 
             MyView.ShowInTaskbar = false;
             MyView.Topmost = false;
             MyView.ResizeMode = ResizeMode.NoResize;
             MyView.ShowDialog();
+            // Closing by the window's close box skips StopDialog; leave the shared command here too.
+            Stop();
             return OperationResult;
         }
 

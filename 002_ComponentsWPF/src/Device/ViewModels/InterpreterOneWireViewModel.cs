@@ -273,6 +273,8 @@ namespace ComponentsWPF.Device.ViewModels
           MyView.Topmost = false;
           MyView.ResizeMode = ResizeMode.NoResize;
           MyView.ShowDialog();
+          // Closing by the window's close box skips StopDialog; leave the shared command here too.
+          Stop();
 
           return OperationResult;
         }

@@ -149,8 +149,8 @@ namespace ComponentsWPF.Device.ViewModels
 
         public InterpreterPulseCounterViewModel() : base()
         {
-            PCEdgeTypeList = Coordinator.GetOptionList(OptionListKey.PULSE_COUNTER_PULSE_ON, null, false);
-            PCLevelTypeList = Coordinator.GetOptionList(OptionListKey.PULSE_COUNTER_SELECT_FROM, null, false);
+            PCEdgeTypeList = Coordinator.GetOptionList(OptionListKey.olkPCEdgeType, null, false);
+            PCLevelTypeList = Coordinator.GetOptionList(OptionListKey.olkPCLevelType, null, false);
             // Selects the work mode for the format list used by this decoder.
             InterpreterFormatsList.WorkMode = 1;
         }
@@ -248,6 +248,8 @@ namespace ComponentsWPF.Device.ViewModels
             win.ResizeMode = ResizeMode.NoResize;
 
             win.ShowDialog();
+            // Closing by the window's close box skips StopDialog; leave the shared command here too.
+            Stop();
             return OperationResult;
         }
         

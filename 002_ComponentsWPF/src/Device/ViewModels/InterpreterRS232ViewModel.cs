@@ -26,12 +26,12 @@ namespace ComponentsWPF.Device.ViewModels
     {
       // Every option list is fetched here, before RunDialog, because RunDialog maps the decoder's
       // current values to indexes in these lists.
-      BaudRateList = Coordinator.GetOptionList(OptionListKey.BaudRate);
-      DataLengthList = Coordinator.GetOptionList(OptionListKey.RS232DataLength);
-      ParityList = Coordinator.GetOptionList(OptionListKey.RS232Parity);
-      StopBitsList = Coordinator.GetOptionList(OptionListKey.RS232StopBits);
-      OrderList = Coordinator.GetOptionList(OptionListKey.RS232Order);
-      TypeList = Coordinator.GetOptionList(OptionListKey.RS232Type);
+      BaudRateList = Coordinator.GetOptionList(OptionListKey.olkRS232BaudRate);
+      DataLengthList = Coordinator.GetOptionList(OptionListKey.olkRS232Length);
+      ParityList = Coordinator.GetOptionList(OptionListKey.olkRS232Parity);
+      StopBitsList = Coordinator.GetOptionList(OptionListKey.olkRS232StopBits);
+      OrderList = Coordinator.GetOptionList(OptionListKey.olkRS232Order);
+      TypeList = Coordinator.GetOptionList(OptionListKey.olkRS232Type);
     }
 
     #endregion
@@ -356,6 +356,8 @@ namespace ComponentsWPF.Device.ViewModels
       MyView.ResizeMode = ResizeMode.NoResize;
       // Blocks until a command calls StopDialog, which sets OperationResult.
       MyView.ShowDialog();
+      // Closing by the window's close box skips StopDialog; leave the shared command here too.
+      Stop();
 
       return OperationResult;
 

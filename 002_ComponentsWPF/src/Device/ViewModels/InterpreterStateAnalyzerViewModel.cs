@@ -305,12 +305,18 @@ namespace ComponentsWPF.Device.ViewModels
 
             SourceDigitalChannelList = sourcedigitalchannellist;
             TargetDigitalChannelList = targetdigitalchannellist;
+            // The buttons were queried before the list boxes were bound; ask again, and again
+            // whenever the state rows' selection changes.
+            ((DelegateCommand<object>)commandeditinterpreterdialog).RaiseCanExecuteChanged();
+            SDefs.SelectedCellsChanged += (s, e) => ((DelegateCommand<object>)commandeditinterpreterdialog).RaiseCanExecuteChanged();
 
             win.ShowInTaskbar = false;
             win.Topmost = false;
             win.ResizeMode = ResizeMode.NoResize;
 
             win.ShowDialog();
+            // Closing by the window's close box skips StopDialog; leave the shared command here too.
+            Stop();
             return OperationResult;
         }
 

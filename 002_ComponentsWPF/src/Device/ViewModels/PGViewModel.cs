@@ -20,6 +20,7 @@ using Constants = Infrastructure.Constants;
 using Line = System.Windows.Shapes.Line;
 using MessageBox = System.Windows.MessageBox;
 using Point = System.Windows.Point;
+using CursorType = Infrastructure.CursorType;
 
 namespace ComponentsWPF.Device.ViewModels
 {
@@ -108,8 +109,8 @@ namespace ComponentsWPF.Device.ViewModels
     private double SamplingRate = 200 * 1e06;
     private Line ALineCursorX;
     private System.Windows.Controls.ColumnDefinition ControlsColumn = null;
-    private DeviceModeType CurrentDeviceMode = DeviceModeType.dt_UNUSED;
-    private DeviceModeType PendingDeviceMode = DeviceModeType.dt_UNUSED;
+    private DeviceModeType CurrentDeviceMode = DeviceModeType.dmtNone;
+    private DeviceModeType PendingDeviceMode = DeviceModeType.dmtNone;
     private System.Windows.Controls.ColumnDefinition GraphsColumn = null;
     private System.Windows.Controls.RowDefinition AnalogGraphRow = null;
     private System.Windows.Controls.RowDefinition DigitalGraphRow = null;
@@ -141,8 +142,8 @@ namespace ComponentsWPF.Device.ViewModels
       XBeginVal = 0;
       AnalogGraphSize = new Size(1, 1);
       DigitalGraphSize = new Size(1, 1);
-      CurrentDeviceMode = DeviceModeType.dt_Analog;
-      PendingDeviceMode = DeviceModeType.dt_Analog;
+      CurrentDeviceMode = DeviceModeType.dmtBasicAx2Dx16Rx1;
+      PendingDeviceMode = DeviceModeType.dmtBasicAx2Dx16Rx1;
       AnalogGraphRowY = 2000; // There is a default value in setdefaults but use this permanently.
       DigitalGraphRowY = 8000; // There is a default value in setdefaults but use this permanently
       ControlsColumnX = 1500;
@@ -536,7 +537,7 @@ namespace ComponentsWPF.Device.ViewModels
         AImage = pAImage;
         RecalcContainers();
         Tuple<int, int> THardTuple = Coordinator.HardwareOptions.GetItemOption("SamplingClock",
-          Coordinator.UsedHardware, OptionListKey.Clocks) as Tuple<int, int>;
+          Coordinator.UsedHardware, OptionListKey.olkSamplingRates) as Tuple<int, int>;
         SamplingRate = THardTuple.Item1;
         // A clock of zero means there is no clock list, and the GIF value is used instead.
         if (SamplingRate == 0)
@@ -582,8 +583,8 @@ namespace ComponentsWPF.Device.ViewModels
         }
         // Any mode that arrived before the view existed is applied now as a fresh mode.
         DeviceModeType DT = PendingDeviceMode;
-        PendingDeviceMode = DeviceModeType.dt_UNUSED;
-        CurrentDeviceMode = DeviceModeType.dt_UNUSED;
+        PendingDeviceMode = DeviceModeType.dmtNone;
+        CurrentDeviceMode = DeviceModeType.dmtNone;
         // Show
         OnSetupVisibility(DT);
       }
@@ -600,7 +601,7 @@ namespace ComponentsWPF.Device.ViewModels
     {
       UsedMeasure = msr;
       AnalogDisableRendering = DigitalDisableRendering = true;
-      OnSetupVisibility((DeviceModeType)UsedMeasure.CaptureOptions.IntItemOption("DeviceMode", Coordinator.UsedHardware, OptionListKey.DeviceMode));
+      OnSetupVisibility((DeviceModeType)UsedMeasure.CaptureOptions.IntItemOption("DeviceMode", Coordinator.UsedHardware, OptionListKey.olkDeviceMode));
       // Prepare data, render and replace Image source
       PendingRenderingRequests = (RenderChangeType)(-1);
       AnalogDisableRendering = DigitalDisableRendering = false;
@@ -616,9 +617,9 @@ namespace ComponentsWPF.Device.ViewModels
     public void InitDeviceMode(DeviceModeType dmt)
     {
       // Initializing PendingDeviceMode
-      if (PendingDeviceMode != DeviceModeType.dt_UNUSED) // If there is a pending DeviceMode
+      if (PendingDeviceMode != DeviceModeType.dmtNone) // If there is a pending DeviceMode
       {
-        if (dmt != DeviceModeType.dt_UNUSED)
+        if (dmt != DeviceModeType.dmtNone)
         {
           PendingDeviceMode = dmt;
         }
@@ -641,16 +642,16 @@ namespace ComponentsWPF.Device.ViewModels
         return;
       if (HWidth > InitialCursorMargin * 6)
       {
-        InitCursorSamplesPosition(CursorType.Cursor1, InitialCursorMargin, HWidth);
-        InitCursorSamplesPosition(CursorType.Cursor2, HWidth - InitialCursorMargin, HWidth);
-        InitCursorSamplesPosition(CursorType.Cursor3, HWidth / 3, HWidth);
+        InitCursorSamplesPosition(CursorType.X, InitialCursorMargin, HWidth);
+        InitCursorSamplesPosition(CursorType.Y, HWidth - InitialCursorMargin, HWidth);
+        InitCursorSamplesPosition(CursorType.Z, HWidth / 3, HWidth);
         CursorInitialized = true;
       }
       else
       {
-        InitCursorSamplesPosition(CursorType.Cursor1, 0, HWidth);
-        InitCursorSamplesPosition(CursorType.Cursor2, HWidth - 1, HWidth);
-        InitCursorSamplesPosition(CursorType.Cursor3, HWidth / 3, HWidth);
+        InitCursorSamplesPosition(CursorType.X, 0, HWidth);
+        InitCursorSamplesPosition(CursorType.Y, HWidth - 1, HWidth);
+        InitCursorSamplesPosition(CursorType.Z, HWidth / 3, HWidth);
       }
     } // void InitializeCursorPositions()
 
@@ -1005,7 +1006,7 @@ namespace ComponentsWPF.Device.ViewModels
     private void CalculatePositionTxt()
     {
       int HRes = Coordinator.HardwareOptions.IntItemOption("PGResolution", Coordinator.UsedHardware,
-        OptionListKey.PG_Sampling);
+        OptionListKey.olkPGResolution);
       string HUnit = "";
       int HImax = 0;
       if (BufferLength > 0)
@@ -1408,7 +1409,7 @@ namespace ComponentsWPF.Device.ViewModels
           // clamps the window and clears out-of-range bits.
           if (HD || HX || HAW)
           {
-            PrepareBuffers((int) AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.width), false);
+            PrepareBuffers((int) AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelWidth), false);
           }
           AnalogGraphPresenter.BeginDrawing();
           AnalogGraphPresenter.Clear(
@@ -1430,7 +1431,7 @@ namespace ComponentsWPF.Device.ViewModels
         {
           if (HDW || HD || HX)
           {
-            PrepareBuffers((int) DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.width), false);
+            PrepareBuffers((int) DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelWidth), false);
           }
           DigitalGraphPresenter.BeginDrawing();
           DigitalGraphPresenter.Clear(
@@ -1444,11 +1445,11 @@ namespace ComponentsWPF.Device.ViewModels
       PendingRenderingRequests = RenderChangeType.rctNone;
       // A device mode requested during initialization is applied only after a render pass, because
       // InitDeviceMode defers while a mode is pending.
-      if (PendingDeviceMode != DeviceModeType.dt_UNUSED)
+      if (PendingDeviceMode != DeviceModeType.dmtNone)
       {
-        CurrentDeviceMode = DeviceModeType.dt_UNUSED;
+        CurrentDeviceMode = DeviceModeType.dmtNone;
         OnSetupVisibility(PendingDeviceMode);
-        PendingDeviceMode = DeviceModeType.dt_UNUSED;
+        PendingDeviceMode = DeviceModeType.dmtNone;
       }
     }
 
@@ -1565,9 +1566,9 @@ namespace ComponentsWPF.Device.ViewModels
       int DestInd = 0;
       int HXUsed;
       bool HDraw = true;
-      int HHeight = (int) AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.height);
-      int HWidth = (int) AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.width);
-      AnalogGraphPresenter.SetParameter(IGraphDrawingParameters.color,
+      int HHeight = (int) AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelHeight);
+      int HWidth = (int) AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelWidth);
+      AnalogGraphPresenter.SetParameter(IGraphDrawingParameters.igdpDrawColor,
         Constants.GridLinesColor);
       int idx = 1;
       while (HDraw)
@@ -1579,7 +1580,7 @@ namespace ComponentsWPF.Device.ViewModels
         // column being drawn.
         if (ImageEditorFocused && (CurrBufferPos == idx - 1))
         {
-          AnalogGraphPresenter.SetParameter(IGraphDrawingParameters.color,
+          AnalogGraphPresenter.SetParameter(IGraphDrawingParameters.igdpDrawColor,
             Constants.FocusedPGGraphCell);
           var HX = HXUsed - EditGridHorizontalStep;
           var HY = DestInd;
@@ -1592,7 +1593,7 @@ namespace ComponentsWPF.Device.ViewModels
             HX, HY + HW,
             HX, HY
           });
-          AnalogGraphPresenter.SetParameter(IGraphDrawingParameters.color,
+          AnalogGraphPresenter.SetParameter(IGraphDrawingParameters.igdpDrawColor,
             Constants.GridLinesColor);
         }
         if (HXUsed < HWidth)
@@ -1604,7 +1605,7 @@ namespace ComponentsWPF.Device.ViewModels
       } // while (HDraw) 
       if (DestInd > 0)
       {
-        AnalogGraphPresenter.SetParameter(IGraphDrawingParameters.color,
+        AnalogGraphPresenter.SetParameter(IGraphDrawingParameters.igdpDrawColor,
           Constants.GridBorderPGColor);
         for (int j = 0; j < DestInd; j++)
         {
@@ -1675,8 +1676,8 @@ namespace ComponentsWPF.Device.ViewModels
       RecalculateDigitalSlots(); // Recalc slots
       int a, b;
       bool HDraw = true;
-      int HHeight = (int) DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.height);
-      int HWidth = (int) DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.width);
+      int HHeight = (int) DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelHeight);
+      int HWidth = (int) DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelWidth);
       if (HHeight >= 2 && HWidth >= 2)
       {
         // Draw cell responding focused tag
@@ -1690,8 +1691,8 @@ namespace ComponentsWPF.Device.ViewModels
         if (ImageEditorFocused)
         {
           DestInd = 0;
-          HGrSlotH = (int) DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.height);
-          HGrSlotW = (int) DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.width);
+          HGrSlotH = (int) DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelHeight);
+          HGrSlotW = (int) DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelWidth);
           var DtLeft = XEnd + 1 - XBegin;
           bool HHighlight = true;
           if (BufferLength <= 0)
@@ -1703,7 +1704,7 @@ namespace ComponentsWPF.Device.ViewModels
           #region If Signal editor requests focused cell highlighting
           if (HHighlight)
           {
-            DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.color,
+            DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.igdpDrawColor,
               Constants.FocusedPGGraphBackground);
             // Rows are scanned in visible order until the edited channel, the bottom of the image
             // or the end of the list is reached.
@@ -1719,14 +1720,14 @@ namespace ComponentsWPF.Device.ViewModels
                 if (UsedDParams.IsPG &&
                     UsedDParams.PinID == BufferChannel)
                 {
-                  DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.color,
+                  DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.igdpDrawColor,
                     Constants.FocusedPGGraphBackground);
                   DigitalGraphPresenter.FillPolygon(new int[10]
                     {
                       0, yT, HWidth - 1, yT, HWidth - 1,
                       y1, 0, y1, 0, yT
                     });
-                  DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.color,
+                  DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.igdpDrawColor,
                     Constants.FocusedPGGraphCell);
                   i = (BufferPosition - XBegin); // Relative buffer position
                   a = i*EditGridHorizontalStep;
@@ -1737,7 +1738,7 @@ namespace ComponentsWPF.Device.ViewModels
                       y1, a, y1, a, yT
                     }
                     );
-                  DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.color,
+                  DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.igdpDrawColor,
                     Constants.GridLinesColor);
                   break;
                 }
@@ -1750,7 +1751,7 @@ namespace ComponentsWPF.Device.ViewModels
           } // if (HHighlight)
           #endregion          
         } // if (ImageEditorFocused)
-        DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.color,
+        DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.igdpDrawColor,
           Constants.GridLinesColor);
         int HYUsed = 1;
         while (HDraw)
@@ -1768,7 +1769,7 @@ namespace ComponentsWPF.Device.ViewModels
         } // while (HDraw)
         DestInd = 0;
         HDraw = true;
-        DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.color,
+        DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.igdpDrawColor,
           Constants.GridLinesColor);
         int idx = 1;
         while (HDraw)
@@ -1784,7 +1785,7 @@ namespace ComponentsWPF.Device.ViewModels
         } // while (HDraw) 
         if (DestInd > 0)
         {
-          DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.color,
+          DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.igdpDrawColor,
             Constants.GridBorderPGColor);
           for (j = 0; j < DestInd; j++)
           {
@@ -1802,13 +1803,13 @@ namespace ComponentsWPF.Device.ViewModels
     /// </summary>
     private void RenderAnalogSignal()
     {
-      int HText = (int) AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.height);
+      int HText = (int) AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelHeight);
       int HCapt = HText/4;
       int AHWave;
       int AHWaveY1 = 0;
       int AHWaveY2;
 
-      int HWidth = (int) AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.width);
+      int HWidth = (int) AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelWidth);
       int AVisStep = XEnd + 1 - XBegin;
       if (BufferLength <= 0)
         return;
@@ -1823,7 +1824,7 @@ namespace ComponentsWPF.Device.ViewModels
         return;
       if (UsedDParams.IsPG)
       {
-        AnalogGraphPresenter.SetParameter(IGraphDrawingParameters.color,
+        AnalogGraphPresenter.SetParameter(IGraphDrawingParameters.igdpDrawColor,
           UsedDParams.DigitalChannelBrush.Color);
         int HSigBits = 1 << UsedDParams.PinID;
         int HX0 = 0;
@@ -1854,9 +1855,9 @@ namespace ComponentsWPF.Device.ViewModels
     /// </summary>
     private void RenderDigitalSignal()
     {
-      int HGrSlotH = (int) DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.height);
+      int HGrSlotH = (int) DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelHeight);
 
-      int HWidth = (int) DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.width);
+      int HWidth = (int) DigitalGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelWidth);
       int AVisStep = XEnd + 1 - XBegin;
       if (BufferLength <= 0)
         return;
@@ -1877,7 +1878,7 @@ namespace ComponentsWPF.Device.ViewModels
           break;
         if (UsedDParams.IsPG)
         {
-          DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.color,
+          DigitalGraphPresenter.SetParameter(IGraphDrawingParameters.igdpDrawColor,
             UsedDParams.DigitalChannelBrush.Color);
           int HSigBits = 1 << UsedDParams.PinID;
           int HX0 = 0;
@@ -2130,7 +2131,7 @@ namespace ComponentsWPF.Device.ViewModels
           Point HPos = e.GetPosition(AnalogGraphContener);
           switch (mmt)
           {
-            case MouseMoveType.mmtEnter:
+            case MouseMoveType.Enter:
               ALineCursorX.Y1 = 0;
               ALineCursorX.Y2 = AnalogGraphContener.ActualHeight;
               ALineCursorX.X1 = ALineCursorX.X2 = HPos.X;
@@ -2141,12 +2142,12 @@ namespace ComponentsWPF.Device.ViewModels
               DLineCursorX.Visibility = Visibility.Visible;
               break;
 
-            case MouseMoveType.mmtLeave:
+            case MouseMoveType.Leave:
               ALineCursorX.Visibility = Visibility.Hidden;
               DLineCursorX.Visibility = Visibility.Hidden;
               break;
 
-            case MouseMoveType.mmtMove:
+            case MouseMoveType.Move:
               ALineCursorX.Y1 = 0;
               ALineCursorX.Y2 = AnalogGraphContener.ActualHeight;
               ALineCursorX.X1 = ALineCursorX.X2 = HPos.X;
@@ -2164,7 +2165,7 @@ namespace ComponentsWPF.Device.ViewModels
           Point HPos = e.GetPosition(DigitalGraphContener);
           switch (mmt)
           {
-            case MouseMoveType.mmtEnter:
+            case MouseMoveType.Enter:
               ALineCursorX.Y1 = 0;
               ALineCursorX.Y2 = AnalogGraphContener.ActualHeight;
               ALineCursorX.X1 = ALineCursorX.X2 = HPos.X;
@@ -2175,12 +2176,12 @@ namespace ComponentsWPF.Device.ViewModels
               DLineCursorX.Visibility = Visibility.Visible;
               break;
 
-            case MouseMoveType.mmtLeave:
+            case MouseMoveType.Leave:
               ALineCursorX.Visibility = Visibility.Hidden;
               DLineCursorX.Visibility = Visibility.Hidden;
               break;
 
-            case MouseMoveType.mmtMove:
+            case MouseMoveType.Move:
               ALineCursorX.Y1 = 0;
               ALineCursorX.Y2 = AnalogGraphContener.ActualHeight;
               ALineCursorX.X1 = ALineCursorX.X2 = HPos.X;

@@ -26,7 +26,7 @@ namespace ComponentsWPF.Device.ViewModels
 			EditedSensor = eitem;
 			IsNew = isnew;
 
-		  SensorTypeList = OptionLists.GetOptionList(OptionListKey.SensorTypeList);
+		  SensorTypeList = OptionLists.GetOptionList(OptionListKey.olkSensorType);
 
 		  // -1 means no list entry is excluded from the duplicate-name check, which is what a new
 		  // sensor needs; an existing one excludes its own index so keeping its name is not a
@@ -176,14 +176,14 @@ namespace ComponentsWPF.Device.ViewModels
 			switch (op)
 			{
 				case 0: //Cancel
-          StopDialog((int)OperationResult.OperationCanceled);
+          StopDialog((int)Infrastructure.OperationResult.OperationCanceled);
 					break;
 				case 1: //Ok
 				  // On failed validation the dialog stays open so the user can correct the input.
 				  if (IsDialogOk())
 				  {
 				    SaveOkDialog();
-				    StopDialog((int) OperationResult.OperationOk);
+				    StopDialog((int) Infrastructure.OperationResult.OperationOk);
 				  }
 					break;
 			}
@@ -206,7 +206,7 @@ namespace ComponentsWPF.Device.ViewModels
 		{
       // The generic dialog entry is not used for sensors and always reports failure;
       // RunSensorDialog is the entry point.
-      return (int)OperationResult.OperationFailed;
+      return (int)Infrastructure.OperationResult.OperationFailed;
 		}
 
     public int RunSensorDialog()
@@ -231,6 +231,8 @@ namespace ComponentsWPF.Device.ViewModels
       MyView.Topmost = false;
       MyView.ResizeMode = ResizeMode.NoResize;
       MyView.ShowDialog();
+      // Closing by the window's close box skips StopDialog; leave the shared command here too.
+      Stop();
       return OperationResult;
     }
 

@@ -59,10 +59,10 @@ namespace ComponentsWPF.Device.ViewModels
             WindowVisibility = Visibility.Collapsed;
             ProbeCouplingVisibility = Visibility.Visible;
 
-            ChannelGainList = Coordinator.GetOptionList(OptionListKey.ChannelGainList, null, false);
-            ChannelProbeList = Coordinator.GetOptionList(OptionListKey.ChannelProbeList, null, false);
-            ChannelCouplingList = Coordinator.GetOptionList(OptionListKey.ChannelCouplingList, null, false);
-            ChannelWindowList = Coordinator.GetOptionList(OptionListKey.ChannelWindowList, null, false);
+            ChannelGainList = Coordinator.GetOptionList(OptionListKey.olkChannelGain, null, false);
+            ChannelProbeList = Coordinator.GetOptionList(OptionListKey.olkChannelProbe, null, false);
+            ChannelCouplingList = Coordinator.GetOptionList(OptionListKey.olkChannelCoupling, null, false);
+            ChannelWindowList = Coordinator.GetOptionList(OptionListKey.olkChannelWindow, null, false);
             // Subscribed with keepSubscriberReferenceAlive set to true, so the aggregator holds
             // this instance until DeregisterComponents unsubscribes it.
             Coordinator.LocalEventAggregator.GetEvent<OptionsSyncRequired>().Subscribe(OnOptionsSyncRequired, true);

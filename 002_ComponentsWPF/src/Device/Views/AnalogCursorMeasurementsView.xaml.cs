@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Infrastructure.Base;
 using ComponentsWPF.Device.ViewModels;
-using Infrastructure.Tools;
 
 
 namespace ComponentsWPF.Device.Views

@@ -21,12 +21,14 @@ namespace ComponentsWPF.Device.Views
         private ViewModelCoordinatorBase coordinator;
         private BalanceViewModel ownVM;
         /// <summary>
-        /// Order matches the child order of each vibration header StackPanel; the index from
-        /// GetNextStackPanelTextIndex picks the unit here, so both must change together.
+        /// Order matches the child order of each vibration header StackPanel and the unit index of
+        /// BalancePlane.GetCurrentVibration (0 acceleration, 1 velocity, 2 displacement, 3
+        /// voltage); the index from GetNextStackPanelTextIndex picks the unit here, so all three
+        /// must change together.
         /// </summary>
         private readonly UnitsVibration[] orderedUnits = new UnitsVibration[]
             {
-                UnitsVibration.Velocity, UnitsVibration.Acceleration,
+                UnitsVibration.Acceleration, UnitsVibration.Velocity,
                 UnitsVibration.Displacement, UnitsVibration.Voltage
             };
 

@@ -4,7 +4,6 @@ using System.ComponentModel;
 
 using Infrastructure.Calculations;
 using Infrastructure.Base;
-using ComponentsWPF.Device.BaseClasses;
 using ComponentsWPF.Device.ViewModels;
 
 namespace ComponentsWPF.Device.Views

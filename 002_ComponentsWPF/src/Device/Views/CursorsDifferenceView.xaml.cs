@@ -6,7 +6,6 @@ using Infrastructure.Base;
 using System.Windows.Controls;
 using System.Windows;
 using Nini.Config;
-using Infrastructure.Utils;
 
 namespace ComponentsWPF.Device.Views
 {

@@ -1,4 +1,6 @@
+using System.Collections.ObjectModel;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
 using ComponentsWPF.Device.ViewModels;
 
@@ -52,6 +54,29 @@ namespace ComponentsWPF.Device.Views
 		{
 			if (OwnVM != null)
 				OwnVM.PreviewMouseMove(sender, e);
+		}
+
+		/// <summary>
+		/// The selections are copied into the view model, whose buttons follow them.
+		/// </summary>
+		private void SourceChannels_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+			if (OwnVM != null)
+				SyncSelection(OwnVM.SelectedSourceChannels, e);
+		}
+
+		private void TargetChannels_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+			if (OwnVM != null)
+				SyncSelection(OwnVM.SelectedTargetChannels, e);
+		}
+
+		internal static void SyncSelection(ObservableCollection<DigitalChannelViewModel> selected, SelectionChangedEventArgs e)
+		{
+			foreach (DigitalChannelViewModel item in e.RemovedItems)
+				selected.Remove(item);
+			foreach (DigitalChannelViewModel item in e.AddedItems)
+				selected.Add(item);
 		}
 	}
 }

@@ -60,5 +60,24 @@ namespace ComponentsWPF.Device.Views
                 this.OwnVM.PreviewMouseMove(sender, e);
             }
         }
+
+        /// <summary>
+        /// The selections are copied into the view model, whose buttons follow them.
+        /// </summary>
+        private void SourceChannels_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (OwnVM != null)
+            {
+                InterpreterBusView.SyncSelection(this.OwnVM.SelectedSourceChannels, e);
+            }
+        }
+
+        private void TargetChannels_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (OwnVM != null)
+            {
+                InterpreterBusView.SyncSelection(this.OwnVM.SelectedTargetChannels, e);
+            }
+        }
     }
 }

@@ -20,6 +20,7 @@ namespace ComponentsWPF.Device.Views
                 {
                     DataContext = ViewModelBase.CurrentCoordinator.ResolveViewModel<JumpViewModel>(this);
                 }
+                DecodedFrames.DataContext = ViewModelBase.CurrentCoordinator.ResolveViewModel<DigitalChannelListViewModel>(this);
             }
         }
     }

@@ -13,7 +13,6 @@ namespace ComponentsWPF.Device.Views
 	using Infrastructure.Events;
 	using Infrastructure.Calculations;
 
-	using ComponentsWPF.Device.UserControls;
 	using ComponentsWPF.Device.ViewModels;
 
 

@@ -8,7 +8,7 @@ namespace ComponentsWPF.Device.Views
     public partial class SensorView : Window
     {
         /// <summary>
-        /// Window with no content of its own; its markup declares only the window element.
+        /// The sensor fields and the OK/Cancel buttons are in its markup.
         /// </summary>
         public SensorView()
         {

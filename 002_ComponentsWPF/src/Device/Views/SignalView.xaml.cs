@@ -134,20 +134,20 @@ namespace ComponentsWPF.Device.Views
         private void Image_MouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
             if (this.OwnVM != null)
-                this.OwnVM.MouseMovement(sender, e, MouseMoveType.InImage);
+                this.OwnVM.MouseMovement(sender, e, MouseMoveType.Move);
 
         }
 
         private void Image_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
         {
             if (this.OwnVM != null)
-                this.OwnVM.MouseMovement(sender, e, MouseMoveType.EnterImage);
+                this.OwnVM.MouseMovement(sender, e, MouseMoveType.Enter);
         }
 
         private void Image_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
         {
             if (this.OwnVM != null)
-                this.OwnVM.MouseMovement(sender, e, MouseMoveType.LeaveImage);
+                this.OwnVM.MouseMovement(sender, e, MouseMoveType.Leave);
         }
 
         /// <summary>
