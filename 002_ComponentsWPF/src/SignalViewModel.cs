@@ -1560,6 +1560,18 @@ public class SignalViewModel : ViewModelBase
         AnalogGraphVisible = Visibility.Collapsed;
         DigitalGraphVisible = Visibility.Visible;
         break;
+      case DeviceModeType.dmtV_Envelope_V:
+        AnalogGraphVisible = Visibility.Visible;
+        DigitalGraphVisible = Visibility.Visible;
+        break;
+      case DeviceModeType.dmtZ:
+        AnalogGraphVisible = Visibility.Visible;
+        DigitalGraphVisible = Visibility.Collapsed;
+        break;
+      case DeviceModeType.dmtFFT:
+        AnalogGraphVisible = Visibility.Visible;
+        DigitalGraphVisible = Visibility.Collapsed;
+        break;
       default:
         AnalogGraphVisible = Visibility.Visible;
         DigitalGraphVisible = Visibility.Visible;

@@ -137,7 +137,11 @@ namespace Infrastructure
         MTScopeMixed,
         /// <summary>Modes whose capture takes twice the buffer time; no mode list offers them.</summary>
         TriAxial,
-        HiPrecDual
+        HiPrecDual,
+        /// <summary>Display layouts the signal view switches on; no mode list offers them.</summary>
+        dmtV_Envelope_V,
+        dmtZ,
+        dmtFFT
     }
 
     /// <summary>
