@@ -164,7 +164,9 @@ namespace Infrastructure
         B,
         Sum,
         Diff,
-        XY
+        XY,
+        /// <summary>Export set the oscilloscope's coordinator switches on; no list offers it.</summary>
+        Mixed
     }
 
     public enum CursorType

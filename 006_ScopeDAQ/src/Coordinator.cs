@@ -120,13 +120,13 @@ namespace ScopeDAQ
             mCursorDiffViewModel = new CursorsDifferenceViewModel[CursorDiffControls];
             for ( int i = 0; i < CursorDiffControls; i++ )
             {
-                mCursorDiffViewModel[i] = RegisterViewModel(new CursorsDifferenceViewModel((int)ViewModelTags.vmtCursorDiffViewModelA + i,false,CursorType.Scope, CursorType.FFT, CursorUnitType.Time){Signature = string.Format("A_{0}", new string(Convert.ToChar(Convert.ToInt32('A') + i), 1)), UsedCursorGroup = mCursorGroupViewModel });
+                mCursorDiffViewModel[i] = RegisterViewModel(new CursorsDifferenceViewModel((int)ViewModelTags.vmtCursorDiffViewModelA + i,false,CursorType.X, CursorType.Y, CursorUnitType.Time){Signature = string.Format("A_{0}", new string(Convert.ToChar(Convert.ToInt32('A') + i), 1)), UsedCursorGroup = mCursorGroupViewModel });
             }
 
             mCursorPosViewModel = new CursorPositionViewModel[CursorPosControls];
             for (int i = 0; i < CursorPosControls; i++)
             {
-                mCursorPosViewModel[i] = RegisterViewModel(new CursorPositionViewModel((int)ViewModelTags.vmtCursorPosViewModelA + i, false, CursorType.Scope, CursorUnitType.Time) { Signature = string.Format("A_{0}", new string(Convert.ToChar(Convert.ToInt32('A') + i), 1)), UsedCursorGroup = mCursorGroupViewModel });
+                mCursorPosViewModel[i] = RegisterViewModel(new CursorPositionViewModel((int)ViewModelTags.vmtCursorPosViewModelA + i, false, CursorType.X, CursorUnitType.Time) { Signature = string.Format("A_{0}", new string(Convert.ToChar(Convert.ToInt32('A') + i), 1)), UsedCursorGroup = mCursorGroupViewModel });
             }
 
             // Same layout as the scope cursors but bound to the FFT cursor group, with frequency
@@ -134,13 +134,13 @@ namespace ScopeDAQ
             mFFTCursorDiffViewModel = new CursorsDifferenceViewModel[CursorDiffControls];
             for (int i = 0; i < CursorDiffControls; i++)
             {
-                mFFTCursorDiffViewModel[i] = RegisterViewModel(new CursorsDifferenceViewModel((int)ViewModelTags.vmtFFTCursorDiffViewModelA + i, true, CursorType.Scope, CursorType.FFT, CursorUnitType.Frequency) { Signature = string.Format("B_{0}", new string(Convert.ToChar(Convert.ToInt32('A') + i), 1)), UsedCursorGroup = mFftCursorGroupViewModel });
+                mFFTCursorDiffViewModel[i] = RegisterViewModel(new CursorsDifferenceViewModel((int)ViewModelTags.vmtFFTCursorDiffViewModelA + i, true, CursorType.X, CursorType.Y, CursorUnitType.Frequency) { Signature = string.Format("B_{0}", new string(Convert.ToChar(Convert.ToInt32('A') + i), 1)), UsedCursorGroup = mFftCursorGroupViewModel });
             }
             
             mFFTCursorPosViewModel = new CursorPositionViewModel[CursorPosControls];
             for (int i = 0; i < CursorPosControls; i++)
             {
-                mFFTCursorPosViewModel[i] = RegisterViewModel(new CursorPositionViewModel((int)ViewModelTags.vmtFFTCursorPosViewModelA + i, true, CursorType.Scope, CursorUnitType.Frequency) { Signature = string.Format("B_{0}", new string(Convert.ToChar(Convert.ToInt32('A') + i), 1)), UsedCursorGroup = mFftCursorGroupViewModel });
+                mFFTCursorPosViewModel[i] = RegisterViewModel(new CursorPositionViewModel((int)ViewModelTags.vmtFFTCursorPosViewModelA + i, true, CursorType.X, CursorUnitType.Frequency) { Signature = string.Format("B_{0}", new string(Convert.ToChar(Convert.ToInt32('A') + i), 1)), UsedCursorGroup = mFftCursorGroupViewModel });
             }
             // Signatures "A" and "B" match the signal and FFT cursor groups created above.
             mAnalogCursorMeasurementsViewModel = RegisterViewModel(new AnalogCursorMeasurementsViewModel((int)ViewModelTags.vmtAnalogCursorMeasurementsViewModel) { Signature = "A"});
@@ -157,7 +157,7 @@ namespace ScopeDAQ
             int channelCount = 0;
             if (UsedHardware != null)
             {
-                object channelCntObj = UsedHardware.GetOption(OptionKey.AnalogChannelCount);
+                object channelCntObj = UsedHardware.GetOption(OptionKey.okAnalogChannelsMaxCount);
                 if (channelCntObj != null)
                 {
                     channelCount = (int)channelCntObj;
@@ -183,7 +183,7 @@ namespace ScopeDAQ
 
             if (UsedHardware != null)
             {
-                object channelCntObj = UsedHardware.GetOption(OptionKey.DigitalChannelCount);
+                object channelCntObj = UsedHardware.GetOption(OptionKey.okDigitalChannelsMaxCount);
                 if (channelCntObj != null)
                 {
                     digitalChannelCount = (int)channelCntObj;
@@ -193,8 +193,8 @@ namespace ScopeDAQ
 
             // The digital channel list must exist before the signal view model, which takes it as
             // its digital channel list.
-            mDigitalChannelListViewModel = RegisterViewModel(new DigitalChannelListViewModel((int)ViewModelTags.vmtDigitalChannelListViewModel, digitalChannelCount, actualPGChannelsCount) { LogicOptionsEnabled = digitalEnabled, ScopeOptionsEnabled = analogEnabled });
-            mSignalViewModel = RegisterViewModel(new SignalViewModel((int)ViewModelTags.vmtSignalViewModel,(int)DeviceModeType.Normal) { Signature = "A", UsedCursorGroup = mCursorGroupViewModel, UsedDigitalChannelsList = mDigitalChannelListViewModel });
+            mDigitalChannelListViewModel = RegisterViewModel(new DigitalChannelListViewModel((int)ViewModelTags.vmtDigitalChannelListViewModel, digitalChannelCount, actualPGChannelsCount) { LogicOptionsEnabled = digitalEnabled, ScopeOptionsEnabled = analogEnabled, UsedCursorGroup = mCursorGroupViewModel });
+            mSignalViewModel = RegisterViewModel(new SignalViewModel((int)ViewModelTags.vmtSignalViewModel,(int)DeviceModeType.dmtBasicAx2Dx16Rx1) { Signature = "A", UsedCursorGroup = mCursorGroupViewModel, UsedDigitalChannelsList = mDigitalChannelListViewModel });
             mFftViewModel = RegisterViewModel(new FftViewModel((int)ViewModelTags.vmtFftViewModel,0) { Signature = "FA", UsedCursorGroup = mFftCursorGroupViewModel });
             mScopeDAQViewModel = RegisterViewModel(new ScopeDAQViewModel((int)ViewModelTags.vmtScopeDAQViewModel));
             // Trigger setup shares the scope cursor group and takes its buffer limit from the
@@ -434,24 +434,28 @@ namespace ScopeDAQ
         /// </summary>
         protected override Channel[] GetOrderedAnalogChannelsToWrite()
         {
-            // Column choice for export depends on the display set; XY exports only B, and unknown
-            // sets export nothing.
+            // Column choice for export depends on the display set; XY (A = f(B)) needs both
+            // channels, and unknown sets export nothing.
             ChannelDisplaySetType cdst = mSignalViewModel.DisplayChannelSet;
 
             switch (cdst)
             {
-                case ChannelDisplaySetType.Double:
+                case ChannelDisplaySetType.Both:
                     return new Channel[2]
                     {Channel.A,Channel.B
                     };
 
-                case ChannelDisplaySetType.Single:
+                case ChannelDisplaySetType.A:
                     return new Channel[1] { Channel.A
                     };
 
+                case ChannelDisplaySetType.B:
+                    return new Channel[1] { Channel.B
+                    };
+
                 case ChannelDisplaySetType.XY:
-                    return new Channel[1]
-                    { Channel.B
+                    return new Channel[2]
+                    {Channel.A,Channel.B
                     };
 
                 case ChannelDisplaySetType.Mixed:
@@ -459,12 +463,12 @@ namespace ScopeDAQ
                     {Channel.A,Channel.B
                     };
 
-                case ChannelDisplaySetType.Average:
+                case ChannelDisplaySetType.Sum:
                     return new Channel[2]
                     {Channel.A,Channel.B
                     };
 
-                case ChannelDisplaySetType.Differential:
+                case ChannelDisplaySetType.Diff:
                     return new Channel[2]
                     {Channel.A,Channel.B
                     };

@@ -12,6 +12,7 @@ using ScopeDAQ.Views;
 using Infrastructure.Base;
 using System.Collections.Generic;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("DAQ.Tests")]
 
 namespace ScopeDAQ
 {

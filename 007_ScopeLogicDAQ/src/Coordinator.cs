@@ -112,7 +112,7 @@ namespace ScopeLogicDAQ {
 				mCursorDiffViewModel[i] =
 					RegisterViewModel(new CursorsDifferenceViewModel(
 						(int)ViewModelTags.vmtCursorDiffViewModelA + i, false,
-						CursorType.Difference, CursorType.Duty, CursorUnitType.Analog) {
+						CursorType.X, CursorType.Y, CursorUnitType.Time) {
 						Signature = String.Format("A_{0}", new String(Convert.ToChar(Convert.ToInt32('A') + i), 1)),
 						UsedCursorGroup = mCursorGroupViewModel
 					});
@@ -122,7 +122,7 @@ namespace ScopeLogicDAQ {
 				mCursorPosViewModel[i] =
 					RegisterViewModel(new CursorPositionViewModel(
 						(int)ViewModelTags.vmtCursorPosViewModelA + i, false,
-						CursorType.Difference, CursorUnitType.Analog) {
+						CursorType.X, CursorUnitType.Time) {
 						Signature = String.Format("A_{0}", new String(Convert.ToChar(Convert.ToInt32('A') + i), 1)),
 						UsedCursorGroup = mCursorGroupViewModel
 					});
@@ -131,7 +131,7 @@ namespace ScopeLogicDAQ {
 				mFFTCursorDiffViewModel[i] =
 					RegisterViewModel(new CursorsDifferenceViewModel(
 						(int)ViewModelTags.vmtFFTCursorDiffViewModelA + i, true,
-						CursorType.Difference, CursorType.Duty, CursorUnitType.FFT) {
+						CursorType.X, CursorType.Y, CursorUnitType.Frequency) {
 						Signature = String.Format("B_{0}", new String(Convert.ToChar(Convert.ToInt32('A') + i), 1)),
 						UsedCursorGroup = mFftCursorGroupViewModel
 					});
@@ -140,7 +140,7 @@ namespace ScopeLogicDAQ {
 				mFFTCursorPosViewModel[i] =
 					RegisterViewModel(new CursorPositionViewModel(
 						(int)ViewModelTags.vmtFFTCursorPosViewModelA + i, true,
-						CursorType.Difference, CursorUnitType.FFT) {
+						CursorType.X, CursorUnitType.Frequency) {
 						Signature = String.Format("B_{0}", new String(Convert.ToChar(Convert.ToInt32('A') + i), 1)),
 						UsedCursorGroup = mFftCursorGroupViewModel
 					});
@@ -158,7 +158,7 @@ namespace ScopeLogicDAQ {
 			int chncount = 0;
 			if (UsedHardware != null) {
 				//==== Channels
-				object val = UsedHardware.GetOption(OptionKey.AnalogChannelsCount);
+				object val = UsedHardware.GetOption(OptionKey.okAnalogChannelsMaxCount);
 				if (val != null)
 					chncount = (int)val;
 			}
@@ -187,7 +187,7 @@ namespace ScopeLogicDAQ {
 
 			int lpch = 0;
 			if (UsedHardware != null) {
-				object val = UsedHardware.GetOption(OptionKey.DigitalChannelsCount);
+				object val = UsedHardware.GetOption(OptionKey.okDigitalChannelsMaxCount);
 				if (val != null)
 					lpch = (int)val;
 			}
@@ -396,17 +396,17 @@ namespace ScopeLogicDAQ {
 		protected override Channel[] GetOrderedAnalogChannelsToWrite() {
 			ChannelDisplaySetType disptype = mSignalViewModel.DisplayChannelSet;
 			switch (disptype) {
-				case ChannelDisplaySetType.dstAll:
-				case ChannelDisplaySetType.dstANBase:
-				case ChannelDisplaySetType.dstBNBase:
-				case ChannelDisplaySetType.dstSumBase:
-					return new Channel[] {Channel.ChannelA, Channel.ChannelB };
-				case ChannelDisplaySetType.dst1Only:
-					return new Channel[] { Channel.ChannelA };
-				case ChannelDisplaySetType.dst2Only:
-					return new Channel[] { Channel.ChannelB };
+				case ChannelDisplaySetType.Both:
+				case ChannelDisplaySetType.Sum:
+				case ChannelDisplaySetType.Diff:
+				case ChannelDisplaySetType.XY:
+					return new Channel[] {Channel.A, Channel.B };
+				case ChannelDisplaySetType.A:
+					return new Channel[] { Channel.A };
+				case ChannelDisplaySetType.B:
+					return new Channel[] { Channel.B };
 				default:
-				case ChannelDisplaySetType.dstNone:
+				case ChannelDisplaySetType.None:
 					return new Channel[0];
 			}
 		}

@@ -16,6 +16,8 @@ using Infrastructure.Interfaces;
 using Infrastructure.Calculations;
 using Infrastructure.Base;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("DAQ.Tests")]
+
 namespace ScopeLogicDAQ {
 	/// <summary>
 	/// Prism module that registers this device and gives its name, versions, firmware files,

@@ -11,6 +11,10 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 
+// The oscilloscope and mixed-signal modules drive the same FPGA family through a subclass.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("ScopeDAQ")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("ScopeLogicDAQ")]
+
 namespace LogicDAQ.Hardware
 {
     /// <summary>
@@ -234,6 +238,21 @@ namespace LogicDAQ.Hardware
         {
             new OptionItem(OptionListKey.olkChannelEdge,10,"Rising",(byte)0),
             new OptionItem(OptionListKey.olkChannelEdge,20,"Falling",(byte)1)
+        };
+
+        /// <summary>
+        /// FFT lengths of the analog modes, as VibroDAQ's list: the mask grows as the length falls
+        /// (0 for 16384, then 1, 3, 7, 15 and 31), so a buffer size hides the longer ones.
+        /// </summary>
+        private static readonly OptionItem[] FftBufLengths = new OptionItem[]
+        {
+            new OptionItem(OptionListKey.olkFftBufLengths,10,"256",256,31),
+            new OptionItem(OptionListKey.olkFftBufLengths,20,"512",512,31),
+            new OptionItem(OptionListKey.olkFftBufLengths,30,"1 024",1024,15),
+            new OptionItem(OptionListKey.olkFftBufLengths,40,"2 048",2048,7),
+            new OptionItem(OptionListKey.olkFftBufLengths,50,"4 096",4096,3),
+            new OptionItem(OptionListKey.olkFftBufLengths,60,"8 192",8192,1),
+            new OptionItem(OptionListKey.olkFftBufLengths,70,"16 384",16384,0)
         };
 
         private static readonly OptionItem[] ChannelProbe = new OptionItem[]
@@ -499,6 +518,11 @@ namespace LogicDAQ.Hardware
         private OptionList mChannelProbe;
 
         /// <summary>
+        /// easy access to OptionList with localization
+        /// </summary>
+        private OptionList mFftBufLengths;
+
+        /// <summary>
         /// retrieve constant parameters
         /// </summary>
         public override object GetOption(OptionKey ok, object arg)
@@ -688,6 +712,12 @@ namespace LogicDAQ.Hardware
                     if (!forceclone)
                         return mChannelProbe;
                     return new OptionList(ChannelProbe, true);
+                case OptionListKey.olkFftBufLengths:
+                    if (mFftBufLengths == null)
+                        mFftBufLengths = new OptionList(FftBufLengths);
+                    if (!forceclone)
+                        return mFftBufLengths;
+                    return new OptionList(FftBufLengths, true);
             }
             return null;
         }
@@ -793,6 +823,21 @@ namespace LogicDAQ.Hardware
                     return 0;
                 case OptionListKey.olkCaptureMode:
                     return 0;
+                case OptionListKey.olkFftBufLengths:
+                    // arg is the buffer size as a boxed int: 16384 or more gives 0, 8192 gives 1,
+                    // 4096 gives 2, 2048 gives 4, 1024 gives 8, anything smaller 16.
+                    int bsz = (int)arg;
+                    if (bsz >= 16384)
+                        return 0;
+                    if (bsz >= 8192)
+                        return 1;
+                    if (bsz >= 4096)
+                        return 2;
+                    if (bsz >= 2048)
+                        return 4;
+                    if (bsz >= 1024)
+                        return 8;
+                    return 16;
                 default:
                     return 0;
             }
@@ -1090,10 +1135,26 @@ namespace LogicDAQ.Hardware
             base.DigitalChannelCount = 0;
             base.PGchannelCount = 0;
             base.AnalogChannelCount = 0;
-            // All counts are reset first, so a mode not listed leaves all three at zero; no mode
-            // here sets an analog channel count.
+            // All counts are reset first, so a mode not listed leaves all three at zero. The
+            // analog modes take their counts from their names (A, PG and D counts).
             switch ((DeviceModeType)DecodedHardwareOptions.DeviceMode)
             {
+                case DeviceModeType.dmtBasicAx2Dx16Rx1:
+                    base.AnalogChannelCount = 2;
+                    base.DigitalChannelCount = 16;
+                    break;
+                case DeviceModeType.dmtBasicAx2Dx0Rx2:
+                    base.AnalogChannelCount = 2;
+                    break;
+                case DeviceModeType.dmtAdvancedAx2PGx16Rx1:
+                    base.AnalogChannelCount = 2;
+                    base.PGchannelCount = 16;
+                    break;
+                case DeviceModeType.dmtAdvancedAx2PGx8Dx8Rx1:
+                    base.AnalogChannelCount = 2;
+                    base.PGchannelCount = 8;
+                    base.DigitalChannelCount = 8;
+                    break;
                 case DeviceModeType.dmtStandardAx0Dx16Rx2:
                     base.DigitalChannelCount = 16;
                     break;
@@ -1124,7 +1185,10 @@ namespace LogicDAQ.Hardware
             // RAM mode 4 goes with SamplingClock 1 and mode 3 with other values, except
             // DigitalFast at 0, which uses mode 5. DigitalFast uses sub mode 1 except in mode 5.
             // Non-PG modes set pg.Mode and pg.SubMode to −1, and SetPGOptions, which runs later,
-            // sets pg.Mode to 2.
+            // sets pg.Mode to 2. The first commit gives no values for the analog modes: the 2xRam
+            // one packs two samples a word as DigitalFast does and takes its values, the PG ones
+            // take those of the PG mode of the same width (PG sub mode 2 for 8 channels is
+            // inferred), and the 1xRam one takes the default branch.
             switch ((DeviceModeType)DecodedHardwareOptions.DeviceMode)
             {
                 case DeviceModeType.dmtBasicAx0Dx32Rx1:
@@ -1137,6 +1201,7 @@ namespace LogicDAQ.Hardware
                     pg = false;
                     break;
                 case DeviceModeType.dmtStandardAx0Dx16Rx2:
+                case DeviceModeType.dmtBasicAx2Dx0Rx2:
                     sampling = bag.IntOption("SamplingClock");
                     if (sampling == 0)
                     {
@@ -1156,6 +1221,7 @@ namespace LogicDAQ.Hardware
                     pg = false;
                     break;
                 case DeviceModeType.dmtAdvancedAx0PGx16Dx16Rx1:
+                case DeviceModeType.dmtAdvancedAx2PGx16Rx1:
                     sampling = bag.IntOption("SamplingClock");
                     if (sampling == 1)
                         mode = 4;
@@ -1165,6 +1231,17 @@ namespace LogicDAQ.Hardware
                     pg = true;
                     pgm = 2;
                     pgsm = 1;
+                    break;
+                case DeviceModeType.dmtAdvancedAx2PGx8Dx8Rx1:
+                    sampling = bag.IntOption("SamplingClock");
+                    if (sampling == 1)
+                        mode = 4;
+                    else
+                        mode = 3;
+                    subm = 0;
+                    pg = true;
+                    pgm = 2;
+                    pgsm = 2;
                     break;
                 case DeviceModeType.dmtAdvancedAx0PGx32Dx0Rx1:
                     sampling = bag.IntOption("SamplingClock");
@@ -1306,8 +1383,10 @@ namespace LogicDAQ.Hardware
             DeviceModeType wm = (DeviceModeType)bag.IntItemOption("DeviceMode", this, OptionListKey.olkDeviceMode, null);
             // The channel count comes from the device mode in the bag, not the decoded one. Option
             // names are numbered by that count, which is why GetDefaultOptions creates both the
-            // 32- and the 16-channel sets.
-            int ndigchs = wm == DeviceModeType.dmtStandardAx0Dx16Rx2 ? 16 : 32;
+            // 32- and the 16-channel sets. The counts are those the coordinator gives the channel
+            // list (SetupAnalogDigital): 16 in DigitalFast and the analog modes.
+            int ndigchs = wm == DeviceModeType.dmtBasicAx0Dx32Rx1 || wm == DeviceModeType.dmtAdvancedAx0PGx16Dx16Rx1 ||
+                          wm == DeviceModeType.dmtAdvancedAx0PGx32Dx0Rx1 ? 32 : 16;
             for (int lvl = 0; lvl < LevelsMaxCount; lvl++)
             {
                 int skips = bag.IntOption("LevelEdgesToSkip", lvl);
@@ -2548,15 +2627,21 @@ namespace LogicDAQ.Hardware
             SaturationHigh = new double[] { 128 * Gain0, 128 * Gain1 };
             SaturationLow = new double[] { -127 * Gain0, -127 * Gain1 };
             DigitalBufferLength = 0;
-            // BufferSize is a base member that ConvertBuffer uses for allocation. DigitalFast
-            // doubles it because each word holds two 16-bit samples. Modes not listed leave
-            // DigitalBufferLength at 0 and BufferSize unchanged.
+            // BufferSize is a base member that ConvertBuffer uses for allocation. DigitalFast and
+            // the 2xRam analog mode double it because each word holds two samples. Modes not
+            // listed leave DigitalBufferLength at 0 and BufferSize unchanged.
             switch ((DeviceModeType)DecodedHardwareOptions.DeviceMode)
             {
                 case DeviceModeType.dmtStandardAx0Dx16Rx2:
                     DigitalBufferLength = BufferSize = RamSize << 1;
                     break;
+                case DeviceModeType.dmtBasicAx2Dx0Rx2:
+                    BufferSize = RamSize << 1;
+                    break;
                 case DeviceModeType.dmtBasicAx0Dx32Rx1:
+                case DeviceModeType.dmtBasicAx2Dx16Rx1:
+                case DeviceModeType.dmtAdvancedAx2PGx16Rx1:
+                case DeviceModeType.dmtAdvancedAx2PGx8Dx8Rx1:
                     DigitalBufferLength = BufferSize = RamSize;
                     break;
                 case DeviceModeType.dmtAdvancedAx0PGx16Dx16Rx1:
@@ -2602,6 +2687,7 @@ namespace LogicDAQ.Hardware
             switch ((DeviceModeType)devMode)
             {
                 case DeviceModeType.dmtBasicAx2Dx16Rx1:
+                case DeviceModeType.dmtAdvancedAx2PGx16Rx1:
                 case DeviceModeType.dmtAdvancedAx2PGx8Dx8Rx1:
                     achb0 = new double[BufferSize];
                     achb1 = new double[BufferSize];

@@ -119,9 +119,9 @@ namespace ScopeDAQ.ViewModels
 
         public void InitDeviceMode(DeviceModeType dmt)
         {
-            // Only peak mode allows the spectrum; this setting is kept for later calls to
+            // Both analog modes allow the spectrum; this setting is kept for later calls to
             // InitFromMeasure.
-            FFTInUse = (dmt == DeviceModeType.peak);
+            FFTInUse = (dmt == DeviceModeType.dmtBasicAx2Dx16Rx1) || (dmt == DeviceModeType.dmtBasicAx2Dx0Rx2);
             // The channel count is not checked here, so the spectrum may be turned on until the
             // next InitFromMeasure.
             IsFftEnabled = (FFTInUse && !LogFFTDisable);

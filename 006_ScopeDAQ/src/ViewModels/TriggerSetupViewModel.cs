@@ -116,18 +116,18 @@ namespace ScopeDAQ.ViewModels
 			// dereference Coordinator, so this model is usable only with one.
 			if (Coordinator != null)
 			{
-				DeviceModeList = Coordinator.GetOptionList( OptionListKey.DeviceModeList, null, true);
-				SamplingRateList = Coordinator.GetOptionList( OptionListKey.BufferClockFrequencyList, null, true);
-				FftBufLengthList = Coordinator.GetOptionList( OptionListKey.FFTBufLengthList, null, true);
-				InterLevelConditionList = Coordinator.GetOptionList( OptionListKey.InterlevelConditionList, null, false);
-				DigitalInputTresholdList = Coordinator.GetOptionList( OptionListKey.DigitalInputTresholdList , null, false);
-				NoiseRejectionList = Coordinator.GetOptionList( OptionListKey.NoiseRejectionList, null, false);
-				PinAuxList = Coordinator.GetOptionList( OptionListKey.PinAuxList, null, false);
-				PGResolutionList = Coordinator.GetOptionList( OptionListKey.PGResolutionList, null, false);
-				DigitalOutputTresholdList = Coordinator.GetOptionList( OptionListKey.DigitalOutputTresholdList, null, false);
+				DeviceModeList = Coordinator.GetOptionList( OptionListKey.olkDeviceMode, null, true);
+				SamplingRateList = Coordinator.GetOptionList( OptionListKey.olkSamplingRates, null, true);
+				FftBufLengthList = Coordinator.GetOptionList( OptionListKey.olkFftBufLengths, null, true);
+				InterLevelConditionList = Coordinator.GetOptionList( OptionListKey.olkInterLevelCondition, null, false);
+				DigitalInputTresholdList = Coordinator.GetOptionList( OptionListKey.olkDigitalInputTreshold, null, false);
+				NoiseRejectionList = Coordinator.GetOptionList( OptionListKey.olkNoiseRejection, null, false);
+				PinAuxList = Coordinator.GetOptionList( OptionListKey.olkPinAuxConnection, null, false);
+				PGResolutionList = Coordinator.GetOptionList( OptionListKey.olkPGResolution, null, false);
+				DigitalOutputTresholdList = Coordinator.GetOptionList( OptionListKey.olkDigitalOutputTreshold, null, false);
 
-				TimeUnitsList = Coordinator.GetOptionList( OptionListKey.TimeUnitsList, null, false);
-				FrequencyUnitsList = Coordinator.GetOptionList( OptionListKey.FrequencyUnitsList, null, false);
+				TimeUnitsList = Coordinator.GetOptionList( OptionListKey.olkTimeUnits, null, false);
+				FrequencyUnitsList = Coordinator.GetOptionList( OptionListKey.olkFrequencyUnits, null, false);
 
 				// The subscriptions use strong references, so DeregisterComponents must
 				// unsubscribe them, or the aggregator keeps this model alive.
@@ -136,7 +136,7 @@ namespace ScopeDAQ.ViewModels
 				Coordinator.LocalEventAggregator.GetEvent<OptionsSyncRequired>().Subscribe( OnOptionsSyncRequired, true );
 
 				// Check Options
-				DeviceModeList.WorkMode = Coordinator.UsedHardware.GetOptionListWorkMode( OptionListKey.DeviceModeList, new System.Tuple<string>(Coordinator.UsedDeviceInfo.OptionsText));
+				DeviceModeList.WorkMode = Coordinator.UsedHardware.GetOptionListWorkMode( OptionListKey.olkDeviceMode, new System.Tuple<string>(Coordinator.UsedDeviceInfo.OptionsText));
 				// The stored device-mode index is validated against the list as filtered by the
 				// device's options text. The setter then runs the full mode-dependency chain.
 				DeviceModeSelectedIndex = DeviceModeList.CheckSelected( DeviceModeSelectedIndex );
@@ -393,8 +393,6 @@ namespace ScopeDAQ.ViewModels
 					_generatorinputfrequencyUnitSelectedIndex = value;
 					RaisePropertyChanged( "GeneratorInputFrequencyUnitSelectedIndex");
 
-					// The SysClk value read here is not used in what gets stored.
-					double freq12mhz = (double) Coordinator.UsedHardware.GetOption( Infrastructure.OptionKey.SysClk, null);
 					double d = Infrastructure.Helpers.NormalizedFrequency(GeneratorInputFrequency, GeneratorInputFrequencyUnitSelectedIndex, FrequencyUnitsList);
 					// The frequency option is an integer, so the normalized frequency is
 					// truncated.
@@ -459,21 +457,22 @@ namespace ScopeDAQ.ViewModels
 			}
 			set 
 			{
-				// Only the flag for the new mode is set. Clearing the others is left to the
-				// bindings, so after a programmatic set more than one flag can be true, and the
-				// getter's precedence decides.
+				// The other flags are turned off, then the flag for the new mode on.
 				if (GeneralMode != value)
 				{
 					if (value == 0)
 					{
+						GM1 = GM2 = false;
 						GM0 = true;
 					}
 					else if (value == 1)
 					{
+						GM0 = GM2 = false;
 						GM1 = true;
 					}
 					else
 					{
+						GM0 = GM1 = false;
 						GM2 = true;
 					}
 				}
@@ -599,7 +598,7 @@ namespace ScopeDAQ.ViewModels
 						// The FFT length list is filtered by the hardware according to the new
 						// buffer size. The current FFT selection is then checked downward, so an
 						// FFT length larger than the buffer cannot stay selected.
-						int wm1 = Coordinator.UsedHardware.GetOptionListWorkMode( OptionListKey.FFTBufLengthList, BufferSize);
+						int wm1 = Coordinator.UsedHardware.GetOptionListWorkMode( OptionListKey.olkFftBufLengths, BufferSize);
 						FftBufLengthList.WorkMode = wm1;
 						// The work-mode number is put into the sync key, so other panels sharing
 						// this list can apply the same filter. This panel itself ignores such
@@ -943,9 +942,6 @@ namespace ScopeDAQ.ViewModels
 			{
 				if (_generatorinputfrequency != value)
 				{
-					// The local freq12mhz is read from the hardware but does not take part in the
-					// stored value.
-					double freq12mhz = (double) Coordinator.UsedHardware.GetOption( Infrastructure.OptionKey.SysClk, null);
 					double d = Infrastructure.Helpers.NormalizedFrequency(value, GeneratorInputFrequencyUnitSelectedIndex, FrequencyUnitsList);
 					// The normalized frequency is truncated to a whole number for the option, so
 					// 1234.9 is stored as 1234. The untruncated value is what gets broadcast.
@@ -1067,14 +1063,13 @@ namespace ScopeDAQ.ViewModels
 				// is used as the rate instead.
 				if (frequency == 0)
 				{
-					double freq12mhz = (double) Coordinator.UsedHardware.GetOption( Infrastructure.OptionKey.SysClk, null);
 					double d = Infrastructure.Helpers.NormalizedFrequency(GeneratorInputFrequency, GeneratorInputFrequencyUnitSelectedIndex, FrequencyUnitsList);
 					frequency = (int) d;
 				}
 
 				Infrastructure.DeviceModeType dmt = (Infrastructure.DeviceModeType) modeitem.PayLoad;
 				Int32 multiplier = 1;
-				if (dmt == DeviceModeType.DeviceModeDual || dmt == DeviceModeType.DeviceModeDualClock)
+				if (dmt == DeviceModeType.dmtBasicAx2Dx0Rx2 || dmt == DeviceModeType.dmtStandardAx0Dx16Rx2)
 					multiplier = 2;
 
 				// If the fallback frequency is also zero, the division is skipped and the time
@@ -1119,7 +1114,7 @@ namespace ScopeDAQ.ViewModels
 			int ut = 0;
 			if (Coordinator.UsedHardware != null)
 			{
-				ut = (int) Coordinator.UsedHardware.GetOption( Infrastructure.OptionKey.UsableTotal, new System.Tuple<Infrastructure.DeviceModeType, Int32>( (Infrastructure.DeviceModeType) Coordinator.UsedDeviceMode, SamplingRateSelectedIndex));
+				ut = (int) Coordinator.UsedHardware.GetOption( Infrastructure.OptionKey.okTriggerOffset, new System.Tuple<Infrastructure.DeviceModeType, Int32>( (Infrastructure.DeviceModeType) Coordinator.UsedDeviceMode, SamplingRateSelectedIndex));
 			}
 			int mul = Infrastructure.Helpers.RAMMultiplier( (Infrastructure.DeviceModeType) Coordinator.UsedDeviceMode);
 			// The cursor position is measured in memory units. The pre-trigger count is scaled by
@@ -1155,7 +1150,7 @@ namespace ScopeDAQ.ViewModels
 				// The sampling-rate list is filtered for the device mode, and the current rate is
 				// re-checked against it. The rate setter then recalculates the time and syncs
 				// other panels if the index moves.
-				int wm2 = Coordinator.UsedHardware.GetOptionListWorkMode( OptionListKey.BufferClockFrequencyList, new System.Tuple<int>((int) mt));
+				int wm2 = Coordinator.UsedHardware.GetOptionListWorkMode( OptionListKey.olkSamplingRates, new System.Tuple<int>((int) mt));
 				SamplingRateList.WorkMode = wm2;
 				RequestOptionsSync( string.Format("WM_{0}", wm2));
 				SamplingRateSelectedIndex = SamplingRateList.CheckSelected( SamplingRateSelectedIndex);

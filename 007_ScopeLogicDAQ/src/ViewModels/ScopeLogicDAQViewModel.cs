@@ -125,14 +125,14 @@ namespace ScopeLogicDAQ.ViewModels
 
         public void InitDeviceMode(DeviceModeType dmt)
         {
-            // Only the three recorder modes and the scope mode allow the spectrum tab; FFTInUse is
-            // kept so InitFromMeasure can reapply it later.
-            FFTInUse = (dmt == DeviceModeType.DmContinuousRecorder) || (dmt == DeviceModeType.DmLimitRecorder) || (dmt == DeviceModeType.DmProfileRecorder) || (dmt == DeviceModeType.DmScope);
+            // Only the four analog modes allow the spectrum tab; FFTInUse is kept so
+            // InitFromMeasure can reapply it later.
+            FFTInUse = (dmt == DeviceModeType.dmtAdvancedAx2PGx16Rx1) || (dmt == DeviceModeType.dmtAdvancedAx2PGx8Dx8Rx1) || (dmt == DeviceModeType.dmtBasicAx2Dx16Rx1) || (dmt == DeviceModeType.dmtBasicAx2Dx0Rx2);
             IsFftEnabled = FFTInUse && !LogFFTDisable;
             if (!IsFftEnabled && CurrentTabPanel == FftTabPanelNumber) CurrentTabPanel = SignalTabPanelNumber;
 
-            // The pattern generator is offered only in the continuous and limit recorder modes.
-            PGInUse = (dmt == DeviceModeType.DmContinuousRecorder) || (dmt == DeviceModeType.DmLimitRecorder);
+            // The pattern generator is offered only in the two analog modes with PG.
+            PGInUse = (dmt == DeviceModeType.dmtAdvancedAx2PGx16Rx1) || (dmt == DeviceModeType.dmtAdvancedAx2PGx8Dx8Rx1);
             IsPGEnabled = PGInUse;
         }
         #endregion

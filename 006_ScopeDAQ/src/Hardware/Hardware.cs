@@ -1,0 +1,58 @@
+using Infrastructure;
+
+namespace ScopeDAQ.Hardware
+{
+    /// <summary>
+    /// The oscilloscope's device layer. The FPGA family is the one LogicDAQ drives, so option
+    /// decoding, capture, logger and sample unpacking come from that class; this one offers the
+    /// scope's device modes, whose digital lanes are the low 16 bits of each sample word.
+    /// </summary>
+    internal class Hardware : LogicDAQ.Hardware.Hardware
+    {
+        /// <summary>
+        /// max count of digital channels
+        /// </summary>
+        private const int DigitalChannelsMaxCount = 16;
+
+        /// <summary>
+        /// The analog modes of the device, with the texts of Helpers.GetFullModeDescription; both
+        /// are basic modes (mask 1).
+        /// </summary>
+        private static readonly OptionItem[] DeviceMode = new OptionItem[]
+        {
+           new OptionItem(OptionListKey.olkDeviceMode,10,"Analog 2ch, digital 16ch, 1xRam size, max 200MHz",DeviceModeType.dmtBasicAx2Dx16Rx1,1),
+           new OptionItem(OptionListKey.olkDeviceMode,20,"Analog 2ch, 2xRam size, max 200MHz",DeviceModeType.dmtBasicAx2Dx0Rx2,1)
+        };
+
+        /// <summary>
+        /// easy access to OptionList with localization
+        /// </summary>
+        private OptionList mDeviceMode;
+
+        internal Hardware(DeviceInfo dinf) : base(dinf) { }
+
+        /// <summary>
+        /// retrieve constant parameters
+        /// </summary>
+        public override object GetOption(OptionKey ok, object arg)
+        {
+            if (ok == OptionKey.okDigitalChannelsMaxCount)
+                return DigitalChannelsMaxCount;
+            return base.GetOption(ok, arg);
+        }
+
+        /// <summary>
+        /// The device-mode list is the scope's own; every other list is the FPGA family's.
+        /// </summary>
+        public override OptionList GetOptionList(OptionListKey olk, object arg, bool forceclone)
+        {
+            if (olk != OptionListKey.olkDeviceMode)
+                return base.GetOptionList(olk, arg, forceclone);
+            if (mDeviceMode == null)
+                mDeviceMode = new OptionList(DeviceMode);
+            if (!forceclone)
+                return mDeviceMode;
+            return new OptionList(DeviceMode, true);
+        }
+    }
+}

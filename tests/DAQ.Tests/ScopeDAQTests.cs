@@ -1,0 +1,203 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using CyUSB;
+using Infrastructure;
+using Infrastructure.Calculations;
+using Infrastructure.Events;
+using Microsoft.Practices.Prism.Events;
+using Xunit;
+using ScopeHardware = ScopeDAQ.Hardware.Hardware;
+
+namespace DAQ.Tests
+{
+    /// <summary>
+    /// The oscilloscope's hardware layer over an attached stand-in device: its analog modes
+    /// decoded into the front-end and trigger registers, and captures read back into channel A
+    /// and B voltages, digital lanes and a spectrum. Register words travel as in LogicDAQTests.
+    /// </summary>
+    public class ScopeDAQTests
+    {
+        // Device-mode list of the scope: 0 analog 2ch + digital 16ch, 1 analog 2ch on 2xRam.
+        private const int ModeAnalogDigital16 = 0, ModeAnalogDoubleRam = 1;
+        // Gain list: 0 is 2 V (range 20000), 2 is 500 mV (5000, divider on), 5 is 50 mV (500).
+        private const int Gain2V = 0, Gain500mV = 2, Gain50mV = 5;
+
+        private static ScopeHardware AttachedHardware(out CyUSBDevice dev)
+        {
+            List<byte> block = new List<byte>(new byte[8]);
+            block.Add(0x21);
+            block.AddRange(new byte[15]);
+            foreach (string f in new[] { "ScopeDAQ", "1.0", "0007", "", "", "", "", "", "", "" })
+            {
+                byte[] b = Encoding.UTF8.GetBytes(f);
+                block.Add((byte)(b.Length >> 8));
+                block.Add((byte)b.Length);
+                block.AddRange(b);
+            }
+            byte[] eeprom = new byte[128];
+            block.CopyTo(eeprom);
+            BitConverter.GetBytes(block.Count).CopyTo(eeprom, 0);
+            BitConverter.GetBytes(block.Count + 323).CopyTo(eeprom, 4);
+            dev = new CyUSBDevice(0x1781, 0x0F00);
+            dev.ControlEndPt.Queue(eeprom);
+            DeviceInfo di = new DeviceInfo(dev);
+            dev.ControlEndPt.Clear();
+            return new ScopeHardware(di);
+        }
+
+        private static byte[] Words(IEnumerable<int> ws)
+        {
+            return ws.SelectMany(BitConverter.GetBytes).ToArray();
+        }
+
+        private static List<Tuple<int, int>> RegisterWrites(CyUSBDevice dev)
+        {
+            return dev.ControlEndPt.Written.Where(t => t.ReqCode == 0xB5 && t.Data.Length == 4)
+                      .Select(t => Tuple.Create((int)t.Value, BitConverter.ToInt32(t.Data, 0))).ToList();
+        }
+
+        /// <summary>
+        /// One single-mode capture whose stages are all done at once: the status twice, the stop
+        /// word, then the sample words. The measure ends in the history; the hand-over to the
+        /// coordinator (absent here) ends the worker.
+        /// </summary>
+        private static Measure Capture(ScopeHardware hw, CyUSBDevice dev, OptionBag options, int stopWord, int[] samples)
+        {
+            options.SetOption("GeneralMode", (int)GeneralModeType.GENERALMODE_SINGLE);
+            dev.ControlEndPt.Queue(BitConverter.GetBytes(31));
+            dev.ControlEndPt.Queue(BitConverter.GetBytes(31));
+            dev.ControlEndPt.Queue(BitConverter.GetBytes(stopWord));
+            dev.EndPointOf(0x86).Queue(Words(samples));
+            HardwareContext hc = new HardwareContext { ArenaID = "ScopeDAQ", HardwareOptions = options, LocalEventAggregator = new EventAggregator() };
+            ManualResetEvent done = new ManualResetEvent(false);
+            hc.LocalEventAggregator.GetEvent<CaptureCompleted>().Subscribe(e => done.Set(), true);
+            options.IsDirty();
+            Assert.True(Task.Run(() => hw.MeasurementCapture(hc)).Result);
+            Assert.True(done.WaitOne(20000));
+            return hw.History[0];
+        }
+
+        private static double Volts(int raw, int range)
+        {
+            return (raw - 127) * (range / 382.5);
+        }
+
+        [Fact]
+        public void AnAnalogModeReachesTheFrontEndAndTriggerRegisters()
+        {
+            CyUSBDevice dev;
+            ScopeHardware hw = AttachedHardware(out dev);
+            OptionBag opts = hw.GetDefaultOptions();
+            opts.SetOption("DeviceMode", ModeAnalogDigital16);
+            opts.SetOption("BufferSize", 16);
+            opts.SetOption("AnalogChannelGain", 0, Gain50mV);
+            opts.SetOption("AnalogChannelGain", 1, Gain500mV);
+            opts.SetOption("AnalogChannelCoupling", 1, 1);  // AC
+            // Level 1: channel A falling through 100 mV, medium noise rejection. Level 2: rising
+            // edge on digital lane 5, numbered by the 16 lanes of this mode.
+            opts.SetOption("LevelCondition", 0, (int)LevelConditionType.AnalogA_TRIG);
+            opts.SetOption("AnalogChannelEdge", 0, 1);
+            opts.SetOption("AnalogTriggerLevel", 0, 100);
+            opts.SetOption("NoiseRejection", 0, 2);
+            opts.SetOption("LevelCondition", 1, (int)LevelConditionType.Edge);
+            opts.SetOption(OptionBag.OptionNameNumbered("LevelChannelEdge", 16), 1, 5, (int)DigitalChannelEdgeType.RISING);
+
+            Capture(hw, dev, opts, 0, new int[16]);
+
+            List<Tuple<int, int>> writes = RegisterWrites(dev);
+            // A: PWM 51 without the divider (bit 8); B: PWM 51 with the divider, AC (bit 25).
+            Assert.Contains(Tuple.Create(27, 51 | (1 << 8) | (51 << 16) | (1 << 25)), writes);
+            Assert.Contains(Tuple.Create(12, 15), writes);                       // analog A falling
+            // Level byte 127 · (3 · 100 / 500 + 1) = 203, noise rejection 2 from bit 8, source A.
+            Assert.Contains(Tuple.Create(29, (2 << 8) | 203), writes);
+            Assert.Contains(Tuple.Create(30, 127), writes);
+            Assert.Contains(Tuple.Create(23, 5), writes);                        // level 2 edge lane
+            Assert.Equal(2, hw.AnalogChannelCount);
+            Assert.Equal(16, hw.DigitalChannelCount);
+            Assert.Equal(16, hw.GetOption(OptionKey.okDigitalChannelsMaxCount, null));
+        }
+
+        [Fact]
+        public void ACaptureTurnsSampleWordsIntoChannelVoltagesAndDigitalLanes()
+        {
+            CyUSBDevice dev;
+            ScopeHardware hw = AttachedHardware(out dev);
+            OptionBag opts = hw.GetDefaultOptions();
+            opts.SetOption("DeviceMode", ModeAnalogDigital16);
+            opts.SetOption("BufferSize", 4);
+            opts.SetOption("AnalogChannelGain", 0, Gain2V);
+            opts.SetOption("AnalogChannelGain", 1, Gain50mV);
+            // Each word: channel B in bits 24-31, channel A in bits 16-23, the lanes below.
+            int[] a = { 200, 127, 0, 54 };
+            int[] b = { 127, 255, 100, 130 };
+            int[] lanes = { 0x0001, 0x8000, 0xFFFF, 0x1234 };
+            int[] words = Enumerable.Range(0, 4).Select(i => (b[i] << 24) | (a[i] << 16) | lanes[i]).ToArray();
+
+            Measure m = Capture(hw, dev, opts, 0, words);
+
+            Assert.Equal(2, m.AnalogChannelsCount);
+            Assert.Equal(16, m.DigitalChannelsCount);
+            Assert.Equal(4, m.BufferSize);
+            Assert.Equal(a.Select(v => Volts(v, 20000)), m.AnalogBuffer[0]);
+            Assert.Equal(b.Select(v => Volts(v, 500)), m.AnalogBuffer[1]);
+            Assert.Equal(lanes, Assert.Single(m.DigitalBuffer));
+            // 0 on A and 255 on B are the ends of the converter's range.
+            Assert.Equal(new[] { true, true }, m.AnalogOverRange);
+            Assert.Equal(128 * 500 / 382.5, m.SaturationHigh[1], 9);
+        }
+
+        [Fact]
+        public void TheDoubleRamModeUnpacksTwoSamplePairsAWordAroundTheStopPosition()
+        {
+            CyUSBDevice dev;
+            ScopeHardware hw = AttachedHardware(out dev);
+            OptionBag opts = hw.GetDefaultOptions();
+            opts.SetOption("DeviceMode", ModeAnalogDoubleRam);
+            opts.SetOption("BufferSize", 4);
+            // Word j holds pair 10 + j in its low half and pair 20 + j in its high half; each pair
+            // is A in the low byte, A + 100 as B in the high byte.
+            Func<int, int> pair = v => ((v + 100) << 8) | v;
+            int[] words = Enumerable.Range(0, 4).Select(j => (pair(20 + j) << 16) | pair(10 + j)).ToArray();
+
+            // Stop word: RAM mode 0, position 3, i.e. 1 word from the end of the 4-word RAM.
+            Measure m = Capture(hw, dev, opts, 3, words);
+
+            int[] order = { 10, 21, 22, 23, 20, 11, 12, 13 };
+            Assert.Equal(8, m.BufferSize);
+            Assert.Equal(order.Select(v => Volts(v, 20000)), m.AnalogBuffer[0]);
+            Assert.Equal(order.Select(v => Volts(v + 100, 20000)), m.AnalogBuffer[1]);
+            Assert.Empty(m.DigitalBuffer);
+            Assert.Equal(0, m.DigitalChannelsCount);
+        }
+
+        [Fact]
+        public void TheSpectrumOfACapturedSineFindsItsFrequency()
+        {
+            CyUSBDevice dev;
+            ScopeHardware hw = AttachedHardware(out dev);
+            OptionBag opts = hw.GetDefaultOptions();
+            opts.SetOption("DeviceMode", ModeAnalogDigital16);
+            opts.SetOption("BufferSize", 1024);
+            opts.SetOption("SamplingClock", 8);             // 1 MHz
+            opts.SetOption("FftBufferSize", 2);             // 1024 points
+            // A sine of 16 periods in 1024 samples on channel A: 16 · 1 MHz / 1024 = 15625 Hz.
+            int[] words = Enumerable.Range(0, 1024)
+                .Select(k => (127 + (int)Math.Round(100 * Math.Sin(2 * Math.PI * 16 * k / 1024))) << 16).ToArray();
+
+            Measure m = Capture(hw, dev, opts, 0, words);
+            m.DoFFT();
+
+            Assert.Equal(1024, m.FftBufferSize);
+            Assert.Equal(15625, m.getAnalogSignalFrequency(0), 6);
+            // A 1024-word buffer offers FFT lengths up to 1024 only.
+            OptionList lengths = hw.GetOptionList(OptionListKey.olkFftBufLengths, null, true);
+            lengths.WorkMode = hw.GetOptionListWorkMode(OptionListKey.olkFftBufLengths, 1024);
+            Assert.Equal(new[] { 256, 512, 1024 }, lengths.Where(i => i.IsVisible).Select(i => (int)i.PayLoad));
+        }
+    }
+}
