@@ -591,9 +591,9 @@ namespace DAQ
                         // description is read from the hardware option list. The list's work mode
                         // is set from the device's option text before it is indexed with
                         // AutoModeIndex.
-                        OptionList optionList = (OptionList)di.DeviceHardware.GetOptionList(OptionListKey.olLogicSamplingScopeSamplingDataMode, null, true);
+                        OptionList optionList = (OptionList)di.DeviceHardware.GetOptionList(OptionListKey.olkDeviceMode, null, true);
                         optionList.WorkMode =
-                            di.DeviceHardware.GetOptionListWorkMode(OptionListKey.olLogicSamplingScopeSamplingDataMode,
+                            di.DeviceHardware.GetOptionListWorkMode(OptionListKey.olkDeviceMode,
                                                           new Tuple<string>(di.OptionsText));
                         string autoModeDescipt = (string)optionList[AutoModeIndex].DisplayValue;
                         

@@ -257,8 +257,8 @@ namespace DAQ.ViewModels
             // Cleared first so bound controls drop the old items and selection before the new list
             // arrives.
             DeviceModeList = null;
-            DeviceModeList = SelectedDeviceInfo.DeviceHardware.GetOptionList(OptionListKey.Modes, null, true);
-            DeviceModeList.WorkMode = SelectedDeviceInfo.DeviceHardware.GetOptionListWorkMode(OptionListKey.Modes, new Tuple<string>(SelectedDeviceInfo.OptionsText));
+            DeviceModeList = SelectedDeviceInfo.DeviceHardware.GetOptionList(OptionListKey.olkDeviceMode, null, true);
+            DeviceModeList.WorkMode = SelectedDeviceInfo.DeviceHardware.GetOptionListWorkMode(OptionListKey.olkDeviceMode, new Tuple<string>(SelectedDeviceInfo.OptionsText));
 
             //bring back last used device mode index of current device (if present
             if (SelectedDeviceInfo.LastUsedDeviceModeIndex >= 0)
@@ -293,8 +293,8 @@ namespace DAQ.ViewModels
             if (SelectedDeviceInfo != null && SelectedDeviceInfo.DeviceHardware != null)
             {
                 DeviceInfoName = SelectedDeviceInfo.UserName;
-                DeviceModeList = SelectedDeviceInfo.DeviceHardware.GetOptionList(OptionListKey.Modes, null, true);
-                DeviceModeList.WorkMode = SelectedDeviceInfo.DeviceHardware.GetOptionListWorkMode(OptionListKey.Modes, new Tuple<string>(SelectedDeviceInfo.OptionsText));
+                DeviceModeList = SelectedDeviceInfo.DeviceHardware.GetOptionList(OptionListKey.olkDeviceMode, null, true);
+                DeviceModeList.WorkMode = SelectedDeviceInfo.DeviceHardware.GetOptionListWorkMode(OptionListKey.olkDeviceMode, new Tuple<string>(SelectedDeviceInfo.OptionsText));
 
                 //bring back last used device mode index of current device (if present
                 if (SelectedDeviceInfo.LastUsedDeviceModeIndex >= 0)
@@ -318,9 +318,9 @@ namespace DAQ.ViewModels
 
         public DeviceModeType CurrentDeviceMode()
         {
-            if (SelectedDeviceInfo == null) return DeviceModeType.UNDEFINED;
+            if (SelectedDeviceInfo == null) return DeviceModeType.dmtNone;
 
-            if (DeviceModeList == null) return DeviceModeType.UNDEFINED;
+            if (DeviceModeList == null) return DeviceModeType.dmtNone;
 
             // Relies on the index having gone through CheckSelected when the list was loaded.
             return (DeviceModeType)DeviceModeList[DeviceModeSelectedIndex].GetIntPayload();

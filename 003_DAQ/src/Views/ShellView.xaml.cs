@@ -176,9 +176,8 @@ namespace DAQ.Views
                for (int i = 0; i < cusColors_len; i++)
                {
                   key = string.Format("customcolor{0}", i);
-                  // A missing key falls back to the integer value of the gray red channel, read as
-                  // an ARGB int rather than a gray colour.
-                  col = System.Drawing.Color.FromArgb(cfgsection.GetInt(key, Colors.Gray.R));
+                  // A missing key falls back to gray.
+                  col = System.Drawing.Color.FromArgb(cfgsection.GetInt(key, (Colors.Gray.R << 16) | (Colors.Gray.G << 8) | Colors.Gray.B));
                   ccolors[i] = col.ToArgb();
                }
             }
