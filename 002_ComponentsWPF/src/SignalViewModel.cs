@@ -3860,7 +3860,7 @@ public class SignalViewModel : ViewModelBase
   //
   private void ZoomToArea(double w, double h)
   {
-    // Triggers stay locked after an area zoom until ZoomOutFull.
+    // Triggers stay locked after an area zoom until ztAll.
     triggersLocked = true;
     RaisePropertyChanged("TriggerEnabled", "TriggerEnabledB");
     // рассчитывает новые координаты по X и новые масштабы по y

@@ -25,25 +25,14 @@ namespace DAQ
             Mode = 0;
             RamSize = 0;
 
-            if (string.IsNullOrWhiteSpace(file) || !File.Exists(file))
+            if (!File.Exists(file))
             {
                 Message = Strings.UpgradeMessageNoFileFound;
                 return;
             }
 
-            byte[] buffer;
-            try
-            {
-                buffer = File.ReadAllBytes(file);
-            }
-            catch (Exception)
-            {
-                Message = Strings.UpgradeMessageWrongFileFormat;
-                return;
-            }
-
             // An upgrade buffer is UpgradeBufferLength bytes long; anything else is not one.
-            if (buffer.Length != Constants.UpgradeBufferLength)
+            if (new FileInfo(file).Length != Constants.UpgradeBufferLength)
             {
                 Message = Strings.UpgradeMessageWrongFileFormat;
                 return;

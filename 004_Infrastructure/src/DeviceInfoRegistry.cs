@@ -78,8 +78,8 @@ namespace Infrastructure
             }
         }
 
-        // The entries whose device has left the list are dropped; USBEventArgs.Device is not
-        // relied on for a removed device.
+        // The entries whose device has left the list are dropped; the event's arguments are not
+        // relied on to name the removed device.
         private void UsbDevices_DeviceRemoved(object sender, EventArgs e)
         {
             List<DeviceInfo> removed = new List<DeviceInfo>();

@@ -233,7 +233,8 @@ namespace Infrastructure
         HEX,
         DEC,
         BIN,
-        ASCII
+        ASCII,
+        ifUnsigned
     }
 
     public enum SPIBitOrderType
@@ -331,8 +332,8 @@ namespace Infrastructure
     public enum DigitalChannelPatternType
     {
         IGNORE,
-        ALWAYS_0,
-        ALWAYS_1
+        ALWAYS_1,
+        ALWAYS_0
     }
 
     /// <summary>

@@ -10,6 +10,8 @@ using Infrastructure.Base;
 using Infrastructure.Events;
 using Infrastructure.Interfaces;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("DAQ.Tests")]
+
 namespace VibroDAQ
 {
     /// <summary>

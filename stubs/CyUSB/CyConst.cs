@@ -6,13 +6,8 @@ namespace CyUSB
     {
         // Recipient (CyControlEndPoint.Target).
         public const byte TGT_DEVICE = 0x00;
-        public const byte TGT_INTFC = 0x01;
-        public const byte TGT_ENDPT = 0x02;
-        public const byte TGT_OTHER = 0x03;
 
         // Request type (CyControlEndPoint.ReqType).
-        public const byte REQ_STD = 0x00;
-        public const byte REQ_CLASS = 0x20;
         public const byte REQ_VENDOR = 0x40;
 
         // Data stage direction (CyControlEndPoint.Direction).

@@ -12,10 +12,6 @@ namespace CyUSB
         public byte USBAddress { get; set; }
         public string Manufacturer { get; set; }
         public string Product { get; set; }
-        public string FriendlyName { get; set; }
-
-        /// <summary>Test-facing: iSerialNumber of the device descriptor.</summary>
-        public byte SerialNumberIndex { get; set; }
 
         // False once the test has detached the device: its transfers then fail.
         internal volatile bool Connected = true;
@@ -26,41 +22,23 @@ namespace CyUSB
             ProductID = productId;
             Manufacturer = "";
             Product = "";
-            FriendlyName = "";
         }
     }
 
     public class CyUSBDevice : USBDevice
     {
-        private static readonly byte[] Fx2BulkEndPoints = { 0x02, 0x04, 0x86, 0x88 };
-
-        /// <summary>Test-facing: a device with a control endpoint and bulk endpoints at the given
-        /// addresses (bit 7 set = IN); none given means the FX2 set EP2/EP4 OUT, EP6/EP8 IN.</summary>
-        public CyUSBDevice(ushort vendorId, ushort productId, params byte[] bulkEndPointAddresses)
+        /// <summary>Test-facing: a device with a control endpoint and the bulk endpoints the
+        /// program uses, EP2 OUT (0x02) and EP6 IN (0x86).</summary>
+        public CyUSBDevice(ushort vendorId, ushort productId)
             : base(vendorId, productId)
         {
-            byte[] addrs = (bulkEndPointAddresses == null || bulkEndPointAddresses.Length == 0)
-                ? Fx2BulkEndPoints : bulkEndPointAddresses;
             ControlEndPt = new CyControlEndPoint(this);
-            EndPoints = new CyUSBEndPoint[addrs.Length + 1];
-            EndPoints[0] = ControlEndPt;
-            for (int i = 0; i < addrs.Length; i++)
-            {
-                var ep = new CyBulkEndPoint(this, addrs[i]);
-                EndPoints[i + 1] = ep;
-                if (ep.bIn && BulkInEndPt == null) BulkInEndPt = ep;
-                if (!ep.bIn && BulkOutEndPt == null) BulkOutEndPt = ep;
-            }
+            EndPoints = new CyUSBEndPoint[] { ControlEndPt, new CyBulkEndPoint(this, 0x02), new CyBulkEndPoint(this, 0x86) };
         }
 
         public CyControlEndPoint ControlEndPt { get; private set; }
-        /// <summary>The first bulk IN endpoint (EP6, 0x86, by default).</summary>
-        public CyBulkEndPoint BulkInEndPt { get; private set; }
-        /// <summary>The first bulk OUT endpoint (EP2, 0x02, by default).</summary>
-        public CyBulkEndPoint BulkOutEndPt { get; private set; }
         /// <summary>The control endpoint first, then the bulk endpoints.</summary>
         public CyUSBEndPoint[] EndPoints { get; private set; }
-        public byte EndPointCount { get { return (byte)EndPoints.Length; } }
 
         /// <summary>The endpoint at that address, or null.</summary>
         public CyUSBEndPoint EndPointOf(byte address)
@@ -74,7 +52,8 @@ namespace CyUSB
         {
             descr.idVendor = VendorID;
             descr.idProduct = ProductID;
-            descr.iSerialNumber = SerialNumberIndex;
+            // No serial number string.
+            descr.iSerialNumber = 0;
         }
     }
 }

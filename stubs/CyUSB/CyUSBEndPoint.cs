@@ -10,12 +10,10 @@ namespace CyUSB
     /// setup values are those set when it ran; for a bulk endpoint only Direction is set.</summary>
     public sealed class CyTransfer
     {
-        public byte Target;
         public byte ReqType;
         public byte Direction;
         public byte ReqCode;
         public ushort Value;
-        public ushort Index;
         /// <summary>OUT: the bytes written. IN: the bytes returned.</summary>
         public byte[] Data;
     }
@@ -26,13 +24,11 @@ namespace CyUSB
         private readonly LinkedList<byte[]> queue = new LinkedList<byte[]>();
         private int headOffset;
         private readonly List<CyTransfer> transfers = new List<CyTransfer>();
-        private int abortCount, resetCount;
 
-        internal CyUSBEndPoint(USBDevice device, byte address, int maxPktSize, int xferSize)
+        internal CyUSBEndPoint(USBDevice device, byte address, int xferSize)
         {
             Device = device;
             Address = address;
-            MaxPktSize = maxPktSize;
             XferSize = xferSize;
             TimeOut = 10000;
         }
@@ -40,7 +36,6 @@ namespace CyUSB
         internal USBDevice Device { get; private set; }
         public byte Address { get; private set; }
         public bool bIn { get { return (Address & 0x80) != 0; } }
-        public int MaxPktSize { get; private set; }
         public uint TimeOut { get; set; }
         public int XferSize { get; set; }
 
@@ -54,17 +49,16 @@ namespace CyUSB
             return Transfer(bIn, ref buf, ref len);
         }
 
-        /// <summary>Cancels pending transfers: nothing is pending here, so this only counts.</summary>
+        /// <summary>Cancels pending transfers: nothing is pending here, so this only reports
+        /// whether the device is attached.</summary>
         public bool Abort()
         {
-            lock (sync) abortCount++;
             return Device.Connected;
         }
 
-        /// <summary>Resets the endpoint: counted only; queued bytes stay.</summary>
+        /// <summary>Resets the endpoint: queued bytes stay; reports whether the device is attached.</summary>
         public bool Reset()
         {
-            lock (sync) resetCount++;
             return Device.Connected;
         }
 
@@ -76,9 +70,6 @@ namespace CyUSB
             if (data == null) throw new ArgumentNullException("data");
             lock (sync) queue.AddLast((byte[])data.Clone());
         }
-
-        /// <summary>Chunks queued and not yet fully read.</summary>
-        public int QueuedCount { get { lock (sync) return queue.Count; } }
 
         /// <summary>The OUT transfers, in order.</summary>
         public IList<CyTransfer> Written
@@ -92,10 +83,7 @@ namespace CyUSB
             get { lock (sync) return transfers.ToArray(); }
         }
 
-        public int AbortCount { get { lock (sync) return abortCount; } }
-        public int ResetCount { get { lock (sync) return resetCount; } }
-
-        /// <summary>Drops the queued bytes and the recorded transfers and counts.</summary>
+        /// <summary>Drops the queued bytes and the recorded transfers.</summary>
         public void Clear()
         {
             lock (sync)
@@ -103,7 +91,6 @@ namespace CyUSB
                 queue.Clear();
                 headOffset = 0;
                 transfers.Clear();
-                abortCount = resetCount = 0;
             }
         }
 
@@ -159,13 +146,13 @@ namespace CyUSB
     public class CyBulkEndPoint : CyUSBEndPoint
     {
         internal CyBulkEndPoint(USBDevice device, byte address)
-            : base(device, address, 512, 0x10000) { }
+            : base(device, address, 0x10000) { }
     }
 
     public class CyControlEndPoint : CyUSBEndPoint
     {
         internal CyControlEndPoint(USBDevice device)
-            : base(device, 0x00, 64, 64) { }
+            : base(device, 0x00, 64) { }
 
         public byte Target { get; set; }
         public byte ReqType { get; set; }
@@ -198,7 +185,7 @@ namespace CyUSB
         {
             return new CyTransfer
             {
-                Target = Target, ReqType = ReqType, ReqCode = ReqCode, Value = Value, Index = Index,
+                ReqType = ReqType, ReqCode = ReqCode, Value = Value,
                 Direction = input ? CyConst.DIR_FROM_DEVICE : CyConst.DIR_TO_DEVICE
             };
         }

@@ -1,34 +1,13 @@
 // Stand-in for the Cypress CyUSB library, written from this program's callers; it attaches no
 // real device. The list holds only the devices a test attached; a list that is not disposed
 // follows later Attach/Detach calls and raises DeviceAttached/DeviceRemoved (on the test's
-// thread, with USBEventArgs).
+// thread, with EventArgs.Empty).
 using System;
 using System.Collections;
 using System.Collections.Generic;
 
 namespace CyUSB
 {
-    public class USBEventArgs : EventArgs
-    {
-        internal USBEventArgs(USBDevice device)
-        {
-            Device = device;
-            VendorID = device.VendorID;
-            ProductID = device.ProductID;
-            Manufacturer = device.Manufacturer;
-            Product = device.Product;
-            FriendlyName = device.FriendlyName;
-        }
-
-        /// <summary>The device attached or removed.</summary>
-        public USBDevice Device { get; private set; }
-        public ushort VendorID { get; private set; }
-        public ushort ProductID { get; private set; }
-        public string Manufacturer { get; private set; }
-        public string Product { get; private set; }
-        public string FriendlyName { get; private set; }
-    }
-
     public class USBDeviceList : IEnumerable<USBDevice>, IDisposable
     {
         private static readonly object Sync = new object();
@@ -36,28 +15,19 @@ namespace CyUSB
         private static readonly List<USBDeviceList> LiveLists = new List<USBDeviceList>();
 
         private readonly List<USBDevice> devices = new List<USBDevice>();
-        private readonly byte mask;
 
+        /// <summary>Every attached device is a CyUSB one, so the list holds them all whatever the mask.</summary>
         public USBDeviceList(byte deviceMask)
         {
-            mask = deviceMask;
             lock (Sync)
             {
-                if (Lists) devices.AddRange(AttachedDevices);
+                devices.AddRange(AttachedDevices);
                 LiveLists.Add(this);
             }
         }
 
         public event EventHandler DeviceAttached;
         public event EventHandler DeviceRemoved;
-
-        public int Count { get { lock (Sync) return devices.Count; } }
-
-        /// <summary>The device at that position, or null out of range.</summary>
-        public USBDevice this[int index]
-        {
-            get { lock (Sync) return index >= 0 && index < devices.Count ? devices[index] : null; }
-        }
 
         public IEnumerator<USBDevice> GetEnumerator()
         {
@@ -74,8 +44,6 @@ namespace CyUSB
             lock (Sync) LiveLists.Remove(this);
         }
 
-        private bool Lists { get { return (mask & CyConst.DEVICES_CYUSB) != 0; } }
-
         // ---- test-facing ----
 
         /// <summary>Plugs the device in: new lists hold it and live lists add it and raise
@@ -90,12 +58,15 @@ namespace CyUSB
                 if (AttachedDevices.Contains(device)) return;
                 AttachedDevices.Add(device);
                 foreach (USBDeviceList l in LiveLists)
-                    if (l.Lists) { l.devices.Add(device); notify.Add(l); }
+                {
+                    l.devices.Add(device);
+                    notify.Add(l);
+                }
             }
             foreach (USBDeviceList l in notify)
             {
                 EventHandler h = l.DeviceAttached;
-                if (h != null) h(l, new USBEventArgs(device));
+                if (h != null) h(l, EventArgs.Empty);
             }
         }
 
@@ -115,16 +86,8 @@ namespace CyUSB
             foreach (USBDeviceList l in notify)
             {
                 EventHandler h = l.DeviceRemoved;
-                if (h != null) h(l, new USBEventArgs(device));
+                if (h != null) h(l, EventArgs.Empty);
             }
-        }
-
-        /// <summary>Detaches every attached device (test clean-up).</summary>
-        public static void DetachAll()
-        {
-            CyUSBDevice[] all;
-            lock (Sync) all = AttachedDevices.ToArray();
-            foreach (CyUSBDevice d in all) Detach(d);
         }
     }
 }

@@ -7,13 +7,15 @@ using System.Windows.Threading;
 
 namespace Microsoft.Practices.Prism.Commands
 {
-    /// <summary>What DelegateCommand and DelegateCommand&lt;T&gt; share: ICommand plumbing and IActiveAware.</summary>
-    public abstract class DelegateCommandBase : ICommand, IActiveAware
+    /// <summary>
+    /// What DelegateCommand and DelegateCommand&lt;T&gt; share: ICommand plumbing, and the
+    /// IsActiveChanged event that a derived IActiveAware command raises.
+    /// </summary>
+    public abstract class DelegateCommandBase : ICommand
     {
         private readonly Action<object> executeMethod;
         private readonly Func<object, bool> canExecuteMethod;
         private readonly List<EventHandler> canExecuteHandlers = new List<EventHandler>();
-        private bool isActive;
 
         protected DelegateCommandBase(Action<object> executeMethod, Func<object, bool> canExecuteMethod)
         {
@@ -43,18 +45,7 @@ namespace Microsoft.Practices.Prism.Commands
 
         void ICommand.Execute(object parameter) { executeMethod(parameter); }
 
-        public bool IsActive
-        {
-            get { return isActive; }
-            set
-            {
-                if (isActive == value) return;
-                isActive = value;
-                OnIsActiveChanged();
-            }
-        }
-
-        public virtual event EventHandler IsActiveChanged;
+        public event EventHandler IsActiveChanged;
 
         protected virtual void OnIsActiveChanged()
         {
@@ -65,25 +56,15 @@ namespace Microsoft.Practices.Prism.Commands
 
     public class DelegateCommand : DelegateCommandBase
     {
-        private readonly Action executeMethod;
-        private readonly Func<bool> canExecuteMethod;
-
         public DelegateCommand(Action executeMethod, Func<bool> canExecuteMethod)
             : base(o => executeMethod(), o => canExecuteMethod == null || canExecuteMethod())
         {
-            this.executeMethod = executeMethod;
-            this.canExecuteMethod = canExecuteMethod;
         }
-
-        public void Execute() { executeMethod(); }
-
-        public bool CanExecute() { return canExecuteMethod == null || canExecuteMethod(); }
     }
 
     public class DelegateCommand<T> : DelegateCommandBase
     {
         private readonly Action<T> executeMethod;
-        private readonly Func<T, bool> canExecuteMethod;
 
         public DelegateCommand(Action<T> executeMethod)
             : this(executeMethod, null)
@@ -94,12 +75,9 @@ namespace Microsoft.Practices.Prism.Commands
             : base(o => executeMethod((T)o), o => canExecuteMethod == null || canExecuteMethod((T)o))
         {
             this.executeMethod = executeMethod;
-            this.canExecuteMethod = canExecuteMethod;
         }
 
         public void Execute(T parameter) { executeMethod(parameter); }
-
-        public bool CanExecute(T parameter) { return canExecuteMethod == null || canExecuteMethod(parameter); }
     }
 
     /// <summary>
@@ -125,23 +103,17 @@ namespace Microsoft.Practices.Prism.Commands
             onRegisteredCommandChanged = (s, e) => OnCanExecuteChanged();
         }
 
-        public virtual void RegisterCommand(ICommand command)
+        public void RegisterCommand(ICommand command)
         {
             if (command == null) throw new ArgumentNullException("command");
-            if (ReferenceEquals(command, this)) throw new ArgumentException("A composite command cannot register itself.");
-            lock (registeredCommands)
-            {
-                if (registeredCommands.Contains(command))
-                    throw new InvalidOperationException("The command is already registered with this composite command.");
-                registeredCommands.Add(command);
-            }
+            lock (registeredCommands) registeredCommands.Add(command);
             command.CanExecuteChanged += onRegisteredCommandChanged;
             var activeAware = command as IActiveAware;
             if (monitorCommandActivity && activeAware != null) activeAware.IsActiveChanged += onRegisteredCommandChanged;
             OnCanExecuteChanged();
         }
 
-        public virtual void UnregisterCommand(ICommand command)
+        public void UnregisterCommand(ICommand command)
         {
             if (command == null) return;
             bool removed;
@@ -153,28 +125,20 @@ namespace Microsoft.Practices.Prism.Commands
             OnCanExecuteChanged();
         }
 
-        public virtual bool CanExecute(object parameter)
+        public bool CanExecute(object parameter)
         {
             bool any = false;
             foreach (ICommand command in Snapshot())
             {
-                if (!ShouldExecute(command)) continue;
                 if (!command.CanExecute(parameter)) return false;
                 any = true;
             }
             return any;
         }
 
-        public virtual void Execute(object parameter)
+        public void Execute(object parameter)
         {
-            foreach (ICommand command in Snapshot())
-                if (ShouldExecute(command)) command.Execute(parameter);
-        }
-
-        protected virtual bool ShouldExecute(ICommand command)
-        {
-            var activeAware = command as IActiveAware;
-            return !monitorCommandActivity || activeAware == null || activeAware.IsActive;
+            foreach (ICommand command in Snapshot()) command.Execute(parameter);
         }
 
         public event EventHandler CanExecuteChanged
@@ -183,14 +147,21 @@ namespace Microsoft.Practices.Prism.Commands
             remove { lock (canExecuteHandlers) canExecuteHandlers.Remove(value); }
         }
 
-        protected virtual void OnCanExecuteChanged()
+        private void OnCanExecuteChanged()
         {
             CommandEvents.Raise(this, () => { lock (canExecuteHandlers) return canExecuteHandlers.ToArray(); });
         }
 
+        /// <summary>The registered commands that take part now.</summary>
         private ICommand[] Snapshot()
         {
-            lock (registeredCommands) return registeredCommands.ToArray();
+            ICommand[] all;
+            lock (registeredCommands) all = registeredCommands.ToArray();
+            return Array.FindAll(all, command =>
+            {
+                var activeAware = command as IActiveAware;
+                return !monitorCommandActivity || activeAware == null || activeAware.IsActive;
+            });
         }
     }
 
@@ -252,17 +223,10 @@ namespace Microsoft.Practices.Prism.Commands
             }
         }
 
-        protected T TargetObject
-        {
-            get { return targetObject.Target as T; }
-        }
-
         protected virtual void UpdateEnabledState()
         {
-            T target = TargetObject;
-            if (target == null)
-                Command = null;
-            else if (Command != null)
+            T target = targetObject.Target as T;
+            if (target != null && Command != null)
                 target.IsEnabled = Command.CanExecute(CommandParameter);
         }
 

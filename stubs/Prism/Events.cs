@@ -63,12 +63,7 @@ namespace Microsoft.Practices.Prism.Events
 
         private readonly List<ISubscription> subscriptions = new List<ISubscription>();
 
-        protected EventBase()
-        {
-            UIDispatcher = UiDispatcher.Capture();
-        }
-
-        /// <summary>The dispatcher that ThreadOption.UIThread subscribers are called through.</summary>
+        /// <summary>The dispatcher that ThreadOption.UIThread subscribers are called through (set by the aggregator).</summary>
         internal Dispatcher UIDispatcher { get; set; }
 
         internal SubscriptionToken AddSubscription(ISubscription subscription)

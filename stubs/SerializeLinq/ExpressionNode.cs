@@ -58,7 +58,7 @@ namespace Serialize.Linq.Nodes
         [DataMember]
         public ExpressionNode[] Nodes { get; set; }
 
-        public Expression ToExpression()
+        private Expression ToExpression()
         {
             return ToExpression(new Dictionary<string, ParameterExpression>());
         }

@@ -34,7 +34,7 @@ namespace Microsoft.Practices.Unity.InterceptionExtension
 
         MethodBase MethodBase { get; }
 
-        IMethodReturn CreateMethodReturn(object returnValue, params object[] outputs);
+        IMethodReturn CreateMethodReturn(object returnValue);
     }
 
     /// <summary>

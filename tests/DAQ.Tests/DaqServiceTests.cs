@@ -271,7 +271,7 @@ namespace DAQ.Tests
 
             public MethodBase MethodBase { get; private set; }
 
-            public IMethodReturn CreateMethodReturn(object returnValue, params object[] outputs)
+            public IMethodReturn CreateMethodReturn(object returnValue)
             {
                 return new MethodReturn { ReturnValue = returnValue };
             }

@@ -112,8 +112,8 @@ namespace DAQ.Tests
         private Measure Capture(OptionBag options, short[] a, short[] b)
         {
             device.ControlEndPt.Queue(5);
-            device.BulkInEndPt.Queue(BigEndian(a));
-            device.BulkInEndPt.Queue(BigEndian(b));
+            device.EndPointOf(0x86).Queue(BigEndian(a));
+            device.EndPointOf(0x86).Queue(BigEndian(b));
             device.ControlEndPt.Queue(BigEndian(Samples));
             device.ControlEndPt.Queue(BigEndian(Revolutions));
             HardwareContext context = new HardwareContext { HardwareOptions = options, LocalEventAggregator = new EventAggregator() };
@@ -341,7 +341,7 @@ namespace DAQ.Tests
             {
                 File.Delete(image);
             }
-            byte[] sentImage = Assert.Single(device.BulkOutEndPt.Written).Data;
+            byte[] sentImage = Assert.Single(device.EndPointOf(0x02).Written).Data;
             Assert.Equal(Enumerable.Repeat((byte)0xFF, 32768).Concat(new byte[] { 1, 2, 3 }), sentImage);
             Assert.Contains(device.ControlEndPt.Written, t => t.ReqCode == 0xB9 && t.Data.SequenceEqual(new byte[] { 0xAD }));
             Assert.Equal(new byte[] { 3, 0 }, device.ControlEndPt.Written.Single(t => t.ReqCode == 0xBC && t.Value == 0x0103).Data);

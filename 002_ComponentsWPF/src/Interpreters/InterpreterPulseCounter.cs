@@ -267,6 +267,7 @@ namespace ComponentsWPF.Interpreters
                     res = Convert.ToString(val, 2) + "b";
                     break;
                 case InterpreterFormatType.DEC:
+                case InterpreterFormatType.ifUnsigned:
                     res = string.Format("{0}", val);
                     break;
             }

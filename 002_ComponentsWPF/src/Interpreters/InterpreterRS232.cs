@@ -284,7 +284,7 @@ namespace ComponentsWPF.Interpreters
 
             switch (Type) {
               case RS232StandardType.Rs232:
-                // RS232 is read inverted and RS485 as sampled, so rs_state true always means the
+                // RS232 is read inverted and Uart as sampled, so rs_state true always means the
                 // logic level 1.
                 rs_state = ((Data[begin] & (int)check_it) == 0);
                 break;
@@ -375,7 +375,7 @@ namespace ComponentsWPF.Interpreters
                                 unreliable_data = true;
                             }
                         }
-                        // LittleEndian stores the first received bit as bit 0. BigEndian stores it
+                        // rotLSBFirst stores the first received bit as bit 0. rotMSBFirst stores it
                         // as bit DataLength-1.
                         switch (Order)
                         {

@@ -802,8 +802,8 @@ namespace LogicDAQ.Hardware
             {
                 case OptionListKey.olkSamplingRates:
                     // arg must be a Tuple<int>; with anything else the as-cast gives null and the
-                    // next line throws NullReferenceException. DigitalFast gives 0 and every other
-                    // mode gives 1.
+                    // next line throws NullReferenceException. dmtStandardAx0Dx16Rx2 gives 0 and
+                    // every other mode gives 1.
                     Tuple<int> ctag = arg as Tuple<int>;
                     DeviceModeType mode = (DeviceModeType)ctag.Item1;
                     if (mode == DeviceModeType.dmtStandardAx0Dx16Rx2)
@@ -1183,12 +1183,13 @@ namespace LogicDAQ.Hardware
             int pgm = -1, pgsm = -1;
             bool pg;
             // RAM mode 4 goes with SamplingClock 1 and mode 3 with other values, except
-            // DigitalFast at 0, which uses mode 5. DigitalFast uses sub mode 1 except in mode 5.
+            // dmtStandardAx0Dx16Rx2 at 0, which uses mode 5. That mode uses sub mode 1 except in
+            // mode 5.
             // Non-PG modes set pg.Mode and pg.SubMode to −1, and SetPGOptions, which runs later,
             // sets pg.Mode to 2. The first commit gives no values for the analog modes: the 2xRam
-            // one packs two samples a word as DigitalFast does and takes its values, the PG ones
-            // take those of the PG mode of the same width (PG sub mode 2 for 8 channels is
-            // inferred), and the 1xRam one takes the default branch.
+            // one packs two samples a word as the 2xRAM digital mode does and takes its values,
+            // the PG ones take those of the PG mode of the same width (PG sub mode 2 for 8
+            // channels is inferred), and the 1xRam one takes the default branch.
             switch ((DeviceModeType)DecodedHardwareOptions.DeviceMode)
             {
                 case DeviceModeType.dmtBasicAx0Dx32Rx1:
@@ -1384,7 +1385,7 @@ namespace LogicDAQ.Hardware
             // The channel count comes from the device mode in the bag, not the decoded one. Option
             // names are numbered by that count, which is why GetDefaultOptions creates both the
             // 32- and the 16-channel sets. The counts are those the coordinator gives the channel
-            // list (SetupAnalogDigital): 16 in DigitalFast and the analog modes.
+            // list (SetupAnalogDigital): 16 in the 2xRAM digital mode and the analog modes.
             int ndigchs = wm == DeviceModeType.dmtBasicAx0Dx32Rx1 || wm == DeviceModeType.dmtAdvancedAx0PGx16Dx16Rx1 ||
                           wm == DeviceModeType.dmtAdvancedAx0PGx32Dx0Rx1 ? 32 : 16;
             for (int lvl = 0; lvl < LevelsMaxCount; lvl++)
@@ -2627,8 +2628,8 @@ namespace LogicDAQ.Hardware
             SaturationHigh = new double[] { 128 * Gain0, 128 * Gain1 };
             SaturationLow = new double[] { -127 * Gain0, -127 * Gain1 };
             DigitalBufferLength = 0;
-            // BufferSize is a base member that ConvertBuffer uses for allocation. DigitalFast and
-            // the 2xRam analog mode double it because each word holds two samples. Modes not
+            // BufferSize is a base member that ConvertBuffer uses for allocation. The 2xRam
+            // digital and analog modes double it because each word holds two samples. Modes not
             // listed leave DigitalBufferLength at 0 and BufferSize unchanged.
             switch ((DeviceModeType)DecodedHardwareOptions.DeviceMode)
             {
@@ -2672,8 +2673,8 @@ namespace LogicDAQ.Hardware
             // The stop position comes from the decoded state, not from a parameter. Every
             // conversion therefore uses whatever ReadExternalRAM(int) stored last.
             int StopPosition = DecodedHardwareOptions.ram.StopPosition;
-            // Only ramMode 0 and 1 are unpacked below. For 2 or 3 the MixedSignal and DigitalFast
-            // buffers stay all zero, except DigitalFast with ram.Mode 5, which ignores ramMode.
+            // Only ramMode 0 and 1 are unpacked below. For 2 or 3 the 2xRAM analog and digital
+            // buffers stay all zero, except the digital one with ram.Mode 5, which ignores ramMode.
             int ramMode = (StopPosition >> 30) & 3;
             // The raw stop word carries a 2-bit mode in bits 30-31 and a position in bits 0-29,
             // and the position is turned into a count from the end of RAM. For example, ramSize
@@ -2766,8 +2767,8 @@ namespace LogicDAQ.Hardware
                     if (conv)
                     {
                         idx = 0;
-                        // SetModeForExtRam picks mode 5 for DigitalFast at SamplingClock 0. In
-                        // that mode each word holds two samples in time order, low half first, and
+                        // SetModeForExtRam picks mode 5 for the 2xRAM digital mode at SamplingClock 0.
+                        // In that mode each word holds two samples in time order, low half first, and
                         // no stop-position reordering is applied.
                         if (DecodedHardwareOptions.ram.Mode == 5)
                         {

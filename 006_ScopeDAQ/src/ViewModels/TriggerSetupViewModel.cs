@@ -4,7 +4,6 @@ using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Prism.Regions;
 using Microsoft.Practices.Prism.ViewModel;
-using Microsoft.Practices.Prism.Logging;
 using System.Windows;
 using Infrastructure;
 using Infrastructure.Base;
@@ -1068,9 +1067,7 @@ namespace ScopeDAQ.ViewModels
 				}
 
 				Infrastructure.DeviceModeType dmt = (Infrastructure.DeviceModeType) modeitem.PayLoad;
-				Int32 multiplier = 1;
-				if (dmt == DeviceModeType.dmtBasicAx2Dx0Rx2 || dmt == DeviceModeType.dmtStandardAx0Dx16Rx2)
-					multiplier = 2;
+				Int32 multiplier = Infrastructure.Helpers.RAMMultiplier(dmt);
 
 				// If the fallback frequency is also zero, the division is skipped and the time
 				// stays "?".

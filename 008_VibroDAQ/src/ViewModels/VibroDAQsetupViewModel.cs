@@ -261,11 +261,11 @@ namespace VibroDAQ.ViewModels
             set
             {
                 directoryPath = value;
-                if (!String.IsNullOrWhiteSpace(directoryPath) && Directory.Exists(directoryPath))
+                if (!String.IsNullOrWhiteSpace(directoryPath))
                 {
-                    // Any existing folder replaces the list with that folder's sessions, ordered
-                    // oldest first. An empty path or a folder deleted since keeps the old list but
-                    // is still stored as the option.
+                    // Any non-empty path replaces the list with that folder's sessions, ordered
+                    // oldest first. An empty path keeps the old list but is still stored as the
+                    // option.
                     sessionFiles.Clear();
                     var ctx = VibroDaqCoordinator.UsedHardwareContext;
                     var devMode = ctx.HardwareOptions.IntItemOption("DeviceMode", VibroDaqCoordinator.UsedVibroDaqHardware, OptionListKey.olkDeviceMode);
@@ -1542,7 +1542,9 @@ namespace VibroDAQ.ViewModels
                 case "100": return true;
                 case "101": return ExistsSelectedSensor();
                 case "102": return ExistsSelectedSensor() && SensorList.Count > 1;
-                case "103": return CheckableSensorList.Count(sw=>sw.IsSelected) >= 1 && CheckableSensorList.Count(sw=>sw.IsSelected) <= 4; 
+                case "103":
+                    var selectedCount = CheckableSensorList.Count(sw=>sw.IsSelected);
+                    return selectedCount >= 1 && selectedCount <= 4;
             }
             return false;
         }

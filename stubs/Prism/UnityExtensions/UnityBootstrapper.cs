@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Windows;
 using CommonServiceLocator;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Prism.Logging;
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Prism.Regions;
 using Unity;
@@ -13,88 +12,44 @@ using Unity.Lifetime;
 namespace Microsoft.Practices.Prism.UnityExtensions
 {
     /// <summary>
-    /// Run() builds the application: logger, module catalogue, Unity container and its
-    /// registrations, service locator, shell, then initializes the catalogued modules.
+    /// Run() builds the application: module catalogue, Unity container and its registrations,
+    /// service locator, shell, then initializes the catalogued modules.
     /// </summary>
     public abstract class UnityBootstrapper
     {
-        protected ILoggerFacade Logger { get; set; }
+        private readonly ModuleList modules = new ModuleList();
+
         protected IModuleCatalog ModuleCatalog { get; set; }
         protected IUnityContainer Container { get; set; }
         protected DependencyObject Shell { get; set; }
 
         public void Run()
         {
-            Logger = CreateLogger();
-            if (Logger == null) throw new InvalidOperationException("CreateLogger returned no logger.");
-            Log("Logger was created successfully.");
-
-            Log("Creating module catalog.");
-            ModuleCatalog = CreateModuleCatalog();
-            if (ModuleCatalog == null) throw new InvalidOperationException("CreateModuleCatalog returned no catalog.");
-            Log("Configuring module catalog.");
+            ModuleCatalog = modules;
             ConfigureModuleCatalog();
 
-            Log("Creating Unity container.");
-            Container = CreateContainer();
-            if (Container == null) throw new InvalidOperationException("CreateContainer returned no container.");
-            Log("Configuring the Unity container.");
+            Container = new UnityContainer();
             ConfigureContainer();
 
-            Log("Configuring ServiceLocator singleton.");
-            ConfigureServiceLocator();
+            // The regions the shell declares find their region manager through the locator.
+            IServiceLocator locator = new UnityServiceLocatorAdapter(Container);
+            ServiceLocator.SetLocatorProvider(() => locator);
 
-            Log("Creating the shell.");
             Shell = CreateShell();
-            if (Shell != null)
-            {
-                Log("Setting the RegionManager.");
-                RegionManager.SetRegionManager(Shell, Container.Resolve<IRegionManager>());
-                Log("Updating Regions.");
-                RegionManager.UpdateRegions();
-                Log("Initializing the shell.");
-                InitializeShell();
-            }
+            InitializeShell();
 
-            Log("Initializing modules.");
             InitializeModules();
-            Log("Bootstrapper sequence completed.");
-        }
-
-        protected virtual ILoggerFacade CreateLogger()
-        {
-            return new TextLogger();
-        }
-
-        protected virtual IModuleCatalog CreateModuleCatalog()
-        {
-            return new ModuleCatalog();
         }
 
         protected virtual void ConfigureModuleCatalog()
         {
         }
 
-        protected virtual IUnityContainer CreateContainer()
-        {
-            return new UnityContainer();
-        }
-
-        /// <summary>Registers the logger, the catalogue, the locator adapter and the Prism services as singletons.</summary>
+        /// <summary>Registers the Prism services as singletons.</summary>
         protected virtual void ConfigureContainer()
         {
-            Container.RegisterInstance<ILoggerFacade>(Logger);
-            Container.RegisterInstance<IModuleCatalog>(ModuleCatalog);
-            Container.RegisterType<IServiceLocator, UnityServiceLocatorAdapter>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IEventAggregator, EventAggregator>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IRegionManager, RegionManager>(new ContainerControlledLifetimeManager());
-            Container.RegisterType<ModuleManager>(new ContainerControlledLifetimeManager());
-        }
-
-        protected virtual void ConfigureServiceLocator()
-        {
-            IServiceLocator locator = Container.Resolve<IServiceLocator>();
-            ServiceLocator.SetLocatorProvider(() => locator);
         }
 
         protected abstract DependencyObject CreateShell();
@@ -103,14 +58,20 @@ namespace Microsoft.Practices.Prism.UnityExtensions
         {
         }
 
+        /// <summary>Creates each catalogued module through the container and initializes it, in catalogue order.</summary>
         protected virtual void InitializeModules()
         {
-            Container.Resolve<ModuleManager>().Run();
+            foreach (ModuleInfo moduleInfo in modules)
+                ((IModule)Container.Resolve(Type.GetType(moduleInfo.ModuleType, true))).Initialize();
         }
 
-        private void Log(string message)
+        /// <summary>The module catalogue: the modules in the order they were added.</summary>
+        private sealed class ModuleList : List<ModuleInfo>, IModuleCatalog
         {
-            Logger.Log(message, Category.Debug, Priority.Low);
+            public void AddModule(ModuleInfo moduleInfo)
+            {
+                Add(moduleInfo);
+            }
         }
     }
 

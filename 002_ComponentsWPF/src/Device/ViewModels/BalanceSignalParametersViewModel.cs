@@ -245,7 +245,7 @@ namespace ComponentsWPF.Device.ViewModels
           }
           else
           {
-            UsedMeasure.CalculateAnalogValues(planenum % 2, out RMSVal, out AVGVal, out PkPkVal, out MaxVal, out MinVal);
+            UsedMeasure.CalculateAnalogValues(planenum, out RMSVal, out AVGVal, out PkPkVal, out MaxVal, out MinVal);
 
             string unitavg;
             // Values are divided by 1000 before scaling, so a reading of 2500 becomes 2.5 and is

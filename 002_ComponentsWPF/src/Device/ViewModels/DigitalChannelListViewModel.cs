@@ -547,7 +547,7 @@ namespace ComponentsWPF.Device.ViewModels
     
             if (UsedMeasure == null)
             {
-                // With no measure, all four cursor readouts of every channel are cleared. The mask
+                // With no measure, all five cursor readouts of every channel are cleared. The mask
                 // is advanced but never read here.
                 for (int i = 0, mask = 1; i < DigitalChannelList.Count; i++, mask <<= 1)
                 {
@@ -555,6 +555,7 @@ namespace ComponentsWPF.Device.ViewModels
                     DigitalChannelList[i].ChangeCursorValue(CursorType.Y, 0);
                     DigitalChannelList[i].ChangeCursorValue(CursorType.Z, 0);
                     DigitalChannelList[i].ChangeCursorValue(CursorType.T, 0);
+                    DigitalChannelList[i].ChangeCursorValue(CursorType.S, 0);
                 }
 
                 return;

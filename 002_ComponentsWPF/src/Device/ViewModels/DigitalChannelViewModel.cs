@@ -33,7 +33,7 @@ namespace ComponentsWPF.Device.ViewModels
         static DigitalChannelViewModel()
         {
             edgeTexts = new string[] { "X", "↑", "↓", "↕" };
-            patternTexts = new string[] { "X", "0", "1" };
+            patternTexts = new string[] { "X", "1", "0" };
         }
 
         /// <summary>
@@ -254,8 +254,8 @@ namespace ComponentsWPF.Device.ViewModels
 
         public string PatternText 
         { 
-            // The order of DigitalChannelPatternType must match patternTexts (0 = "X", 1 = "0", 2
-            // = "1"). Values outside 0..2 throw.
+            // The order of DigitalChannelPatternType must match patternTexts (0 = "X", 1 = "1", 2
+            // = "0"). Values outside 0..2 throw.
             get { return patternTexts[(int)(_pattern[CurrentLevel])]; }
         }
 
@@ -392,8 +392,8 @@ namespace ComponentsWPF.Device.ViewModels
 
         internal void NextPattern()
         {
-            // Advancing wraps after the last entry of patternTexts. For example, value 2 ("1")
-            // plus 1 gives 3, which equals the length, so it becomes 0 ("X", dontcare).
+            // Advancing wraps after the last entry of patternTexts. For example, value 2 ("0")
+            // plus 1 gives 3, which equals the length, so it becomes 0 ("X", IGNORE).
             int i = (int)(_pattern[CurrentLevel]) + 1;
             if (i >= patternTexts.Length) i = 0;
             _pattern[CurrentLevel] = (DigitalChannelPatternType)i;

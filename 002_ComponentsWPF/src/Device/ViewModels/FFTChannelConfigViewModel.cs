@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Practices.Prism.Events;
 using System.Windows;
-using Microsoft.Practices.Prism.Logging;
 using System.Windows.Controls;
 
 using Infrastructure.Base;
