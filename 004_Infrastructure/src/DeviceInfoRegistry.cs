@@ -17,7 +17,6 @@ namespace Infrastructure
     public class DeviceInfoRegistry : IEnumerable<DeviceInfo>
     {
         private readonly List<DeviceInfo> registry;
-        private readonly object sync = new object();
         private readonly IEventAggregator eventAggregator;
         private USBDeviceList usbDevices;
 
@@ -82,24 +81,10 @@ namespace Infrastructure
         // relied on to name the removed device.
         private void UsbDevices_DeviceRemoved(object sender, EventArgs e)
         {
-            List<DeviceInfo> removed = new List<DeviceInfo>();
-            lock (sync)
+            List<USBDevice> listed = new List<USBDevice>(usbDevices);
+            foreach (DeviceInfo di in registry.FindAll(d => !listed.Contains(d.DAQDevice)))
             {
-                List<USBDevice> listed = new List<USBDevice>(usbDevices);
-                foreach (DeviceInfo di in registry)
-                {
-                    if (!listed.Contains(di.DAQDevice))
-                    {
-                        removed.Add(di);
-                    }
-                }
-                foreach (DeviceInfo di in removed)
-                {
-                    registry.Remove(di);
-                }
-            }
-            foreach (DeviceInfo di in removed)
-            {
+                registry.Remove(di);
                 eventAggregator.GetEvent<DeviceInfoRemoved>().Publish(di);
             }
         }
@@ -108,17 +93,14 @@ namespace Infrastructure
         private List<DeviceInfo> AddNewDevices()
         {
             List<DeviceInfo> added = new List<DeviceInfo>();
-            lock (sync)
+            foreach (USBDevice dev in usbDevices)
             {
-                foreach (USBDevice dev in usbDevices)
+                CyUSBDevice cydev = dev as CyUSBDevice;
+                if (cydev != null && !registry.Exists(d => d.DAQDevice == cydev))
                 {
-                    CyUSBDevice cydev = dev as CyUSBDevice;
-                    if (cydev != null && !registry.Exists(d => d.DAQDevice == cydev))
-                    {
-                        DeviceInfo di = new DeviceInfo(cydev);
-                        registry.Add(di);
-                        added.Add(di);
-                    }
+                    DeviceInfo di = new DeviceInfo(cydev);
+                    registry.Add(di);
+                    added.Add(di);
                 }
             }
             return added;
@@ -126,12 +108,7 @@ namespace Infrastructure
 
         public IEnumerator<DeviceInfo> GetEnumerator()
         {
-            DeviceInfo[] snapshot;
-            lock (sync)
-            {
-                snapshot = registry.ToArray();
-            }
-            return ((IEnumerable<DeviceInfo>)snapshot).GetEnumerator();
+            return registry.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()

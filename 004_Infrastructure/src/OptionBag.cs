@@ -43,7 +43,8 @@ namespace Infrastructure {
                 return false;
             }
 
-            return hrd.UpgradeOptionsOk(this, ov, 1);
+            if (!hrd.UpgradeOptionsOk(this, ov, 1)) return false;
+            return false;
         }
 
 

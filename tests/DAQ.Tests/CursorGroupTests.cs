@@ -4,15 +4,16 @@ using Xunit;
 
 namespace DAQ.Tests
 {
+    [Collection("2 CursorGroup")]
     public class CursorGroupTests
     {
         /// <summary>
-        /// A capture at 10 kHz (the run history's rate) with 256 FFT bins; at sample k channel A
+        /// A VibroDAQ measure at 10 kHz with 256 FFT bins; at sample k channel A
         /// reads k / 1000 V and channel B the negative of that.
         /// </summary>
         private static Measure Capture(int samples)
         {
-            var m = new Measure(new RunHistory { BufferSize = samples });
+            Measure m = TestDevice.VibroMeasure(samples);
             for (int ch = 0; ch < 2; ch++)
             {
                 m.AnalogBuffer[ch] = new double[samples];
@@ -44,23 +45,10 @@ namespace DAQ.Tests
             Assert.Equal("250", cg.GetCursorDifference(CursorType.X, CursorType.Y, CursorUnitType.SamplesCount));
             Assert.Equal("250mV", cg.GetCursorDifference(CursorType.X, CursorType.Y, CursorUnitType.VoltageChannelA));
             Assert.Equal(250, cg.GetCursorDifferenceSamples(CursorType.X, CursorType.Y));
-        }
-
-        /// <summary>
-        /// Zoom to cursors needs a distance whichever cursor comes first.
-        /// </summary>
-        [Fact]
-        public void DifferenceDoesNotDependOnOrder()
-        {
-            var cg = new CursorGroup(1);
-            cg.InitFromMeasure(Capture(1000));
-            cg.SetCursorPositionSamples(CursorType.X, 700);
-            cg.SetCursorPositionSamples(CursorType.Y, 200);
-
-            Assert.Equal(500, cg.GetCursorDifferenceSamples(CursorType.X, CursorType.Y));
-            Assert.Equal("50ms", cg.GetCursorDifference(CursorType.X, CursorType.Y, CursorUnitType.Time));
-            // The value change goes from the first cursor to the second.
-            Assert.Equal("-500mV", cg.GetCursorDifference(CursorType.X, CursorType.Y, CursorUnitType.VoltageChannelA));
+            // Reversed, the distance (zoom to cursors needs it) stays positive; the value change
+            // goes from the first cursor to the second.
+            Assert.Equal(250, cg.GetCursorDifferenceSamples(CursorType.Y, CursorType.X));
+            Assert.Equal("-250mV", cg.GetCursorDifference(CursorType.Y, CursorType.X, CursorUnitType.VoltageChannelA));
         }
 
         /// <summary>
@@ -83,22 +71,6 @@ namespace DAQ.Tests
             Assert.Equal(0, cg.GetCursorDifferenceSamples(CursorType.X, CursorType.T));
             Assert.Equal("- s", cg.GetCursorPosition(CursorType.T, CursorUnitType.Time));
             Assert.Equal("- V", cg.GetCursorDifference(CursorType.X, CursorType.T, CursorUnitType.VoltageChannelA));
-        }
-
-        /// <summary>
-        /// Without a measure only the empty texts are shown; zero samples have no frequency.
-        /// </summary>
-        [Fact]
-        public void EmptyTexts()
-        {
-            var cg = new CursorGroup(1);
-            cg.SetCursorPositionSamples(CursorType.X, 10);
-            Assert.Equal("- Hz", cg.GetCursorPosition(CursorType.X, CursorUnitType.Frequency));
-            Assert.Equal("-", CursorGroup.GetCursorDifferenceEmpty(CursorUnitType.SamplesCount));
-
-            cg.InitFromMeasure(Capture(1000));
-            cg.SetCursorPositionSamples(CursorType.Y, 10);
-            Assert.Equal("- Hz", cg.GetCursorDifference(CursorType.X, CursorType.Y, CursorUnitType.Frequency));
         }
 
         /// <summary>

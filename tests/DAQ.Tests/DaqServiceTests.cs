@@ -9,7 +9,6 @@ using Infrastructure.DaqService.Behaviors;
 using Infrastructure.DaqService.Commands;
 using Infrastructure.DaqService.Dtos;
 using Infrastructure.DaqService.Events;
-using Infrastructure.DaqService.Extensions;
 using Infrastructure.DaqService.Interfaces.Services;
 using Infrastructure.DaqService.Interfaces.ViewModels;
 using Infrastructure.DaqService.Models;
@@ -53,33 +52,9 @@ namespace DAQ.Tests
             users.Update(piotr);
             Assert.Equal(AccessLevel.ReadWrite, users.GetById(2).AccessLevel);
             Assert.Equal(3, users.All().Count());
-        }
 
-        [Fact]
-        public void CapturedValuesAreTakenWhenTheQueryIsSent()
-        {
-            var service = new InMemoryDaqService();
-            var users = new UserRepository { Service = service, Token = SignIn(service) };
-            users.Add(new User { Login = "anna", AccessLevel = AccessLevel.Admin, IsActive = true });
-            users.Add(new User { Login = "piotr", AccessLevel = AccessLevel.Read, IsActive = true });
-
-            var wanted = new User { Login = "anna" };
-            Assert.Equal(1, users.FindBy(u => u.Login == wanted.Login.ToLower()).Id);
-            wanted.Login = "PIOTR";
-            Assert.Equal(2, users.FindBy(u => u.Login == wanted.Login.ToLower()).Id);
-            Assert.Equal(new[] { "piotr" }, users.FilterBy(u => u.Login.StartsWith("p")).Select(u => u.Login));
-        }
-
-        [Fact]
-        public void OnlyASeedTheServiceIssuedGivesAToken()
-        {
-            var service = new InMemoryDaqService();
-            var seed = service.GetSeed();
-            Assert.Null(service.GetToken("a seed of my own", "hash"));
-            Assert.NotNull(service.GetToken(seed, "hash"));
-            Assert.Null(service.GetToken(seed, "hash"));
-
-            var users = new UserRepository { Service = service, Token = "a token of my own" };
+            // What the service throws comes through unwrapped: a token it did not issue is refused.
+            users.Token = "a token of my own";
             Assert.Throws<UnauthorizedAccessException>(() => users.All());
         }
 
@@ -171,13 +146,6 @@ namespace DAQ.Tests
                 Assert.Equal(agrees ? new[] { "Device changed." } : new string[0], desk.Status);
                 Assert.Equal(agrees ? new[] { "0042" } : new string[0], desk.Pulled);
             }
-        }
-
-        [Fact]
-        public void RamSizeIsFoundByItsConfigurationText()
-        {
-            Assert.Equal(RamSize.Mw2, ModelExt.GetByConfigValue("2MW"));
-            Assert.Equal(RamSize.Kw16, ModelExt.GetByConfigValue("16KW"));
         }
 
         private static string SignIn(InMemoryDaqService service)

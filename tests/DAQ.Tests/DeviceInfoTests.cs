@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Text;
 using CommonServiceLocator;
 using CyUSB;
 using Infrastructure;
@@ -17,37 +15,12 @@ namespace DAQ.Tests
     [Collection("ServiceLocator")]
     public class DeviceInfoTests
     {
-        // An own device (VID 0x1781) whose EEPROM holds the info block at 0x5000: an 8-byte header
-        // (total size, total size + 323, both little-endian), 16 config bytes (byte 0: mode in the
-        // high nibble, RAM size in the low 2 bits), then each field as a big-endian 2-byte length
-        // and its UTF-8 bytes. The device answers the 128-byte reads from the 2K info area.
-        private static CyUSBDevice OwnDevice(byte usbAddress, byte config0, params string[] fields)
-        {
-            List<byte> block = new List<byte>(new byte[8]);
-            block.Add(config0);
-            block.AddRange(new byte[15]);
-            foreach (string f in fields)
-            {
-                byte[] b = Encoding.UTF8.GetBytes(f);
-                block.Add((byte)(b.Length >> 8));
-                block.Add((byte)b.Length);
-                block.AddRange(b);
-            }
-            byte[] eeprom = new byte[0x800];
-            block.CopyTo(eeprom);
-            BitConverter.GetBytes(block.Count).CopyTo(eeprom, 0);
-            BitConverter.GetBytes(block.Count + 323).CopyTo(eeprom, 4);
-
-            CyUSBDevice dev = new CyUSBDevice(0x1781, 0x0F00) { USBAddress = usbAddress };
-            dev.ControlEndPt.Queue(eeprom);
-            return dev;
-        }
-
         [Fact]
         public void DeviceInfoReadsTheEepromInfoBlock()
         {
-            CyUSBDevice dev = OwnDevice(7, 0x32, "LogicDAQ", "2.1", "0203", "Vendor", "2024-05-01",
-                                        "Firma", "Ulica 1", "Łódź", "Polska", "extra");
+            CyUSBDevice dev = TestDevice.Own(0x32, "LogicDAQ", "2.1", "0203", "Vendor", "2024-05-01",
+                                             "Firma", "Ulica 1", "Łódź", "Polska", "extra");
+            dev.USBAddress = 7;
 
             DeviceInfo di = new DeviceInfo(dev);
 
@@ -75,8 +48,10 @@ namespace DAQ.Tests
             container.RegisterType<IEventAggregator, EventAggregator>(new ContainerControlledLifetimeManager());
             container.RegisterType<DeviceInfoRegistry>(new ContainerControlledLifetimeManager());
             ServiceLocator.SetLocatorProvider(() => new UnityServiceLocatorAdapter(container));
-            CyUSBDevice first = OwnDevice(3, 0x00, "LogicDAQ", "2.0", "0001", "", "", "", "", "", "", "");
-            CyUSBDevice second = OwnDevice(4, 0x00, "VibroDAQ", "1.0", "0002", "", "", "", "", "", "", "");
+            CyUSBDevice first = TestDevice.Own(0x00, "LogicDAQ", "2.0", "0001", "", "", "", "", "", "", "");
+            CyUSBDevice second = TestDevice.Own(0x00, "VibroDAQ", "1.0", "0002", "", "", "", "", "", "", "");
+            first.USBAddress = 3;
+            second.USBAddress = 4;
             // Only this test's devices are counted: the device list is shared by all tests.
             IEventAggregator events = container.Resolve<IEventAggregator>();
             List<DeviceInfo> attached = new List<DeviceInfo>(), removed = new List<DeviceInfo>();
@@ -105,7 +80,6 @@ namespace DAQ.Tests
                 Assert.Same(firstInfo, Assert.Single(removed));
                 Assert.DoesNotContain(firstInfo, registry);
                 Assert.Contains(secondInfo, registry);
-                registry.ShutDown();
             }
             finally
             {

@@ -4,6 +4,7 @@ using Xunit;
 
 namespace DAQ.Tests
 {
+    [Collection("ServiceLocator")]
     public class MeasureTests
     {
         // 256 samples at 10 kHz; bin 16 is 16 · 10000 / 256 = 625 Hz.
@@ -12,14 +13,13 @@ namespace DAQ.Tests
 
         /// <summary>
         /// x(k) = 0.5 + 2·cos(2π·16·k/256) on both channels, channel A through the rectangle
-        /// window, channel B through the Hanning window (item 6 of the window list).
+        /// window, channel B through the Hanning window (item 6 of the window list), in a VibroDAQ
+        /// measure.
         /// </summary>
         [Fact]
         public void AnalogValuesSpectrumAndBandRms()
         {
-            var hardware = new RunHistory { BufferSize = Length };
-            hardware.FrozenOptions.SetOption("AnalogFftWindow", 1, 6);
-            var m = new Measure(hardware);
+            Measure m = TestDevice.VibroMeasure(Length, o => o.SetOption("AnalogFftWindow", 1, 6));
             for (int ch = 0; ch < 2; ch++)
             {
                 m.AnalogBuffer[ch] = new double[Length];

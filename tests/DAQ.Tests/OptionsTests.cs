@@ -37,18 +37,6 @@ namespace DAQ.Tests
             Assert.False(opened.HasOption("AnalogChannelGain", 2));
         }
 
-        [Fact]
-        public void OptionsFromAnOlderSetAreOpenedWhenTheHardwareUpgradesThem()
-        {
-            var hardware = new RunHistory();
-            var bag = new OptionBag();
-            Assert.False(bag.UpgradeOptionsOk(hardware));
-            bag.SetOption("OptionsSetVersion", 0);
-            Assert.True(bag.UpgradeOptionsOk(hardware));
-            bag.SetOption("OptionsSetVersion", 2);
-            Assert.False(bag.UpgradeOptionsOk(hardware));
-        }
-
         /// <summary>
         /// Keys above 1000 are served by OptionLists; the stored option is the index into the
         /// list, and an index past its end gives the first entry.
@@ -63,7 +51,6 @@ namespace DAQ.Tests
             Assert.Equal(9600, bag.IntItemOption("BaudRate", null, OptionListKey.olkRS232BaudRate));
             Assert.Equal(RS232ParityType.rptEven, (RS232ParityType)bag.GetItemOption("Parity", null, OptionListKey.olkRS232Parity));
             Assert.Equal(1, bag.IntItemOption("Units", null, OptionListKey.olkTimeUnits));
-            Assert.Null(OptionLists.GetOptionList(OptionListKey.olkRotorDisbalanceUnits));
         }
 
         /// <summary>

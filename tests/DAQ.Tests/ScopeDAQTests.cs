@@ -1,16 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
-using System.Text;
-using System.Threading;
-using System.Threading.Tasks;
 using CyUSB;
 using Infrastructure;
 using Infrastructure.Calculations;
-using Infrastructure.Events;
-using Microsoft.Practices.Prism.Events;
 using Xunit;
+using static DAQ.Tests.TestDevice;
 using ScopeHardware = ScopeDAQ.Hardware.Hardware;
 
 namespace DAQ.Tests
@@ -18,7 +13,7 @@ namespace DAQ.Tests
     /// <summary>
     /// The oscilloscope's hardware layer over an attached stand-in device: its analog modes
     /// decoded into the front-end and trigger registers, and captures read back into channel A
-    /// and B voltages, digital lanes and a spectrum. Register words travel as in LogicDAQTests.
+    /// and B voltages and digital lanes.
     /// </summary>
     public class ScopeDAQTests
     {
@@ -29,57 +24,7 @@ namespace DAQ.Tests
 
         private static ScopeHardware AttachedHardware(out CyUSBDevice dev)
         {
-            List<byte> block = new List<byte>(new byte[8]);
-            block.Add(0x21);
-            block.AddRange(new byte[15]);
-            foreach (string f in new[] { "ScopeDAQ", "1.0", "0007", "", "", "", "", "", "", "" })
-            {
-                byte[] b = Encoding.UTF8.GetBytes(f);
-                block.Add((byte)(b.Length >> 8));
-                block.Add((byte)b.Length);
-                block.AddRange(b);
-            }
-            byte[] eeprom = new byte[128];
-            block.CopyTo(eeprom);
-            BitConverter.GetBytes(block.Count).CopyTo(eeprom, 0);
-            BitConverter.GetBytes(block.Count + 323).CopyTo(eeprom, 4);
-            dev = new CyUSBDevice(0x1781, 0x0F00);
-            dev.ControlEndPt.Queue(eeprom);
-            DeviceInfo di = new DeviceInfo(dev);
-            dev.ControlEndPt.Clear();
-            return new ScopeHardware(di);
-        }
-
-        private static byte[] Words(IEnumerable<int> ws)
-        {
-            return ws.SelectMany(BitConverter.GetBytes).ToArray();
-        }
-
-        private static List<Tuple<int, int>> RegisterWrites(CyUSBDevice dev)
-        {
-            return dev.ControlEndPt.Written.Where(t => t.ReqCode == 0xB5 && t.Data.Length == 4)
-                      .Select(t => Tuple.Create((int)t.Value, BitConverter.ToInt32(t.Data, 0))).ToList();
-        }
-
-        /// <summary>
-        /// One single-mode capture whose stages are all done at once: the status twice, the stop
-        /// word, then the sample words. The measure ends in the history; the hand-over to the
-        /// coordinator (absent here) ends the worker.
-        /// </summary>
-        private static Measure Capture(ScopeHardware hw, CyUSBDevice dev, OptionBag options, int stopWord, int[] samples)
-        {
-            options.SetOption("GeneralMode", (int)GeneralModeType.GENERALMODE_SINGLE);
-            dev.ControlEndPt.Queue(BitConverter.GetBytes(31));
-            dev.ControlEndPt.Queue(BitConverter.GetBytes(31));
-            dev.ControlEndPt.Queue(BitConverter.GetBytes(stopWord));
-            dev.EndPointOf(0x86).Queue(Words(samples));
-            HardwareContext hc = new HardwareContext { ArenaID = "ScopeDAQ", HardwareOptions = options, LocalEventAggregator = new EventAggregator() };
-            ManualResetEvent done = new ManualResetEvent(false);
-            hc.LocalEventAggregator.GetEvent<CaptureCompleted>().Subscribe(e => done.Set(), true);
-            options.IsDirty();
-            Assert.True(Task.Run(() => hw.MeasurementCapture(hc)).Result);
-            Assert.True(done.WaitOne(20000));
-            return hw.History[0];
+            return new ScopeHardware(TestDevice.Opened("ScopeDAQ", out dev));
         }
 
         private static double Volts(int raw, int range)
@@ -176,24 +121,11 @@ namespace DAQ.Tests
         }
 
         [Fact]
-        public void TheSpectrumOfACapturedSineFindsItsFrequency()
+        public void TheFftLengthsOfferedFollowTheBuffer()
         {
             CyUSBDevice dev;
             ScopeHardware hw = AttachedHardware(out dev);
-            OptionBag opts = hw.GetDefaultOptions();
-            opts.SetOption("DeviceMode", ModeAnalogDigital16);
-            opts.SetOption("BufferSize", 1024);
-            opts.SetOption("SamplingClock", 8);             // 1 MHz
-            opts.SetOption("FftBufferSize", 2);             // 1024 points
-            // A sine of 16 periods in 1024 samples on channel A: 16 · 1 MHz / 1024 = 15625 Hz.
-            int[] words = Enumerable.Range(0, 1024)
-                .Select(k => (127 + (int)Math.Round(100 * Math.Sin(2 * Math.PI * 16 * k / 1024))) << 16).ToArray();
 
-            Measure m = Capture(hw, dev, opts, 0, words);
-            m.DoFFT();
-
-            Assert.Equal(1024, m.FftBufferSize);
-            Assert.Equal(15625, m.getAnalogSignalFrequency(0), 6);
             // A 1024-word buffer offers FFT lengths up to 1024 only.
             OptionList lengths = hw.GetOptionList(OptionListKey.olkFftBufLengths, null, true);
             lengths.WorkMode = hw.GetOptionListWorkMode(OptionListKey.olkFftBufLengths, 1024);

@@ -19,6 +19,7 @@ namespace DAQ.Tests
     /// The info pages of the shell: each shows the text of its StartInfo file, or says the file is
     /// missing. The path is relative, so the files are put in the working directory.
     /// </summary>
+    [Collection("1 ViewModels")]
     public class InfoPagesTests
     {
         private static string PageText(string file)
@@ -62,7 +63,7 @@ namespace DAQ.Tests
     /// <summary>
     /// The console: lines published through ConsoleWritelineEvent, delivered on the UI thread.
     /// </summary>
-    [Collection("ServiceLocator")]
+    [Collection("1 ViewModels")]
     public class ConsoleTests
     {
         private static IEventAggregator Aggregator()

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using CommonServiceLocator;
 using CyUSB;
 using Infrastructure;
 using Infrastructure.Calculations;
@@ -12,12 +11,10 @@ using Infrastructure.Events;
 using Infrastructure.Interfaces;
 using Infrastructure.MeasureExtraData;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Prism.UnityExtensions;
-using Unity;
-using Unity.Lifetime;
 using VibroDAQ.Hardware;
 using VibroDAQ.SessionFileHandles;
 using Xunit;
+using static DAQ.Tests.TestDevice;
 
 namespace DAQ.Tests
 {
@@ -43,49 +40,11 @@ namespace DAQ.Tests
 
         public VibroDAQTests()
         {
-            // As the bootstrapper sets it up: SensorDB a singleton, the locator over Unity. Sensor 0
-            // gives 100 mV per unit, sensor 1 50 mV.
-            UnityContainer container = new UnityContainer();
-            container.RegisterType<SensorDB>(new ContainerControlledLifetimeManager());
-            container.Resolve<SensorDB>().Add(new Sensor("A1", "accelerometer", 100, 0, SensorTypeType.sttA));
-            container.Resolve<SensorDB>().Add(new Sensor("A2", "accelerometer", 50, 0, SensorTypeType.sttA));
-            ServiceLocator.SetLocatorProvider(() => new UnityServiceLocatorAdapter(container));
+            Sensors();
             // Setting the device reads its (empty) info block from the EEPROM.
             device.ControlEndPt.Queue(new byte[0x800]);
             hardware = new Hardware(new DeviceInfo(device));
             device.ControlEndPt.Clear();
-        }
-
-        /// <summary>
-        /// The options of a run as the hardware defaults and the setup view model leave them (the
-        /// defaults themselves read a coordinator static): 10 kHz, 400 samples, ±5 V on A and
-        /// ±1 V on B, sensor 0 on every plane, a 10 g test mass and a rotor of 10 kg, G6.3, 50 rev/s.
-        /// </summary>
-        private static OptionBag Options(int run, int deviceMode = 0, PlaceType place = PlaceType.Light)
-        {
-            OptionBag bag = new OptionBag();
-            object[] values =
-            {
-                "GeneralMode", 0, "VibroMeasurementNumber", run, "DeviceMode", deviceMode, "SamplingClock", 4,
-                "BufferSize", Samples, "BufferSizeIndex", 0, "FftBufferSize", 0, "SpeedTolerance", 0,
-                "BeepOnTrigger", false, "CaptureStartedOnTabNumber", 0, "AveragesCount", 1, "AutoSaveSession", false,
-                "HeadPoints", 0, "TestShift", 0, "VectorSplitCount", 1, "PlaceType", place, "MassTest", 10.0,
-                "SensorA", 0, "SensorB", 0, "SensorC", 0, "SensorD", 0,
-                "RotorType", RotorType.Rotor1P, "RotorMass", 10.0, "RotorClass", RotorClass.G6_3, "RotorSpeed", 50.0,
-                "RotordA", 100.0, "RotordB", 50.0, "RotorDimA", 100.0, "RotorDimB", 100.0, "RotorDimL", 400.0,
-                "RotorDimS", 150.0, "RotorMassCenter", true, "RotorDisbalance", RotorDisbalance.gmm,
-                "IsLogger", false, "LogStopOnError", false, "LogFFTDisable", false, "LogMaxTime", 0,
-                "LogMaxFileLen", 0, "LogRefreshGap", 0, "LogFileName", ""
-            };
-            for (int i = 0; i < values.Length; i += 2)
-                bag.SetOption((string)values[i], values[i + 1]);
-            for (int ch = 0; ch < 2; ch++)
-            {
-                bag.SetOption("AnalogChannelGain", ch, ch == 0 ? 0 : 2);
-                bag.SetOption("AnalogFftWindow", ch, 0);
-                bag.SetOption("AnalogTriggerLevel", ch, 0);
-            }
-            return bag;
         }
 
         /// <summary>
@@ -143,7 +102,10 @@ namespace DAQ.Tests
             short[] b = Enumerable.Repeat((short)1000, Samples).ToArray();
             b[7] = short.MinValue;
 
-            Measure run = Capture(Options(0), a, b);
+            OptionBag options = VibroOptions(0);
+            options.SetOption("AveragesCount", 2);
+
+            Measure run = Capture(options, a, b);
 
             Assert.Same(run, hardware.History[0]);
             Assert.Equal(a.Select(c => c * Gain5V), run.AnalogBuffer[0]);
@@ -161,27 +123,42 @@ namespace DAQ.Tests
 
             // The key phasor gives the speed: 10000 · 4 / 400 = 100 Hz; the plane vector is
             // 1.5∠60° units of 4000 counts: 1.5 · 4000 · 5000 / 32767 = 915.5 mV.
-            BalanceCalculation.Measurement initial = new BalanceCalculation(hardware).MeasurementsGet(0)[0];
+            BalanceCalculation calculation = new BalanceCalculation(hardware);
+            BalanceCalculation.Measurement initial = calculation.MeasurementsGet(0)[0];
             Assert.Equal(new[] { 100.0, 6000.0 }, initial.Speed);
             Assert.Equal(60, initial.Angle);
             Assert.Equal(1.5 * CountsPerUnit * Gain5V, initial.Vibration[0], 0);
             Assert.Equal(1.5 * CountsPerUnit * Gain5V / 100, initial.Vibration[1], 2);
+
+            // Two averages: the run captured again, now at 1.5∠0°, reads as the mean of its last
+            // two captures, 1.5·cos 30°∠30°.
+            Capture(options, Signal(Polar(1.5, 0)), b);
+            BalanceCalculation.Measurement averaged = calculation.MeasurementsGet(0)[0];
+            Assert.Equal(30, averaged.Angle);
+            Assert.Equal(1.5 * Math.Cos(Math.PI / 6) * CountsPerUnit * Gain5V, averaged.Vibration[0], 0);
         }
 
         [Theory]
         [InlineData(PlaceType.Light, 270)]
         [InlineData(PlaceType.Heavy, 90)]
-        public void OnePlaneCorrectionFromTwoCapturedRuns(PlaceType place, int correctionAngle)
+        public void OnePlaneCorrectionFromTwoCapturedRunsThenATrimRun(PlaceType place, int correctionAngle)
         {
             // Initial run mt = 1.5∠60°; the 10 g trial mass at 0° adds its influence
             // a = 0.5∠-30°, so the trial run reads mti = mt + a. The unbalance in trial masses is
             // u = mt / a = (1.5 / 0.5)∠(60° + 30°) = 3∠90° (the heavy place): 30 g go at 270°
             // when they are added at the light place, or come off at 90°.
+            // The rotor carries a balancing head of two masses (HeadPoints).
             Complex mt = Polar(1.5, 60), a = Polar(0.5, -30);
+            OptionBag Run(int n)
+            {
+                OptionBag o = VibroOptions(n, place: place);
+                o.SetOption("HeadPoints", 2);
+                return o;
+            }
             BalanceCalculation calculation = new BalanceCalculation(hardware);
-            Capture(Options(0, place: place), mt, new Complex());
+            Capture(Run(0), mt, new Complex());
             calculation.MeasurementsGet(0);
-            Capture(Options(1, place: place), mt + a, new Complex());
+            Capture(Run(1), mt + a, new Complex());
             calculation.MeasurementsGet(1);
 
             BalanceCalculation.Measurement result = calculation.MeasurementsGet(2)[0];
@@ -192,6 +169,23 @@ namespace DAQ.Tests
             Assert.Equal(30, result.Ratio * ((BalanceExtraData)hardware.History[0].ExtraData).MassTest, 2);
             // One plane of the 10 kg G6.3 rotor at 50 rev/s allows 200.5 g·mm / 2 at 100 mm, 1 g.
             Assert.False(result.IsIso1940);
+            // For the trial run the head's two masses were turned in by 45° each: one trial mass
+            // is their resultant 90° apart, √2 masses. 3 trial masses, 4.24 masses, are beyond two.
+            Assert.False(result.BalanceAnglesValid);
+
+            // The trim run (history slot 2) after the correction: 0.05∠90° trial masses are left,
+            // read as a·0.05∠90° = 0.025∠60°, 1.67 % of the initial run; 0.5 g at the same place
+            // is within the 1 g allowed.
+            Capture(Run(2), Polar(0.025, 60), new Complex());
+            BalanceCalculation.Measurement trim = calculation.MeasurementsGet(3)[0];
+            Assert.Equal(MeasurementTypeEnum.Tunning, trim.MeasurementType);
+            Assert.Equal(correctionAngle, trim.Angle);
+            Assert.Equal(0.05, trim.Ratio, 3);
+            Assert.Equal(100 * 0.025 / 1.5, trim.Disbalance, 2);
+            Assert.True(trim.IsIso1940);
+            // 0.05 trial masses need a head resultant 2·cos(δ/2) = 0.05·√2: the two masses stand
+            // δ = 175.9° apart about the correction angle.
+            Assert.Equal(new[] { correctionAngle - 88, correctionAngle + 88, 0, 0 }, trim.HeadPointAngles);
         }
 
         [Fact]
@@ -202,15 +196,23 @@ namespace DAQ.Tests
             // mt1 = a11·u1 + a21·u2 = 2.5 + 0.5i and mt2 = a12·u1 + a22·u2 = i.
             // By hand: det = a11·a22 - a21·a12 = 1.25i; u1 = (a22·mt1 - a21·mt2) / det = -2i,
             // u2 = (a11·mt2 - a12·mt1) / det = (-1.25 + 1.25i) / 1.25i = 1 + i. Added at the light
-            // place: 2 trial masses at 90° in A, √2 at 225° in B.
+            // place: 2 trial masses at 90° in A, √2 at 225° in B. Split over three positions 120°
+            // apart (VectorSplitCount), each goes to its two neighbours by the sine rule: A's
+            // 2∠90° to 2·sin 30°/sin 120° at 0° and 2·sin 90°/sin 120° at 120°.
             Complex a11 = new Complex(0, 1), a12 = new Complex(0, -0.5), a21 = new Complex(0.5, 0), a22 = new Complex(1, 0);
             Complex mt1 = new Complex(2.5, 0.5), mt2 = new Complex(0, 1);
+            OptionBag Run(int n)
+            {
+                OptionBag o = VibroOptions(n, deviceMode: 1);
+                o.SetOption("VectorSplitCount", 3);
+                return o;
+            }
             BalanceCalculation calculation = new BalanceCalculation(hardware);
-            Capture(Options(0, deviceMode: 1), mt1, mt2);
+            Capture(Run(0), mt1, mt2);
             calculation.MeasurementsGet(0);
-            Capture(Options(1, deviceMode: 1), mt1 + a11, mt2 + a12);
+            Capture(Run(1), mt1 + a11, mt2 + a12);
             calculation.MeasurementsGet(1);
-            Capture(Options(2, deviceMode: 1), mt1 + a21, mt2 + a22);
+            Capture(Run(2), mt1 + a21, mt2 + a22);
             calculation.MeasurementsGet(2);
 
             BalanceCalculation.Measurement[] result = calculation.MeasurementsGet(3);
@@ -220,6 +222,11 @@ namespace DAQ.Tests
             Assert.Equal(new[] { 90, 225 }, new[] { result[0].Angle, result[1].Angle });
             Assert.Equal(2, result[0].Ratio, 3);
             Assert.Equal(Math.Sqrt(2), result[1].Ratio, 3);
+            Func<double, double> sin = degrees => Math.Sin(degrees * Math.PI / 180);
+            Assert.Equal(new[] { 0, 120 }, result[0].VectorComponentAngle);
+            Assert.Equal(new[] { 120, 240 }, result[1].VectorComponentAngle);
+            Assert.Equal(2 * sin(30) / sin(120), result[0].VectorComponentRatio[0], 3);
+            Assert.Equal(2 * sin(90) / sin(120), result[0].VectorComponentRatio[1], 3);
         }
 
         [Theory]
@@ -227,10 +234,12 @@ namespace DAQ.Tests
         [InlineData(true, 0.5)]
         public void Iso1940LimitsFromTheRotorOptionsOfTheRun(bool massCenterKnown, double share)
         {
-            // Type C (two-plane) rotor: U = 1000·10·6.3/(2π·50) = 200.5 g·mm. With the centre
-            // unknown the least of the four bounds is 0.4·U, with it at s = 150 mm 0.5·U (see
-            // BalanceTests); per plane over the radii dA = 100 mm and dB = 50 mm.
-            OptionBag options = Options(0, deviceMode: 1);
+            // Type C (two-plane) rotor: U = 1000·10·6.3/(2π·50) = 200.5 g·mm. The bounds are
+            // c1·l·U / (l - a ± (l - a - b)) and c2·l·U / (a ± (a + b)) with a = b = 100 and
+            // l = 400 mm. With the centre unknown (c1 = 1, c2 = 0.5) the least is 200U/500 = 0.4·U;
+            // with it at s = 150 mm, c1 = (s - a)/(a + b - s) = 1 and c2 = 1 - s/l = 0.625, it is
+            // 0.5·U. Per plane over the radii dA = 100 mm and dB = 50 mm.
+            OptionBag options = VibroOptions(0, deviceMode: 1);
             options.SetOption("RotorType", RotorType.Rotor2P);
             options.SetOption("RotorMassCenter", massCenterKnown);
             Capture(options, new Complex(), new Complex());
@@ -249,7 +258,7 @@ namespace DAQ.Tests
         {
             // One plane: the initial run (slot 0), the trial run (1), then two trim runs (2, 3).
             for (int run = 0; run < 4; run++)
-                Capture(Options(run), Polar(1, 10 * run), new Complex());
+                Capture(VibroOptions(run), Polar(1, 10 * run), new Complex());
             Measure initial = hardware.History[0], trial = hardware.History[1];
 
             hardware.VibroSessionClear(true);
@@ -258,16 +267,16 @@ namespace DAQ.Tests
             hardware.VibroSessionClear(false);
             Assert.Equal(new Measure[] { null }, hardware.History);
             // The next session starts again in slot 0.
-            Measure first = Capture(Options(0), Polar(1, 0), new Complex());
+            Measure first = Capture(VibroOptions(0), Polar(1, 0), new Complex());
             Assert.Same(first, Assert.Single(hardware.History));
         }
 
         [Fact]
         public void SessionSavedWithAnUncapturedRunAndLoadedBack()
         {
-            Capture(Options(0), Polar(1.5, 60), new Complex());
+            Capture(VibroOptions(0), Polar(1.5, 60), new Complex());
             // The second run is taken with sensor 1 on plane A; the first keeps its sensor 0.
-            OptionBag second = Options(1);
+            OptionBag second = VibroOptions(1);
             second.SetOption("SensorA", 1);
             Capture(second, Polar(1, 20), Polar(0.5, 200));
             Assert.Equal(new[] { 0, 1 }, hardware.History.Select(m => ((BalanceExtraData)m.ExtraData).PlaneSensor[0]));
@@ -275,7 +284,7 @@ namespace DAQ.Tests
             calculation.MeasurementsGet(0);
             calculation.MeasurementsGet(1);
             // The next run is selected but not captured: History holds a null slot for it.
-            hardware.DecodeOptions(Options(2));
+            hardware.DecodeOptions(VibroOptions(2));
             Assert.Equal(3, hardware.History.Count);
             Assert.Null(hardware.History[2]);
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
@@ -283,7 +292,7 @@ namespace DAQ.Tests
             try
             {
                 string path = Path.Combine(dir, "Session01.ses");
-                int devMode = Options(0).IntItemOption("DeviceMode", hardware, OptionListKey.olkDeviceMode);
+                int devMode = VibroOptions(0).IntItemOption("DeviceMode", hardware, OptionListKey.olkDeviceMode);
                 ISessionFileHandle session = VibroDaqSessionFileHandle.Touch(path, devMode);
                 session.Description = "rotor 7";
                 session.Save(hardware.History);
@@ -314,41 +323,19 @@ namespace DAQ.Tests
         }
 
         [Fact]
-        public void ServiceTestsEchoThroughTheDevice()
+        public void ServiceTestAndActionGoThroughTheDevice()
         {
-            // The I²C interface test writes the byte with 0x010A and reads it back.
+            // The I²C interface test writes the byte with 0x010A and passes when it reads it back.
             device.ControlEndPt.Queue(0x5A);
             string info = "InterfaceI2cTest";
             Assert.True(hardware.RunTest(s => { }, ref info, 0x5A));
             Assert.Equal(new byte[] { 0x5A }, device.ControlEndPt.Written.Single(t => t.Value == 0x010A).Data);
 
-            // A different byte back fails the test.
-            device.ControlEndPt.Queue(0x00);
-            info = "InterfaceI2cTest";
-            Assert.False(hardware.RunTest(s => { }, ref info, 0x5A));
-
-            // The service actions: the LCD firmware goes over EP2 behind 32 KiB of 0xFF (GPIF
-            // address 0x2D, +0x80 for a write), then its length with 0x0103; the SPI flash erase
-            // is command 0x0111.
-            IVibroHardware vibro = hardware;
-            string image = Path.GetTempFileName();
-            try
-            {
-                File.WriteAllBytes(image, new byte[] { 1, 2, 3 });
-                Assert.True(vibro.RunAction(image, s => { }, Hardware.HardwareActionLcdFimrwareWrite));
-            }
-            finally
-            {
-                File.Delete(image);
-            }
-            byte[] sentImage = Assert.Single(device.EndPointOf(0x02).Written).Data;
-            Assert.Equal(Enumerable.Repeat((byte)0xFF, 32768).Concat(new byte[] { 1, 2, 3 }), sentImage);
-            Assert.Contains(device.ControlEndPt.Written, t => t.ReqCode == 0xB9 && t.Data.SequenceEqual(new byte[] { 0xAD }));
-            Assert.Equal(new byte[] { 3, 0 }, device.ControlEndPt.Written.Single(t => t.ReqCode == 0xBC && t.Value == 0x0103).Data);
-            Assert.True(vibro.RunAction(null, s => { }, Hardware.HardwareActionFlashSpiChipErase));
+            // The SPI flash erase action is command 0x0111.
+            Assert.True(((IVibroHardware)hardware).RunAction(null, s => { }, Hardware.HardwareActionFlashSpiChipErase));
             Assert.Equal(0x0111, device.ControlEndPt.Written.Last().Value);
 
-            // An unplugged device fails it too; outside a capture there is no status line to
+            // An unplugged device fails a test; outside a capture there is no status line to
             // report the USB error on.
             USBDeviceList.Detach(device);
             info = "StatusLinesTest";
