@@ -677,6 +677,7 @@ namespace ComponentsWPF.Interpreters
             // the base item is produced.
             if (ChannelList.Count < 2)
             {
+                RaiseDataInterpreted();
                 return;
             }
 

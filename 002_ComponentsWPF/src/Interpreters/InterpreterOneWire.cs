@@ -477,7 +477,10 @@ namespace ComponentsWPF.Interpreters
             base.InterpretData(Data, begin, end, msr);
 
             if (ChannelList.Count < 1)
+            {
+                RaiseDataInterpreted();
                 return;
+            }
 
             // Only the first configured channel is decoded; its bit in each data word is the line
             // level.
@@ -490,6 +493,7 @@ namespace ComponentsWPF.Interpreters
                 oinit.control = OverdriveMode ? OneWirePayloadControlType.ERROR_OVD_SAMPLING_RATE : OneWirePayloadControlType.ERROR_STD_SAMPLING_RATE;
                 oinit.value = 0;
                 AddInterpreterItem(SamplePosition, oinit);
+                RaiseDataInterpreted();
                 return;
             }
 
@@ -618,6 +622,7 @@ namespace ComponentsWPF.Interpreters
                                         oipayload.control = OneWirePayloadControlType.ERROR_OVD_SAMPLING_RATE;
                                         oipayload.value = 0;
                                         AddInterpreterItem(SamplePosition, oipayload);
+                                        RaiseDataInterpreted();
                                         return;
                                     }
                                 }
@@ -631,6 +636,7 @@ namespace ComponentsWPF.Interpreters
                                         oipayload.control = OneWirePayloadControlType.ERROR_STD_SAMPLING_RATE;
                                         oipayload.value = 0;
                                         AddInterpreterItem(SamplePosition, oipayload);
+                                        RaiseDataInterpreted();
                                         return;
                                     }
                                 }
@@ -767,6 +773,7 @@ namespace ComponentsWPF.Interpreters
                                                                     oipayload.control = OneWirePayloadControlType.ERROR_OVD_SAMPLING_RATE;
                                                                     oipayload.value = 0;
                                                                     AddInterpreterItem(SamplePosition, oipayload);
+                                                                    RaiseDataInterpreted();
                                                                     return;
                                                                 }
                                                                 break;
@@ -780,6 +787,7 @@ namespace ComponentsWPF.Interpreters
                                                                     oipayload.control = OneWirePayloadControlType.ERROR_OVD_SAMPLING_RATE;
                                                                     oipayload.value = 0;
                                                                     AddInterpreterItem(SamplePosition, oipayload);
+                                                                    RaiseDataInterpreted();
                                                                     return;
                                                                 }
                                                                 break;

@@ -251,6 +251,7 @@ namespace ComponentsWPF.Interpreters
                 (double)BaudRate / msr.SamplingRate;
             if (bits_per_sample > 0.5)
             {
+              RaiseDataInterpreted();
               return;
             }
 

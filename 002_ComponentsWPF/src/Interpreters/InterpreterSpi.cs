@@ -133,7 +133,11 @@ namespace ComponentsWPF.Interpreters
       sbyte DSPIDataBits = (sbyte)SPIDataSize;
 
       // discard segment, if too short
-      if (end - begin + 1 <= (DSPIDataBits << 1)) return;
+      if (end - begin + 1 <= (DSPIDataBits << 1))
+      {
+        RaiseDataInterpreted();
+        return;
+      }
 
       int SPIResetMask = 1 << ChannelList[0];
       int SPISyncMask = 1 << ChannelList[1];
