@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 
 namespace Infrastructure
 {
@@ -7,8 +8,11 @@ namespace Infrastructure
     /// sensor's unit (BalanceCalculation divides by it).
     /// </summary>
     [Serializable]
-    public class Sensor
+    public class Sensor : INotifyPropertyChanged
     {
+        [field: NonSerialized]
+        public event PropertyChangedEventHandler PropertyChanged;
+
         public Sensor(string name, string description, double sensitivity1, double sensitivity2, SensorTypeType sensorType)
         {
             Name = name;
@@ -27,5 +31,14 @@ namespace Infrastructure
         public double Sensitivity2 { get; set; }
 
         public SensorTypeType SensorType { get; set; }
+
+        /// <summary>
+        /// Tells the views bound to the sensor that its fields changed (an empty name stands for
+        /// all of them).
+        /// </summary>
+        public void RaisePropertyChanged()
+        {
+            if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(String.Empty));
+        }
     }
 }

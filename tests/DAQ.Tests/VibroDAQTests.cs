@@ -68,13 +68,13 @@ namespace DAQ.Tests
         /// One capture as the device answers it: status 5 (data ready), the two RAM banks over
         /// EP6, then the sync address and count. Returns the run stored in History.
         /// </summary>
-        private Measure Capture(OptionBag options, short[] a, short[] b)
+        private Measure Capture(OptionBag options, short[] a, short[] b, short syncAddress = Samples, short syncCount = Revolutions)
         {
             device.ControlEndPt.Queue(5);
             device.EndPointOf(0x86).Queue(BigEndian(a));
             device.EndPointOf(0x86).Queue(BigEndian(b));
-            device.ControlEndPt.Queue(BigEndian(Samples));
-            device.ControlEndPt.Queue(BigEndian(Revolutions));
+            device.ControlEndPt.Queue(BigEndian(syncAddress));
+            device.ControlEndPt.Queue(BigEndian(syncCount));
             HardwareContext context = new HardwareContext { HardwareOptions = options, LocalEventAggregator = new EventAggregator() };
             using (ManualResetEventSlim completed = new ManualResetEventSlim())
             {
@@ -269,6 +269,90 @@ namespace DAQ.Tests
             // The next session starts again in slot 0.
             Measure first = Capture(VibroOptions(0), Polar(1, 0), new Complex());
             Assert.Same(first, Assert.Single(hardware.History));
+        }
+
+        [Fact]
+        public void TrimTakenAgainAfterClearingTheTrimsIsStoredAndEvaluated()
+        {
+            // One plane: the initial run 1∠0° (slot 0), the trial run (1), a trim run (2).
+            BalanceCalculation calculation = new BalanceCalculation(hardware);
+            for (int run = 0; run < 3; run++)
+            {
+                Capture(VibroOptions(run), Polar(1, 10 * run), new Complex());
+                calculation.MeasurementsGet(run == 2 ? 3 : run);
+            }
+            hardware.VibroSessionClear(true);
+
+            Measure trim = Capture(VibroOptions(2), Polar(0.5, 40), new Complex());
+
+            Assert.Same(trim, hardware.History[2]);
+            BalanceCalculation.Measurement evaluated = calculation.MeasurementsGet(3)[0];
+            Assert.Equal(MeasurementTypeEnum.Tunning, evaluated.MeasurementType);
+            Assert.Equal(50, evaluated.Disbalance, 2);
+        }
+
+        [Fact]
+        public void VectorAveragesStartAgainWhenTheEvaluatedRunChanges()
+        {
+            // 50 mV at the 5 V gain, in units of CountsPerUnit counts.
+            double mV50 = 50 / (CountsPerUnit * Gain5V);
+            OptionBag Run(int n)
+            {
+                OptionBag o = VibroOptions(n);
+                o.SetOption("AveragesCount", 3);
+                return o;
+            }
+            BalanceCalculation calculation = new BalanceCalculation(hardware);
+            Capture(Run(0), Polar(3 * mV50, 60), new Complex());
+            calculation.MeasurementsGet(0);
+
+            // The trial run's first capture reads as itself; the result row (2) is evaluated
+            // after it, as the balance page does, and the trial run's next capture averages
+            // with its first: 50·cos 10° mV at 210°.
+            Capture(Run(1), Polar(mV50, 200), new Complex());
+            BalanceCalculation.Measurement trial = calculation.MeasurementsGet(1)[0];
+            Assert.Equal(new object[] { 200, 50.0 }, new object[] { trial.Angle, Math.Round(trial.Vibration[0], 2) });
+            calculation.MeasurementsGet(2);
+            Capture(Run(1), Polar(mV50, 220), new Complex());
+            trial = calculation.MeasurementsGet(1)[0];
+            Assert.Equal(new object[] { 210, Math.Round(50 * Math.Cos(Math.PI / 18), 2) }, new object[] { trial.Angle, Math.Round(trial.Vibration[0], 2) });
+        }
+
+        [Fact]
+        public void TwentyHertzRateGivesTheRotorSpeedOfOneTurnIn200Samples()
+        {
+            // Entry 12 of the sampling rates is "20 Hz": 20 · 1 / 200 = 0.1 Hz.
+            OptionBag options = VibroOptions(0);
+            options.SetOption("SamplingClock", 12);
+
+            Measure run = Capture(options, Signal(Polar(1, 0)), new short[Samples], 200, 1);
+
+            Assert.Equal(20, run.SamplingRate);
+            Assert.Equal(0.1, new BalanceCalculation(hardware).MeasurementsGet(0)[0].Speed[0], 9);
+        }
+
+        [Fact]
+        public void CheckedSensorsAreSentToTheDevice()
+        {
+            // Sensors 0 and 2 checked (setup command 103): a display text, their 64-byte records
+            // into RAM bank 7 (GPIF write 0x23D, EP2), then 0x112 with the record count.
+            SensorDB sensors = CommonServiceLocator.ServiceLocator.Current.GetInstance<SensorDB>();
+            sensors.Add(new Sensor("V1", "velocity probe", 20, 4, SensorTypeType.sttV));
+
+            ((IVibroHardware)hardware).FlashSpiSensorsDataBaseSend(new[] { 0, 2, -1, -1 });
+
+            IList<CyTransfer> control = device.ControlEndPt.Written;
+            Assert.StartsWith(Infrastructure.Resources.Strings.LcdC8051F122writingTxt + "\0", System.Text.Encoding.ASCII.GetString(control.First(t => t.Value == 0x10c).Data));
+            Assert.Contains(control, t => t.ReqCode == 0xB9 && t.Data.SequenceEqual(new byte[] { 0x3D + 0x80 }));
+            byte[] records = device.EndPointOf(0x02).Written.Single().Data;
+            Assert.Equal(128, records.Length);
+            Func<int, int, string> text = (at, length) => System.Text.Encoding.ASCII.GetString(records, at, length).TrimEnd('\0');
+            Assert.Equal(new object[] { "A1", "accelerometer", 100f, 0f, (byte)SensorTypeType.sttA },
+                         new object[] { text(0, 24), text(24, 24), BitConverter.ToSingle(records, 48), BitConverter.ToSingle(records, 52), records[56] });
+            Assert.Equal(new object[] { "V1", "velocity probe", 20f, 4f, (byte)SensorTypeType.sttV },
+                         new object[] { text(64, 24), text(88, 24), BitConverter.ToSingle(records, 112), BitConverter.ToSingle(records, 116), records[120] });
+            Assert.Equal(new byte[] { 2 }, control.Last().Data);
+            Assert.Equal(0x112, control.Last().Value);
         }
 
         [Fact]

@@ -157,6 +157,10 @@ namespace Infrastructure.Calculations
         /// One running average for each plane, so one plane's vectors never enter another's.
         /// </summary>
         private BalanceVectorAverage[] vectorAverages = new BalanceVectorAverage[BalancePlane.MaxCount];
+        /// <summary>
+        /// The History slot of the run the averages hold.
+        /// </summary>
+        private int averagedHistoryIndex;
         private BalanceIso1940Calculation iso1940;
 
 
@@ -425,6 +429,14 @@ namespace Infrastructure.Calculations
             // MeasurementTypeGet or ResultGet run, because all of them read it. The first run's
             // record always exists and holds the session's plane count.
             this.planesCount = (byte)(hardware.History[0].ExtraData as BalanceExtraData).PlanesCount;
+            // Each plane's average starts again when the run it evaluates changes (the result
+            // row shares the last trial run's slot).
+            if (HistoryIndexGet(this.measurementNumber) != averagedHistoryIndex)
+            {
+                averagedHistoryIndex = HistoryIndexGet(this.measurementNumber);
+                for (int i = 0; i < vectorAverages.Length; i++)
+                    vectorAverages[i] = new BalanceVectorAverage(this.hardware);
+            }
             BalanceExtraData extraData = hardware.History[HistoryIndexGet(this.measurementNumber)].ExtraData as BalanceExtraData;
             this.lightPlace = extraData.MassPlace;
             Measurement[] retArray = new Measurement[this.planesCount];

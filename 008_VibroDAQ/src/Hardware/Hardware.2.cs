@@ -71,7 +71,7 @@ namespace VibroDAQ.Hardware
 
         /// <summary>
         /// The payload's first item is the rate in Hz. The "1 kHz" entry shares code 6 with "2
-        /// kHz", and the three slowest entries all carry 100 Hz.
+        /// kHz".
         /// </summary>
         private static readonly OptionItem[] SamplingRates =
             {
@@ -86,8 +86,8 @@ namespace VibroDAQ.Hardware
                 new OptionItem(OptionListKey.olkSamplingRates, 190, new Tuple<String, String>("500", "Hz"), new Tuple<Int32, Int32>(500, 7), 0),
                 new OptionItem(OptionListKey.olkSamplingRates, 200, new Tuple<String, String>("200", "Hz"), new Tuple<Int32, Int32>(200, 8), 0),
                 new OptionItem(OptionListKey.olkSamplingRates, 210, new Tuple<String, String>("100", "Hz"), new Tuple<Int32, Int32>(100, 9), 0),
-                new OptionItem(OptionListKey.olkSamplingRates, 220, new Tuple<String, String>("50", "Hz"), new Tuple<Int32, Int32>(100, 10), 0),
-                new OptionItem(OptionListKey.olkSamplingRates, 230, new Tuple<String, String>("20", "Hz"), new Tuple<Int32, Int32>(100, 11), 0) 
+                new OptionItem(OptionListKey.olkSamplingRates, 220, new Tuple<String, String>("50", "Hz"), new Tuple<Int32, Int32>(50, 10), 0),
+                new OptionItem(OptionListKey.olkSamplingRates, 230, new Tuple<String, String>("20", "Hz"), new Tuple<Int32, Int32>(20, 11), 0) 
                 
             };
 
@@ -307,7 +307,8 @@ namespace VibroDAQ.Hardware
 
         /// <summary>
         /// Drops the session's runs from History: all of them, or with RefineOnly the trim runs
-        /// after the initial and trial runs (slots 0 to planesCount).
+        /// after the initial and trial runs (slots 0 to planesCount). The measurement number
+        /// then points at the last slot kept, so the next run grows History again.
         /// </summary>
         public void VibroSessionClear(Boolean RefineOnly)
         {
@@ -316,6 +317,7 @@ namespace VibroDAQ.Hardware
                 this.History.RemoveRange(keep, this.History.Count - keep);
             if (this.History.Count == 0)
                 this.History.Add(null);
+            this.MeasurementNumber = this.History.Count - 1;
         }
 
         /// <summary>
@@ -2092,9 +2094,37 @@ namespace VibroDAQ.Hardware
         }
 
 
+        /// <summary>
+        /// Sends the records of the sensors at the given SensorDB indexes (-1 marks an unused
+        /// slot) into RAM bank 7 (GPIF command 0x23D), 64 bytes each: the name at 0 and the
+        /// description at 24 (ASCII, at most 23 characters, NUL-padded), Sensitivity1 at 48 and
+        /// Sensitivity2 at 52 (Single, little-endian), the sensor type at 56. Then 0x112 with the
+        /// record count.
+        /// </summary>
         public void FlashSpiSensorsDataBaseSend(int[] indexes)
         {
+            var used = Array.FindAll(indexes, i => i >= 0);
+            var records = new Byte[64 * used.Length];
+            for (var n = 0; n < used.Length; n++)
+            {
+                var sensor = this.sensorBase[used[n]];
+                var name = Encoding.ASCII.GetBytes(sensor.Name);
+                var description = Encoding.ASCII.GetBytes(sensor.Description);
+                Buffer.BlockCopy(name, 0, records, 64 * n, Math.Min(name.Length, 23));
+                Buffer.BlockCopy(description, 0, records, 64 * n + 24, Math.Min(description.Length, 23));
+                BitConverter.GetBytes((Single)sensor.Sensitivity1).CopyTo(records, 64 * n + 48);
+                BitConverter.GetBytes((Single)sensor.Sensitivity2).CopyTo(records, 64 * n + 52);
+                records[64 * n + 56] = (Byte)sensor.SensorType;
+            }
+            var count = new[] { (Byte)used.Length };
 
+            if (this.MessageSend(Strings.LcdC8051F122writingTxt) == false)
+                return;
+
+            if (this.MessageSend((ushort)0x23D, 1, ref records) == false)
+                return;
+
+            this.MessageSend((ushort)0x112, 1, ref count);
         }
     }
 }

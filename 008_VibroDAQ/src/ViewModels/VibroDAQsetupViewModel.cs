@@ -220,10 +220,11 @@ namespace VibroDAQ.ViewModels
                     if (force || !string.IsNullOrEmpty(sessionName = sessionName.Replace('\\', '_')))
                     {
                         // A forced save ignores the name from the prompt and uses a timestamped
-                        // name. The timestamp uses the current culture's date format, which may
-                        // contain characters that are not valid in file names.
+                        // name. Characters a file name can't hold (the date's '/') become '_'.
                         if (force)
                             sessionName = string.Format("Shutdown AutoSave {0}", DateTime.Now);
+                        foreach (var c in Path.GetInvalidFileNameChars())
+                            sessionName = sessionName.Replace(c, '_');
                         var fileName = string.Format("{0}\\{1}.ses", DirectoryPath, sessionName);
 
                         var devmode = Coordinator.HardwareOptions.IntItemOption("DeviceMode", VibroDaqCoordinator.UsedVibroDaqHardware, OptionListKey.olkDeviceMode);

@@ -296,8 +296,9 @@ namespace ComponentsWPF.Device.ViewModels
       EditedSensor.Sensitivity2 = Sensitivity2;
 			EditedSensor.SensorType = SensorType;
 			// A new sensor is added only once it is valid, so cancelling leaves the collection
-			// untouched.
+			// untouched; an edited one tells the lists that show it.
 			if (IsNew) Sensors.Add(EditedSensor);
+			else EditedSensor.RaisePropertyChanged();
       Sensors.Rewrite();
 		}
 	}
