@@ -2118,13 +2118,10 @@ namespace VibroDAQ.Hardware
             }
             var count = new[] { (Byte)used.Length };
 
-            if (this.MessageSend(Strings.LcdC8051F122writingTxt) == false)
-                return;
-
-            if (this.MessageSend((ushort)0x23D, 1, ref records) == false)
-                return;
-
-            this.MessageSend((ushort)0x112, 1, ref count);
+            if (this.MessageSend(Strings.LcdC8051F122writingTxt) == false ||
+                this.MessageSend((ushort)0x23D, 1, ref records) == false ||
+                this.MessageSend((ushort)0x112, 1, ref count) == false)
+                this.SetErrorMessage(Message_CyUSBError);
         }
     }
 }

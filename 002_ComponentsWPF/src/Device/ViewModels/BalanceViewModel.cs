@@ -277,11 +277,9 @@ namespace ComponentsWPF.Device.ViewModels
                 {
                     hardware.VibroSessionClear(refineOnly);
                 }
-                if (!refineOnly)
-                {
-                    // A new calculation starts its vector averages afresh.
-                    _calculation = new BalanceCalculation(Coordinator.UsedHardware);
-                }
+                // A new calculation starts its vector averages afresh, so a trim taken again
+                // in a cleared slot does not average with the dropped one.
+                _calculation = new BalanceCalculation(Coordinator.UsedHardware);
             }
             if (_measurementlist.Count == 0)
             {
