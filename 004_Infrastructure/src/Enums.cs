@@ -114,8 +114,8 @@ namespace Infrastructure
     }
 
     /// <summary>
-    /// The numbers are persisted (ini file, signal and log trailers), so the order is that of the
-    /// mode functions in Helpers.
+    /// The numbers are persisted (ini file, signal and log trailers) and the threshold switch of
+    /// the LogicDAQ hardware uses them raw, so the order is the one that switch fixes.
     /// </summary>
     public enum DeviceModeType
     {
@@ -125,9 +125,9 @@ namespace Infrastructure
         dmtBasicAx2Dx0Rx2Pl1,
         dmtBasicAx2Dx0Rx2Pl2,
         dmtStandardAx0Dx16Rx2,
+        dmtBasicAx0Dx32Rx1,
         dmtAdvancedAx2PGx16Rx1,
         dmtAdvancedAx2PGx8Dx8Rx1,
-        dmtBasicAx0Dx32Rx1,
         dmtAdvancedAx0PGx16Dx16Rx1,
         dmtAdvancedAx0PGx32Dx0Rx1,
         /// <summary>Window-size modes the shell switches on; no mode list offers them.</summary>

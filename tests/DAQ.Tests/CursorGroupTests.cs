@@ -9,7 +9,7 @@ namespace DAQ.Tests
     {
         /// <summary>
         /// A VibroDAQ measure at 10 kHz with 256 FFT bins; at sample k channel A
-        /// reads k / 1000 V and channel B the negative of that.
+        /// reads 10·k mV and channel B −k mV (the hardware gives millivolts).
         /// </summary>
         private static Measure Capture(int samples)
         {
@@ -18,7 +18,7 @@ namespace DAQ.Tests
             {
                 m.AnalogBuffer[ch] = new double[samples];
                 for (int k = 0; k < samples; k++)
-                    m.AnalogBuffer[ch][k] = ch == 0 ? k / 1000.0 : -k / 1000.0;
+                    m.AnalogBuffer[ch][k] = ch == 0 ? 10 * k : -k;
             }
             return m;
         }
@@ -37,18 +37,18 @@ namespace DAQ.Tests
 
             Assert.Equal("35ms", cg.GetCursorPosition(CursorType.Y, CursorUnitType.Time));
             Assert.Equal("350", cg.GetCursorPosition(CursorType.Y, CursorUnitType.SamplesCount));
-            Assert.Equal("350mV", cg.GetCursorPosition(CursorType.Y, CursorUnitType.VoltageChannelA));
+            Assert.Equal("3.5V", cg.GetCursorPosition(CursorType.Y, CursorUnitType.VoltageChannelA));
             Assert.Equal("-100mV", cg.GetCursorPosition(CursorType.X, CursorUnitType.VoltageChannelB));
 
             Assert.Equal("25ms", cg.GetCursorDifference(CursorType.X, CursorType.Y, CursorUnitType.Time));
             Assert.Equal("40Hz", cg.GetCursorDifference(CursorType.X, CursorType.Y, CursorUnitType.Frequency));
             Assert.Equal("250", cg.GetCursorDifference(CursorType.X, CursorType.Y, CursorUnitType.SamplesCount));
-            Assert.Equal("250mV", cg.GetCursorDifference(CursorType.X, CursorType.Y, CursorUnitType.VoltageChannelA));
+            Assert.Equal("2.5V", cg.GetCursorDifference(CursorType.X, CursorType.Y, CursorUnitType.VoltageChannelA));
             Assert.Equal(250, cg.GetCursorDifferenceSamples(CursorType.X, CursorType.Y));
             // Reversed, the distance (zoom to cursors needs it) stays positive; the value change
             // goes from the first cursor to the second.
             Assert.Equal(250, cg.GetCursorDifferenceSamples(CursorType.Y, CursorType.X));
-            Assert.Equal("-250mV", cg.GetCursorDifference(CursorType.Y, CursorType.X, CursorUnitType.VoltageChannelA));
+            Assert.Equal("-2.5V", cg.GetCursorDifference(CursorType.Y, CursorType.X, CursorUnitType.VoltageChannelA));
         }
 
         /// <summary>

@@ -12,9 +12,9 @@ namespace DAQ.Tests
         private const int Bin = 16;
 
         /// <summary>
-        /// x(k) = 0.5 + 2·cos(2π·16·k/256) on both channels, channel A through the rectangle
-        /// window, channel B through the Hanning window (item 6 of the window list), in a VibroDAQ
-        /// measure.
+        /// x(k) = 3 + 2·cos(2π·16·k/256) on channel A through the rectangle window (the DC above
+        /// the line), 0.5 + 2·cos(2π·16·k/256) on channel B through the Hanning window (item 6 of
+        /// the window list), in a VibroDAQ measure.
         /// </summary>
         [Fact]
         public void AnalogValuesSpectrumAndBandRms()
@@ -24,25 +24,25 @@ namespace DAQ.Tests
             {
                 m.AnalogBuffer[ch] = new double[Length];
                 for (int k = 0; k < Length; k++)
-                    m.AnalogBuffer[ch][k] = 0.5 + 2 * Math.Cos(2 * Math.PI * Bin * k / Length);
+                    m.AnalogBuffer[ch][k] = (ch == 0 ? 3 : 0.5) + 2 * Math.Cos(2 * Math.PI * Bin * k / Length);
             }
 
             double rms, avg, pkPk, max, min;
             m.CalculateAnalogValues(0, out rms, out avg, out pkPk, out max, out min);
-            // RMS² = DC² + A²/2 = 0.25 + 2.
-            Assert.Equal(1.5, rms, 9);
-            Assert.Equal(0.5, avg, 9);
+            // RMS² = DC² + A²/2 = 9 + 2.
+            Assert.Equal(Math.Sqrt(11), rms, 9);
+            Assert.Equal(3, avg, 9);
             Assert.Equal(4, pkPk, 9);
-            Assert.Equal(2.5, max, 9);
-            Assert.Equal(-1.5, min, 9);
+            Assert.Equal(5, max, 9);
+            Assert.Equal(1, min, 9);
 
             m.DoFFT();
             double[] spectrum = m.GetFftDataBuffer(0);
-            Assert.Equal(0.5, spectrum[0], 9);
+            Assert.Equal(3, spectrum[0], 9);
             Assert.Equal(2, spectrum[Bin], 9);
             Assert.Equal(625, m.getAnalogSignalFrequency(0), 9);
             // The whole band gives the time-domain RMS; the band around the line gives A/√2.
-            Assert.Equal(1.5, m.FftRmsBandwitdh(0, 0, Length / 2 - 1), 9);
+            Assert.Equal(Math.Sqrt(11), m.FftRmsBandwitdh(0, 0, Length / 2 - 1), 9);
             Assert.Equal(Math.Sqrt(2), m.FftRmsBandwitdh(0, 20, 10), 9);
 
             // The Hanning window halves the line (its coherent gain) and keeps its frequency.

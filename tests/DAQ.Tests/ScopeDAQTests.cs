@@ -19,8 +19,9 @@ namespace DAQ.Tests
     {
         // Device-mode list of the scope: 0 analog 2ch + digital 16ch, 1 analog 2ch on 2xRam.
         private const int ModeAnalogDigital16 = 0, ModeAnalogDoubleRam = 1;
-        // Gain list: 0 is 2 V (range 20000), 2 is 500 mV (5000, divider on), 5 is 50 mV (500).
-        private const int Gain2V = 0, Gain500mV = 2, Gain50mV = 5;
+        // Gain list: 0 is 2 V (range 20000), 1 is 1 V (10000), 2 is 500 mV (5000, divider on),
+        // 3 is 200 mV (2000), 5 is 50 mV (500).
+        private const int Gain2V = 0, Gain1V = 1, Gain500mV = 2, Gain200mV = 3, Gain50mV = 5;
 
         private static ScopeHardware AttachedHardware(out CyUSBDevice dev)
         {
@@ -65,6 +66,26 @@ namespace DAQ.Tests
             Assert.Equal(2, hw.AnalogChannelCount);
             Assert.Equal(16, hw.DigitalChannelCount);
             Assert.Equal(16, hw.GetOption(OptionKey.okDigitalChannelsMaxCount, null));
+
+            // Level 1 on channel B rising through -300 mV: B's source bit and B's range (200 mV,
+            // 2000) scale both levels, A at 1 V AC and 500 mV, B DC; level 2 keeps its edge.
+            dev.ControlEndPt.Clear();
+            opts.SetOption("AnalogChannelGain", 0, Gain1V);
+            opts.SetOption("AnalogChannelGain", 1, Gain200mV);
+            opts.SetOption("AnalogChannelCoupling", 0, 1);
+            opts.SetOption("AnalogChannelCoupling", 1, 0);
+            opts.SetOption("LevelCondition", 0, (int)LevelConditionType.AnalogB_TRIG);
+            opts.SetOption("AnalogChannelEdge", 1, 0);
+            opts.SetOption("AnalogTriggerLevel", 0, 500);
+            opts.SetOption("AnalogTriggerLevel", 1, -300);
+            opts.SetOption("NoiseRejection", 0, 3);
+            opts.SetOption("NoiseRejection", 1, 1);
+            Capture(hw, dev, opts, 0, new int[16]);
+            writes = RegisterWrites(dev);
+            Assert.Contains(Tuple.Create(12, 16), writes);                       // analog B rising
+            // 127 · (3 · 500 / 2000 + 1) = 222 and 127 · (3 · -300 / 2000 + 1) = 69, source B.
+            Assert.Contains(Tuple.Create(29, (1 << 12) | (3 << 8) | 222), writes);   // 5086
+            Assert.Contains(Tuple.Create(30, (1 << 12) | (1 << 8) | 69), writes);    // 4421
         }
 
         [Fact]

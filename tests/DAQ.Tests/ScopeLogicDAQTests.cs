@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using CyUSB;
 using Infrastructure;
@@ -40,6 +41,9 @@ namespace DAQ.Tests
             Assert.Equal(a.Select(v => (v - 127) * (20000 / 382.5)), m.AnalogBuffer[0]);
             Assert.Equal(b.Select(v => (v - 127) * (20000 / 382.5)), m.AnalogBuffer[1]);
             Assert.Equal(lanes, Assert.Single(m.DigitalBuffer));
+            // The 8 inputs get the default input threshold (95) in the low byte, the generator
+            // the output threshold (215) in the next; no upper bank.
+            Assert.Contains(Tuple.Create(3, (215 << 8) | 95), TestDevice.RegisterWrites(dev));
         }
     }
 }

@@ -1442,6 +1442,7 @@ namespace Infrastructure.Base
 							outfile.Write(ha0);
 						    foreach (Channel ch in orderedChannels)
 						    {
+						        outfile.Write(fsep);
 						        outfile.Write(Infrastructure.Resources.Strings.FileOutputHeaderChannel, ch, "mV", this.HardwareOptions.IntItemOption("AnalogChannelGain", (int)ch, this.UsedHardware, OptionListKey.olkChannelGain), this.HardwareOptions.IntItemOption("AnalogChannelProbe", (int)ch, this.UsedHardware, OptionListKey.olkChannelProbe));
 						    }
 							outfile.WriteLine();

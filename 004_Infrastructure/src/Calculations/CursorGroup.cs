@@ -198,14 +198,14 @@ namespace Infrastructure.Calculations
         {
             if (chn >= UsedMeasure.AnalogChannelsCount)
                 return GetCursorPositionEmpty(cut);
-            return FormatValue(UsedMeasure.GetVoltage(chn, pos, IsFFT), "V", cut);
+            return FormatValue(UsedMeasure.GetVoltage(chn, pos, IsFFT) / 1000, "V", cut);
         }
 
         private string FormatVoltageDifference(int chn, int p1, int p2, CursorUnitType cut)
         {
             if (chn >= UsedMeasure.AnalogChannelsCount)
                 return GetCursorDifferenceEmpty(cut);
-            return FormatValue(UsedMeasure.GetVoltage(chn, p2, IsFFT) - UsedMeasure.GetVoltage(chn, p1, IsFFT), "V", cut);
+            return FormatValue((UsedMeasure.GetVoltage(chn, p2, IsFFT) - UsedMeasure.GetVoltage(chn, p1, IsFFT)) / 1000, "V", cut);
         }
 
         /// <summary>

@@ -264,7 +264,7 @@ namespace Infrastructure.Calculations
         {
             double val = 0;
             int pos = 0;
-            for (int i = 0; i < FftBufferSize; i++)
+            for (int i = 1; i < FftBufferSize; i++)
             {
                 if (FftBuffers[channel][i] > val)
                 {
@@ -630,7 +630,7 @@ namespace Infrastructure.Calculations
             double val = 0;
             int pos = 0;
             // search for maximum in data
-            for (int i = 0; i < FftBuffers[chn].Length; i++)
+            for (int i = 1; i < FftBuffers[chn].Length; i++)
             {
                 if (FftBuffers[chn][i] > val)
                 {

@@ -1380,7 +1380,7 @@ namespace LogicDAQ.Hardware
             int[] ptrn = new int[LevelsMaxCount];
             int[] ptrm = new int[LevelsMaxCount];
             int[] mode = new int[LevelsMaxCount];
-            int AnalogSource = 0;
+            int AnalogSource = DecodedHardwareOptions.trigger.analog.Source;
             DeviceModeType wm = (DeviceModeType)bag.IntItemOption("DeviceMode", this, OptionListKey.olkDeviceMode, null);
             // The channel count comes from the device mode in the bag, not the decoded one. Option
             // names are numbered by that count, which is why GetDefaultOptions creates both the
@@ -1393,7 +1393,6 @@ namespace LogicDAQ.Hardware
                 int skips = bag.IntOption("LevelEdgesToSkip", lvl);
                 int width = bag.IntOption("LevelPatternWidth", lvl);
                 int condition = bag.IntItemOption("LevelCondition", lvl, this, OptionListKey.olkLevelCondition, null);
-                AnalogSource = DecodedHardwareOptions.trigger.analog.Source;
                 { // digital section
                     for (int dch = 0, mdch = 1; dch < ndigchs; dch++, mdch <<= 1)
                     {
