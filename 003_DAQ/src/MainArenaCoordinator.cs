@@ -233,6 +233,8 @@ namespace DAQ
                 regionmanager.Regions["MainArenaRegionName"].Add(crd.MainView);
 
                 commandactivatearenaview.RaiseCanExecuteChanged();
+                commandresettodefaults.RaiseCanExecuteChanged();
+                commandupgrade.RaiseCanExecuteChanged();
 
                 eventaggregator.GetEvent<CoordinatorChange>().Publish(crd);
                 eventaggregator.GetEvent<ShellViewTitleChangedEvent>().Publish(crd.ArenaTitle);
@@ -293,6 +295,7 @@ namespace DAQ
             }
             crd.ShutDown(null);
             commandstartselectedarena.RaiseCanExecuteChanged();
+            commandupgrade.RaiseCanExecuteChanged();
         }
 
         /// <summary>
@@ -404,6 +407,7 @@ namespace DAQ
                     crd.ForceExit(null);
                 }
                 commandstartselectedarena.RaiseCanExecuteChanged();
+                commandupgrade.RaiseCanExecuteChanged();
             }
         }
 
@@ -433,11 +437,12 @@ namespace DAQ
                             di.HexFile = hexfile;
                             di.DeviceModule = dmi.DeviceModule;
                             mMainArenaViewModel.ProductionList.Add(di);
-                            msg = string.Format(Infrastructure.Resources.Strings.MessageProductionDeviceFoundOk, di.FullInfoText);
+                            msg = string.Format(Infrastructure.Resources.Strings.MessageProductionDeviceFoundOk, di.Name, di.Serial, dmi.Name);
+                            commandupgrade.RaiseCanExecuteChanged();
                         }
                         else
                         {
-                            msg = string.Format(Infrastructure.Resources.Strings.MessageProductionDeviceWrongVersion, di.FullInfoText);
+                            msg = string.Format(Infrastructure.Resources.Strings.MessageProductionDeviceWrongVersion, di.Serial, di.Version);
                         }
                     }
                     else
@@ -480,6 +485,7 @@ namespace DAQ
             // coordinator is still intact.
             ActivateClosestView(param);
             param.ShutDown(null);
+            commandupgrade.RaiseCanExecuteChanged();
         }
 
         public bool CanCloseView(ViewModelCoordinatorBase param)
@@ -787,7 +793,7 @@ namespace DAQ
             string lng = ob as string;
             if ((!String.IsNullOrWhiteSpace(lng)) && GlobalCommands.CommandForceExit.CanExecute(null))
             {
-                string ss = Infrastructure.Resources.Strings.MsgBoxQuestionSetLanguage;
+                string ss = string.Format(Infrastructure.Resources.Strings.MsgBoxQuestionSetLanguage, System.Globalization.CultureInfo.GetCultureInfo(lng).NativeName);
                 if (MessageBox.Show(ss, Infrastructure.Resources.Strings.MsgBoxTitleQuestion, MessageBoxButton.YesNo,
                     MessageBoxImage.Question) != MessageBoxResult.Yes)
                 {

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using CyUSB;
 using Infrastructure;
 using Infrastructure.Resources;
 using Xunit;
@@ -8,8 +10,9 @@ using Xunit;
 namespace DAQ.Tests
 {
     /// <summary>
-    /// What loads of the shell's start: the upgrade check. (The shell's windows, App, the menu and
-    /// the coordinators are WPF, or read Constants' brushes, and do not load here.)
+    /// What loads of the shell's start: the upgrade check and the info block write. (The shell's
+    /// windows, App, the menu and the coordinators are WPF, or read Constants' brushes, and do not
+    /// load here.)
     /// </summary>
     public class ShellTests
     {
@@ -41,6 +44,21 @@ namespace DAQ.Tests
             {
                 File.Delete(file);
             }
+        }
+
+        [Fact]
+        public void TheUpgradedInfoBlockIsWrittenWithItsProgress()
+        {
+            CyUSBDevice dev;
+            DeviceInfo di = TestDevice.Opened("LogicDAQ", out dev);
+            List<string> progress = new List<string>();
+
+            di.WriteCyEEPROMinfo(progress.Add);
+
+            // 5 % and 10 % before the block, then the share still to write (all of it) after the
+            // first 128-byte chunk.
+            Assert.Equal(new[] { "Writing EEPROM 5%", "Writing EEPROM 10%", "Writing EEPROM 100%" }, progress);
+            Assert.Contains(dev.ControlEndPt.Written, t => t.ReqCode == 0xA2 && t.Value == 0x5000);
         }
     }
 }

@@ -52,7 +52,7 @@ namespace DAQ.ViewModels
             foreach (DeviceInfo item in deviceinforeg)
             {
                 _moduleinfotext += String.Format(Helpers.XlatExtendedString(Strings.AboutDeviceVersionsInfo),
-                                             item.FullInfoText);
+                                             item.FullInfoText, item.Serial, item.HexVersionText, item.IsFPGAPresent);
 
                 // _clientinfotext starts null, and C# concatenation treats null as empty, so the
                 // first append needs no initial value. The same holds for _rksinfotext.

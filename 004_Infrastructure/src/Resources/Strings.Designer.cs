@@ -69,7 +69,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Component versions.
+        ///   Looks up a localized string similar to Component versions : {0} {1}.
         /// </summary>
         public static string AboutComponentVersions {
             get {
@@ -102,7 +102,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to External module package.
+        ///   Looks up a localized string similar to External module package : {0} {1}.
         /// </summary>
         public static string AboutDeviceModuleVersions {
             get {
@@ -111,7 +111,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Device versions.
+        ///   Looks up a localized string similar to Device versions : {0}.
         /// </summary>
         public static string AboutDeviceVersions {
             get {
@@ -120,10 +120,10 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Hardware : 
-        ///Serial number : 
-        ///Firmware : 
-        ///FPGAs : .
+        ///   Looks up a localized string similar to Hardware : {0}
+        ///Serial number : {1}
+        ///Firmware : {2}
+        ///FPGAs : {3}.
         /// </summary>
         public static string AboutDeviceVersionsInfo {
             get {
@@ -159,7 +159,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Option file format : .
+        ///   Looks up a localized string similar to Option file format : {0}.
         /// </summary>
         public static string AboutOptionsFormatVersions {
             get {
@@ -706,7 +706,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to List of devices loaded from database..
+        ///   Looks up a localized string similar to List of devices loaded from database: {0}..
         /// </summary>
         public static string DAQServiceConnectedDevicesLoaded {
             get {
@@ -950,7 +950,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Device data loaded..
+        ///   Looks up a localized string similar to Device {0} data loaded..
         /// </summary>
         public static string DAQServiceDeviceDataLoadedStatus {
             get {
@@ -1355,7 +1355,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Device.
+        ///   Looks up a localized string similar to Device : {0}.
         /// </summary>
         public static string DeviceStatusHeader {
             get {
@@ -1863,7 +1863,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Exception occured while reading file &apos;{0}&apos;..
+        ///   Looks up a localized string similar to Exception occured while reading file &apos;{0}&apos;. {1}.
         /// </summary>
         public static string FormatExceptionFileReading {
             get {
@@ -2727,7 +2727,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Active.
+        ///   Looks up a localized string similar to Active {0}, &apos;{1}&apos;, {2}, {3} {4}.
         /// </summary>
         public static string LoggerDataFormatActiveError {
             get {
@@ -2736,7 +2736,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data available for measurement.
+        ///   Looks up a localized string similar to Data available for measurement {0}, &apos;{1}&apos;, {2}, {3}.
         /// </summary>
         public static string LoggerDataFormatActiveOk {
             get {
@@ -2745,7 +2745,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Active.
+        ///   Looks up a localized string similar to Active {0}, {1}, {2}, &apos;{3}&apos;.
         /// </summary>
         public static string LoggerStatusFormatActive {
             get {
@@ -2763,7 +2763,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Finished.
+        ///   Looks up a localized string similar to Finished {0}, {1}, {2}, &apos;{3}&apos;.
         /// </summary>
         public static string LoggerStatusFormatFinished {
             get {
@@ -3096,7 +3096,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Device removed..
+        ///   Looks up a localized string similar to Device {0} removed..
         /// </summary>
         public static string MessageProductionDeviceRemoved {
             get {
@@ -3276,7 +3276,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Error writing signal file..
+        ///   Looks up a localized string similar to Error writing signal file &apos;{0}&apos;..
         /// </summary>
         public static string MsgBoxErrorWritingSignalFile {
             get {
@@ -3285,7 +3285,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Device does not support this version of log file..
+        ///   Looks up a localized string similar to Device does not support this version of log file: &apos;{0}&apos; ({1})..
         /// </summary>
         public static string MsgBoxErrorWrongLogFileWithStamp {
             get {
@@ -3294,7 +3294,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Not a valid stamp for log file..
+        ///   Looks up a localized string similar to Not a valid stamp for log file &apos;{0}&apos;..
         /// </summary>
         public static string MsgBoxErrorWrongLoggerFile {
             get {
@@ -3303,7 +3303,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Not a valid stamp for option file..
+        ///   Looks up a localized string similar to Not a valid stamp for option file &apos;{0}&apos;..
         /// </summary>
         public static string MsgBoxErrorWrongOptionFile {
             get {
@@ -3312,7 +3312,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Device does not support this version of option files..
+        ///   Looks up a localized string similar to Device does not support this version of option files: &apos;{0}&apos; ({1})..
         /// </summary>
         public static string MsgBoxErrorWrongOptionsFileWithStamp {
             get {
@@ -3321,7 +3321,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Device does not support this version of signal files..
+        ///   Looks up a localized string similar to Device does not support this version of signal files: &apos;{0}&apos;..
         /// </summary>
         public static string MsgBoxErrorWrongSignalFile {
             get {
@@ -3330,7 +3330,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Not a valid stamp for signal file..
+        ///   Looks up a localized string similar to Not a valid stamp for signal file &apos;{0}&apos; ({1})..
         /// </summary>
         public static string MsgBoxErrorWrongSignalFileWithStamp {
             get {
@@ -3348,7 +3348,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Are you sure you want to delete this interpreter?.
+        ///   Looks up a localized string similar to Are you sure you want to delete this interpreter &apos;{0}&apos;?.
         /// </summary>
         public static string MsgBoxQuestionInterpreterDelete {
             get {
@@ -3456,7 +3456,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Writing firmware.
+        ///   Looks up a localized string similar to Writing firmware {0}%.
         /// </summary>
         public static string MsgProgressEEFirmwareWrite {
             get {
@@ -3465,7 +3465,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Writing EEPROM.
+        ///   Looks up a localized string similar to Writing EEPROM {0}%.
         /// </summary>
         public static string MsgProgressEEWrite {
             get {
@@ -3474,7 +3474,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Test in progress.
+        ///   Looks up a localized string similar to Test in progress {0}%.
         /// </summary>
         public static string MsgProgressTest {
             get {
@@ -4447,7 +4447,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Test finished, see individual test results above..
+        ///   Looks up a localized string similar to Test &apos;{0}&apos; finished, see individual test results above. {1}.
         /// </summary>
         public static string ServiceTestFinished {
             get {
@@ -4483,7 +4483,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Interface test result.
+        ///   Looks up a localized string similar to Interface test result : {0}.
         /// </summary>
         public static string ServiceTestInterfaceTestResult {
             get {
@@ -4510,7 +4510,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to RAM verification errors.
+        ///   Looks up a localized string similar to RAM verification errors [{0}] : {1}!={2}.
         /// </summary>
         public static string ServiceTestRAMVerificationErrors {
             get {
@@ -4564,7 +4564,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Test procedure incorrect.
+        ///   Looks up a localized string similar to Test procedure &apos;{0}&apos; incorrect.
         /// </summary>
         public static string ServiceTestWrongProcedure {
             get {

@@ -2884,7 +2884,7 @@ namespace LogicDAQ.Hardware
             if (!usbFX2.Read(28, out passdata))
                 return SetTestErrorMessage(Message_CyUSBError);
             bool ok = passdata == testdata;
-            SetTestErrorMessage(String.Format(Strings.ServiceTestFinished, "InterfaceTest", ok ? Strings.ServiceTestFinishedOk : Strings.ServiceTestFinishedErr));
+            SetTestErrorMessage(String.Format(Strings.ServiceTestFinished, "InterfaceTest", ok ? Strings.ServiceTestFinishedOk : String.Format(Strings.ServiceTestFinishedErr, 1)));
             SetTestErrorMessage(String.Format(Strings.ServiceTestInterfaceTestResult, passdata));
             return ok;
         }
@@ -2965,7 +2965,7 @@ namespace LogicDAQ.Hardware
                     // Stops at the 51st mismatch, so at most 50 mismatches are listed
                     // individually.
                     if (errcount > 50)
-                        return SetTestErrorMessage(String.Format(Strings.ServiceTestMoreErrors));
+                        return SetTestErrorMessage(String.Format(Strings.ServiceTestMoreErrors, String.Format(Strings.ServiceTestFinishedErr, errcount)));
                     ok = SetTestErrorMessage(String.Format(Strings.ServiceTestRAMVerificationErrors, i, testdata[i], passdata[i]));
                 }
             }

@@ -1821,7 +1821,7 @@ namespace VibroDAQ.Hardware
             SetTestErrorMessage(String.Format(Strings.ServiceTestFinished, "Interface CPLD test",
                                               (ret)
                                                   ? Strings.ServiceTestFinishedOk
-                                                  : Strings.ServiceTestFinishedErr));
+                                                  : String.Format(Strings.ServiceTestFinishedErr, 1)));
 
             SetTestErrorMessage(String.Format(Strings.ServiceTestInterfaceTestResult, bytes[0]));
             return ret;
@@ -1862,7 +1862,7 @@ namespace VibroDAQ.Hardware
             SetTestErrorMessage(String.Format(Strings.ServiceTestFinished, "Interface 'i2c' test",
                                               (ret)
                                                   ? Strings.ServiceTestFinishedOk
-                                                  : Strings.ServiceTestFinishedErr));
+                                                  : String.Format(Strings.ServiceTestFinishedErr, 1)));
 
             SetTestErrorMessage(String.Format(Strings.ServiceTestInterfaceTestResult, bytes[0]));
             return ret;
@@ -1902,7 +1902,7 @@ namespace VibroDAQ.Hardware
             SetTestErrorMessage(String.Format(Strings.ServiceTestFinished, "Status lines test",
                                               (ret)
                                                   ? Strings.ServiceTestFinishedOk
-                                                  : Strings.ServiceTestFinishedErr));
+                                                  : String.Format(Strings.ServiceTestFinishedErr, 1)));
             SetTestErrorMessage(String.Format(Strings.ServiceTestInterfaceTestResult, test[0]));
             return ret;
         }       
@@ -2009,7 +2009,7 @@ namespace VibroDAQ.Hardware
                     // After 50 mismatches the test stops with a single "more errors" line instead
                     // of listing each one.
                     if (errc > 50)
-                        return SetTestErrorMessage(String.Format(Strings.ServiceTestMoreErrors));
+                        return SetTestErrorMessage(String.Format(Strings.ServiceTestMoreErrors, String.Format(Strings.ServiceTestFinishedErr, errc)));
                     ret = SetTestErrorMessage(String.Format(Strings.ServiceTestRAMVerificationErrors, i, bytesOut[i], bytesIn[i]));
                 }
             }

@@ -69,8 +69,8 @@ namespace ComponentsWPF.Device.Views
             }
             LogTime.Text = LoggerData.GetFormattedTime(elapsed, false);
             LogTimeToEnd.Text = ls.LogMaxTime > 0 ? LoggerData.GetFormattedTime(Math.Max(0, ls.LogMaxTime - elapsed), false) : "";
-            LogStatus.Text = string.Format("{0} {1}", ls.LoggingActive ? Strings.LoggerStatusFormatActive : Strings.LoggerStatusFormatFinished,
-                ls.ErrorsFound ? Strings.LoggerStatusFormatErrors : Strings.LoggerStatusFormatOk);
+            LogStatus.Text = string.Format(ls.LoggingActive ? Strings.LoggerStatusFormatActive : Strings.LoggerStatusFormatFinished, LogTime.Text, LogFileSize.Text,
+                ls.ErrorsFound ? Strings.LoggerStatusFormatErrors : Strings.LoggerStatusFormatOk, ls.LogFileName);
         }
     }
 }
