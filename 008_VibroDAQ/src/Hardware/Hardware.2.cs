@@ -1823,7 +1823,7 @@ namespace VibroDAQ.Hardware
             SetTestErrorMessage(String.Format(Strings.ServiceTestFinished, "Interface CPLD test",
                                               (ret)
                                                   ? Strings.ServiceTestFinishedOk
-                                                  : Strings.ServiceTestFinishedErr));
+                                                  : String.Format(Strings.ServiceTestFinishedErr, 1)));
 
             SetTestErrorMessage(String.Format(Strings.ServiceTestInterfaceTestResult, bytes[0]));
             return ret;
@@ -1864,7 +1864,7 @@ namespace VibroDAQ.Hardware
             SetTestErrorMessage(String.Format(Strings.ServiceTestFinished, "Interface 'i2c' test",
                                               (ret)
                                                   ? Strings.ServiceTestFinishedOk
-                                                  : Strings.ServiceTestFinishedErr));
+                                                  : String.Format(Strings.ServiceTestFinishedErr, 1)));
 
             SetTestErrorMessage(String.Format(Strings.ServiceTestInterfaceTestResult, bytes[0]));
             return ret;
@@ -1904,7 +1904,7 @@ namespace VibroDAQ.Hardware
             SetTestErrorMessage(String.Format(Strings.ServiceTestFinished, "Status lines test",
                                               (ret)
                                                   ? Strings.ServiceTestFinishedOk
-                                                  : Strings.ServiceTestFinishedErr));
+                                                  : String.Format(Strings.ServiceTestFinishedErr, 1)));
             SetTestErrorMessage(String.Format(Strings.ServiceTestInterfaceTestResult, test[0]));
             return ret;
         }       
@@ -2011,7 +2011,7 @@ namespace VibroDAQ.Hardware
                     // After 50 mismatches the test stops with a single "more errors" line instead
                     // of listing each one.
                     if (errc > 50)
-                        return SetTestErrorMessage(String.Format(Strings.ServiceTestMoreErrors));
+                        return SetTestErrorMessage(String.Format(Strings.ServiceTestMoreErrors, String.Format(Strings.ServiceTestFinishedErr, errc)));
                     ret = SetTestErrorMessage(String.Format(Strings.ServiceTestRAMVerificationErrors, i, bytesOut[i], bytesIn[i]));
                 }
             }
