@@ -1457,9 +1457,8 @@ namespace Infrastructure
                 if (len != maxlen)
                     break;
 
-                // The percentage is taken from the bytes still left, so it counts down from 100
-                // rather than up.
-                Double pc = 100.0 * eepromsize / totalsize;
+                // The share written so far, this chunk included.
+                Double pc = 100.0 * (totalsize - eepromsize + maxlen) / totalsize;
                 if( pc < 0.0) { pc = 0.0; }
                 if (pc > 100.0) { pc = 100.0;}
 

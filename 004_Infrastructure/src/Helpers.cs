@@ -866,7 +866,7 @@ namespace Infrastructure
 
                     if (lHResult == 0x21 || lHResult == 0x20)
                     {
-                        MessageBox.Show(String.Format(Resources.Strings.FileOutputLockException, fn));
+                        MessageBox.Show(String.Format(Resources.Strings.FileOutputLockException, fn, "another", "process"));
                     }
                     else
                     {
@@ -934,7 +934,7 @@ namespace Infrastructure
 
                 if (lHResult == 0x21 || lHResult == 0x20)
                 {
-                    MessageBox.Show(String.Format(Resources.Strings.FileOutputLockException, fn));
+                    MessageBox.Show(String.Format(Resources.Strings.FileOutputLockException, fn, "another", "process"));
                 }
                 else
                 {

@@ -103,7 +103,7 @@ namespace DAQ.Tests
             Assert.Equal(DeviceEventAction.DeviceAdded, logged.Action);
             Assert.Equal("anna", logged.Author.Login);
             Assert.Equal(new[] { "0042" }, desk.Pulled);
-            Assert.Equal(new[] { "Device added." }, desk.Status);
+            Assert.Equal(new[] { "Device 0042 added." }, desk.Status);
             // The serial is taken now.
             Assert.False(command.CanExecute(NewDeviceDto("0042")));
         }
@@ -143,7 +143,7 @@ namespace DAQ.Tests
                 var stored = desk.Devices.FindBy(d => d.Serial == "0042");
                 Assert.Equal(agrees ? "returned from rental" : "", stored.Description);
                 Assert.Equal(agrees ? 2 : 1, desk.Events.GetEventsForDevice(stored.Id).Count());
-                Assert.Equal(agrees ? new[] { "Device changed." } : new string[0], desk.Status);
+                Assert.Equal(agrees ? new[] { "Device 0042 changed." } : new string[0], desk.Status);
                 Assert.Equal(agrees ? new[] { "0042" } : new string[0], desk.Pulled);
             }
         }

@@ -55,8 +55,7 @@ namespace DAQ.Tests
 
             di.WriteCyEEPROMinfo(progress.Add);
 
-            // 5 % and 10 % before the block, then the share still to write (all of it) after the
-            // first 128-byte chunk.
+            // 5 % and 10 % before the block, then the share written after its one 128-byte chunk.
             Assert.Equal(new[] { "Writing EEPROM 5%", "Writing EEPROM 10%", "Writing EEPROM 100%" }, progress);
             Assert.Contains(dev.ControlEndPt.Written, t => t.ReqCode == 0xA2 && t.Value == 0x5000);
         }

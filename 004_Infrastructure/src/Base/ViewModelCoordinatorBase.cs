@@ -1474,7 +1474,7 @@ namespace Infrastructure.Base
 					uint hrForException = (uint)Marshal.GetHRForException(ioe) & 0xFFFF;
                     if (hrForException == 0x21 || hrForException == 032)
                     {
-	                    MessageBox.Show(string.Format(Infrastructure.Resources.Strings.FileOutputLockException, fnameAll));
+	                    MessageBox.Show(string.Format(Infrastructure.Resources.Strings.FileOutputLockException, fnameAll, "another", "process"));
                     }
                     else
                     {
@@ -2045,7 +2045,10 @@ namespace Infrastructure.Base
 
 			if (postLogger)
 			{
-				string msg = string.Format(Infrastructure.Resources.Strings.MsgBoxQuestionOpenLogFile);
+				// The text's firmware version has three parts, the device's version two or more.
+				string[] version = (this.UsedDeviceInfo.Version + ".0.0").Split('.');
+				string msg = string.Format(Infrastructure.Resources.Strings.MsgBoxQuestionOpenLogFile, this.UsedHardwareContext.HardwareOptions.StringOption("LogFileName"),
+					this.UsedDeviceInfo.Name, version[0], version[1], version[2], Constants.LogFileVersion);
 				MessageBoxResult result = MessageBox.Show(msg, Infrastructure.Resources.Strings.MsgBoxTitleQuestion, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
 				if (result == MessageBoxResult.Yes)
 				{

@@ -923,7 +923,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Device added..
+        ///   Looks up a localized string similar to Device {0} added..
         /// </summary>
         public static string DAQServiceDeviceAddedStatus {
             get {
@@ -986,7 +986,7 @@ namespace Infrastructure.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Device changed..
+        ///   Looks up a localized string similar to Device {0} changed..
         /// </summary>
         public static string DAQServiceDeviceModifiedStatus {
             get {
