@@ -46,19 +46,22 @@ namespace ComponentsWPF.Controls
         protected override void OnThumbDragStarted(DragStartedEventArgs e)
         {
             base.OnThumbDragStarted(e);
-            AutoToolTip.Content = DragHint;
+            if (AutoToolTip != null)
+                AutoToolTip.Content = DragHint;
         }
 
         protected override void OnThumbDragDelta(DragDeltaEventArgs e)
         {
             base.OnThumbDragDelta(e);
-            AutoToolTip.Content = DragHint;
+            if (AutoToolTip != null)
+                AutoToolTip.Content = DragHint;
         }
 
         protected override void OnThumbDragCompleted(DragCompletedEventArgs e)
         {
             base.OnThumbDragCompleted(e);
-            AutoToolTip.Content = DragHint;
+            if (AutoToolTip != null)
+                AutoToolTip.Content = DragHint;
         }
     }
 }
