@@ -134,8 +134,9 @@ namespace ComponentsWPF.Device.ViewModels
             var glob = ServiceLocator.Current.GetInstance<GlobalCommandsProxy>();
             glob.CommandSelectCursor.UnregisterCommand(commandselectcursor);
             glob.CommandSelectCursorUnit.UnregisterCommand(commandselectcursorunit);
-            // Unlike the subscription, this has no null check on Coordinator.
-            Coordinator.LocalEventAggregator.GetEvent<CursorPositionMoved>().Unsubscribe(OnCursorPositionMoved);
+            // As with the subscription, this is skipped when Coordinator is null.
+            if (Coordinator != null)
+                Coordinator.LocalEventAggregator.GetEvent<CursorPositionMoved>().Unsubscribe(OnCursorPositionMoved);
             base.DeregisterComponents();
         }
 
