@@ -1152,9 +1152,9 @@ namespace ComponentsWPF.Device.ViewModels
     /// <summary>
     /// Moves the edited channel to the next or previous PG channel in active-list order and wraps
     /// around at either end. It steps by dy from a start at one end until the current BufferChannel
-    /// has been passed, then takes the next PG channel. The loop ends only when that channel is
-    /// found, or when the list lookup returns null at the restart index, for example when the list
-    /// is empty.
+    /// has been passed, then takes the next PG channel. The loop ends when that channel is found,
+    /// when the list lookup returns null at the restart index, for example when the list is empty,
+    /// or after two passes over the list without a match.
     /// </summary>
     private bool MoveChannel(int dy)
     {
@@ -1162,7 +1162,8 @@ namespace ComponentsWPF.Device.ViewModels
       int i = dy > 0 ? 0 : HChannelCount - 1;
       DigitalChannelViewModel UsedDParams = UsedDigitalChannelsList.GetActiveDigitalChannelViewModel(i);
       bool HFnd = false;
-      while (UsedDParams != null)
+      int HSteps = 0;
+      while (UsedDParams != null && HSteps++ <= 2 * HChannelCount)
       {
         if (UsedDParams.IsPG)
         {
