@@ -152,13 +152,13 @@ namespace ComponentsWPF.Device.Views
 
         private void ChangeSUnitHeader(StackPanel sp)
         {
-            if(sp != null)
+            if(sp != null && ownVM != null)
                 ownVM.ChangeSpeedUnit(GetNextStackPanelTextIndex(sp));
         }
 
         private void ChangeVUnitHeader(StackPanel sp, int plane)
         {
-            if(sp != null)
+            if(sp != null && ownVM != null)
             {
                 int index = GetNextStackPanelTextIndex(sp);
                 ownVM.ChangeVibrationUnit(plane, index);
