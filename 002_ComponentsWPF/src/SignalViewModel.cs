@@ -165,6 +165,7 @@ public class SignalViewModel : ViewModelBase
     Coordinator.LocalEventAggregator.GetEvent<AnalogTriggerMoved>().Unsubscribe(OnAnalogTriggerMoved);
     Coordinator.LocalEventAggregator.GetEvent<InterpreterActivated>().Unsubscribe(OnInterpreterActivated);
     Coordinator.LocalEventAggregator.GetEvent<RefreshScrollBars>().Unsubscribe(OnRefreshScrollBars);
+    Coordinator.LocalEventAggregator.GetEvent<RequestSCursorSet>().Unsubscribe(OnCursorSRequest);
     base.DeregisterComponents();
     SaveIni();
   }
