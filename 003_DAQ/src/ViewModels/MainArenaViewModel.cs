@@ -170,6 +170,7 @@ namespace DAQ.ViewModels
             // A new collection on every call, so earlier entries are dropped before the registry
             // is attached again.
             ProductionList = new ObservableCollection<DeviceInfo>();
+            RaisePropertyChanged("ProductionList");
 
             //coordinator should be fully initialized at the this point
             MainArenaCoordinator coordinator = Coordinator as MainArenaCoordinator;
@@ -207,6 +208,7 @@ namespace DAQ.ViewModels
                 // earlier demo entries.
                 DemoList.Add(new DeviceInfo(di.DeviceModule));
             }
+            RaisePropertyChanged("DemoList");
         }
 
         /// <summary>
