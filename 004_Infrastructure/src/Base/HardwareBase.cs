@@ -49,10 +49,7 @@ namespace Infrastructure.Base
         {
             get { return measurementNumber; }
             // A value equal to the last one set is ignored, even if measurementNumber is
-            // different. History grows by at most one slot per call, and only up to
-            // MaxHistoryCount. A jump past the end is clamped down by one. For example, with
-            // History.Count 2, setting 5 stores 4 and adds one slot, so History.Count becomes 3
-            // and index 4 is still out of range.
+            // different. History grows with empty slots until the new number has a slot.
             protected set
             {
                 if (measurementNumber != value)
@@ -61,12 +58,8 @@ namespace Infrastructure.Base
                     {
                         measurementNumberOriginalSet = value;
                         measurementNumber = value;
-                        if ((measurementNumber >= history.Count) && (measurementNumber <= MaxHistoryCount))
+                        while (measurementNumber >= history.Count)
                         {
-                            if (measurementNumber > history.Count)
-                            {
-                                measurementNumber--;
-                            }
                             history.Add(null);
                         }
                     }
@@ -213,8 +206,7 @@ namespace Infrastructure.Base
 
 
         /// <summary>
-        /// This relies on the MeasurementNumber setter having created the slot first. If the number
-        /// lands past the end of History, the indexer throws.
+        /// This relies on the MeasurementNumber setter having created the slot first.
         /// </summary>
         public virtual void AddMeasurementFromSession(int measurementNumber, Measure measure, HardwareContext hwc)
         {
