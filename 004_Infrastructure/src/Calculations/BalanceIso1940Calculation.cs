@@ -85,7 +85,7 @@ namespace Infrastructure.Calculations
             {
                 case RotorType.Rotor1P:
                     // calculate disbalance for A plane
-                    MaxPlaneDisbalance[0] = quality/2.0/dA;
+                    MaxPlaneDisbalance[0] = quality/dA;
                     break;
 
                 case RotorType.RotorA:
