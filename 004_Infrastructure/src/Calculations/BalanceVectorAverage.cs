@@ -42,7 +42,10 @@ namespace Infrastructure.Calculations
             this.Averages = (this.hardware.History[0].ExtraData as BalanceExtraData).Averages;
             // The list grows until it holds Averages items, then the oldest slot is overwritten.
             // With Averages = 3, the fourth call replaces slot 0 and returns (v2 + v3 + v4) / 3.
-            if (AverageData.Count != Averages)
+            if (AverageData.Count > Averages)
+                AverageData.RemoveRange(Averages, AverageData.Count - Averages);
+            if (AverageIndex >= Averages) AverageIndex = 0;
+            if (AverageData.Count < Averages)
                 AverageData.Add(Vector);
             else
                 AverageData[AverageIndex] = Vector;
