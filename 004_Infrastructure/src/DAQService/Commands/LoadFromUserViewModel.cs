@@ -40,9 +40,9 @@ namespace Infrastructure.DaqService.Commands
             Write.Version = Read.Version = double.Parse(vm.CurrentDeviceInfo.Version, CultureInfo.InvariantCulture);
             Write.Serial = Read.Serial = vm.CurrentDeviceInfo.Serial;
             Write.Vendor = Read.Vendor = vm.CurrentDeviceInfo.Manufacturer;
-            // Date is parsed with the current culture, unlike Version, so the same text may give a
-            // different date or throw on another locale.
-            Write.Date = Read.Date = System.DateTime.Parse(vm.CurrentDeviceInfo.Date);
+            // Date is parsed with the invariant culture, like Version, so the same text gives the
+            // same date under any locale.
+            Write.Date = Read.Date = System.DateTime.Parse(vm.CurrentDeviceInfo.Date, CultureInfo.InvariantCulture);
             // RamSize and Mode are cast straight to enums, so values with no named member pass
             // through unchanged.
             Write.RamSize = Read.RamSize = (RamSize) vm.CurrentDeviceInfo.RamSize;
