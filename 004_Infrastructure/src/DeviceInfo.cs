@@ -1061,6 +1061,7 @@ namespace Infrastructure
                 // if something has gone wrong - clear data 
                 Array.Clear(EepromData, 0, EepromInfoLength);
                 TotalSize = 0;
+                throw;
             }
             return TotalSize;
         }
