@@ -657,13 +657,13 @@ namespace Infrastructure
 
         /// <summary>
         /// Converts the frequency to a period, divides it by twice the resolution factor, then
-        /// inverts back. As written, the divider ndiv is not rounded, so the result equals the
-        /// input frequency.
+        /// inverts back. The divider ndiv is rounded to a whole step, so the result is the nearest
+        /// frequency the divider can produce.
         /// </summary>
         public static double RoundAuxFrequency(double AuxOutFrequency, double AUXDividerResolutionFactor)
         {
             double pdiv = 1.0 / AuxOutFrequency;
-            double ndiv = (pdiv/AUXDividerResolutionFactor)/2.0;
+            double ndiv = Math.Round((pdiv/AUXDividerResolutionFactor)/2.0);
             return 1/(2 * AUXDividerResolutionFactor * ndiv);
         }
 
