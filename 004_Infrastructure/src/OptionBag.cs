@@ -44,7 +44,8 @@ namespace Infrastructure {
             }
 
             if (!hrd.UpgradeOptionsOk(this, ov, 1)) return false;
-            return false;
+            SetOption("OptionsSetVersion", 1);
+            return true;
         }
 
 
