@@ -2546,7 +2546,11 @@ namespace LogicDAQ.Hardware
                                              (DecodedHardwareOptions.pg.Mode << 6) |
                                              (DecodedHardwareOptions.ram.SubMode << 4) |
                                               DecodedHardwareOptions.ram.Mode))
+                        {
+                            StopCond |= 16;
+                            FinishLogfile(bw, HeaderStopPosition, BuffersWriten, BytesWriten, BufferIntSize, StopCond, dmd, Gain0, Gain1);
                             break;
+                        }
                     }
                 }
             }
