@@ -64,9 +64,9 @@ namespace VibroDAQ.SessionFileHandles
         {
             var nm = path.Substring( path.LastIndexOf( '\\' ) + 1 ).Replace( ".ses", "" );
             path = BaseSessionFileHandle.GetSafePath( path );
-            // OpenWrite does not truncate, so if an existing file is longer, its old tail bytes
-            // stay after the new header.
-            using ( var fs = File.OpenWrite( path ) )
+            // File.Create truncates, so no old tail bytes of an existing file stay after the new
+            // header.
+            using ( var fs = File.Create( path ) )
             using ( var bw = new BinaryWriter( fs ) )
             {
                 WriteHeader( bw, 0, VibroDaqSessionFileHandle.Device, nm, devMode, "" );
