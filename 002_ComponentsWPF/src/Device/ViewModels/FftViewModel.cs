@@ -278,6 +278,7 @@ namespace ComponentsWPF.Device.ViewModels
         public override void DeregisterComponents()
         {
             Coordinator.LocalEventAggregator.GetEvent<CursorPositionMoved>().Unsubscribe(OnCursorPositionMoved);
+            Coordinator.LocalEventAggregator.GetEvent<OptionsSyncRequired>().Unsubscribe(OnOptionsSyncRequired);
 
             base.DeregisterComponents();
             SaveIni();
