@@ -58,6 +58,12 @@ namespace DAQ.Tests
             // 5 % and 10 % before the block, then the share written after its one 128-byte chunk.
             Assert.Equal(new[] { "Writing EEPROM 5%", "Writing EEPROM 10%", "Writing EEPROM 100%" }, progress);
             Assert.Contains(dev.ControlEndPt.Written, t => t.ReqCode == 0xA2 && t.Value == 0x5000);
+
+            // Texts whose UTF-8 bytes do not fit the 2K block are refused, and nothing is written.
+            int written = dev.ControlEndPt.Written.Count;
+            di.ExtraInfo = new string('Ł', DeviceInfo.MaxExtraInfoLen);
+            Assert.Throws<ArgumentException>(() => di.WriteCyEEPROMinfo(progress.Add));
+            Assert.Equal(written, dev.ControlEndPt.Written.Count);
         }
     }
 }

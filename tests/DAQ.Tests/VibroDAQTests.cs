@@ -254,6 +254,17 @@ namespace DAQ.Tests
         }
 
         [Fact]
+        public void Iso1940GivesASinglePlaneRotorTheWholeLimit()
+        {
+            // U = 1000·10·6.3/(2π·50) = 200.5 g·mm, all of it over the radius dA = 100 mm.
+            Capture(VibroOptions(0), new Complex(), new Complex());
+            BalanceIso1940Calculation iso = new BalanceIso1940Calculation(hardware);
+
+            Assert.True(iso.Get(0, 0));
+            Assert.Equal(1000 * 10 * 6.3 / (2 * Math.PI * 50) / 100, iso.MaxPlaneDisbalance[0], 9);
+        }
+
+        [Fact]
         public void ClearingTheTrimRunsKeepsTheInitialAndTrialRuns()
         {
             // One plane: the initial run (slot 0), the trial run (1), then two trim runs (2, 3).
@@ -269,6 +280,9 @@ namespace DAQ.Tests
             // The next session starts again in slot 0.
             Measure first = Capture(VibroOptions(0), Polar(1, 0), new Complex());
             Assert.Same(first, Assert.Single(hardware.History));
+            // A run taken two slots on gets its slot, with an empty one before it.
+            Measure skipped = Capture(VibroOptions(2), Polar(1, 0), new Complex());
+            Assert.Equal(new[] { first, null, skipped }, hardware.History);
         }
 
         [Fact]
@@ -399,6 +413,10 @@ namespace DAQ.Tests
                     Assert.Equal(savedExtra.PlaneSensor, extra.PlaneSensor);
                     Assert.Equal(n, loaded[n].CaptureOptions.IntOption("VibroMeasurementNumber"));
                 }
+
+                // A new session over the longer file reads none of the old file's bytes.
+                VibroDaqSessionFileHandle touched = (VibroDaqSessionFileHandle)VibroDaqSessionFileHandle.Touch(path, devMode);
+                Assert.Equal(new[] { 0, 0 }, new[] { touched.Head, touched.VectorComponents });
             }
             finally
             {
