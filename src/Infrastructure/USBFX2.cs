@@ -22,7 +22,7 @@ namespace Infrastructure
         private const byte RequestRegisterWrite = 0xB5;
         private const byte RequestRegisterRead = 0xB6;
 
-        // VibroDAQ's GPIF request (Hardware.2.cs CommandGpif): its one data byte is the CPLD
+        // VibroDAQ's GPIF request (Hardware.cs CommandGpif): its one data byte is the CPLD
         // address, plus 0x80 for a write. GpifEnable sends it with wValue 0x0020, the GPIF enable
         // bit of VibroDAQ's HardwareCommand; the first commit gives no value for it.
         private const byte RequestGpif = 0xB9;

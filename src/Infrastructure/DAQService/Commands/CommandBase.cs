@@ -1,43 +1,45 @@
 using System;
 using System.Windows.Input;
 
-using Infrastructure.DaqService.Interfaces;
-
 namespace Infrastructure.DaqService.Commands
 {
     /// <summary>
-    /// Base class for all WPF-supprted commands for fasten integration
-    /// in the DAQ service module.
+    /// Adapts ICommand to parameterless Execute and CanExecute; the ICommand parameter is always
+    /// ignored.
     /// </summary>
-    public abstract class CommandBase<T> : ICommand<T>, System.Windows.Input.ICommand
+    public abstract class CommandBase : ICommand
     {
-        /// <summary>
-        /// Typed overloads that derived commands implement; the object overloads below forward to
-        /// them.
-        /// </summary>
-        public abstract void Execute(T parameter);
-        public abstract bool CanExecute(T parameter);
+        #region Public Methods and Operators
+
+        public abstract void Execute();
+
+        public abstract bool CanExecute();
 
         public void Execute(object parameter)
         {
-            // The cast throws InvalidCastException when parameter is not a T; null passes only
-            // when T is a reference type.
-            Execute((T)parameter);
+            Execute();
         }
 
         public bool CanExecute(object parameter)
         {
-            return CanExecute((T)parameter);
+            return CanExecute();
         }
 
+        #endregion
+
+        #region Events
+
         /// <summary>
-        /// Subscriptions are forwarded to CommandManager.RequerySuggested, so WPF re-queries
-        /// CanExecute on its own input events and no explicit raise exists.
+        /// Handlers are forwarded to CommandManager.RequerySuggested, so WPF requeries CanExecute
+        /// on its own triggers; there is no way to raise the event directly. WPF holds these
+        /// handlers weakly, so subscribers must keep their own reference.
         /// </summary>
         public event EventHandler CanExecuteChanged
         {
             add { CommandManager.RequerySuggested += value; }
             remove { CommandManager.RequerySuggested -= value; }
         }
+
+        #endregion
     }
 }
