@@ -15,8 +15,8 @@ namespace Infrastructure
         /// </summary>
         public const int MAX_ENDP0_SIZE = 64;
 
-        // The first commit gives no request for the FPGA registers, so the two free codes of
-        // the 0xB0-0xB8 range are used. 0xB5 writes one 32-bit register word (wValue = register,
+        // No request is known for the FPGA registers, so the two free codes of the 0xB0-0xB8
+        // range are used. 0xB5 writes one 32-bit register word (wValue = register,
         // 4 data bytes, low byte first) or, with no data, selects the register for a block that
         // then goes over EP2 or comes over EP6, 4 bytes a word. 0xB6 reads one register word.
         private const byte RequestRegisterWrite = 0xB5;
@@ -24,7 +24,7 @@ namespace Infrastructure
 
         // VibroDAQ's GPIF request (Hardware.cs CommandGpif): its one data byte is the CPLD
         // address, plus 0x80 for a write. GpifEnable sends it with wValue 0x0020, the GPIF enable
-        // bit of VibroDAQ's HardwareCommand; the first commit gives no value for it.
+        // bit of VibroDAQ's HardwareCommand; no value is known for it.
         private const byte RequestGpif = 0xB9;
         private const ushort GpifEnableValue = 0x0020;
 

@@ -1186,7 +1186,7 @@ namespace LogicDAQ.Hardware
             // dmtStandardAx0Dx16Rx2 at 0, which uses mode 5. That mode uses sub mode 1 except in
             // mode 5.
             // Non-PG modes set pg.Mode and pg.SubMode to −1, and SetPGOptions, which runs later,
-            // sets pg.Mode to 2. The first commit gives no values for the analog modes: the 2xRam
+            // sets pg.Mode to 2. No values are known for the analog modes: the 2xRam
             // one packs two samples a word as the 2xRAM digital mode does and takes its values,
             // the PG ones take those of the PG mode of the same width (PG sub mode 2 for 8
             // channels is inferred), and the 1xRam one takes the default branch.
