@@ -21,7 +21,7 @@ namespace ComponentsWPF.Device.Views
             }
             set
             {
-                SetValue(SignatureProperty, (String)value);
+                SetValue(SignatureProperty, value);
             }
         }
 

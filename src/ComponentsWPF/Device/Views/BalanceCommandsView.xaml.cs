@@ -33,7 +33,7 @@ namespace ComponentsWPF.Device.Views
         public BalanceCommandsView()
         {
             InitializeComponent();
-            coordinator = ViewModelBase.CurrentCoordinator as ViewModelCoordinatorBase;
+            coordinator = ViewModelBase.CurrentCoordinator;
             // A local null blocks any inherited DataContext, so Loaded resolves a view model
             // unless one was set explicitly after construction.
             DataContext = null;

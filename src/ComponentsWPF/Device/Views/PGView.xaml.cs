@@ -170,50 +170,50 @@ namespace ComponentsWPF.Device.Views
             }
 
             // The last argument is false for button press and true for release.
-            if (this.OwnVM != null) ((PGViewModel)this.OwnVM).MouseButton(sender, e, false);
+            if (this.OwnVM != null) this.OwnVM.MouseButton(sender, e, false);
 		}
 
         private void Image_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            if (this.OwnVM != null) ((PGViewModel)this.OwnVM).MouseButton(sender, e, true);
+            if (this.OwnVM != null) this.OwnVM.MouseButton(sender, e, true);
 		}
 
 		private void Image_MouseWheel(object sender, MouseWheelEventArgs e)
         {
-            if (this.OwnVM != null) ((PGViewModel)this.OwnVM).MouseWheel(sender, e);
+            if (this.OwnVM != null) this.OwnVM.MouseWheel(sender, e);
 		}
 
 		private void Image_MouseMove(object sender, MouseEventArgs e)
         {
-            if (this.OwnVM != null) ((PGViewModel)this.OwnVM).MouseMovement(sender, e, MouseMoveType.Move);
+            if (this.OwnVM != null) this.OwnVM.MouseMovement(sender, e, MouseMoveType.Move);
 		}
 
 		private void Image_MouseEnter(object sender, MouseEventArgs e)
         {
-            if (this.OwnVM != null) ((PGViewModel)this.OwnVM).MouseMovement(sender, e, MouseMoveType.Enter);
+            if (this.OwnVM != null) this.OwnVM.MouseMovement(sender, e, MouseMoveType.Enter);
 		}
 
 		private void Image_MouseLeave(object sender, MouseEventArgs e)
         {
-            if (this.OwnVM != null) ((PGViewModel)this.OwnVM).MouseMovement(sender, e, MouseMoveType.Leave);
+            if (this.OwnVM != null) this.OwnVM.MouseMovement(sender, e, MouseMoveType.Leave);
 		}
 
 
 		private void Image_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (this.OwnVM != null) ((PGViewModel)this.OwnVM).FocusMovement(sender, e, true);
+            if (this.OwnVM != null) this.OwnVM.FocusMovement(sender, e, true);
 		}
 
 		private void Image_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (this.OwnVM != null) ((PGViewModel)this.OwnVM).FocusMovement(sender, e, false);
+            if (this.OwnVM != null) this.OwnVM.FocusMovement(sender, e, false);
 		}
 
 
 		private void Image_KeyDown(object sender, KeyEventArgs e)
         {
             // -1 is passed as the third argument for every key event coming from the view.
-            if (this.OwnVM != null) ((PGViewModel)this.OwnVM).KeyEvent(sender, e, -1);
+            if (this.OwnVM != null) this.OwnVM.KeyEvent(sender, e, -1);
 		}
 
 #endregion
@@ -225,7 +225,7 @@ namespace ComponentsWPF.Device.Views
         {
 			// Focus is requested even when no view model is attached.
 			this.AImage.Focus();
-            if (this.OwnVM != null) ((PGViewModel)this.OwnVM).AImageLoaded(sender, e);
+            if (this.OwnVM != null) this.OwnVM.AImageLoaded(sender, e);
 		}
 
 
