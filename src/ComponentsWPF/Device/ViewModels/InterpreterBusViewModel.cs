@@ -580,7 +580,7 @@ namespace ComponentsWPF.Device.ViewModels
 
         void SelectedChannelsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            ((DelegateCommand<object>)commandeditinterpreterdialog).RaiseCanExecuteChanged();
+            commandeditinterpreterdialog.RaiseCanExecuteChanged();
         }
 
     }

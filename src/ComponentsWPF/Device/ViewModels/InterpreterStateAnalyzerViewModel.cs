@@ -307,8 +307,8 @@ namespace ComponentsWPF.Device.ViewModels
             TargetDigitalChannelList = targetdigitalchannellist;
             // The buttons were queried before the list boxes were bound; ask again, and again
             // whenever the state rows' selection changes.
-            ((DelegateCommand<object>)commandeditinterpreterdialog).RaiseCanExecuteChanged();
-            SDefs.SelectedCellsChanged += (s, e) => ((DelegateCommand<object>)commandeditinterpreterdialog).RaiseCanExecuteChanged();
+            commandeditinterpreterdialog.RaiseCanExecuteChanged();
+            SDefs.SelectedCellsChanged += (s, e) => commandeditinterpreterdialog.RaiseCanExecuteChanged();
 
             win.ShowInTaskbar = false;
             win.Topmost = false;
@@ -621,7 +621,7 @@ namespace ComponentsWPF.Device.ViewModels
         /// </summary>
         private void SelectedChannelsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            ((DelegateCommand<object>)commandeditinterpreterdialog).RaiseCanExecuteChanged();
+            commandeditinterpreterdialog.RaiseCanExecuteChanged();
         }
     }
 }

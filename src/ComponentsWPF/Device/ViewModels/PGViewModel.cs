@@ -1211,20 +1211,20 @@ namespace ComponentsWPF.Device.ViewModels
     private void RecalcContainers()
     {
       if (AnalogGraphSize.Height == 0)
-        AnalogGraphSize.Height = (double)AnalogGraphContener.ActualHeight;
+        AnalogGraphSize.Height = AnalogGraphContener.ActualHeight;
       if (AnalogGraphSize.Width == 0)
-        AnalogGraphSize.Width = (double)AnalogGraphContener.ActualWidth;
+        AnalogGraphSize.Width = AnalogGraphContener.ActualWidth;
       if (DigitalGraphSize.Height == 0)
         DigitalGraphSize.Height = DigitalGraphContener.ActualHeight;
       if (DigitalGraphSize.Width == 0)
         DigitalGraphSize.Width = DigitalGraphContener.ActualWidth;
       if (XAnalogLegendHeight == 0)
-        XAnalogLegendHeight = (double)XAContener.ActualHeight;
+        XAnalogLegendHeight = XAContener.ActualHeight;
       if (XAnalogCursorLegendHeight == 0)
-        XAnalogCursorLegendHeight = (double)XACContener.ActualHeight;
+        XAnalogCursorLegendHeight = XACContener.ActualHeight;
 
       if (XDigitalLegendHeight == 0)
-        XDigitalLegendHeight = (double)XDContener.ActualHeight;
+        XDigitalLegendHeight = XDContener.ActualHeight;
 
       if (XDigitalCursorLegendHeight == 0)
         XDigitalCursorLegendHeight = XDCContener.ActualHeight;
@@ -1242,9 +1242,9 @@ namespace ComponentsWPF.Device.ViewModels
         // Columns must be from left to right
         if (ControlsColumn != null)
         {
-          double HSum = ControlsColumn.Width.Value + (double)GraphsColumn.Width.Value;
+          double HSum = ControlsColumn.Width.Value + GraphsColumn.Width.Value;
           if (HSum != 0)
-            HF = (double)ControlsColumn.Width.Value / HSum;
+            HF = ControlsColumn.Width.Value / HSum;
           if (HF < 0)
             HF = 0;
           if (HF > 1)
@@ -2078,7 +2078,7 @@ namespace ComponentsWPF.Device.ViewModels
             int HX = (int) HPos.X;
             // Each sample cell is EditGridHorizontalStep pixels wide, so x = 95 with a 30 px step
             // selects XBegin + 3.
-            int HD = HX/(int) EditGridHorizontalStep;
+            int HD = HX/EditGridHorizontalStep;
             // The row index is truncated here, whereas grid drawing rounds the row edges, so a
             // click near a boundary can pick the neighbouring row.
             int HCY = (int) (HPos.Y/DigitalGridSlotHeight);
@@ -2094,7 +2094,7 @@ namespace ComponentsWPF.Device.ViewModels
           {
             Point HPos = e.GetPosition(HImage);
             int HX = (int) HPos.X;
-            int HD = HX/(int) EditGridHorizontalStep;
+            int HD = HX/EditGridHorizontalStep;
             BufferPosition = XBegin + HD;
             ForceRenderGraph();
           } // if (HImage.Source == AnalogGraphImageSource)
