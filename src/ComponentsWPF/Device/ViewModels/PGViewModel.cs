@@ -1067,7 +1067,6 @@ namespace ComponentsWPF.Device.ViewModels
     /// <returns></returns>
     private bool MovePosition(int dx)
     {
-      bool HRes = false;
       int HBP = BufferPosition + dx;
       // Large steps such as the End and Home jumps of 1e9 are clamped here rather than
       // overflowing. The sum can still overflow only when BufferPosition is close to int.MaxValue.
@@ -1120,9 +1119,7 @@ namespace ComponentsWPF.Device.ViewModels
       if (HBP == BufferPosition)
         return false;
       BufferPosition = HBP;
-      HRes = true;
-
-      return HRes;
+      return true;
     } // private bool MovePosition(int dx)
 
     /// <summary>

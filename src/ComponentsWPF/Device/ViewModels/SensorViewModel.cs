@@ -263,8 +263,7 @@ namespace ComponentsWPF.Device.ViewModels
 
 		private bool IsDescriptionOk()
 		{
-			bool res = !string.IsNullOrWhiteSpace(Description);
-			return res;
+			return !string.IsNullOrWhiteSpace(Description);
 		}
 
 		protected override bool IsDialogOk()
