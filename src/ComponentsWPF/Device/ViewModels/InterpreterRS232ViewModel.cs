@@ -302,7 +302,7 @@ namespace ComponentsWPF.Device.ViewModels
       Interpreter = interpreter;
       // Assumes the decoder is an InterpreterRS232; if it is not, the cast gives null and the
       // serial-specific reads below throw.
-      ComponentsWPF.Interpreters.InterpreterRS232 interpreterspi = Interpreter as ComponentsWPF.Interpreters.InterpreterRS232;
+      ComponentsWPF.Interpreters.InterpreterRS232 interpreterrs232 = Interpreter as ComponentsWPF.Interpreters.InterpreterRS232;
       ItemNumber = itemnumber;
       List<DigitalChannelViewModel> dchannellist;
       dchannellist = DigitalChannelList as List<DigitalChannelViewModel>;
@@ -337,17 +337,17 @@ namespace ComponentsWPF.Device.ViewModels
       
       // Each selected index comes from looking up the stored value's payload; the casts assume the
       // enum values equal the payloads in the lists.
-      BaudRateListSelectedIndex = BaudRateList.GetIndex(interpreterspi.BaudRate);
+      BaudRateListSelectedIndex = BaudRateList.GetIndex(interpreterrs232.BaudRate);
 
-      DataLengthListSelectedIndex = DataLengthList.GetIndex(interpreterspi.DataLength);
+      DataLengthListSelectedIndex = DataLengthList.GetIndex(interpreterrs232.DataLength);
 
-      ParityListSelectedIndex = ParityList.GetIndex((int)interpreterspi.Parity);
+      ParityListSelectedIndex = ParityList.GetIndex((int)interpreterrs232.Parity);
 
-      StopBitsListSelectedIndex = StopBitsList.GetIndex((int)interpreterspi.StopBits);
+      StopBitsListSelectedIndex = StopBitsList.GetIndex((int)interpreterrs232.StopBits);
 
-      OrderListSelectedIndex = OrderList.GetIndex((int)interpreterspi.Order);
+      OrderListSelectedIndex = OrderList.GetIndex((int)interpreterrs232.Order);
 
-      TypeListSelectedIndex = TypeList.GetIndex((int)interpreterspi.Type);
+      TypeListSelectedIndex = TypeList.GetIndex((int)interpreterrs232.Type);
 
 
       // show the window
@@ -409,7 +409,7 @@ namespace ComponentsWPF.Device.ViewModels
 
     protected override void SaveOkDialog()
     {
-      ComponentsWPF.Interpreters.InterpreterRS232 interpreterspi = Interpreter as ComponentsWPF.Interpreters.InterpreterRS232;
+      ComponentsWPF.Interpreters.InterpreterRS232 interpreterrs232 = Interpreter as ComponentsWPF.Interpreters.InterpreterRS232;
       Interpreter.Format = InterpreterFormat;
       Interpreter.Name = InterpreterName;
       Interpreter.EnvelopeBrush = new SolidColorBrush(InterpreterEnvelopeBrush.Color);
@@ -418,12 +418,12 @@ namespace ComponentsWPF.Device.ViewModels
       Interpreter.WarningBrush = new SolidColorBrush(InterpreterWarningBrush.Color);
       // Only the first channel slot is written, because the serial decoder uses a single input.
       Interpreter.ChannelList[0] = TargetDigitalChannelList[TargetDigitalChannelListDataSelectedIndex].PinID;
-      interpreterspi.BaudRate = (int)BaudRateList[BaudRateListSelectedIndex].PayLoad;
-      interpreterspi.DataLength = (int)DataLengthList[DataLengthListSelectedIndex].PayLoad;
-      interpreterspi.Parity = (RS232ParityType)ParityList[ParityListSelectedIndex].PayLoad;
-      interpreterspi.StopBits = (RS232StopBitType)StopBitsList[StopBitsListSelectedIndex].PayLoad;
-      interpreterspi.Order = (RS232OrderType)OrderList[OrderListSelectedIndex].PayLoad;
-      interpreterspi.Type = (RS232StandardType)TypeList[TypeListSelectedIndex].PayLoad;
+      interpreterrs232.BaudRate = (int)BaudRateList[BaudRateListSelectedIndex].PayLoad;
+      interpreterrs232.DataLength = (int)DataLengthList[DataLengthListSelectedIndex].PayLoad;
+      interpreterrs232.Parity = (RS232ParityType)ParityList[ParityListSelectedIndex].PayLoad;
+      interpreterrs232.StopBits = (RS232StopBitType)StopBitsList[StopBitsListSelectedIndex].PayLoad;
+      interpreterrs232.Order = (RS232OrderType)OrderList[OrderListSelectedIndex].PayLoad;
+      interpreterrs232.Type = (RS232StandardType)TypeList[TypeListSelectedIndex].PayLoad;
 
       // A new decoder is added to both the full and the inactive list; an existing one only has
       // its shown name refreshed.

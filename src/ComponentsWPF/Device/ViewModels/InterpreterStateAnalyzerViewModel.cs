@@ -518,10 +518,10 @@ namespace ComponentsWPF.Device.ViewModels
         public void Drop(object sender, DragEventArgs e)
         {
             ListBox lb = (ListBox)sender;
-            DigitalChannelViewModel inchannel =
+            DigitalChannelViewModel pointedchannel =
                 Helpers.GetObjectDataFromPoint(lb, e.GetPosition(lb)) as DigitalChannelViewModel;
 
-            DigitalChannelViewModel outchannel =
+            DigitalChannelViewModel draggedchannel =
                 e.Data.GetData(typeof(DigitalChannelViewModel)) as DigitalChannelViewModel;
 
             // CurrentSourceListBox is non-null only during a drag started by PreviewMouseMove. A
@@ -531,77 +531,76 @@ namespace ComponentsWPF.Device.ViewModels
             {
                 if (!CurrentSourceListBox.Equals(lb) || (CurrentSourceListBox.Equals(VTList)))
                 {
-                    // Here inlist is the list the channel leaves and outlist is the list it joins.
-                    // When both are the target list, the drop is a reorder.
-                    ObservableCollection<DigitalChannelViewModel> inlist = null;
-                    ObservableCollection<DigitalChannelViewModel> outlist = null;
+                    // When fromlist and tolist are both the target list, the drop is a reorder.
+                    ObservableCollection<DigitalChannelViewModel> fromlist = null;
+                    ObservableCollection<DigitalChannelViewModel> tolist = null;
                     bool sortincollection = false;
 
                     if (CurrentSourceListBox.Equals(VSList))
                     {
-                        inlist = SourceDigitalChannelList;
-                        outlist = TargetDigitalChannelList;
+                        fromlist = SourceDigitalChannelList;
+                        tolist = TargetDigitalChannelList;
                     }
                     else if (lb.Equals(VTList))
                     {
-                        inlist = TargetDigitalChannelList;
-                        outlist = TargetDigitalChannelList;
+                        fromlist = TargetDigitalChannelList;
+                        tolist = TargetDigitalChannelList;
                     }
                     else
                     {
-                        inlist = TargetDigitalChannelList;
-                        outlist = SourceDigitalChannelList;
+                        fromlist = TargetDigitalChannelList;
+                        tolist = SourceDigitalChannelList;
                         sortincollection = true;
                     }
 
-                    if (outchannel != null)
+                    if (draggedchannel != null)
                     {
-                        if (inlist.Equals(outlist))
+                        if (fromlist.Equals(tolist))
                         {
                             // Dropping a channel onto itself leaves the order unchanged. Otherwise
                             // the channel is removed first and then inserted before the channel
                             // under the pointer, or appended if the pointer is on empty space.
-                            if (!outchannel.Equals(inchannel))
+                            if (!draggedchannel.Equals(pointedchannel))
                             {
-                                TargetDigitalChannelList.Remove(outchannel);
+                                TargetDigitalChannelList.Remove(draggedchannel);
                                 int insertindex = -1;
-                                if (inchannel != null)
-                                    insertindex = TargetDigitalChannelList.IndexOf(inchannel);
+                                if (pointedchannel != null)
+                                    insertindex = TargetDigitalChannelList.IndexOf(pointedchannel);
                                 if (insertindex >= 0)
-                                    TargetDigitalChannelList.Insert(insertindex, outchannel);
+                                    TargetDigitalChannelList.Insert(insertindex, draggedchannel);
                                 else
-                                    TargetDigitalChannelList.Add(outchannel);
+                                    TargetDigitalChannelList.Add(draggedchannel);
                             }
                         }
                         else
                         {
-                            inlist.Remove(outchannel);
+                            fromlist.Remove(draggedchannel);
                             // As with the buttons, channels returned to the source list are
                             // re-inserted in PinID order.
                             if (sortincollection)
                             {
                                 bool isadd = false;
-                                for(int i = 0; i < outlist.Count; i++)
+                                for(int i = 0; i < tolist.Count; i++)
                                 {
-                                    if (outlist[i].PinID > outchannel.PinID)
+                                    if (tolist[i].PinID > draggedchannel.PinID)
                                     {
-                                        outlist.Insert(i, outchannel);
+                                        tolist.Insert(i, draggedchannel);
                                         isadd = true;
                                         break;
                                     }
                                 }
                                 if (!isadd)
-                                    outlist.Add(outchannel);
+                                    tolist.Add(draggedchannel);
                             }
                             else
                             {
                                 int insertindex = -1;
-                                if (inchannel != null)
-                                    insertindex = outlist.IndexOf(inchannel);
+                                if (pointedchannel != null)
+                                    insertindex = tolist.IndexOf(pointedchannel);
                                 if (insertindex >= 0)
-                                    outlist.Insert(insertindex, outchannel);
+                                    tolist.Insert(insertindex, draggedchannel);
                                 else
-                                    outlist.Add(outchannel);
+                                    tolist.Add(draggedchannel);
                             }
 
                         }
