@@ -892,13 +892,13 @@ namespace ComponentsWPF.Device.ViewModels
             if (tup != null)
             {
                 CursorGroup group = tup.Item4;
-                bool isYCursor = tup.Item1;
+                bool isFFT = tup.Item1;
 
                 // A null group reaches every listener. A non-null group reaches only the view
                 // model that owns that cursor group.
                 if (group == null || Object.Equals(group, UsedCursorGroup))
                 {
-                    if (! isYCursor)
+                    if (! isFFT)
                     {
                         CursorType ct = tup.Item2;
                         int pos = tup.Item3, digval = 0;
@@ -1002,9 +1002,9 @@ namespace ComponentsWPF.Device.ViewModels
             if (! Coordinator.IsActive)
                 return true;
 
-            DigitalChannelViewModel digitalchannelpatternwidth = ob as DigitalChannelViewModel;
+            DigitalChannelViewModel digitalchannelpattern = ob as DigitalChannelViewModel;
 
-            return (digitalchannelpatternwidth != null && digitalchannelpatternwidth.IsDigitalChannelActive);
+            return (digitalchannelpattern != null && digitalchannelpattern.IsDigitalChannelActive);
         }
         private void CommandDigitalChannelPatternChangeExecute(object ob)
         {
@@ -1012,10 +1012,10 @@ namespace ComponentsWPF.Device.ViewModels
                 return;
 
 
-            DigitalChannelViewModel digitalchannelpatternwidth = ob as DigitalChannelViewModel;
-            if (digitalchannelpatternwidth != null && digitalchannelpatternwidth.IsDigitalChannelActive)
+            DigitalChannelViewModel digitalchannelpattern = ob as DigitalChannelViewModel;
+            if (digitalchannelpattern != null && digitalchannelpattern.IsDigitalChannelActive)
             {
-                digitalchannelpatternwidth.NextPattern();
+                digitalchannelpattern.NextPattern();
 
                 commanddigitalchannelpatternchange.RaiseCanExecuteChanged();
             }
@@ -1228,13 +1228,13 @@ namespace ComponentsWPF.Device.ViewModels
             ReadOptions(Coordinator.HardwareOptions);
             RecalculateAllItemHeights();
 
-            ObservableCollection<DigitalChannelViewModel> frominterpreterlist = new ObservableCollection<DigitalChannelViewModel>();
+            ObservableCollection<DigitalChannelViewModel> inactiveinterpreterlist = new ObservableCollection<DigitalChannelViewModel>();
             foreach (DigitalChannelViewModel dcl in InterpreterList)
             {
                 dcl.IsDigitalChannelActive = false;
-                frominterpreterlist.Add(dcl);
+                inactiveinterpreterlist.Add(dcl);
             }
-            InActiveInterpreterList = frominterpreterlist;
+            InActiveInterpreterList = inactiveinterpreterlist;
 
             commandresettodefaultsdigitalchannels.RaiseCanExecuteChanged();
             commandremoveinterpreter.RaiseCanExecuteChanged();
@@ -1574,13 +1574,13 @@ namespace ComponentsWPF.Device.ViewModels
             int[] inact = new int[0];
             bag.SetOption(OptionNameVersion("InActiveChannelSeq"), inact);
 
-            ObservableCollection<DigitalChannelViewModel> frominterpreterlist = new ObservableCollection<DigitalChannelViewModel>();
+            ObservableCollection<DigitalChannelViewModel> inactiveinterpreterlist = new ObservableCollection<DigitalChannelViewModel>();
             foreach (DigitalChannelViewModel dcl in InterpreterList)
             {
                 dcl.IsDigitalChannelActive = false;
-                frominterpreterlist.Add(dcl);
+                inactiveinterpreterlist.Add(dcl);
             }
-            InActiveInterpreterList = frominterpreterlist;
+            InActiveInterpreterList = inactiveinterpreterlist;
             WriteInterpreterSequences();
 
             foreach (DigitalChannelViewModel dcl in InterpreterList)
@@ -1624,8 +1624,8 @@ namespace ComponentsWPF.Device.ViewModels
             int[] intpr = (int[])bag.GetOption(OptionNameVersion("InterpreterSeq"));
             int[] intpt = (int[])bag.GetOption(OptionNameVersion("InterpreterType"));
 
-            ObservableCollection<DigitalChannelViewModel> from = new ObservableCollection<DigitalChannelViewModel>();
-            ObservableCollection<DigitalChannelViewModel> frominterpreterlist = new ObservableCollection<DigitalChannelViewModel>();
+            ObservableCollection<DigitalChannelViewModel> interpreterlist = new ObservableCollection<DigitalChannelViewModel>();
+            ObservableCollection<DigitalChannelViewModel> inactiveinterpreterlist = new ObservableCollection<DigitalChannelViewModel>();
             InterpreterSlots = new bool[100];
             for (int i = 0; i < 100; i++)
                 InterpreterSlots[i] = false;
@@ -1651,12 +1651,12 @@ namespace ComponentsWPF.Device.ViewModels
                     }
                 }
                 dcvm.IsDigitalChannelActive = ! itinact;
-                from.Add(dcvm);
+                interpreterlist.Add(dcvm);
                 if (itinact)
-                    frominterpreterlist.Add(dcvm);
+                    inactiveinterpreterlist.Add(dcvm);
             }
-            InterpreterList = from;
-            InActiveInterpreterList = frominterpreterlist;
+            InterpreterList = interpreterlist;
+            InActiveInterpreterList = inactiveinterpreterlist;
 
             base.ReadOptions(bag);
 
