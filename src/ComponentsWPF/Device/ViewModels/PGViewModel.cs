@@ -870,13 +870,13 @@ namespace ComponentsWPF.Device.ViewModels
         return;
       var HNum = -1;
       var HChange = -1;
-      bool HDonnow = false;
+      bool HHandled = false;
       bool HChanged = false;
       if (evtype < 0)
       {
         // Known keys, including Tab, are marked handled so that WPF does not also act on them. Tab
         // therefore has no effect of its own here and does not move focus.
-        HDonnow = true;
+        HHandled = true;
         {
           switch (e.Key)
           {
@@ -929,7 +929,7 @@ namespace ComponentsWPF.Device.ViewModels
               break;
 
             default:
-              HDonnow = false;
+              HHandled = false;
               break;
           } // switch (e.Key)
         }
@@ -985,10 +985,10 @@ namespace ComponentsWPF.Device.ViewModels
         {
           ForceRenderGraph();
         } // if (HChanged)
-        if (HDonnow)
+        if (HHandled)
         {
           e.Handled = true;
-        } // if (HDonnow)
+        } // if (HHandled)
       } // if (evtype < 0)   
     } // void KeyEvent(object sender, KeyEventArgs e, int evtype)
 
@@ -1801,8 +1801,8 @@ namespace ComponentsWPF.Device.ViewModels
     /// </summary>
     private void RenderAnalogSignal()
     {
-      int HText = (int) AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelHeight);
-      int HCapt = HText/4;
+      int HHeight = (int) AnalogGraphPresenter.GetParameter(IGraphDrawingParameters.igdpPixelHeight);
+      int HCapt = HHeight/4;
       int AHWave;
       int AHWaveY1 = 0;
       int AHWaveY2;
@@ -1815,8 +1815,8 @@ namespace ComponentsWPF.Device.ViewModels
         return;
       if (UsedDigitalChannelsList == null)
         return;
-      AHWave = HText - 3*HCapt;
-      AHWaveY2 = HText - HCapt;
+      AHWave = HHeight - 3*HCapt;
+      AHWaveY2 = HHeight - HCapt;
       DigitalChannelViewModel UsedDParams = UsedDigitalChannelsList.GetDigitalChannelViewModel(BufferChannel);
       if (UsedDParams == null)
         return;
