@@ -2329,13 +2329,13 @@ namespace ComponentsWPF.Device.ViewModels
 
                 int currentx;
                 int i;
-                double vmin = 0;
-                double vmax = 0;
+                double asample = 0;
+                double bsample = 0;
 
                 double wd = iwidth;
                 double wt = tmpdatalen;
 
-                #region more samples, than pixels
+                #region less samples, than pixels
 
                 // This is the path with no more samples than pixels. TDataAMin holds channel A's
                 // sample and TDataBMin holds channel B's sample; the Max arrays are not written
@@ -2357,22 +2357,22 @@ namespace ComponentsWPF.Device.ViewModels
                         // and 10 samples, sample 3 lands at x = floor(3*500/10) = 150.
                         currentx = (int)Math.Floor(i * wd / wt);
 
-                        // If a buffer is null, the previous vmin/vmax value is stored again, so
-                        // TDataA/TDataB may hold stale values for a missing channel.
+                        // If a buffer is null, the previous asample/bsample value is stored again,
+                        // so TDataA/TDataB may hold stale values for a missing channel.
                         if (AnalogDataBufferA != null)
                         {
-                            vmin = ProbeA * AnalogDataBufferA[i + XBegin + ExtraPosOffset];
+                            asample = ProbeA * AnalogDataBufferA[i + XBegin + ExtraPosOffset];
                         }
 
                         if (AnalogDataBufferB != null)
                         {
-                            vmax = ProbeB * AnalogDataBufferB[i + XBegin + ExtraPosOffset];
+                            bsample = ProbeB * AnalogDataBufferB[i + XBegin + ExtraPosOffset];
                         }
 
-                        TDataAMin[IndirectBufLength] = vmin;
-                        TDataBMin[IndirectBufLength] = vmax;
+                        TDataAMin[IndirectBufLength] = asample;
+                        TDataBMin[IndirectBufLength] = bsample;
                         // The AB arrays hold the sum A + B for each point.
-                        TDataABMin[IndirectBufLength] = vmin + vmax;
+                        TDataABMin[IndirectBufLength] = asample + bsample;
 
                         IndirectBuf[IndirectBufLength] = currentx;
                         IndirectBufLength++;
@@ -2382,17 +2382,17 @@ namespace ComponentsWPF.Device.ViewModels
 
                 #endregion
 
-                #region less samples, than pixels
+                #region more samples, than pixels
 
                 // This is the path with more samples than pixels. Each column takes the min and
                 // max over samples [xtmp, i). For example, 10000 samples on 500 pixels gives 20
                 // samples per column, and column 0 covers XBegin..XBegin+19.
-                double vxmin = 0;
-                double vxmax = 0;
-                double vymin = 0;
-                double vymax = 0;
+                double amin = 0;
+                double amax = 0;
+                double bmin = 0;
+                double bmax = 0;
 
-                double vmax2, vmax4;
+                double abmin, abmax;
                 int xtmp;
 
                 // These arrays are cleared for every column but never read.
@@ -2412,15 +2412,15 @@ namespace ComponentsWPF.Device.ViewModels
                     {
                         // Each column's min and max start from its first sample and widen over the
                         // rest of the column.
-                        vxmin = vxmax = ProbeA * (AnalogDataBufferA[xtmp]);
+                        amin = amax = ProbeA * (AnalogDataBufferA[xtmp]);
                     }
 
                     if (AnalogDataBufferB != null)
                     {
-                        vymin = vymax = ProbeB * (AnalogDataBufferB[xtmp]);
+                        bmin = bmax = ProbeB * (AnalogDataBufferB[xtmp]);
                     }
 
-                    vmax2 = vmax4 = vxmin + vymin;
+                    abmin = abmax = amin + bmin;
 
                     // i is the first sample of the next column, capped at XEnd, so the last column
                     // ends at XEnd.
@@ -2436,50 +2436,48 @@ namespace ComponentsWPF.Device.ViewModels
                     {
                         if (AnalogDataBufferA != null)
                         {
-                            // vmin holds channel A's sample and vmax holds channel B's sample
-                            // here, despite the names.
-                            vmin = ProbeA * AnalogDataBufferA[k];
+                            asample = ProbeA * AnalogDataBufferA[k];
                         }
 
                         if (AnalogDataBufferB != null)
                         {
-                            vmax = ProbeB * AnalogDataBufferB[k];
+                            bsample = ProbeB * AnalogDataBufferB[k];
                         }
 
-                        if (vmin < vxmin)
+                        if (asample < amin)
                         {
-                            vxmin = vmin;
+                            amin = asample;
                         }
-                        else if (vmin > vxmax)
+                        else if (asample > amax)
                         {
-                            vxmax = vmin;
-                        }
-
-                        if (vmax < vymin)
-                        {
-                            vymin = vmax;
-                        }
-                        else if (vmax > vymax)
-                        {
-                            vymax = vmax;
+                            amax = asample;
                         }
 
-                        if (vmin + vmax < vmax2)
+                        if (bsample < bmin)
                         {
-                            vmax2 = vmin + vmax;
+                            bmin = bsample;
                         }
-                        else if (vmin + vmax > vmax4)
+                        else if (bsample > bmax)
                         {
-                            vmax4 = vmin + vmax;
+                            bmax = bsample;
+                        }
+
+                        if (asample + bsample < abmin)
+                        {
+                            abmin = asample + bsample;
+                        }
+                        else if (asample + bsample > abmax)
+                        {
+                            abmax = asample + bsample;
                         }
                     }
 
-                    TDataAMin[currentx] = vxmin;
-                    TDataAMax[currentx] = vxmax;
-                    TDataBMin[currentx] = vymin;
-                    TDataBMax[currentx] = vymax;
-                    TDataABMin[currentx] = vmax2;
-                    TDataABMax[currentx] = vmax4;
+                    TDataAMin[currentx] = amin;
+                    TDataAMax[currentx] = amax;
+                    TDataBMin[currentx] = bmin;
+                    TDataBMax[currentx] = bmax;
+                    TDataABMin[currentx] = abmin;
+                    TDataABMax[currentx] = abmax;
 
                     // The next column starts where this one ended, so no sample is skipped.
                     xtmp = i;
