@@ -1574,9 +1574,9 @@ namespace ComponentsWPF.Device.ViewModels
                 return;
             }
 
-            bool cond = AnalogDisableRendering || AnalogGraphVisible != Visibility.Visible ||
+            bool norendering = AnalogDisableRendering || AnalogGraphVisible != Visibility.Visible ||
                           AnalogGraphPresenter == null;
-            if (cond)
+            if (norendering)
             {
                 return;
             }
@@ -1590,11 +1590,11 @@ namespace ComponentsWPF.Device.ViewModels
             bool reyshiftA = (PendingRenderingRequests & RenderChangeType.rctYShiftA) != 0;
             bool reyshiftB = (PendingRenderingRequests & RenderChangeType.rctYShiftB) != 0;
 
-            bool redata4 = (PendingRenderingRequests & RenderChangeType.rctAnalogData) != 0;
+            bool reanalogdata = (PendingRenderingRequests & RenderChangeType.rctAnalogData) != 0;
 
             if (reanalogw || rexrange)
             {
-                if (!cond)
+                if (!norendering)
                 {
                     PrepareXALegend();
                 }
@@ -1602,16 +1602,16 @@ namespace ComponentsWPF.Device.ViewModels
 
             if (reanalogh || reyrange || reyshiftA || reyshiftB)
             {
-                if (!cond)
+                if (!norendering)
                 {
                     PrepareYALegend();
                     PrepareYBLegend();
                 }
             }
 
-            if (!cond)
+            if (!norendering)
             {
-                if (reanalogh || reanalogw || rexrange || reyrange || redata || reyshiftA || reyshiftB || redata4)
+                if (reanalogh || reanalogw || rexrange || reyrange || redata || reyshiftA || reyshiftB || reanalogdata)
                 {
                     // The screen buffers are rebuilt only when the data, the range or the width
                     // changed. Height and shift changes reuse them.
@@ -1887,8 +1887,8 @@ namespace ComponentsWPF.Device.ViewModels
         private void RenderOneCursor(Line Ln, CursorType ct, int w, int h)
         {
             int cpos = UsedCursorGroup.GetCursorPositionSamples(ct);
-            bool cond = UsedMeasure != null && cpos >= XBegin && cpos <= XEnd;
-            if (!cond)
+            bool inview = UsedMeasure != null && cpos >= XBegin && cpos <= XEnd;
+            if (!inview)
             {
                 Ln.Visibility = Visibility.Hidden;
                 return;
@@ -1907,9 +1907,9 @@ namespace ComponentsWPF.Device.ViewModels
 
         private void RenderAnalogCursors()
         {
-            bool cond = AnalogDisableRendering || AnalogGraphVisible != Visibility.Visible ||
+            bool norendering = AnalogDisableRendering || AnalogGraphVisible != Visibility.Visible ||
                  AnalogGraphPresenter == null;
-            if (cond)
+            if (norendering)
             {
                 return;
             }
