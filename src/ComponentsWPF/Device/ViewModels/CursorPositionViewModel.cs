@@ -45,10 +45,10 @@ namespace ComponentsWPF.Device.ViewModels
             glob.CommandSelectCursor.RegisterCommand(commandselectcursor);
             glob.CommandSelectCursorUnit.RegisterCommand(commandselectcursorunit);
 
-            ObservableCollection<CursorListItemViewModel> temp;
+            ObservableCollection<CursorListItemViewModel> cursoritems;
             if (CursorTDisabled)
             {
-                temp = new ObservableCollection<CursorListItemViewModel>
+                cursoritems = new ObservableCollection<CursorListItemViewModel>
                 {
                     new CursorListItemViewModel(CursorType.X,"X",Constants.CursorXColor,C==CursorType.X,this),
                     new CursorListItemViewModel(CursorType.Y,"Y",Constants.CursorYColor,C==CursorType.Y,this),
@@ -57,7 +57,7 @@ namespace ComponentsWPF.Device.ViewModels
             }
             else
             {
-                temp = new ObservableCollection<CursorListItemViewModel>
+                cursoritems = new ObservableCollection<CursorListItemViewModel>
                 {
                     new CursorListItemViewModel(CursorType.X,"X",Constants.CursorXColor,C==CursorType.X,this),
                     new CursorListItemViewModel(CursorType.Y,"Y",Constants.CursorYColor,C==CursorType.Y,this),
@@ -67,7 +67,7 @@ namespace ComponentsWPF.Device.ViewModels
             }
             // Exactly one item is expected to match C. If none matches, CheckedCursorItem stays
             // null, and the later position calculation will throw when it reads from it.
-            foreach (CursorListItemViewModel cl in temp)
+            foreach (CursorListItemViewModel cl in cursoritems)
             {
                 if (cl.IsChecked)
                 {
@@ -76,21 +76,21 @@ namespace ComponentsWPF.Device.ViewModels
                     CheckedCursorItem = cl;
                 }
                 // Each item is given the shared list so it can refer to its siblings.
-                cl.ParentList = temp;
+                cl.ParentList = cursoritems;
             }
-            CursorList = temp;
+            CursorList = cursoritems;
             /*CursorLunits*/
             ChannelAItem = new CursorUnitListItemViewModel(CursorUnitType.VoltageChannelA, Strings.CursorUnitHeaderVoltageChannelA, cut == CursorUnitType.VoltageChannelA, this);
             ChannelBItem = new CursorUnitListItemViewModel(CursorUnitType.VoltageChannelB, Strings.CursorUnitHeaderVoltageChannelB, cut == CursorUnitType.VoltageChannelB, this);
             FrequencyItem = new CursorUnitListItemViewModel(CursorUnitType.Frequency, Strings.CursorUnitHeaderFrequency, cut == CursorUnitType.Frequency, this);
             TimeItem = new CursorUnitListItemViewModel(CursorUnitType.Time, Strings.CursorUnitHeaderTime, cut == CursorUnitType.Time, this);
                 
-            ObservableCollection<CursorUnitListItemViewModel> temp1;
+            ObservableCollection<CursorUnitListItemViewModel> unititems;
             // The first unit is frequency for FFT and time for scope; InitFromMeasure falls back
             // to this same unit.
             if (IsFFT)
             {
-                temp1 = new ObservableCollection<CursorUnitListItemViewModel>
+                unititems = new ObservableCollection<CursorUnitListItemViewModel>
                 {
                     FrequencyItem,
                     new CursorUnitListItemViewModel(CursorUnitType.SamplesCount, Strings.CursorUnitHeaderSamples, cut == CursorUnitType.SamplesCount, this),
@@ -100,7 +100,7 @@ namespace ComponentsWPF.Device.ViewModels
             }
             else
             {
-                temp1 = new ObservableCollection<CursorUnitListItemViewModel>
+                unititems = new ObservableCollection<CursorUnitListItemViewModel>
                 {
                     TimeItem,
                     new CursorUnitListItemViewModel(CursorUnitType.SamplesCount, Strings.CursorUnitHeaderSamples, cut == CursorUnitType.SamplesCount, this),
@@ -110,20 +110,20 @@ namespace ComponentsWPF.Device.ViewModels
             }
             // As with cursors, one unit item must match cut, or CheckedCursorUnitItem is null when
             // RecalculateCursorPosition runs below.
-            foreach (CursorUnitListItemViewModel cl in temp1)
+            foreach (CursorUnitListItemViewModel cl in unititems)
             {
                 if (cl.IsChecked)
                 {
                     CheckedCursorUnitItem = cl;
                 }
-                cl.ParentList = temp1;
+                cl.ParentList = unititems;
             }
             if (Coordinator != null) 
                 Coordinator.LocalEventAggregator.GetEvent<CursorPositionMoved>().Subscribe(OnCursorPositionMoved, true);
             VoltageLabelVisibility = Visibility.Collapsed;
             // Channel A and B units are left enabled until InitFromMeasure sets them from the
             // measure.
-            CursorUnitsList = temp1;
+            CursorUnitsList = unititems;
             RecalculateCursorPosition();
         }
 

@@ -337,11 +337,11 @@ namespace ComponentsWPF.Device.ViewModels
 			this.ChannelBItem = new CursorUnitListItemViewModel(CursorUnitType.VoltageChannelB, Strings.CursorUnitHeaderVoltageChannelB, (cut == CursorUnitType.VoltageChannelB), this);
             this.FrequencyItem = new CursorUnitListItemViewModel(CursorUnitType.Frequency, Strings.CursorUnitHeaderFrequency, (cut == CursorUnitType.Frequency), this);
 
-			ObservableCollection<CursorUnitListItemViewModel> uits;
+			ObservableCollection<CursorUnitListItemViewModel> unititems;
             // In FFT mode the Time and SamplesCount units are not offered.
             if (this.IsFFT)
             {
-                uits = new ObservableCollection<CursorUnitListItemViewModel>(new CursorUnitListItemViewModel[]
+                unititems = new ObservableCollection<CursorUnitListItemViewModel>(new CursorUnitListItemViewModel[]
                 {
                     this.FrequencyItem,
 					this.ChannelAItem,
@@ -350,7 +350,7 @@ namespace ComponentsWPF.Device.ViewModels
             }
             else
             {
-				uits = new ObservableCollection<CursorUnitListItemViewModel>(new CursorUnitListItemViewModel[]
+				unititems = new ObservableCollection<CursorUnitListItemViewModel>(new CursorUnitListItemViewModel[]
 				{
 					new CursorUnitListItemViewModel(CursorUnitType.Time, Strings.CursorUnitHeaderTime, (cut == CursorUnitType.Time), this),
 					this.FrequencyItem,
@@ -360,14 +360,14 @@ namespace ComponentsWPF.Device.ViewModels
 				});
 			}
 
-            foreach (CursorUnitListItemViewModel v in uits)
+            foreach (CursorUnitListItemViewModel v in unititems)
             {
                 if (v.IsChecked)
                 {
                     this.CheckedCursorUnitItem = v;
                 }
 
-                v.ParentList = uits;
+                v.ParentList = unititems;
             }
 
             //SubscribeEvents
@@ -380,7 +380,7 @@ namespace ComponentsWPF.Device.ViewModels
 
             this.VoltageLabelVisibility = Visibility.Collapsed;
 
-			this.CursorUnitsList = uits;
+			this.CursorUnitsList = unititems;
 
 			// The voltage label is not recalculated here, so it stays collapsed even when a
 			// channel unit was passed in until the user picks a unit.

@@ -320,15 +320,15 @@ namespace ComponentsWPF.Device.ViewModels
 
         private void OnOptionsSyncRequired(object ob)
         {
-            var sender = ob as Tuple<ViewModelBase, string>;
+            var request = ob as Tuple<ViewModelBase, string>;
             // Requests raised by this panel are ignored. Payloads that are not a
             // Tuple<ViewModelBase, string> are also ignored.
-            if ((sender != null) && (sender.Item1 != this))
+            if ((request != null) && (request.Item1 != this))
             {
                 if ((Coordinator != null)
                 && (Coordinator.HardwareOptions != null))
                 {
-                    var propname = sender.Item2;
+                    var propname = request.Item2;
                     // Handles only the four properties whose setters call RequestOptionsSync. Edge
                     // and noise rejection are neither sent nor received, so a property added to
                     // one side must also be added to the other.
@@ -374,8 +374,8 @@ namespace ComponentsWPF.Device.ViewModels
             // GetProperUnit then supplies the scale factor and the unit prefix for the hint.
             double tl = TriggerLevel / 1000d;
             string unit;
-            var x = Helpers.GetProperUnit(tl, out unit);
-            tl *= x;
+            var multiplier = Helpers.GetProperUnit(tl, out unit);
+            tl *= multiplier;
             TriggerLevelHint = Helpers.RoundInUnit(tl).ToString() + " " + unit + "V";
         }
 
