@@ -335,11 +335,11 @@ namespace ComponentsWPF.Device.ViewModels
         protected override bool IsDialogOk()
         {
             // Only one message is shown: a missing channel is reported before a bad name.
-            bool bOK = (TargetDigitalChannelList.Count > 0);
+            bool bChannels = (TargetDigitalChannelList.Count > 0);
             bool bName = IsNameOk();
             string errmsg = null;
 
-            if (!bOK){
+            if (!bChannels){
                 errmsg = Strings.MsgBoxErrorInterpreterChannels;
             }
             else if (!bName){

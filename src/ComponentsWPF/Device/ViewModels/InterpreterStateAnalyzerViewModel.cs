@@ -351,12 +351,12 @@ namespace ComponentsWPF.Device.ViewModels
         /// </summary>
         protected override bool IsDialogOk()
         {
-            bool isDialogOk = TargetDigitalChannelList.Count > 0;
+            bool hasChannels = TargetDigitalChannelList.Count > 0;
             
             bool nameIsOk = IsNameOk();
 
             string msg = null;
-            if (!isDialogOk)
+            if (!hasChannels)
                 msg = Strings.MsgBoxErrorInterpreterChannels;
             else if (!nameIsOk)
                 msg = Strings.MsgBoxErrorInterpreterName;
