@@ -57,7 +57,7 @@ namespace ComponentsWPF.Device.ViewModels
     private System.Windows.Media.ImageSource _analoggraphimagesource;
     private Visibility _analoggraphvisible;
     private System.Windows.Shapes.Line DLineCursorX;
-    private System.Windows.Controls.UserControl SignalViewUserControl;
+    private System.Windows.Controls.UserControl PGViewUserControl;
     private System.Windows.Controls.Border DigitalGraphContener;
     private IGraphDrawing DigitalGraphPresenter;
     private System.Windows.Media.ImageSource _digitalgraphimagesource;
@@ -529,7 +529,7 @@ namespace ComponentsWPF.Device.ViewModels
         XACContener = XACcont;
         XDContener = XDcont;
         XDCContener = XDCcont;
-        SignalViewUserControl = usrctrl;
+        PGViewUserControl = usrctrl;
         AnalogGraphRow = pAnalogGraphRow;
         DigitalGraphRow = pDigitalGraphRow;
         ControlsColumn = pControlsColumn;
