@@ -811,7 +811,7 @@ namespace ComponentsWPF.Device.ViewModels
       XViewPort = (int)(ab * XBeginMax);
       // Large and small changes are in scrollbar units, so they move 10 samples and 1 sample.
       XLargeChange = 10000;
-      XSmallChange = 1000;
+      XSmallChange = ScrollBarResolution;
     } // private void OnHorizontalDeltaChanged()
 
     /// <summary>
@@ -1631,9 +1631,9 @@ namespace ComponentsWPF.Device.ViewModels
     {
       if (vertical)
       {
-        for (Int32 i = 0; i <= iy; i += 4)
+        for (Int32 i = 0; i <= iy; i += AnalogGridEmptyDots + AnalogGridFullDots)
         {
-          Int32 j = i + 1 - 1;
+          Int32 j = i + AnalogGridFullDots - 1;
           if (j > iy)
             j = iy;
           if (j == i)
@@ -1648,9 +1648,9 @@ namespace ComponentsWPF.Device.ViewModels
       }
       else
       {
-        for (Int32 i = 0; i <= ix; i += 4)
+        for (Int32 i = 0; i <= ix; i += AnalogGridEmptyDots + AnalogGridFullDots)
         {
-          Int32 j = i + 1 - 1;
+          Int32 j = i + AnalogGridFullDots - 1;
           if (j > ix)
             j = ix;
           if (j == i)
