@@ -28,8 +28,7 @@ namespace Infrastructure
         public static double NormalizedTime(double val, int unitidx, OptionList units)
         {
             long mpy = Convert.ToInt64(units[unitidx].PayLoad);
-            double res = val * mpy;
-            return res;
+            return val * mpy;
         }
 
         public static double NormalizedMass(double val, int unitidx, OptionList units)
@@ -100,8 +99,7 @@ namespace Infrastructure
         public static double NormalizedFrequency(double val, int unitidx, OptionList units)
         {
             long mpy = Convert.ToInt64(units[unitidx].PayLoad);
-            double res = val * mpy;
-            return res;
+            return val * mpy;
         }
 
         /// <summary>
@@ -346,15 +344,13 @@ namespace Infrastructure
         public static double GetRandomDouble(double mn, double mx)
         {
             double rn = RandomGenerator.NextDouble();
-            double res = mn + rn * (mx - mn);
-            return res;
+            return mn + rn * (mx - mn);
         }
 
         public static string TimedMessage(String msg)
         {
             var dt = DateTime.Now;
-            String timemsg = String.Format("{0:HH:mm:ss.fff} {1}", dt, msg);
-            return timemsg;
+            return String.Format("{0:HH:mm:ss.fff} {1}", dt, msg);
         }
 
         /// <summary>
@@ -503,8 +499,7 @@ namespace Infrastructure
         {
             System.Reflection.Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
             string resourcename = @"Infrastructure.Resources." + rname;
-            Stream iostream = assembly.GetManifestResourceStream(resourcename);
-            return iostream;
+            return assembly.GetManifestResourceStream(resourcename);
         }
 
         /// <summary>
@@ -643,8 +638,7 @@ namespace Infrastructure
         public static string TimeStampedMessageLine(string msgline)
         {
             var dt = DateTime.Now;
-            String timemsg = String.Format("{0:HH:mm:ss} {1}", dt, msgline);
-            return timemsg;
+            return String.Format("{0:HH:mm:ss} {1}", dt, msgline);
         }
 
         public static string XlatExtendedString(string rs)

@@ -330,8 +330,7 @@ namespace Infrastructure {
 
         public static OptionBag Open(Stream file) {
             var deserializer = new BinaryFormatter();
-            var retval = (OptionBag) deserializer.Deserialize(file);
-            return retval;
+            return (OptionBag) deserializer.Deserialize(file);
         }
 
 

@@ -725,9 +725,7 @@ namespace Infrastructure.Calculations
         /// </summary>
         private Result[] ThreePlaneResult()
         {
-            Result[] ret = new Result[this.planesCount];
-
-            return ret;
+            return new Result[this.planesCount];
         }
 
         /// <summary>
@@ -735,9 +733,7 @@ namespace Infrastructure.Calculations
         /// </summary>
         private Result[] FourPlaneResult()
         {
-            Result[] ret = new Result[this.planesCount];
-
-            return ret;
+            return new Result[this.planesCount];
 
         }
         

@@ -87,8 +87,7 @@ namespace Infrastructure.Calculations
         string GetPXvibration(int planeIdx) 
         {
             // Vibration is shown only for measurements and tuning runs.
-            string res = FormattedValueAB(BalancePlanes[planeIdx].GetCurrentVibration(), "{0:0.000000}", IsMeasurement || IsTunning);
-            return res;
+            return FormattedValueAB(BalancePlanes[planeIdx].GetCurrentVibration(), "{0:0.000000}", IsMeasurement || IsTunning);
         }
 
         string GetPXangle(int planeIdx) 

@@ -14,8 +14,7 @@ namespace Infrastructure.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var percentage = System.Convert.ToDouble(value);
-            var result = percentage / 2;
-            return result;
+            return percentage / 2;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

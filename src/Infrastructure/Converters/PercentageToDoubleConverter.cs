@@ -14,16 +14,14 @@ namespace Infrastructure.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var percentage = System.Convert.ToDouble(value);
-            var result = percentage * 100;
-            return result;
+            return percentage * 100;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // The inverse of Convert: 25 becomes 0.25.
             var percentage = System.Convert.ToDouble(value);
-            var result = percentage / 100;
-            return result;
+            return percentage / 100;
         }
 
         #endregion

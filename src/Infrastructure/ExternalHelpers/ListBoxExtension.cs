@@ -52,8 +52,7 @@ namespace Infrastructure.ExternalHelpers
 
         public static VirtualizingStackPanel GetPanel(this ListBox listBox)
         {
-            VirtualizingStackPanel panel = VisualHelpers.TryFindChild<VirtualizingStackPanel>(listBox);
-            return panel;
+            return VisualHelpers.TryFindChild<VirtualizingStackPanel>(listBox);
         }
 
         /// <summary>
