@@ -1153,9 +1153,9 @@ namespace Infrastructure
                 this.UsbFX2.WriteRequest((Byte)0xB7, 0);
 
                 // transfer data from the file
-                DAQDevice.ControlEndPt.Target = (Byte)CyConst.TGT_DEVICE;
-                DAQDevice.ControlEndPt.ReqType = (Byte)CyConst.REQ_VENDOR;
-                DAQDevice.ControlEndPt.Direction = (Byte)CyConst.DIR_TO_DEVICE;
+                DAQDevice.ControlEndPt.Target = CyConst.TGT_DEVICE;
+                DAQDevice.ControlEndPt.ReqType = CyConst.REQ_VENDOR;
+                DAQDevice.ControlEndPt.Direction = CyConst.DIR_TO_DEVICE;
                 DAQDevice.ControlEndPt.ReqCode = (Byte)0xA2;
                 DAQDevice.ControlEndPt.TimeOut = 5000;
 
@@ -1279,8 +1279,8 @@ namespace Infrastructure
                     Byte[] writebuf = new Byte[len_max];
 
                     DAQDevice.ControlEndPt.Target = (Byte)0;
-                    DAQDevice.ControlEndPt.ReqType = (Byte)CyConst.REQ_VENDOR;
-                    DAQDevice.ControlEndPt.Direction = (Byte)CyConst.DIR_TO_DEVICE;
+                    DAQDevice.ControlEndPt.ReqType = CyConst.REQ_VENDOR;
+                    DAQDevice.ControlEndPt.Direction = CyConst.DIR_TO_DEVICE;
 
                     DAQDevice.ControlEndPt.Index = 0;
 
@@ -1304,7 +1304,7 @@ namespace Infrastructure
 
                         Array.Copy(buf, (int)addr, writebuf, 0, count);
 
-                        DAQDevice.ControlEndPt.Value = (ushort)(addr);
+                        DAQDevice.ControlEndPt.Value = addr;
                         DAQDevice.ControlEndPt.XferData(ref writebuf, ref count);
 
                         displayPercent = (Int32)(100 * addr / sb_size);

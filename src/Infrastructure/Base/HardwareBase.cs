@@ -329,7 +329,7 @@ namespace Infrastructure.Base
                 {
                     HardwareContextInUse = hc;
                     IsCaptureRunning = true;
-                    FrozenOptions = (OptionBag)HardwareContextInUse.HardwareOptions.CloneMe();
+                    FrozenOptions = HardwareContextInUse.HardwareOptions.CloneMe();
                     IsNewTriggerLevelRequested=false;
                     StartTriggerLevel=FrozenOptions.IntOption("AnalogTriggerLevel", 0);
                     
