@@ -87,13 +87,13 @@ namespace Infrastructure {
         }
 
         public object GetOptionWithDefault(string k, object def) {
-            object bound = null;
+            object option = null;
             try {
-                bound = GetOption(k);
+                option = GetOption(k);
             } catch (Exception) {
-                bound = def;
+                option = def;
             }
-            return bound;
+            return option;
         }
 
         public object GetOption(string k) {
@@ -312,13 +312,13 @@ namespace Infrastructure {
 
         public OptionBag CloneMe() {
             object o;
-            OptionBag objectbytearea;
+            OptionBag clone;
             lock (this) {
                 o = Helpers.Clone(this);
-                objectbytearea = o as OptionBag;
+                clone = o as OptionBag;
 
             }
-            return (objectbytearea);
+            return (clone);
         }
 
 

@@ -987,12 +987,12 @@ namespace Infrastructure.Base
 		/// </summary>
 		protected void OpenLoggedData(string fname)
 		{
-			string forogLogFileName = UsedHardwareContext.HardwareOptions.StringOption("LogFileName");
+			string lastLogFileName = UsedHardwareContext.HardwareOptions.StringOption("LogFileName");
 			string oldFileName = this.FileName;
 
 			if (string.IsNullOrWhiteSpace(fname))
 			{
-				fname = forogLogFileName;
+				fname = lastLogFileName;
 			}
 
 			if (!string.IsNullOrWhiteSpace(fname))
@@ -1030,10 +1030,10 @@ namespace Infrastructure.Base
 
 				Measure msr = this.UsedLoggerData.GetMeasure();
 
-				bool saved = false;
+				bool lockTaken = false;
 				try
 				{
-					Monitor.Enter(this.measurePool, ref saved);
+					Monitor.Enter(this.measurePool, ref lockTaken);
 					if (this.usedMeasureIndex == 0)
 					{
 						this.measurePool[1] = msr;
@@ -1046,7 +1046,7 @@ namespace Infrastructure.Base
 				}
 				finally
 				{
-					if (saved)
+					if (lockTaken)
 					{
 						Monitor.Exit(this.measurePool);
 					}
@@ -1055,10 +1055,10 @@ namespace Infrastructure.Base
 				if (this.isNewMeasureReady)
 				{
 					bool signal = false;
-					bool saved2 = false;
+					bool lockTaken2 = false;
 					try
 					{
-						Monitor.Enter(this.measurePool, ref saved2);
+						Monitor.Enter(this.measurePool, ref lockTaken2);
 						if (this.isNewMeasureReady)
 						{
 							if (this.usedMeasureIndex == 0)
@@ -1075,7 +1075,7 @@ namespace Infrastructure.Base
 					}
 					finally
 					{
-						if (saved2)
+						if (lockTaken2)
 						{
 							Monitor.Exit(this.measurePool);
 						}
@@ -1206,10 +1206,10 @@ namespace Infrastructure.Base
 						// Same double-buffer hand-off as NewMeasureReady followed by
 						// PeriodicCheck: the loaded measure goes into the spare slot, then the
 						// slots are swapped at once so it shows without waiting for the timer.
-						bool saved = false;
+						bool lockTaken = false;
 						try
 						{
-							Monitor.Enter(this.measurePool, ref saved);
+							Monitor.Enter(this.measurePool, ref lockTaken);
 							if (this.usedMeasureIndex == 0)
 							{
 								this.measurePool[1] = ms;
@@ -1222,7 +1222,7 @@ namespace Infrastructure.Base
 						}
 						finally
 						{
-							if (saved)
+							if (lockTaken)
 							{
 								Monitor.Exit(this.measurePool);
 							}
@@ -1231,10 +1231,10 @@ namespace Infrastructure.Base
 						if (this.isNewMeasureReady)
 						{
 							bool signal = false;
-							bool saved2 = false;
+							bool lockTaken2 = false;
 							try
 							{
-								Monitor.Enter(this.measurePool, ref saved2);
+								Monitor.Enter(this.measurePool, ref lockTaken2);
 								if (this.isNewMeasureReady)
 								{
 									if (this.usedMeasureIndex == 0)
@@ -1251,7 +1251,7 @@ namespace Infrastructure.Base
 							}
 							finally
 							{
-								if (saved2)
+								if (lockTaken2)
 								{
 									Monitor.Exit(this.measurePool);
 								}
@@ -2077,10 +2077,10 @@ namespace Infrastructure.Base
 		/// </summary>
 		public void NewMeasureReady(Measure msr)
 		{
-			bool saved = false;
+			bool lockTaken = false;
 			try
 			{
-				Monitor.Enter(this.measurePool, ref saved);
+				Monitor.Enter(this.measurePool, ref lockTaken);
 				if (this.usedMeasureIndex == 0)
 				{
 					this.measurePool[1] = msr;
@@ -2093,7 +2093,7 @@ namespace Infrastructure.Base
 			}
 			finally
 			{
-				if (saved)
+				if (lockTaken)
 				{
 					Monitor.Exit(this.measurePool);
 				}
@@ -2110,10 +2110,10 @@ namespace Infrastructure.Base
 			if (this.isNewMeasureReady)
 			{
 				bool signal = false;
-				bool saved = false;
+				bool lockTaken = false;
 				try
 				{
-					Monitor.Enter(this.measurePool, ref saved);
+					Monitor.Enter(this.measurePool, ref lockTaken);
 					if (this.isNewMeasureReady)
 					{
 						if (this.usedMeasureIndex == 0)
@@ -2130,7 +2130,7 @@ namespace Infrastructure.Base
 				}
 				finally
 				{
-					if (saved)
+					if (lockTaken)
 					{
 						Monitor.Exit(this.measurePool);
 					}

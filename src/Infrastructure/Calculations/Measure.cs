@@ -237,8 +237,8 @@ namespace Infrastructure.Calculations
             // out of range
             if (channel < 0 || channel >= AnalogChannelsCount)
                 return;
-            double meter = 0.0;
-            double awaerage = 0.0;
+            double sumOfSquares = 0.0;
+            double sum = 0.0;
             double minimum = Double.MaxValue;
             double maximum = Double.MinValue;
             double[] AData = AnalogBuffer[channel];
@@ -246,13 +246,13 @@ namespace Infrastructure.Calculations
             foreach (double mpv in AData)
             {
                 double v = mpv;
-                meter = meter + Math.Pow(v, 2);
-                awaerage += v;
+                sumOfSquares = sumOfSquares + Math.Pow(v, 2);
+                sum += v;
                 minimum = Math.Min(minimum, v);
                 maximum = Math.Max(maximum, v);
             }
-            rms = Math.Sqrt(meter / BufferSize);
-            avg = awaerage / BufferSize;
+            rms = Math.Sqrt(sumOfSquares / BufferSize);
+            avg = sum / BufferSize;
             pkPk = maximum - minimum;
             max = maximum;
             min = minimum;

@@ -13,8 +13,8 @@ namespace Infrastructure.Converters
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var percentage = System.Convert.ToDouble(value);
-            return percentage / 2;
+            var number = System.Convert.ToDouble(value);
+            return number / 2;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
