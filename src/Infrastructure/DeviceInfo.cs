@@ -1133,7 +1133,7 @@ namespace Infrastructure
         {
             if (this.IsDevicePresent)
             {
-                Int32 len_max = 64;
+                Int32 len_max = USBFX2.MAX_ENDP0_SIZE;
                 Byte[] buf = new Byte[len_max];
 
                 // read in complete file for confortable access
@@ -1275,7 +1275,7 @@ namespace Infrastructure
 
                     Int32 len = 1;
                     Byte[] valTarg = new Byte[len];
-                    Int32 len_max = 64;
+                    Int32 len_max = USBFX2.MAX_ENDP0_SIZE;
                     Byte[] writebuf = new Byte[len_max];
 
                     DAQDevice.ControlEndPt.Target = (Byte)0;

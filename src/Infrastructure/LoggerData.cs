@@ -53,8 +53,8 @@ namespace Infrastructure {
 
             if (File.Exists(_filename)) { 
                 var f = new FileInfo(_filename);
-                if (f.Length > FileTrailerBytesLength + 120) {
-                    EndFilePosition = f.Length - FileTrailerBytesLength - 120;
+                if (f.Length > FileTrailerBytesLength + Helpers.FileStampLength) {
+                    EndFilePosition = f.Length - FileTrailerBytesLength - Helpers.FileStampLength;
                     Stream file = File.OpenRead(_filename);
                     file.Seek(EndFilePosition, SeekOrigin.Begin);
                     var br = new BinaryReader(file);
@@ -66,7 +66,7 @@ namespace Infrastructure {
                         filetrailer[i] = br.ReadInt64();
                     }
                     br.Close();
-                    if (MagicLog1 == 0xA3912A1 && MagicLog2 == 0x306B949F && MagicLog3 == 0x390E8CD9 && LogFileVersion == 1
+                    if (MagicLog1 == Constants.MagicLog1 && MagicLog2 == Constants.MagicLog2 && MagicLog3 == Constants.MagicLog3 && LogFileVersion == Constants.LogFileVersion
                         && HardwareType == hw && DevMode == reqdevmode
                         && BuffersWriten != 0 && BytesWriten != 0) {
                         isok = true;

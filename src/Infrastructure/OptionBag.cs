@@ -38,13 +38,13 @@ namespace Infrastructure {
             int ov;
             try {
                 ov = IntOption("OptionsSetVersion");
-                if (ov == 1) return true;
+                if (ov == Constants.OptionsSetVersion) return true;
             } catch (Exception) {
                 return false;
             }
 
-            if (!hrd.UpgradeOptionsOk(this, ov, 1)) return false;
-            SetOption("OptionsSetVersion", 1);
+            if (!hrd.UpgradeOptionsOk(this, ov, Constants.OptionsSetVersion)) return false;
+            SetOption("OptionsSetVersion", Constants.OptionsSetVersion);
             return true;
         }
 

@@ -456,7 +456,7 @@ namespace Infrastructure.Base
 		    
             try
 		    {
-				this.UsedHardwareContext.HardwareOptions.SetOption("OptionsSetVersion", 1);
+				this.UsedHardwareContext.HardwareOptions.SetOption("OptionsSetVersion", Constants.OptionsSetVersion);
 				this.UsedHardwareContext.HardwareOptions.SetOption("OptionsLastDeviceName_Mode", this.UsedIniConfigName);
 
 		        using (FileStream stream = File.Create(fname))
@@ -855,7 +855,7 @@ namespace Infrastructure.Base
 			{
 				string defaultFileName = this.UsedDeviceInfo.Name + "_" + Helpers.GetModeDescription((DeviceModeType) this.UsedDeviceMode).ToUpper() + ".dql";
 
-				this.UsedHardwareContext.HardwareOptions.SetOption("OptionsSetVersion", 1);
+				this.UsedHardwareContext.HardwareOptions.SetOption("OptionsSetVersion", Constants.OptionsSetVersion);
 				this.UsedHardwareContext.HardwareOptions.SetOption("OptionsLastDeviceName_Mode", this.UsedIniConfigName);
 
 				SaveFileDialog dlg = new SaveFileDialog();
@@ -1135,10 +1135,10 @@ namespace Infrastructure.Base
 					// A file loads only if the markers match and it was saved with the same
 					// hardware type and device mode as this workspace. Otherwise FileName is
 					// restored and the error path below reopens the option file.
-					if (longMagic1 == 0x0E08421D && longMagic2 == 0x1B03FAAC && longMagic3 == 0x334688C4
+					if (longMagic1 == Constants.MagicSignal1 && longMagic2 == Constants.MagicSignal2 && longMagic3 == Constants.MagicSignal3
 						&& longMagicHardwareType == tmpHardwareType
 						&& longMagicDeviceMode == actDeviceMode
-						&& longMagicActFormat == 1
+						&& longMagicActFormat == Constants.SignalFileVersion
 						&& SignalLayoutFits(longMagicOffsetAnalog, longMagicBufferSize, longMagicAnalogCahnnelsCount, longMagicDigitalBufferCount, fi.Length)
 					)
 					{
@@ -1326,7 +1326,7 @@ namespace Infrastructure.Base
 			// one over-range Int32 per analog channel, then a trailer of 20 Int64 values. Changing
 			// the order or widths here means changing OpenSignals and SignalLayoutFits too.
 			Stream stream = File.Create(fname);
-			ms.CaptureOptions.SetOption("OptionsSetVersion", 1);
+			ms.CaptureOptions.SetOption("OptionsSetVersion", Constants.OptionsSetVersion);
 			ms.CaptureOptions.SetOption("OptionsLastDeviceName_Mode", this.UsedIniConfigName);
 			ms.CaptureOptions.Save(stream);
 			// The position right after the option bag is stored in the trailer so the reader can
@@ -1340,7 +1340,7 @@ namespace Infrastructure.Base
 			long longMagicHardwareType = (int)this.UsedHardware.GetOption(OptionKey.okHardwareType);
 			long longMagicDigitalChannelCount = ms.DigitalChannelsCount;
 			long longMagicPGChannelCount = ms.PGChannelsCount;
-			long longMagicActFormat = 1;
+			long longMagicActFormat = Constants.SignalFileVersion;
 
 			long nullValue = 0;
 
@@ -1382,9 +1382,9 @@ namespace Infrastructure.Base
 			// buffer count, device mode, hardware type, digital and PG channel counts and format
 			// 1, padded with eight zeros. The reader accepts only format 1 and the same marker
 			// values.
-			bw.Write(0x0E08421DL);
-			bw.Write(0x1B03FAACL);
-			bw.Write(0x334688C4L);
+			bw.Write(Constants.MagicSignal1);
+			bw.Write(Constants.MagicSignal2);
+			bw.Write(Constants.MagicSignal3);
 			bw.Write(magicOffsetAnalog);
 			bw.Write(longMagicBufferSize);
 			bw.Write(longMagicAnalogChannelsCount);
