@@ -576,13 +576,13 @@ namespace Infrastructure
                 if (!String.IsNullOrWhiteSpace(this.HexFile))
                 {
                     Int32 lastDot = this.HexFile.LastIndexOf(".");
-                    Int32 twoDots = this.HexFile.IndexOf(".");
+                    Int32 firstDot = this.HexFile.IndexOf(".");
                     // The version is the text between the first and the last dot, and needs at
                     // least 3 characters: "fw.1AB6.hex" gives "(1AB6)", and "fw.12.hex" gives
                     // nothing.
-                    if (lastDot > 0 && twoDots > 0 && lastDot - twoDots >= 4 )
+                    if (lastDot > 0 && firstDot > 0 && lastDot - firstDot >= 4 )
                     {
-                        String version = this.HexFile.Substring(twoDots + 1, lastDot - twoDots - 1);
+                        String version = this.HexFile.Substring(firstDot + 1, lastDot - firstDot - 1);
                         return string.Format(HexVersionInfoTextFormat, version);
                     }
                 }
