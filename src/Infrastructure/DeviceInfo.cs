@@ -576,13 +576,13 @@ namespace Infrastructure
                 if (!String.IsNullOrWhiteSpace(this.HexFile))
                 {
                     Int32 lastDot = this.HexFile.LastIndexOf(".");
-                    Int32 twoDots = this.HexFile.IndexOf(".");
+                    Int32 firstDot = this.HexFile.IndexOf(".");
                     // The version is the text between the first and the last dot, and needs at
                     // least 3 characters: "fw.1AB6.hex" gives "(1AB6)", and "fw.12.hex" gives
                     // nothing.
-                    if (lastDot > 0 && twoDots > 0 && lastDot - twoDots >= 4 )
+                    if (lastDot > 0 && firstDot > 0 && lastDot - firstDot >= 4 )
                     {
-                        String version = this.HexFile.Substring(twoDots + 1, lastDot - twoDots - 1);
+                        String version = this.HexFile.Substring(firstDot + 1, lastDot - firstDot - 1);
                         return string.Format(HexVersionInfoTextFormat, version);
                     }
                 }
@@ -1133,7 +1133,7 @@ namespace Infrastructure
         {
             if (this.IsDevicePresent)
             {
-                Int32 len_max = 64;
+                Int32 len_max = USBFX2.MAX_ENDP0_SIZE;
                 Byte[] buf = new Byte[len_max];
 
                 // read in complete file for confortable access
@@ -1153,9 +1153,9 @@ namespace Infrastructure
                 this.UsbFX2.WriteRequest((Byte)0xB7, 0);
 
                 // transfer data from the file
-                DAQDevice.ControlEndPt.Target = (Byte)CyConst.TGT_DEVICE;
-                DAQDevice.ControlEndPt.ReqType = (Byte)CyConst.REQ_VENDOR;
-                DAQDevice.ControlEndPt.Direction = (Byte)CyConst.DIR_TO_DEVICE;
+                DAQDevice.ControlEndPt.Target = CyConst.TGT_DEVICE;
+                DAQDevice.ControlEndPt.ReqType = CyConst.REQ_VENDOR;
+                DAQDevice.ControlEndPt.Direction = CyConst.DIR_TO_DEVICE;
                 DAQDevice.ControlEndPt.ReqCode = (Byte)0xA2;
                 DAQDevice.ControlEndPt.TimeOut = 5000;
 
@@ -1275,12 +1275,12 @@ namespace Infrastructure
 
                     Int32 len = 1;
                     Byte[] valTarg = new Byte[len];
-                    Int32 len_max = 64;
+                    Int32 len_max = USBFX2.MAX_ENDP0_SIZE;
                     Byte[] writebuf = new Byte[len_max];
 
                     DAQDevice.ControlEndPt.Target = (Byte)0;
-                    DAQDevice.ControlEndPt.ReqType = (Byte)CyConst.REQ_VENDOR;
-                    DAQDevice.ControlEndPt.Direction = (Byte)CyConst.DIR_TO_DEVICE;
+                    DAQDevice.ControlEndPt.ReqType = CyConst.REQ_VENDOR;
+                    DAQDevice.ControlEndPt.Direction = CyConst.DIR_TO_DEVICE;
 
                     DAQDevice.ControlEndPt.Index = 0;
 
@@ -1304,7 +1304,7 @@ namespace Infrastructure
 
                         Array.Copy(buf, (int)addr, writebuf, 0, count);
 
-                        DAQDevice.ControlEndPt.Value = (ushort)(addr);
+                        DAQDevice.ControlEndPt.Value = addr;
                         DAQDevice.ControlEndPt.XferData(ref writebuf, ref count);
 
                         displayPercent = (Int32)(100 * addr / sb_size);

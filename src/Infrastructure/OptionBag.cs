@@ -38,13 +38,13 @@ namespace Infrastructure {
             int ov;
             try {
                 ov = IntOption("OptionsSetVersion");
-                if (ov == 1) return true;
+                if (ov == Constants.OptionsSetVersion) return true;
             } catch (Exception) {
                 return false;
             }
 
-            if (!hrd.UpgradeOptionsOk(this, ov, 1)) return false;
-            SetOption("OptionsSetVersion", 1);
+            if (!hrd.UpgradeOptionsOk(this, ov, Constants.OptionsSetVersion)) return false;
+            SetOption("OptionsSetVersion", Constants.OptionsSetVersion);
             return true;
         }
 
@@ -87,13 +87,13 @@ namespace Infrastructure {
         }
 
         public object GetOptionWithDefault(string k, object def) {
-            object bound = null;
+            object option = null;
             try {
-                bound = GetOption(k);
+                option = GetOption(k);
             } catch (Exception) {
-                bound = def;
+                option = def;
             }
-            return bound;
+            return option;
         }
 
         public object GetOption(string k) {
@@ -312,13 +312,13 @@ namespace Infrastructure {
 
         public OptionBag CloneMe() {
             object o;
-            OptionBag objectbytearea;
+            OptionBag clone;
             lock (this) {
                 o = Helpers.Clone(this);
-                objectbytearea = o as OptionBag;
+                clone = o as OptionBag;
 
             }
-            return (objectbytearea);
+            return (clone);
         }
 
 
@@ -330,8 +330,7 @@ namespace Infrastructure {
 
         public static OptionBag Open(Stream file) {
             var deserializer = new BinaryFormatter();
-            var retval = (OptionBag) deserializer.Deserialize(file);
-            return retval;
+            return (OptionBag) deserializer.Deserialize(file);
         }
 
 

@@ -456,7 +456,7 @@ namespace Infrastructure.Base
 		    
             try
 		    {
-				this.UsedHardwareContext.HardwareOptions.SetOption("OptionsSetVersion", 1);
+				this.UsedHardwareContext.HardwareOptions.SetOption("OptionsSetVersion", Constants.OptionsSetVersion);
 				this.UsedHardwareContext.HardwareOptions.SetOption("OptionsLastDeviceName_Mode", this.UsedIniConfigName);
 
 		        using (FileStream stream = File.Create(fname))
@@ -855,7 +855,7 @@ namespace Infrastructure.Base
 			{
 				string defaultFileName = this.UsedDeviceInfo.Name + "_" + Helpers.GetModeDescription((DeviceModeType) this.UsedDeviceMode).ToUpper() + ".dql";
 
-				this.UsedHardwareContext.HardwareOptions.SetOption("OptionsSetVersion", 1);
+				this.UsedHardwareContext.HardwareOptions.SetOption("OptionsSetVersion", Constants.OptionsSetVersion);
 				this.UsedHardwareContext.HardwareOptions.SetOption("OptionsLastDeviceName_Mode", this.UsedIniConfigName);
 
 				SaveFileDialog dlg = new SaveFileDialog();
@@ -987,12 +987,12 @@ namespace Infrastructure.Base
 		/// </summary>
 		protected void OpenLoggedData(string fname)
 		{
-			string forogLogFileName = UsedHardwareContext.HardwareOptions.StringOption("LogFileName");
+			string lastLogFileName = UsedHardwareContext.HardwareOptions.StringOption("LogFileName");
 			string oldFileName = this.FileName;
 
 			if (string.IsNullOrWhiteSpace(fname))
 			{
-				fname = forogLogFileName;
+				fname = lastLogFileName;
 			}
 
 			if (!string.IsNullOrWhiteSpace(fname))
@@ -1030,10 +1030,10 @@ namespace Infrastructure.Base
 
 				Measure msr = this.UsedLoggerData.GetMeasure();
 
-				bool saved = false;
+				bool lockTaken = false;
 				try
 				{
-					Monitor.Enter(this.measurePool, ref saved);
+					Monitor.Enter(this.measurePool, ref lockTaken);
 					if (this.usedMeasureIndex == 0)
 					{
 						this.measurePool[1] = msr;
@@ -1046,7 +1046,7 @@ namespace Infrastructure.Base
 				}
 				finally
 				{
-					if (saved)
+					if (lockTaken)
 					{
 						Monitor.Exit(this.measurePool);
 					}
@@ -1055,10 +1055,10 @@ namespace Infrastructure.Base
 				if (this.isNewMeasureReady)
 				{
 					bool signal = false;
-					bool saved2 = false;
+					bool lockTaken2 = false;
 					try
 					{
-						Monitor.Enter(this.measurePool, ref saved2);
+						Monitor.Enter(this.measurePool, ref lockTaken2);
 						if (this.isNewMeasureReady)
 						{
 							if (this.usedMeasureIndex == 0)
@@ -1075,7 +1075,7 @@ namespace Infrastructure.Base
 					}
 					finally
 					{
-						if (saved2)
+						if (lockTaken2)
 						{
 							Monitor.Exit(this.measurePool);
 						}
@@ -1135,10 +1135,10 @@ namespace Infrastructure.Base
 					// A file loads only if the markers match and it was saved with the same
 					// hardware type and device mode as this workspace. Otherwise FileName is
 					// restored and the error path below reopens the option file.
-					if (longMagic1 == 0x0E08421D && longMagic2 == 0x1B03FAAC && longMagic3 == 0x334688C4
+					if (longMagic1 == Constants.MagicSignal1 && longMagic2 == Constants.MagicSignal2 && longMagic3 == Constants.MagicSignal3
 						&& longMagicHardwareType == tmpHardwareType
 						&& longMagicDeviceMode == actDeviceMode
-						&& longMagicActFormat == 1
+						&& longMagicActFormat == Constants.SignalFileVersion
 						&& SignalLayoutFits(longMagicOffsetAnalog, longMagicBufferSize, longMagicAnalogCahnnelsCount, longMagicDigitalBufferCount, fi.Length)
 					)
 					{
@@ -1206,10 +1206,10 @@ namespace Infrastructure.Base
 						// Same double-buffer hand-off as NewMeasureReady followed by
 						// PeriodicCheck: the loaded measure goes into the spare slot, then the
 						// slots are swapped at once so it shows without waiting for the timer.
-						bool saved = false;
+						bool lockTaken = false;
 						try
 						{
-							Monitor.Enter(this.measurePool, ref saved);
+							Monitor.Enter(this.measurePool, ref lockTaken);
 							if (this.usedMeasureIndex == 0)
 							{
 								this.measurePool[1] = ms;
@@ -1222,7 +1222,7 @@ namespace Infrastructure.Base
 						}
 						finally
 						{
-							if (saved)
+							if (lockTaken)
 							{
 								Monitor.Exit(this.measurePool);
 							}
@@ -1231,10 +1231,10 @@ namespace Infrastructure.Base
 						if (this.isNewMeasureReady)
 						{
 							bool signal = false;
-							bool saved2 = false;
+							bool lockTaken2 = false;
 							try
 							{
-								Monitor.Enter(this.measurePool, ref saved2);
+								Monitor.Enter(this.measurePool, ref lockTaken2);
 								if (this.isNewMeasureReady)
 								{
 									if (this.usedMeasureIndex == 0)
@@ -1251,7 +1251,7 @@ namespace Infrastructure.Base
 							}
 							finally
 							{
-								if (saved2)
+								if (lockTaken2)
 								{
 									Monitor.Exit(this.measurePool);
 								}
@@ -1326,7 +1326,7 @@ namespace Infrastructure.Base
 			// one over-range Int32 per analog channel, then a trailer of 20 Int64 values. Changing
 			// the order or widths here means changing OpenSignals and SignalLayoutFits too.
 			Stream stream = File.Create(fname);
-			ms.CaptureOptions.SetOption("OptionsSetVersion", 1);
+			ms.CaptureOptions.SetOption("OptionsSetVersion", Constants.OptionsSetVersion);
 			ms.CaptureOptions.SetOption("OptionsLastDeviceName_Mode", this.UsedIniConfigName);
 			ms.CaptureOptions.Save(stream);
 			// The position right after the option bag is stored in the trailer so the reader can
@@ -1340,7 +1340,7 @@ namespace Infrastructure.Base
 			long longMagicHardwareType = (int)this.UsedHardware.GetOption(OptionKey.okHardwareType);
 			long longMagicDigitalChannelCount = ms.DigitalChannelsCount;
 			long longMagicPGChannelCount = ms.PGChannelsCount;
-			long longMagicActFormat = 1;
+			long longMagicActFormat = Constants.SignalFileVersion;
 
 			long nullValue = 0;
 
@@ -1382,9 +1382,9 @@ namespace Infrastructure.Base
 			// buffer count, device mode, hardware type, digital and PG channel counts and format
 			// 1, padded with eight zeros. The reader accepts only format 1 and the same marker
 			// values.
-			bw.Write(0x0E08421DL);
-			bw.Write(0x1B03FAACL);
-			bw.Write(0x334688C4L);
+			bw.Write(Constants.MagicSignal1);
+			bw.Write(Constants.MagicSignal2);
+			bw.Write(Constants.MagicSignal3);
 			bw.Write(magicOffsetAnalog);
 			bw.Write(longMagicBufferSize);
 			bw.Write(longMagicAnalogChannelsCount);
@@ -2077,10 +2077,10 @@ namespace Infrastructure.Base
 		/// </summary>
 		public void NewMeasureReady(Measure msr)
 		{
-			bool saved = false;
+			bool lockTaken = false;
 			try
 			{
-				Monitor.Enter(this.measurePool, ref saved);
+				Monitor.Enter(this.measurePool, ref lockTaken);
 				if (this.usedMeasureIndex == 0)
 				{
 					this.measurePool[1] = msr;
@@ -2093,7 +2093,7 @@ namespace Infrastructure.Base
 			}
 			finally
 			{
-				if (saved)
+				if (lockTaken)
 				{
 					Monitor.Exit(this.measurePool);
 				}
@@ -2110,10 +2110,10 @@ namespace Infrastructure.Base
 			if (this.isNewMeasureReady)
 			{
 				bool signal = false;
-				bool saved = false;
+				bool lockTaken = false;
 				try
 				{
-					Monitor.Enter(this.measurePool, ref saved);
+					Monitor.Enter(this.measurePool, ref lockTaken);
 					if (this.isNewMeasureReady)
 					{
 						if (this.usedMeasureIndex == 0)
@@ -2130,7 +2130,7 @@ namespace Infrastructure.Base
 				}
 				finally
 				{
-					if (saved)
+					if (lockTaken)
 					{
 						Monitor.Exit(this.measurePool);
 					}
