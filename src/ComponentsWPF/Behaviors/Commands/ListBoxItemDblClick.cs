@@ -35,7 +35,7 @@ namespace ComponentsWPF.Behaviors.Commands
             var itemBox = d as ListBoxItem;
             if (itemBox != null)
             {
-                var behavior = GetOrCreateSessionSelectBehavior(itemBox);
+                var behavior = GetOrCreateListBoxItemBehavior(itemBox);
                 behavior.Command = e.NewValue as ICommand;
             }
         }
@@ -44,13 +44,13 @@ namespace ComponentsWPF.Behaviors.Commands
         /// One behavior per item is created on first use and stored on the item. This lets Command
         /// and CommandParameter, set in either order, reach the same instance.
         /// </summary>
-        private static ListBoxItemDblClickCommandBehavior GetOrCreateSessionSelectBehavior(ListBoxItem dg)
+        private static ListBoxItemDblClickCommandBehavior GetOrCreateListBoxItemBehavior(ListBoxItem itemBox)
         {
-            var behavior = dg.GetValue(CommandBehaviorProperty) as ListBoxItemDblClickCommandBehavior;
+            var behavior = itemBox.GetValue(CommandBehaviorProperty) as ListBoxItemDblClickCommandBehavior;
             if (behavior == null)
             {
-                behavior = new ListBoxItemDblClickCommandBehavior(dg);
-                dg.SetValue(CommandBehaviorProperty, behavior);
+                behavior = new ListBoxItemDblClickCommandBehavior(itemBox);
+                itemBox.SetValue(CommandBehaviorProperty, behavior);
             }
 
             return behavior;
@@ -58,10 +58,10 @@ namespace ComponentsWPF.Behaviors.Commands
 
         private static void OnSetCommandParameterCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var dg = d as ListBoxItem;
-            if (dg != null)
+            var itemBox = d as ListBoxItem;
+            if (itemBox != null)
             {
-                var behavior = GetOrCreateSessionSelectBehavior(dg);
+                var behavior = GetOrCreateListBoxItemBehavior(itemBox);
                 behavior.CommandParameter = e.NewValue;
             }
         }

@@ -37,13 +37,13 @@ namespace ComponentsWPF.Behaviors.Commands
         /// Either callback may run first, so whichever does creates and stores the behavior and the
         /// other reuses it.
         /// </summary>
-        private static SessionSelectDescrBlurCommandBehavior GetOrCreateSessionSelectBehavior(SessionSelectControl dg)
+        private static SessionSelectDescrBlurCommandBehavior GetOrCreateSessionSelectBehavior(SessionSelectControl sessionselect)
         {
-            var behavior = dg.GetValue(CommandBehaviorProperty) as SessionSelectDescrBlurCommandBehavior;
+            var behavior = sessionselect.GetValue(CommandBehaviorProperty) as SessionSelectDescrBlurCommandBehavior;
             if (behavior == null)
             {
-                behavior = new SessionSelectDescrBlurCommandBehavior(dg);
-                dg.SetValue(CommandBehaviorProperty, behavior);
+                behavior = new SessionSelectDescrBlurCommandBehavior(sessionselect);
+                sessionselect.SetValue(CommandBehaviorProperty, behavior);
             }
             return behavior;
         }
