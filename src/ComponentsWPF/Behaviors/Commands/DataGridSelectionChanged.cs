@@ -79,7 +79,7 @@ namespace ComponentsWPF.Behaviors.Commands
 
         public static object GetCommandParameter(DependencyObject obj)
         {
-            return (object)obj.GetValue(CommandParameterProperty);
+            return obj.GetValue(CommandParameterProperty);
         }
 
 
