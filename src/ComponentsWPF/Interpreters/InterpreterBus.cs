@@ -35,27 +35,27 @@ namespace ComponentsWPF.Interpreters
             base.InterpretData(Data, begin, end, msr);
 
             // Mask of the sampled bits that belong to the bus. With channels 3 and 5 it is 0x28.
-            uint ulongSelectedMask = 0;
+            uint selected_mask = 0;
             for (int i = 0; i < ChannelList.Count; i++)
             {
-                ulongSelectedMask |= (uint)(1 << ChannelList[i]);
+                selected_mask |= (uint)(1 << ChannelList[i]);
             }
 
             // Starts as the complement of the first masked sample so the first sample never
             // matches and always yields an item.
-            uint ulongprev_value = unchecked((uint)~(ulongSelectedMask & Data[begin]));
+            uint prev_value = unchecked((uint)~(selected_mask & Data[begin]));
 
             for (int l = begin; l <= end; l++)
             {
-                if (ulongprev_value != (Data[l] & ulongSelectedMask))
+                if (prev_value != (Data[l] & selected_mask))
                 {
-                    ulongprev_value = (uint)Data[l] & ulongSelectedMask;
+                    prev_value = (uint)Data[l] & selected_mask;
                     uint bus_mask = 0;
                     for (int i = 0; i < ChannelList.Count; i++)
                     {
                         // Packs the selected bits densely in list order: channel 5 set, listed
                         // second, becomes bit 1.
-                        if ((ulongprev_value & (1 << ChannelList[i])) != 0)
+                        if ((prev_value & (1 << ChannelList[i])) != 0)
                             bus_mask |= (uint)(1 << i);
                     }
 

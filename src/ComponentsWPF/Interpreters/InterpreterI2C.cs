@@ -681,13 +681,13 @@ namespace ComponentsWPF.Interpreters
                 return;
             }
 
-            // pcha masks the data line (ChannelList[0]) and pchb the clock line (ChannelList[1])
-            // within each packed sample word.
+            // sda_mask masks the data line (ChannelList[0]) and scl_mask the clock line
+            // (ChannelList[1]) within each packed sample word.
             int
-                pcha = 1 << (byte)ChannelList[0];
+                sda_mask = 1 << (byte)ChannelList[0];
 
             int
-                pchb = 1 << (byte)ChannelList[1];
+                scl_mask = 1 << (byte)ChannelList[1];
 
             int
                 position = begin;
@@ -712,9 +712,9 @@ namespace ComponentsWPF.Interpreters
             while (position <= end)
             {
                 last_scl_state = scl_state;
-                scl_state = ((Data[position] & pchb) != 0 ? true : false);
+                scl_state = ((Data[position] & scl_mask) != 0 ? true : false);
                 last_sda_state = sda_state;
-                sda_state = ((Data[position] & pcha) != 0 ? true : false);
+                sda_state = ((Data[position] & sda_mask) != 0 ? true : false);
 
                 if (DataFrameStarted == false)
                 {

@@ -176,10 +176,9 @@ namespace ComponentsWPF.Interpreters
             set
             {
                 int position;
-                // This holds the new value, not the old one: the switch acts on the phase being
-                // entered.
-                OneWirePhaseType oldone_wire_phase = value;
-                switch (oldone_wire_phase)
+                // The switch acts on the phase being entered, not on the one being left.
+                OneWirePhaseType new_phase = value;
+                switch (new_phase)
                 {
                     case OneWirePhaseType.RESET_PHASE:
                         ResetPosition = FallingPosition;

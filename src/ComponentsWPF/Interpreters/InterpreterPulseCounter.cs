@@ -96,8 +96,8 @@ namespace ComponentsWPF.Interpreters
             double dUs3 = dUs;
             int i;
             uint cmask, smask;
-            int ch_cnt, ttt;
-            bool cprev, c;
+            int ch_cnt, endpos;
+            bool level, prevlevel;
             int pos, width;
             bool startpulse;
 
@@ -106,18 +106,18 @@ namespace ComponentsWPF.Interpreters
             cmask = ((uint)1) << (int)(ChannelList[0]);
             smask = ((uint)1) << (int)(ChannelList[1]);
             //Первый проход: пробегаем Data от индекса begin до индекса end и ищем
-            //наименьшую полуширину между соседними фронтами (useless)
-            cprev = (Data[begin] & cmask) != 0;
+            //наименьшую полуширину между соседними фронтами (minhalfwidth)
+            level = (Data[begin] & cmask) != 0;
             int oldpos = begin;
             // Starts at half the range so any measured width can only shrink it; begin 0 and end
             // 100 give 50.
-            int useless = (end - begin) / 2;
+            int minhalfwidth = (end - begin) / 2;
             startpulse = false;
             for (i = begin; i <= end; i++)
             {
-                c = cprev;
-                cprev = (Data[i] & cmask) != 0;
-                // cprev is already updated when a sample is skipped, so an edge that falls on a
+                prevlevel = level;
+                level = (Data[i] & cmask) != 0;
+                // level is already updated when a sample is skipped, so an edge that falls on a
                 // skipped sample is lost.
                 if (PCLineSyncPresent)
                 {
@@ -134,9 +134,9 @@ namespace ComponentsWPF.Interpreters
                 //Отловим пульс
                 switch (PCPulseOption)
                 {
-                    case PCPulseOptionType.petRisingEdge:  startpulse =  !c && cprev;  break;
-                    case PCPulseOptionType.petFallingEdge:  startpulse =   c && !cprev; break;
-                    case PCPulseOptionType.petAnyEdge:          startpulse =   c ^ cprev;   break;
+                    case PCPulseOptionType.petRisingEdge:  startpulse =  !prevlevel && level;  break;
+                    case PCPulseOptionType.petFallingEdge:  startpulse =   prevlevel && !level; break;
+                    case PCPulseOptionType.petAnyEdge:          startpulse =   prevlevel ^ level;   break;
                 }
                 if (startpulse)
                 {
@@ -147,22 +147,22 @@ namespace ComponentsWPF.Interpreters
                     {
                         // For edges at 10 and 20: (20 - 10 - 1) / 2 = 4.
                         width = (i - oldpos - 1) / 2;
-                        if (useless > width) useless = width;
+                        if (minhalfwidth > width) minhalfwidth = width;
                     }
                     oldpos = i;
                 }
             }
             // At least one sample, so the markers around an edge never collapse onto the edge
             // itself.
-            if (useless < 1) useless = 1;
+            if (minhalfwidth < 1) minhalfwidth = 1;
             //Первый элемент добавлен по умолчанию в этот список
             AddInterpreterItem(begin);
 
-            cprev = (Data[begin] & cmask) != 0;
+            level = (Data[begin] & cmask) != 0;
             for (i = begin; i <= end; i++)
                 {
-                c = cprev;
-                cprev = (Data[i] & cmask) != 0;
+                prevlevel = level;
+                level = (Data[i] & cmask) != 0;
                 //Если присутствует линия синхронизации
                 if (PCLineSyncPresent)
                 {
@@ -192,57 +192,58 @@ namespace ComponentsWPF.Interpreters
                 switch (PCPulseOption)
                 {
                     case PCPulseOptionType.petRisingEdge:
-                        if (c || !cprev) continue;
-                        // The item spans useless samples on each side of the edge, clamped to
-                        // begin..end. With useless 4, edge 12 and begin 10, it runs from 10 to 16.
-                        pos = i - useless; if (pos < begin) pos = begin;
-                        ttt = i + useless; if (ttt > end) ttt = end;
+                        if (prevlevel || !level) continue;
+                        // The item spans minhalfwidth samples on each side of the edge, clamped to
+                        // begin..end. With minhalfwidth 4, edge 12 and begin 10, it runs from 10 to
+                        // 16.
+                        pos = i - minhalfwidth; if (pos < begin) pos = begin;
+                        endpos = i + minhalfwidth; if (endpos > end) endpos = end;
                         AddInterpreterItem(pos, ++ch_cnt);
-                        AddInterpreterItem(ttt);
+                        AddInterpreterItem(endpos);
                         break;
                     case PCPulseOptionType.petFallingEdge:
-                        if (!(c && !cprev)) continue;
-                        pos = i - useless; if (pos < begin) pos = begin;
-                        ttt = i + useless; if (ttt > end) ttt = end;
+                        if (!(prevlevel && !level)) continue;
+                        pos = i - minhalfwidth; if (pos < begin) pos = begin;
+                        endpos = i + minhalfwidth; if (endpos > end) endpos = end;
                         AddInterpreterItem(pos, ++ch_cnt);
-                        AddInterpreterItem(ttt);
+                        AddInterpreterItem(endpos);
                         break;
                     case PCPulseOptionType.petAnyEdge:
-                        if (!(c ^ cprev)) continue;
-                        pos = i - useless; if (pos < begin) pos = begin;
-                        ttt = i + useless; if (ttt > end) ttt = end;
+                        if (!(prevlevel ^ level)) continue;
+                        pos = i - minhalfwidth; if (pos < begin) pos = begin;
+                        endpos = i + minhalfwidth; if (endpos > end) endpos = end;
                         AddInterpreterItem(pos, ++ch_cnt);
-                        AddInterpreterItem(ttt);
+                        AddInterpreterItem(endpos);
                         break;
                     // The first pass tracks no edges in this mode, so oldpos is still begin here.
                     // A rising edge before any falling edge therefore opens its item at begin.
                     case PCPulseOptionType.petRisingPeriod:
                         //Нашли задний фронт, запоминаем позицию
-                        if (c && !cprev) { oldpos = i; continue; }
+                        if (prevlevel && !level) { oldpos = i; continue; }
                         //Нашли передний фронт
-                        if (!(!c && cprev)) continue;
+                        if (!(!prevlevel && level)) continue;
                         AddInterpreterItem(oldpos, ++ch_cnt);
                         break;
                     case PCPulseOptionType.petFallingPeriod:
                         //Нашли передний фронт, запоминаем позицию
-                        if (!c && cprev) { oldpos = i; continue; }
+                        if (!prevlevel && level) { oldpos = i; continue; }
                         //Нашли задний фронт.
-                        if (!(c && !cprev)) continue;
+                        if (!(prevlevel && !level)) continue;
                         AddInterpreterItem(oldpos, ++ch_cnt);
                         break;
                     // Each counted edge opens an item holding the count. The opposite edge adds a
                     // boundary item with no count.
                     case PCPulseOptionType.petPositivePulse:
                         //переход к началу пульса
-                        if (!c && cprev) AddInterpreterItem(i, ++ch_cnt);
+                        if (!prevlevel && level) AddInterpreterItem(i, ++ch_cnt);
                         //Переход к концу пульса
-                        if (c && !cprev) AddInterpreterItem(i);
+                        if (prevlevel && !level) AddInterpreterItem(i);
                         break;
                     case PCPulseOptionType.petNegativePulse:
                         //переход к концу пульса
-                        if (c && !cprev) AddInterpreterItem(i, ++ch_cnt);
+                        if (prevlevel && !level) AddInterpreterItem(i, ++ch_cnt);
                         //Переход к началу пульса
-                        if (!c && cprev) AddInterpreterItem(i);
+                        if (!prevlevel && level) AddInterpreterItem(i);
                         break;
                 }
 

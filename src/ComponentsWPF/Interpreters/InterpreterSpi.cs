@@ -10,7 +10,7 @@ namespace ComponentsWPF.Interpreters
 {
   /// <summary>
   /// Decodes SPI words from sample arrays. ChannelList[0] is the select/reset line, [1] is the data
-  /// line sampled as CLK, and [2] is the clock line that drives edges.
+  /// line, and [2] is the clock line that drives edges.
   /// </summary>
   public class InterpreterSpi : InterpreterBase<SPIInterpreterPayload>
   {
@@ -140,12 +140,12 @@ namespace ComponentsWPF.Interpreters
       }
 
       int SPIResetMask = 1 << ChannelList[0];
-      int SPISyncMask = 1 << ChannelList[1];
-      int SPIBitMask = 1 << ChannelList[2];
+      int SPIDataMask = 1 << ChannelList[1];
+      int SPIClockMask = 1 << ChannelList[2];
 
       // bits used in computations
-      bool CLK = (Data[begin] & SPISyncMask) != 0;
-      bool CLKPrevious;
+      bool DataBit = (Data[begin] & SPIDataMask) != 0;
+      bool DataBitPrevious;
       bool SPISelect = true;
       bool DrivingEdge = true;
 
@@ -175,18 +175,18 @@ namespace ComponentsWPF.Interpreters
 
       for (int position = begin; position <= end; position++)
       {
-        CLKPrevious = CLK;
-        CLK = (Data[position] & SPISyncMask) != 0;
+        DataBitPrevious = DataBit;
+        DataBit = (Data[position] & SPIDataMask) != 0;
         // DrivingEdge is the clock level after polarity is applied, and a driving edge is a change
         // from false to true.
         bool DrivingEdgeBefore = DrivingEdge;
         switch (SPIDataEdge)
         {
           case SPIDataEdgeType.sdetRising:
-            DrivingEdge = (Data[position] & SPIBitMask) != 0;
+            DrivingEdge = (Data[position] & SPIClockMask) != 0;
             break;
           case SPIDataEdgeType.sdetFalling:
-            DrivingEdge = (Data[position] & SPIBitMask) == 0;
+            DrivingEdge = (Data[position] & SPIClockMask) == 0;
             break;
         }
 
@@ -262,11 +262,11 @@ namespace ComponentsWPF.Interpreters
             sbyte bitpos = SPIBitOrder == SPIBitOrderType.sbotMSB ? (sbyte)(DSPIDataBits - BitNumber - 1) : BitNumber;
 
             // set the bit from stream at the correct bit position in the data value
-            if (CLK)
+            if (DataBit)
               SPIValue |= ((ulong)1 << bitpos);
 
             // the first bit may be let's say noise?
-            if (CLKPrevious != CLK)
+            if (DataBitPrevious != DataBit)
               SPIValueIsUnreliable = true;
 
             BitNumber++;
