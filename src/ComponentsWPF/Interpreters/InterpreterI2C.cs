@@ -611,12 +611,12 @@ namespace ComponentsWPF.Interpreters
             base.SetDefaults(bag, pin);
             // Defaults: 7-bit addressing and NACK errors ignored. Incomplete data is shown, stop
             // and restart are honoured, and channel 0 is data and channel 1 is clock.
-            bag.SetOption(OptionNameVersion("I2CAddressMode"), pin, (Int32)0);
-            bag.SetOption(OptionNameVersion("I2CIgnoreNackErrors"), pin, (Int32)1);
-            bag.SetOption(OptionNameVersion("I2CShowIncompleteData"), pin, (Int32)1);
-            bag.SetOption(OptionNameVersion("I2CIgnoreStopWhileDataInterpreting"), pin, (Int32)0);
-            bag.SetOption(OptionNameVersion("I2CIgnoreRestartCondition"), pin, (Int32)0);
-            bag.SetOption(OptionNameVersion("ChannelInterpreterArray"), pin, (Int32[])new Int32[2] { 0, 1 });
+            bag.SetOption(OptionNameVersion("I2CAddressMode"), pin, 0);
+            bag.SetOption(OptionNameVersion("I2CIgnoreNackErrors"), pin, 1);
+            bag.SetOption(OptionNameVersion("I2CShowIncompleteData"), pin, 1);
+            bag.SetOption(OptionNameVersion("I2CIgnoreStopWhileDataInterpreting"), pin, 0);
+            bag.SetOption(OptionNameVersion("I2CIgnoreRestartCondition"), pin, 0);
+            bag.SetOption(OptionNameVersion("ChannelInterpreterArray"), pin, new Int32[2] { 0, 1 });
         }
 
         public override void ReadOptions(OptionBag bag, Int32 pin)

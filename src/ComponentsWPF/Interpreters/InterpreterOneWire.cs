@@ -409,8 +409,8 @@ namespace ComponentsWPF.Interpreters
             base.SetDefaults(bag, pin);
             // The channel array holds one entry, channel 0, as the default single data line.
             int[] channelinterpreters = new int[1];
-            bag.SetOption(OptionNameVersion("OWOverdriveMode"), pin, (int)0);
-            bag.SetOption(OptionNameVersion("OWInterpretBitsMode"), pin, (int)0);
+            bag.SetOption(OptionNameVersion("OWOverdriveMode"), pin, 0);
+            bag.SetOption(OptionNameVersion("OWInterpretBitsMode"), pin, 0);
             channelinterpreters[0] = 0;
             bag.SetOption(OptionNameVersion("ChannelInterpreterArray"), pin, channelinterpreters);
         }

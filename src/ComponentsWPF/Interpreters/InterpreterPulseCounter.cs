@@ -103,8 +103,8 @@ namespace ComponentsWPF.Interpreters
 
             ch_cnt = 0;
             //extract binary masks from two first elements in ChannelList
-            cmask = ((uint)1) << (int)(ChannelList[0]);
-            smask = ((uint)1) << (int)(ChannelList[1]);
+            cmask = ((uint)1) << ChannelList[0];
+            smask = ((uint)1) << ChannelList[1];
             //Первый проход: пробегаем Data от индекса begin до индекса end и ищем
             //наименьшую полуширину между соседними фронтами (minhalfwidth)
             level = (Data[begin] & cmask) != 0;

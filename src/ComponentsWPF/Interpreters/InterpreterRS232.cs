@@ -287,11 +287,11 @@ namespace ComponentsWPF.Interpreters
               case RS232StandardType.Rs232:
                 // RS232 is read inverted and Uart as sampled, so rs_state true always means the
                 // logic level 1.
-                rs_state = ((Data[begin] & (int)data_mask) == 0);
+                rs_state = ((Data[begin] & data_mask) == 0);
                 break;
 
               case RS232StandardType.Uart:
-                rs_state = ((Data[begin] & (int)data_mask) != 0);
+                rs_state = ((Data[begin] & data_mask) != 0);
                 break;
             }
             current_sample = begin + 1;
@@ -300,11 +300,11 @@ namespace ComponentsWPF.Interpreters
                 prev_rs_state = rs_state;
                 switch (Type) {
                   case RS232StandardType.Rs232:
-                    rs_state = ((Data[current_sample] & (int)data_mask) == 0);
+                    rs_state = ((Data[current_sample] & data_mask) == 0);
                     break;
 
                   case RS232StandardType.Uart:
-                    rs_state = ((Data[current_sample] & (int)data_mask) != 0);
+                    rs_state = ((Data[current_sample] & data_mask) != 0);
                     break;
                 }
                 if (!interpreter_started)
@@ -349,11 +349,11 @@ namespace ComponentsWPF.Interpreters
                             }
                             switch (Type) {
                               case RS232StandardType.Rs232:
-                                tmp_rs_state = ((Data[position] & (int)data_mask) == 0);
+                                tmp_rs_state = ((Data[position] & data_mask) == 0);
                                 break;
 
                               case RS232StandardType.Uart:
-                                tmp_rs_state = ((Data[position] & (int)data_mask) != 0);
+                                tmp_rs_state = ((Data[position] & data_mask) != 0);
                                 break;
                             }
                             if (rs_state != tmp_rs_state) {
@@ -365,11 +365,11 @@ namespace ComponentsWPF.Interpreters
                             }
                             switch (Type) {
                               case RS232StandardType.Rs232:
-                                tmp_rs_state = ((Data[position] & (int)data_mask) == 0);
+                                tmp_rs_state = ((Data[position] & data_mask) == 0);
                                 break;
 
                               case RS232StandardType.Uart:
-                                tmp_rs_state = ((Data[position] & (int)data_mask) != 0);
+                                tmp_rs_state = ((Data[position] & data_mask) != 0);
                                 break;
                             }
                             if (rs_state != tmp_rs_state) {
