@@ -75,8 +75,7 @@ namespace ComponentsWPF.Interpreters
             ViewModelBase.CurrentCoordinator = crd;
             InterpreterPulseCounterViewModel dg = new InterpreterPulseCounterViewModel();
             ViewModelBase.CurrentCoordinator = null;
-            int ires = dg.RunDialog(this, itemnumber, DigitalChannelList, ilist, inactiveilist, dchannel);
-            return ires;
+            return dg.RunDialog(this, itemnumber, DigitalChannelList, ilist, inactiveilist, dchannel);
         }
 
         /// <summary>
