@@ -193,7 +193,7 @@ namespace ComponentsWPF.ViewModels
             // buffer is shown with the error.
             if (loggerData.FirstWrongBuffer >= 0)
             {
-                string waterflow =
+                string wrongbuffertime =
                     LoggerData.GetFormattedTime(
                         loggerData.GetBufferTime(
                             loggerData.FirstWrongBuffer),
@@ -208,7 +208,7 @@ namespace ComponentsWPF.ViewModels
                         LoggerDataFormatActiveError,
                         segmentduration,
                         loggerData.FileName, size,
-                        errors, waterflow);
+                        errors, wrongbuffertime);
             }
             else
             {
