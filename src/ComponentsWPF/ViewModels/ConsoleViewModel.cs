@@ -42,8 +42,7 @@ namespace ComponentsWPF.ViewModels
 
     void OnConsoleWritelineEvent(string s)
     {
-      var st = Helpers.TimeStampedMessageLine(s);
-      Text = st;
+      Text = Helpers.TimeStampedMessageLine(s);
     }
 
     public ConsoleViewModel()
