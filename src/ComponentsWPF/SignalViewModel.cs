@@ -1230,15 +1230,15 @@ public class SignalViewModel : ViewModelBase
       return;
     }
     //
-    int somebuffer = UsedMeasure.BufferSize;
+    int bufferSize = UsedMeasure.BufferSize;
     // Once a first measure has been shown, the zoom range is kept for later measures. It is reset
     // to the full buffer only when the buffer length changes.
     if(IsContinued)
     {
-      if (somebuffer != BufferLength)
+      if (bufferSize != BufferLength)
       {
         XBegin = 0;
-        XEnd = somebuffer - 1;
+        XEnd = bufferSize - 1;
         // An empty buffer gives XEnd = -1. This clamps it to a zero-width range at 0.
         if (XEnd < XBegin)
         {
@@ -1249,7 +1249,7 @@ public class SignalViewModel : ViewModelBase
     else
     {
       XBegin = 0;
-      XEnd = somebuffer - 1;
+      XEnd = bufferSize - 1;
       if (XEnd < XBegin)
       {
         XEnd = XBegin;
@@ -1259,7 +1259,7 @@ public class SignalViewModel : ViewModelBase
     //
     AnalogDisableRendering = true;
     DigitalDisableRendering = true;
-    BufferLength = somebuffer;
+    BufferLength = bufferSize;
     //
     AnalogDataBufferA = UsedMeasure.GetAnalogDataBuffer(0);
     AnalogDataBufferB = UsedMeasure.GetAnalogDataBuffer(1);
@@ -2557,7 +2557,7 @@ public class SignalViewModel : ViewModelBase
   {
     double hc;
     int ih, pinID;
-    int pt_dataI_y, pt_dataI_x, iXn, i, iYn, iavi;
+    int pt_dataI_y, pt_dataI_x, iXn, i, iXnext, iavi;
     double yg;
     System.Windows.Media.Pen dpen;
     //
@@ -2722,8 +2722,8 @@ public class SignalViewModel : ViewModelBase
             // fully inside the graph.
             if ((pt_dataI_x - iXn) >= 16)
             {
-              SolidColorBrush failbr = it.TextBrush;
-              System.Windows.Media.FormattedText ft = new FormattedText(txt, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, 10, failbr);
+              SolidColorBrush textBrush = it.TextBrush;
+              System.Windows.Media.FormattedText ft = new FormattedText(txt, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, 10, textBrush);
               int cwidth = (Int32)(Math.Ceiling(ft.Width));
               if (cwidth <= 0)
               {
@@ -2768,7 +2768,7 @@ public class SignalViewModel : ViewModelBase
         pt_dataI_x = 0;
         pt_dataI_y = iavil;
         iXn = 0;
-        iYn = 0;
+        iXnext = 0;
         if(bufiw <= w)
         {
           // Uncompressed case: each sample is drawn as a flat segment from its x to the next
@@ -2778,7 +2778,7 @@ public class SignalViewModel : ViewModelBase
           {
             if (i + 1 < IndirectBufLength)
             {
-              iYn = IndirectBuf[i + 1];
+              iXnext = IndirectBuf[i + 1];
             }
             hc = ((TDataD[i] & pinID) == 0) ? iavil : iavi;
             if (i == 0)
@@ -2790,8 +2790,8 @@ public class SignalViewModel : ViewModelBase
               DigitalGraphPresenter.DrawVerticalLine(pt_dataI_x, iavil, iavi);
             }
             pt_dataI_y = (int)hc;
-            DigitalGraphPresenter.DrawHorizontalLine(pt_dataI_x, iYn, pt_dataI_y);
-            pt_dataI_x = iXn = iYn;
+            DigitalGraphPresenter.DrawHorizontalLine(pt_dataI_x, iXnext, pt_dataI_y);
+            pt_dataI_x = iXn = iXnext;
           }
         }
         else
@@ -3561,10 +3561,10 @@ public class SignalViewModel : ViewModelBase
         //
         IndirectBufLength = 0;
         int ipos;
-        double huaval = 0;
-        double hubval = 0;
-        int huival = 0;
-        int hu2ival = 0;
+        double aValue = 0;
+        double bValue = 0;
+        int dValue = 0;
+        int edgeBits = 0;
         //
         double va = iwidth;
         double vb = bufiw;
@@ -3585,23 +3585,23 @@ public class SignalViewModel : ViewModelBase
             ipos = (int)Math.Floor(i * va / vb);
             if(AnalogDataBufferA!=null)
             {
-              huaval = AnalogDataBufferA[i + XBegin + iprev_buf];
+              aValue = AnalogDataBufferA[i + XBegin + iprev_buf];
             }
             if(AnalogDataBufferB!=null)
             {
-              hubval = AnalogDataBufferB[i + XBegin + iprev_buf];
+              bValue = AnalogDataBufferB[i + XBegin + iprev_buf];
             }
             if(DigitalDataBuffer!=null)
             {
-              huival = DigitalDataBuffer[i + XBegin + iprev_buf];
+              dValue = DigitalDataBuffer[i + XBegin + iprev_buf];
             }
             //
-            TDataAMin[IndirectBufLength] = huaval;
-            TDataBMin[IndirectBufLength] = hubval;
+            TDataAMin[IndirectBufLength] = aValue;
+            TDataBMin[IndirectBufLength] = bValue;
             // The sum of A and B is cached for the Sum and Diff display sets. Both of them draw
             // from TDataAB.
-            TDataABMin[IndirectBufLength] = huaval + hubval;
-            TDataD[IndirectBufLength] = huival;
+            TDataABMin[IndirectBufLength] = aValue + bValue;
+            TDataD[IndirectBufLength] = dValue;
             TDataV[IndirectBufLength] = 0;
             IndirectBuf[IndirectBufLength] = ipos;
             IndirectBufLength++;
@@ -3609,14 +3609,14 @@ public class SignalViewModel : ViewModelBase
         }
         else
         {
-          double sad, sas, sbd, sbs, sabd, sabs;
-          int hu3ival;
+          double aMax, aMin, bMax, bMin, abMax, abMin;
+          int dBits;
           int[] bitZeros = new int[32];
           int[] bitOnes = new int[32];
-          hu3ival = 0;
-          sad = sas = huaval;
-          sbd = sbs = hubval;
-          sabd = sabs = sad + sbd;
+          dBits = 0;
+          aMax = aMin = aValue;
+          bMax = bMin = bValue;
+          abMax = abMin = aMax + bMax;
           double dv;
           int prev = XBegin, iprev;
           // Compressed case: each pixel column indx covers the samples from prev up to iprev,
@@ -3628,20 +3628,20 @@ public class SignalViewModel : ViewModelBase
             //
             if(AnalogDataBufferA!=null)
             {
-              sas = sad = AnalogDataBufferA[prev];
+              aMin = aMax = AnalogDataBufferA[prev];
             }
             if(AnalogDataBufferB!=null)
             {
-              sbs = sbd = AnalogDataBufferB[prev];
+              bMin = bMax = AnalogDataBufferB[prev];
             }
-            sabs = sabd = sas + sbs;
+            abMin = abMax = aMin + bMin;
             //
             if(DigitalDataBuffer!=null)
             {
-              hu3ival = DigitalDataBuffer[prev];
+              dBits = DigitalDataBuffer[prev];
               for (int k = 0, sh = 1; k < 32; k++, sh <<= 1)
               {
-                if ((hu3ival & sh) != 0)
+                if ((dBits & sh) != 0)
                 {
                   bitOnes[k] += 1;
                 }
@@ -3661,48 +3661,48 @@ public class SignalViewModel : ViewModelBase
             {
               if(AnalogDataBufferA!=null)
               {
-                huaval = AnalogDataBufferA[tk];
+                aValue = AnalogDataBufferA[tk];
               }
               if(AnalogDataBufferB!=null)
               {
-                hubval = AnalogDataBufferB[tk];
+                bValue = AnalogDataBufferB[tk];
               }
               // A sample that lowers the minimum is not also tested against the maximum. This
               // holds because both start at the same first value.
-              if (huaval < sas)
+              if (aValue < aMin)
               {
-                sas = huaval;
+                aMin = aValue;
               }
-              else if (huaval > sad)
+              else if (aValue > aMax)
               {
-                sad = huaval;
-              }
-              //
-              if (hubval < sbs)
-              {
-                sbs = hubval;
-              }
-              else if (hubval > sbd)
-              {
-                sbd = hubval;
+                aMax = aValue;
               }
               //
-              dv = huaval + hubval;
-              if (dv < sabs)
+              if (bValue < bMin)
               {
-                sabs = dv;
+                bMin = bValue;
               }
-              else if (dv > sabd)
+              else if (bValue > bMax)
               {
-                sabd = dv;
+                bMax = bValue;
+              }
+              //
+              dv = aValue + bValue;
+              if (dv < abMin)
+              {
+                abMin = dv;
+              }
+              else if (dv > abMax)
+              {
+                abMax = dv;
               }
               //
               if(DigitalDataBuffer!=null)
               {
-                hu3ival = DigitalDataBuffer[tk];
+                dBits = DigitalDataBuffer[tk];
                 for (int k = 0, sh = 1; k < 32; k++, sh <<= 1)
                 {
-                  if ((hu3ival & sh) != 0)
+                  if ((dBits & sh) != 0)
                   {
                     bitOnes[k] += 1;
                   }
@@ -3714,13 +3714,13 @@ public class SignalViewModel : ViewModelBase
               }
             }
             
-            TDataAMin[indx] = sas;
-            TDataAMax[indx] = sad;
-            TDataBMin[indx] = sbs;
-            TDataBMax[indx] = sbd;
-            TDataABMin[indx] = sabs; 
-            TDataABMax[indx] = sabd;
-            hu3ival = hu2ival = 0;
+            TDataAMin[indx] = aMin;
+            TDataAMax[indx] = aMax;
+            TDataBMin[indx] = bMin;
+            TDataBMax[indx] = bMax;
+            TDataABMin[indx] = abMin; 
+            TDataABMax[indx] = abMax;
+            dBits = edgeBits = 0;
             if(DigitalDataBuffer!=null)
             {
               for (int k = 0, sh = 1; k < 32; k++, sh <<= 1)
@@ -3729,18 +3729,18 @@ public class SignalViewModel : ViewModelBase
                 // as low.
                 if (bitOnes[k] > bitZeros[k])
                 {
-                  hu3ival |= sh;
+                  dBits |= sh;
                 }
                 // TDataV marks bits that were both 0 and 1 inside one column. RenderDigitalSignal
                 // draws a full-height edge there, so pulses narrower than a pixel stay visible.
                 if (bitOnes[k] != 0 && bitZeros[k] != 0)
                 {
-                  hu2ival |= sh;
+                  edgeBits |= sh;
                 }
               }
             }
-            TDataD[indx] = hu3ival;
-            TDataV[indx] = hu2ival;
+            TDataD[indx] = dBits;
+            TDataV[indx] = edgeBits;
             // The next column starts on this column's end sample. Boundary samples are therefore
             // read by two adjacent columns.
             prev = iprev;
