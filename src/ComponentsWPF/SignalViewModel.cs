@@ -1738,7 +1738,7 @@ public class SignalViewModel : ViewModelBase
       // The thumb size never exceeds the scroll range plus one.
       XViewPort = viewportSize > maxXBeginVal + 1 ? maxXBeginVal + 1 : viewportSize;
       XLargeChange = XViewPort;
-      XSmallChange = (int)(XViewPort / AnalogGraphHorizontalSlots);
+      XSmallChange = XViewPort / AnalogGraphHorizontalSlots;
     }
   }
   private void OnLVRangeChanged()
@@ -2517,9 +2517,9 @@ public class SignalViewModel : ViewModelBase
         iYn = (int)Math.Floor(fYn);
         if (i == 0)
         {
-          pt_dataI_y = (int)iYn;
+          pt_dataI_y = iYn;
         }
-        AnalogGraphPresenter.DrawLine(pt_dataI_x, (int)pt_dataI_y, iX, iYn);
+        AnalogGraphPresenter.DrawLine(pt_dataI_x, pt_dataI_y, iX, iYn);
         pt_dataI_x = iX;
         pt_dataI_y = iYn;
       }
@@ -2546,7 +2546,7 @@ public class SignalViewModel : ViewModelBase
         {
           pt_dataI_yn2 = pt_dataI_yn;
         }
-        AnalogGraphPresenter.DrawLine(pt_dataI_x, (int)pt_dataI_y, iX, pt_dataI_yn2);
+        AnalogGraphPresenter.DrawLine(pt_dataI_x, pt_dataI_y, iX, pt_dataI_yn2);
         pt_dataI_x = iX;
         pt_dataI_y = pt_dataI_yn2;
       }
@@ -4224,17 +4224,17 @@ public class SignalViewModel : ViewModelBase
               (object.Equals(img.Source, DigitalGraphImageSource) && DLineSelStartX.Visibility == Visibility.Visible))
           {
             EndZoomAreaPoint = e.GetPosition(img);
-            if (EndZoomAreaPoint.X >= (double)img.ActualWidth)
+            if (EndZoomAreaPoint.X >= img.ActualWidth)
             {
-              EndZoomAreaPoint.X = (double)img.ActualWidth;
+              EndZoomAreaPoint.X = img.ActualWidth;
             }
             if (EndZoomAreaPoint.X < 0)
             {
               EndZoomAreaPoint.X = 0;
             }
-            if (EndZoomAreaPoint.Y >= (double)img.ActualHeight)
+            if (EndZoomAreaPoint.Y >= img.ActualHeight)
             {
-              EndZoomAreaPoint.Y = (double)img.ActualHeight;
+              EndZoomAreaPoint.Y = img.ActualHeight;
             }
             if (EndZoomAreaPoint.Y < 0)
             {
@@ -4295,17 +4295,17 @@ public class SignalViewModel : ViewModelBase
         if (ZoomAreaMode && !ZoomAreaSelectionStarted)
         {
           StartZoomAreaPoint = e.GetPosition(img);
-          if (StartZoomAreaPoint.X >= (double)img.ActualWidth)
+          if (StartZoomAreaPoint.X >= img.ActualWidth)
           {
-            StartZoomAreaPoint.X = (double)img.ActualWidth;
+            StartZoomAreaPoint.X = img.ActualWidth;
           }
           if (StartZoomAreaPoint.X < 0)
           {
             StartZoomAreaPoint.X = 0;
           }
-          if (StartZoomAreaPoint.Y >= (double)img.ActualHeight)
+          if (StartZoomAreaPoint.Y >= img.ActualHeight)
           {
-            StartZoomAreaPoint.Y = (double)img.ActualHeight;
+            StartZoomAreaPoint.Y = img.ActualHeight;
           }
           if (StartZoomAreaPoint.Y < 0)
           {
