@@ -3782,9 +3782,9 @@ public class SignalViewModel : ViewModelBase
     }
   }
   /// <summary>
-  /// ZoomOut narrows the view around its middle to viewport/(2*mult). ZoomIn widens it to
-  /// 2*viewport*mult. For example, range 0..1000 with mult 1 gives 250..750 for ZoomOut and a
-  /// clamped -1500..2500 for ZoomIn.
+  /// ZoomIn narrows the view around its middle to viewport/(2*mult). ZoomOut widens it to
+  /// 2*viewport*mult. For example, range 0..1000 with mult 1 gives 250..750 for ZoomIn and a
+  /// clamped -500..1500 for ZoomOut.
   /// </summary>
   public override void Zoom(ZoomType zt, int mult)
   {
