@@ -187,7 +187,7 @@ public class SignalViewModel : ViewModelBase
   //
   public DigitalChannelListViewModel UsedDigitalChannelsList;
   //
-  private int DigitalGridVerticalSlots = 16;
+  private int DigitalGridVerticalSlots = Constants.DigitalGraphVerticalSlotsCount;
   //
   public ChannelDisplaySetType DisplayChannelSet = ChannelDisplaySetType.Both;
   //
@@ -1114,8 +1114,8 @@ public class SignalViewModel : ViewModelBase
       img = Helpers.FindChildByType(acont, typeof(Image)) as Image;
       RecalculateAnalogSlots();
       CreateAnalogGraph(img, AnalogGraphSize);
-      AnalogGraphVerticalSlots = 10;
-      AnalogGraphHorizontalSlots = 5;
+      AnalogGraphVerticalSlots = Constants.AnalogGraphVerticalSlotsCount;
+      AnalogGraphHorizontalSlots = Constants.AnalogGraphHorizontalSlotsCount;
       YALegendCanvas = Helpers.FindChildByType(YAcont, typeof(Canvas)) as Canvas;
       YBLegendCanvas = Helpers.FindChildByType(YBcont, typeof(Canvas)) as Canvas;
       XAnalogLegendCanvas = Helpers.FindChildByType(XAcont, typeof(Canvas)) as Canvas;
@@ -1179,7 +1179,7 @@ public class SignalViewModel : ViewModelBase
   // 
   public void InitFromMeasure(Measure msr)
   {
-    AnalogGraphHorizontalSlots = 5;
+    AnalogGraphHorizontalSlots = Constants.AnalogGraphHorizontalSlotsCount;
     UsedMeasure = msr;
     // A null measure resets to the hardware defaults and returns before any buffer is read.
     if (UsedMeasure == null)
@@ -2355,8 +2355,8 @@ public class SignalViewModel : ViewModelBase
   //
   private void RecalculateAnalogSlots()
   {
-    AnalogGridSlotWidth = AnalogGraphSize.Width / 5.0;
-    AnalogGridSlotHeight = AnalogGraphSize.Height / 10.0;
+    AnalogGridSlotWidth = AnalogGraphSize.Width / Constants.AnalogGraphHorizontalSlotsCount;
+    AnalogGridSlotHeight = AnalogGraphSize.Height / Constants.AnalogGraphVerticalSlotsCount;
   }
   //
   private void RecalculateDigitalSlots()
@@ -2364,7 +2364,7 @@ public class SignalViewModel : ViewModelBase
     DigitalGridSlotWidth = DigitalGraphSize.Width / 5.0;
     if (DigitalGridSlotHeight <= 0)
     {
-      DigitalGridVerticalSlots = 16;
+      DigitalGridVerticalSlots = Constants.DigitalGraphVerticalSlotsCount;
       // With no list row height known yet, 16 lanes are assumed.
       DigitalGridSlotHeight = AnalogGraphSize.Height / DigitalGridVerticalSlots;
     }
@@ -2609,9 +2609,9 @@ public class SignalViewModel : ViewModelBase
         int halfdheight = (iavi + iavil) / 2;
         int textInterval = iavil - halfdheight;
         
-        dpen = new Pen(dcm.DigitalChannelBrush, 1);
-        Pen dpenError = new Pen(it.ErrorBrush, 1);
-        Pen dpenWarning = new Pen(it.WarningBrush, 1);
+        dpen = new Pen(dcm.DigitalChannelBrush, Constants.InterpreterBorderThicknes);
+        Pen dpenError = new Pen(it.ErrorBrush, Constants.InterpreterBorderThicknes);
+        Pen dpenWarning = new Pen(it.WarningBrush, Constants.InterpreterBorderThicknes);
         System.Windows.Media.Typeface typeface = new Typeface(SignalViewUserControl.FontFamily, SignalViewUserControl.FontStyle, SignalViewUserControl.FontWeight, SignalViewUserControl.FontStretch);
         int[] points = new int[14]; 
         //
@@ -2720,10 +2720,10 @@ public class SignalViewModel : ViewModelBase
             // Text is drawn only in blocks at least 16 px wide whose text fits. It is rendered
             // into a bitmap with the block fill as background and copied in only when it lies
             // fully inside the graph.
-            if ((pt_dataI_x - iXn) >= 16)
+            if ((pt_dataI_x - iXn) >= Constants.InterpreterRenderMinBoxWidth)
             {
               SolidColorBrush textBrush = it.TextBrush;
-              System.Windows.Media.FormattedText ft = new FormattedText(txt, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, 10, textBrush);
+              System.Windows.Media.FormattedText ft = new FormattedText(txt, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, Constants.InterpreterTextFontSize, textBrush);
               int cwidth = (Int32)(Math.Ceiling(ft.Width));
               if (cwidth <= 0)
               {
@@ -4479,8 +4479,8 @@ public class SignalViewModel : ViewModelBase
   }
   public override void SetDefaults(OptionBag bag)
   {
-    VSplitterFactor = 0.5;
-    HSplitterFactor = 0.15;
+    VSplitterFactor = Constants.SignalViewVerticalSplitterFactor;
+    HSplitterFactor = Constants.SignalViewHorizontalSplitterFactor;
     //
     string iniName = Coordinator.UsedIniConfigName;
     IniConfigSource iniSource = ServiceLocator.Current.GetInstance<IniConfigSource>();
