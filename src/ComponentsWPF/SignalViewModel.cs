@@ -3866,7 +3866,7 @@ public class SignalViewModel : ViewModelBase
     RaisePropertyChanged("TriggerEnabled", "TriggerEnabledB");
     // рассчитывает новые координаты по X и новые масштабы по y
     double iX1, iX2, iY1, iY2, iY3, iY4;
-    bool analyzedalready = false;
+    bool keepYRanges = false;
     if (w <= 0 || h <= 0)
     {
       return;
@@ -3879,7 +3879,7 @@ public class SignalViewModel : ViewModelBase
     //
     if (StartZoomAreaPoint.Y < 0 && EndZoomAreaPoint.Y < 0)
     {
-      analyzedalready = true;
+      keepYRanges = true;
     }
     else
     {
@@ -3904,7 +3904,7 @@ public class SignalViewModel : ViewModelBase
     }
     if (StartZoomAreaPoint.Y < 0 && EndZoomAreaPoint.Y < 0)
     {
-      analyzedalready = true;
+      keepYRanges = true;
       iY1 = 0;
       iY2 = h;
     }
@@ -3971,7 +3971,7 @@ public class SignalViewModel : ViewModelBase
     jYb1 = (int)Math.Round(YBmin + (YBmax - YBmin) * iY3 / h, 0);
     jYb2 = (int)Math.Round(YBmin + (YBmax - YBmin) * iY4 / h, 0);
     //
-    if (analyzedalready)
+    if (keepYRanges)
     {
       jY1 = YAmin;
       jY2 = YAmax;
