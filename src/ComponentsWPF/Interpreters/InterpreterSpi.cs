@@ -66,9 +66,7 @@ namespace ComponentsWPF.Interpreters
     {
       base.SetDefaults(bag, pin);
 
-      int zero = 0;
-
-      bag.SetOption(OptionNameVersion("SPILineSyncPresent"), pin, zero);
+      bag.SetOption(OptionNameVersion("SPILineSyncPresent"), pin, 0);
       bag.SetOption(OptionNameVersion("SPIBitOrder"), pin, (int)SPIBitOrderType.sbotLSB);
       bag.SetOption(OptionNameVersion("SPIDataSize"), pin, 8);
       bag.SetOption(OptionNameVersion("SPIDataEdge"), pin, (int)SPIDataEdgeType.sdetRising);
