@@ -187,7 +187,7 @@ public class SignalViewModel : ViewModelBase
   //
   public DigitalChannelListViewModel UsedDigitalChannelsList;
   //
-  private int DigitalGridVerticalSlots = 16;
+  private int DigitalGridVerticalSlots = Constants.DigitalGraphVerticalSlotsCount;
   //
   public ChannelDisplaySetType DisplayChannelSet = ChannelDisplaySetType.Both;
   //
@@ -1114,8 +1114,8 @@ public class SignalViewModel : ViewModelBase
       img = Helpers.FindChildByType(acont, typeof(Image)) as Image;
       RecalculateAnalogSlots();
       CreateAnalogGraph(img, AnalogGraphSize);
-      AnalogGraphVerticalSlots = 10;
-      AnalogGraphHorizontalSlots = 5;
+      AnalogGraphVerticalSlots = Constants.AnalogGraphVerticalSlotsCount;
+      AnalogGraphHorizontalSlots = Constants.AnalogGraphHorizontalSlotsCount;
       YALegendCanvas = Helpers.FindChildByType(YAcont, typeof(Canvas)) as Canvas;
       YBLegendCanvas = Helpers.FindChildByType(YBcont, typeof(Canvas)) as Canvas;
       XAnalogLegendCanvas = Helpers.FindChildByType(XAcont, typeof(Canvas)) as Canvas;
@@ -1179,7 +1179,7 @@ public class SignalViewModel : ViewModelBase
   // 
   public void InitFromMeasure(Measure msr)
   {
-    AnalogGraphHorizontalSlots = 5;
+    AnalogGraphHorizontalSlots = Constants.AnalogGraphHorizontalSlotsCount;
     UsedMeasure = msr;
     // A null measure resets to the hardware defaults and returns before any buffer is read.
     if (UsedMeasure == null)
@@ -1230,15 +1230,15 @@ public class SignalViewModel : ViewModelBase
       return;
     }
     //
-    int somebuffer = UsedMeasure.BufferSize;
+    int bufferSize = UsedMeasure.BufferSize;
     // Once a first measure has been shown, the zoom range is kept for later measures. It is reset
     // to the full buffer only when the buffer length changes.
     if(IsContinued)
     {
-      if (somebuffer != BufferLength)
+      if (bufferSize != BufferLength)
       {
         XBegin = 0;
-        XEnd = somebuffer - 1;
+        XEnd = bufferSize - 1;
         // An empty buffer gives XEnd = -1. This clamps it to a zero-width range at 0.
         if (XEnd < XBegin)
         {
@@ -1249,7 +1249,7 @@ public class SignalViewModel : ViewModelBase
     else
     {
       XBegin = 0;
-      XEnd = somebuffer - 1;
+      XEnd = bufferSize - 1;
       if (XEnd < XBegin)
       {
         XEnd = XBegin;
@@ -1259,7 +1259,7 @@ public class SignalViewModel : ViewModelBase
     //
     AnalogDisableRendering = true;
     DigitalDisableRendering = true;
-    BufferLength = somebuffer;
+    BufferLength = bufferSize;
     //
     AnalogDataBufferA = UsedMeasure.GetAnalogDataBuffer(0);
     AnalogDataBufferB = UsedMeasure.GetAnalogDataBuffer(1);
@@ -1738,7 +1738,7 @@ public class SignalViewModel : ViewModelBase
       // The thumb size never exceeds the scroll range plus one.
       XViewPort = viewportSize > maxXBeginVal + 1 ? maxXBeginVal + 1 : viewportSize;
       XLargeChange = XViewPort;
-      XSmallChange = (int)(XViewPort / AnalogGraphHorizontalSlots);
+      XSmallChange = XViewPort / AnalogGraphHorizontalSlots;
     }
   }
   private void OnLVRangeChanged()
@@ -2355,8 +2355,8 @@ public class SignalViewModel : ViewModelBase
   //
   private void RecalculateAnalogSlots()
   {
-    AnalogGridSlotWidth = AnalogGraphSize.Width / 5.0;
-    AnalogGridSlotHeight = AnalogGraphSize.Height / 10.0;
+    AnalogGridSlotWidth = AnalogGraphSize.Width / Constants.AnalogGraphHorizontalSlotsCount;
+    AnalogGridSlotHeight = AnalogGraphSize.Height / Constants.AnalogGraphVerticalSlotsCount;
   }
   //
   private void RecalculateDigitalSlots()
@@ -2364,7 +2364,7 @@ public class SignalViewModel : ViewModelBase
     DigitalGridSlotWidth = DigitalGraphSize.Width / 5.0;
     if (DigitalGridSlotHeight <= 0)
     {
-      DigitalGridVerticalSlots = 16;
+      DigitalGridVerticalSlots = Constants.DigitalGraphVerticalSlotsCount;
       // With no list row height known yet, 16 lanes are assumed.
       DigitalGridSlotHeight = AnalogGraphSize.Height / DigitalGridVerticalSlots;
     }
@@ -2517,9 +2517,9 @@ public class SignalViewModel : ViewModelBase
         iYn = (int)Math.Floor(fYn);
         if (i == 0)
         {
-          pt_dataI_y = (int)iYn;
+          pt_dataI_y = iYn;
         }
-        AnalogGraphPresenter.DrawLine(pt_dataI_x, (int)pt_dataI_y, iX, iYn);
+        AnalogGraphPresenter.DrawLine(pt_dataI_x, pt_dataI_y, iX, iYn);
         pt_dataI_x = iX;
         pt_dataI_y = iYn;
       }
@@ -2546,7 +2546,7 @@ public class SignalViewModel : ViewModelBase
         {
           pt_dataI_yn2 = pt_dataI_yn;
         }
-        AnalogGraphPresenter.DrawLine(pt_dataI_x, (int)pt_dataI_y, iX, pt_dataI_yn2);
+        AnalogGraphPresenter.DrawLine(pt_dataI_x, pt_dataI_y, iX, pt_dataI_yn2);
         pt_dataI_x = iX;
         pt_dataI_y = pt_dataI_yn2;
       }
@@ -2557,7 +2557,7 @@ public class SignalViewModel : ViewModelBase
   {
     double hc;
     int ih, pinID;
-    int pt_dataI_y, pt_dataI_x, iXn, i, iYn, iavi;
+    int pt_dataI_y, pt_dataI_x, iXn, i, iXnext, iavi;
     double yg;
     System.Windows.Media.Pen dpen;
     //
@@ -2609,9 +2609,9 @@ public class SignalViewModel : ViewModelBase
         int halfdheight = (iavi + iavil) / 2;
         int textInterval = iavil - halfdheight;
         
-        dpen = new Pen(dcm.DigitalChannelBrush, 1);
-        Pen dpenError = new Pen(it.ErrorBrush, 1);
-        Pen dpenWarning = new Pen(it.WarningBrush, 1);
+        dpen = new Pen(dcm.DigitalChannelBrush, Constants.InterpreterBorderThicknes);
+        Pen dpenError = new Pen(it.ErrorBrush, Constants.InterpreterBorderThicknes);
+        Pen dpenWarning = new Pen(it.WarningBrush, Constants.InterpreterBorderThicknes);
         System.Windows.Media.Typeface typeface = new Typeface(SignalViewUserControl.FontFamily, SignalViewUserControl.FontStyle, SignalViewUserControl.FontWeight, SignalViewUserControl.FontStretch);
         int[] points = new int[14]; 
         //
@@ -2720,10 +2720,10 @@ public class SignalViewModel : ViewModelBase
             // Text is drawn only in blocks at least 16 px wide whose text fits. It is rendered
             // into a bitmap with the block fill as background and copied in only when it lies
             // fully inside the graph.
-            if ((pt_dataI_x - iXn) >= 16)
+            if ((pt_dataI_x - iXn) >= Constants.InterpreterRenderMinBoxWidth)
             {
-              SolidColorBrush failbr = it.TextBrush;
-              System.Windows.Media.FormattedText ft = new FormattedText(txt, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, 10, failbr);
+              SolidColorBrush textBrush = it.TextBrush;
+              System.Windows.Media.FormattedText ft = new FormattedText(txt, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, Constants.InterpreterTextFontSize, textBrush);
               int cwidth = (Int32)(Math.Ceiling(ft.Width));
               if (cwidth <= 0)
               {
@@ -2768,7 +2768,7 @@ public class SignalViewModel : ViewModelBase
         pt_dataI_x = 0;
         pt_dataI_y = iavil;
         iXn = 0;
-        iYn = 0;
+        iXnext = 0;
         if(bufiw <= w)
         {
           // Uncompressed case: each sample is drawn as a flat segment from its x to the next
@@ -2778,7 +2778,7 @@ public class SignalViewModel : ViewModelBase
           {
             if (i + 1 < IndirectBufLength)
             {
-              iYn = IndirectBuf[i + 1];
+              iXnext = IndirectBuf[i + 1];
             }
             hc = ((TDataD[i] & pinID) == 0) ? iavil : iavi;
             if (i == 0)
@@ -2790,8 +2790,8 @@ public class SignalViewModel : ViewModelBase
               DigitalGraphPresenter.DrawVerticalLine(pt_dataI_x, iavil, iavi);
             }
             pt_dataI_y = (int)hc;
-            DigitalGraphPresenter.DrawHorizontalLine(pt_dataI_x, iYn, pt_dataI_y);
-            pt_dataI_x = iXn = iYn;
+            DigitalGraphPresenter.DrawHorizontalLine(pt_dataI_x, iXnext, pt_dataI_y);
+            pt_dataI_x = iXn = iXnext;
           }
         }
         else
@@ -3561,10 +3561,10 @@ public class SignalViewModel : ViewModelBase
         //
         IndirectBufLength = 0;
         int ipos;
-        double huaval = 0;
-        double hubval = 0;
-        int huival = 0;
-        int hu2ival = 0;
+        double aValue = 0;
+        double bValue = 0;
+        int dValue = 0;
+        int edgeBits = 0;
         //
         double va = iwidth;
         double vb = bufiw;
@@ -3585,23 +3585,23 @@ public class SignalViewModel : ViewModelBase
             ipos = (int)Math.Floor(i * va / vb);
             if(AnalogDataBufferA!=null)
             {
-              huaval = AnalogDataBufferA[i + XBegin + iprev_buf];
+              aValue = AnalogDataBufferA[i + XBegin + iprev_buf];
             }
             if(AnalogDataBufferB!=null)
             {
-              hubval = AnalogDataBufferB[i + XBegin + iprev_buf];
+              bValue = AnalogDataBufferB[i + XBegin + iprev_buf];
             }
             if(DigitalDataBuffer!=null)
             {
-              huival = DigitalDataBuffer[i + XBegin + iprev_buf];
+              dValue = DigitalDataBuffer[i + XBegin + iprev_buf];
             }
             //
-            TDataAMin[IndirectBufLength] = huaval;
-            TDataBMin[IndirectBufLength] = hubval;
+            TDataAMin[IndirectBufLength] = aValue;
+            TDataBMin[IndirectBufLength] = bValue;
             // The sum of A and B is cached for the Sum and Diff display sets. Both of them draw
             // from TDataAB.
-            TDataABMin[IndirectBufLength] = huaval + hubval;
-            TDataD[IndirectBufLength] = huival;
+            TDataABMin[IndirectBufLength] = aValue + bValue;
+            TDataD[IndirectBufLength] = dValue;
             TDataV[IndirectBufLength] = 0;
             IndirectBuf[IndirectBufLength] = ipos;
             IndirectBufLength++;
@@ -3609,14 +3609,14 @@ public class SignalViewModel : ViewModelBase
         }
         else
         {
-          double sad, sas, sbd, sbs, sabd, sabs;
-          int hu3ival;
+          double aMax, aMin, bMax, bMin, abMax, abMin;
+          int dBits;
           int[] bitZeros = new int[32];
           int[] bitOnes = new int[32];
-          hu3ival = 0;
-          sad = sas = huaval;
-          sbd = sbs = hubval;
-          sabd = sabs = sad + sbd;
+          dBits = 0;
+          aMax = aMin = aValue;
+          bMax = bMin = bValue;
+          abMax = abMin = aMax + bMax;
           double dv;
           int prev = XBegin, iprev;
           // Compressed case: each pixel column indx covers the samples from prev up to iprev,
@@ -3628,20 +3628,20 @@ public class SignalViewModel : ViewModelBase
             //
             if(AnalogDataBufferA!=null)
             {
-              sas = sad = AnalogDataBufferA[prev];
+              aMin = aMax = AnalogDataBufferA[prev];
             }
             if(AnalogDataBufferB!=null)
             {
-              sbs = sbd = AnalogDataBufferB[prev];
+              bMin = bMax = AnalogDataBufferB[prev];
             }
-            sabs = sabd = sas + sbs;
+            abMin = abMax = aMin + bMin;
             //
             if(DigitalDataBuffer!=null)
             {
-              hu3ival = DigitalDataBuffer[prev];
+              dBits = DigitalDataBuffer[prev];
               for (int k = 0, sh = 1; k < 32; k++, sh <<= 1)
               {
-                if ((hu3ival & sh) != 0)
+                if ((dBits & sh) != 0)
                 {
                   bitOnes[k] += 1;
                 }
@@ -3661,48 +3661,48 @@ public class SignalViewModel : ViewModelBase
             {
               if(AnalogDataBufferA!=null)
               {
-                huaval = AnalogDataBufferA[tk];
+                aValue = AnalogDataBufferA[tk];
               }
               if(AnalogDataBufferB!=null)
               {
-                hubval = AnalogDataBufferB[tk];
+                bValue = AnalogDataBufferB[tk];
               }
               // A sample that lowers the minimum is not also tested against the maximum. This
               // holds because both start at the same first value.
-              if (huaval < sas)
+              if (aValue < aMin)
               {
-                sas = huaval;
+                aMin = aValue;
               }
-              else if (huaval > sad)
+              else if (aValue > aMax)
               {
-                sad = huaval;
-              }
-              //
-              if (hubval < sbs)
-              {
-                sbs = hubval;
-              }
-              else if (hubval > sbd)
-              {
-                sbd = hubval;
+                aMax = aValue;
               }
               //
-              dv = huaval + hubval;
-              if (dv < sabs)
+              if (bValue < bMin)
               {
-                sabs = dv;
+                bMin = bValue;
               }
-              else if (dv > sabd)
+              else if (bValue > bMax)
               {
-                sabd = dv;
+                bMax = bValue;
+              }
+              //
+              dv = aValue + bValue;
+              if (dv < abMin)
+              {
+                abMin = dv;
+              }
+              else if (dv > abMax)
+              {
+                abMax = dv;
               }
               //
               if(DigitalDataBuffer!=null)
               {
-                hu3ival = DigitalDataBuffer[tk];
+                dBits = DigitalDataBuffer[tk];
                 for (int k = 0, sh = 1; k < 32; k++, sh <<= 1)
                 {
-                  if ((hu3ival & sh) != 0)
+                  if ((dBits & sh) != 0)
                   {
                     bitOnes[k] += 1;
                   }
@@ -3714,13 +3714,13 @@ public class SignalViewModel : ViewModelBase
               }
             }
             
-            TDataAMin[indx] = sas;
-            TDataAMax[indx] = sad;
-            TDataBMin[indx] = sbs;
-            TDataBMax[indx] = sbd;
-            TDataABMin[indx] = sabs; 
-            TDataABMax[indx] = sabd;
-            hu3ival = hu2ival = 0;
+            TDataAMin[indx] = aMin;
+            TDataAMax[indx] = aMax;
+            TDataBMin[indx] = bMin;
+            TDataBMax[indx] = bMax;
+            TDataABMin[indx] = abMin; 
+            TDataABMax[indx] = abMax;
+            dBits = edgeBits = 0;
             if(DigitalDataBuffer!=null)
             {
               for (int k = 0, sh = 1; k < 32; k++, sh <<= 1)
@@ -3729,18 +3729,18 @@ public class SignalViewModel : ViewModelBase
                 // as low.
                 if (bitOnes[k] > bitZeros[k])
                 {
-                  hu3ival |= sh;
+                  dBits |= sh;
                 }
                 // TDataV marks bits that were both 0 and 1 inside one column. RenderDigitalSignal
                 // draws a full-height edge there, so pulses narrower than a pixel stay visible.
                 if (bitOnes[k] != 0 && bitZeros[k] != 0)
                 {
-                  hu2ival |= sh;
+                  edgeBits |= sh;
                 }
               }
             }
-            TDataD[indx] = hu3ival;
-            TDataV[indx] = hu2ival;
+            TDataD[indx] = dBits;
+            TDataV[indx] = edgeBits;
             // The next column starts on this column's end sample. Boundary samples are therefore
             // read by two adjacent columns.
             prev = iprev;
@@ -3782,9 +3782,9 @@ public class SignalViewModel : ViewModelBase
     }
   }
   /// <summary>
-  /// ZoomOut narrows the view around its middle to viewport/(2*mult). ZoomIn widens it to
-  /// 2*viewport*mult. For example, range 0..1000 with mult 1 gives 250..750 for ZoomOut and a
-  /// clamped -1500..2500 for ZoomIn.
+  /// ZoomIn narrows the view around its middle to viewport/(2*mult). ZoomOut widens it to
+  /// 2*viewport*mult. For example, range 0..1000 with mult 1 gives 250..750 for ZoomIn and a
+  /// clamped -500..1500 for ZoomOut.
   /// </summary>
   public override void Zoom(ZoomType zt, int mult)
   {
@@ -3866,7 +3866,7 @@ public class SignalViewModel : ViewModelBase
     RaisePropertyChanged("TriggerEnabled", "TriggerEnabledB");
     // рассчитывает новые координаты по X и новые масштабы по y
     double iX1, iX2, iY1, iY2, iY3, iY4;
-    bool analyzedalready = false;
+    bool keepYRanges = false;
     if (w <= 0 || h <= 0)
     {
       return;
@@ -3879,7 +3879,7 @@ public class SignalViewModel : ViewModelBase
     //
     if (StartZoomAreaPoint.Y < 0 && EndZoomAreaPoint.Y < 0)
     {
-      analyzedalready = true;
+      keepYRanges = true;
     }
     else
     {
@@ -3904,7 +3904,7 @@ public class SignalViewModel : ViewModelBase
     }
     if (StartZoomAreaPoint.Y < 0 && EndZoomAreaPoint.Y < 0)
     {
-      analyzedalready = true;
+      keepYRanges = true;
       iY1 = 0;
       iY2 = h;
     }
@@ -3971,7 +3971,7 @@ public class SignalViewModel : ViewModelBase
     jYb1 = (int)Math.Round(YBmin + (YBmax - YBmin) * iY3 / h, 0);
     jYb2 = (int)Math.Round(YBmin + (YBmax - YBmin) * iY4 / h, 0);
     //
-    if (analyzedalready)
+    if (keepYRanges)
     {
       jY1 = YAmin;
       jY2 = YAmax;
@@ -4224,17 +4224,17 @@ public class SignalViewModel : ViewModelBase
               (object.Equals(img.Source, DigitalGraphImageSource) && DLineSelStartX.Visibility == Visibility.Visible))
           {
             EndZoomAreaPoint = e.GetPosition(img);
-            if (EndZoomAreaPoint.X >= (double)img.ActualWidth)
+            if (EndZoomAreaPoint.X >= img.ActualWidth)
             {
-              EndZoomAreaPoint.X = (double)img.ActualWidth;
+              EndZoomAreaPoint.X = img.ActualWidth;
             }
             if (EndZoomAreaPoint.X < 0)
             {
               EndZoomAreaPoint.X = 0;
             }
-            if (EndZoomAreaPoint.Y >= (double)img.ActualHeight)
+            if (EndZoomAreaPoint.Y >= img.ActualHeight)
             {
-              EndZoomAreaPoint.Y = (double)img.ActualHeight;
+              EndZoomAreaPoint.Y = img.ActualHeight;
             }
             if (EndZoomAreaPoint.Y < 0)
             {
@@ -4295,17 +4295,17 @@ public class SignalViewModel : ViewModelBase
         if (ZoomAreaMode && !ZoomAreaSelectionStarted)
         {
           StartZoomAreaPoint = e.GetPosition(img);
-          if (StartZoomAreaPoint.X >= (double)img.ActualWidth)
+          if (StartZoomAreaPoint.X >= img.ActualWidth)
           {
-            StartZoomAreaPoint.X = (double)img.ActualWidth;
+            StartZoomAreaPoint.X = img.ActualWidth;
           }
           if (StartZoomAreaPoint.X < 0)
           {
             StartZoomAreaPoint.X = 0;
           }
-          if (StartZoomAreaPoint.Y >= (double)img.ActualHeight)
+          if (StartZoomAreaPoint.Y >= img.ActualHeight)
           {
-            StartZoomAreaPoint.Y = (double)img.ActualHeight;
+            StartZoomAreaPoint.Y = img.ActualHeight;
           }
           if (StartZoomAreaPoint.Y < 0)
           {
@@ -4479,8 +4479,8 @@ public class SignalViewModel : ViewModelBase
   }
   public override void SetDefaults(OptionBag bag)
   {
-    VSplitterFactor = 0.5;
-    HSplitterFactor = 0.15;
+    VSplitterFactor = Constants.SignalViewVerticalSplitterFactor;
+    HSplitterFactor = Constants.SignalViewHorizontalSplitterFactor;
     //
     string iniName = Coordinator.UsedIniConfigName;
     IniConfigSource iniSource = ServiceLocator.Current.GetInstance<IniConfigSource>();

@@ -176,10 +176,9 @@ namespace ComponentsWPF.Interpreters
             set
             {
                 int position;
-                // This holds the new value, not the old one: the switch acts on the phase being
-                // entered.
-                OneWirePhaseType oldone_wire_phase = value;
-                switch (oldone_wire_phase)
+                // The switch acts on the phase being entered, not on the one being left.
+                OneWirePhaseType new_phase = value;
+                switch (new_phase)
                 {
                     case OneWirePhaseType.RESET_PHASE:
                         ResetPosition = FallingPosition;
@@ -410,8 +409,8 @@ namespace ComponentsWPF.Interpreters
             base.SetDefaults(bag, pin);
             // The channel array holds one entry, channel 0, as the default single data line.
             int[] channelinterpreters = new int[1];
-            bag.SetOption(OptionNameVersion("OWOverdriveMode"), pin, (int)0);
-            bag.SetOption(OptionNameVersion("OWInterpretBitsMode"), pin, (int)0);
+            bag.SetOption(OptionNameVersion("OWOverdriveMode"), pin, 0);
+            bag.SetOption(OptionNameVersion("OWInterpretBitsMode"), pin, 0);
             channelinterpreters[0] = 0;
             bag.SetOption(OptionNameVersion("ChannelInterpreterArray"), pin, channelinterpreters);
         }
