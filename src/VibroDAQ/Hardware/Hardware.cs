@@ -1111,7 +1111,7 @@ namespace VibroDAQ.Hardware
             // The five-byte DeviceMessage (rate, buffer size, two gains and speed tolerance
             // indexes) goes out as GPIF write 258. The display text is sent first, and a failure
             // there stops the sequence before any parameters are sent.
-            return this.MessageSend((ushort)258, 1, ref this.DeviceMessage)
+            return this.MessageSend(HardwareCommand.CaptureParameters, HardwareCommand.Direction.Write, ref this.DeviceMessage)
                    || this.SetErrorMessage(Message_CyUSBError);
         }
 
@@ -1127,7 +1127,7 @@ namespace VibroDAQ.Hardware
 
             do
             {
-                if (this.MessageSend((ushort)7, 0, ref b) == false)
+                if (this.MessageSend(HardwareCommand.StatusLines, HardwareCommand.Direction.Read, ref b) == false)
                     return this.SetErrorMessage(Message_CyUSBError);
             } while ((b[0] & 0x08) != 0);
 
@@ -1137,7 +1137,7 @@ namespace VibroDAQ.Hardware
 
         private Boolean StartCaptureInternal()
         {
-            return this.MessageSend((ushort)257)
+            return this.MessageSend(HardwareCommand.Run)
                    || this.SetErrorMessage(Message_CyUSBError);
         }
 
@@ -1158,19 +1158,19 @@ namespace VibroDAQ.Hardware
                 switch (Status)
                 {
                     case 0: // waitTr ожидание синхроимпульса
-                        if (this.MessageSend((ushort)256) == false)
+                        if (this.MessageSend(HardwareCommand.Stop) == false)
                             return this.SetErrorMessage(Message_CyUSBError);
                         break;
 
                     case 2: // waitPST ожидание конца сбора данных
                         if (this.ReadStatus(ref Status) == false)
                             return this.SetErrorMessage(Message_CyUSBError);
-                        if (this.MessageSend((ushort)256) == false)
+                        if (this.MessageSend(HardwareCommand.Stop) == false)
                             return this.SetErrorMessage(Message_CyUSBError);
                         break;
 
                     case 5: // read - чтение данных
-                        if (this.MessageSend((ushort)256) == false)
+                        if (this.MessageSend(HardwareCommand.Stop) == false)
                             return this.SetErrorMessage(Message_CyUSBError);
                         break;
                 }
@@ -1199,7 +1199,7 @@ namespace VibroDAQ.Hardware
             this.IsForceTriggerRequested = false;
             var TriggerMessage = new[] { (Byte)1 };
 
-            if (this.MessageSend((ushort)262, 1, ref TriggerMessage) == false)
+            if (this.MessageSend(HardwareCommand.ForceTrigger, HardwareCommand.Direction.Write, ref TriggerMessage) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
             do
@@ -1321,7 +1321,7 @@ namespace VibroDAQ.Hardware
             var CurrentTime = StartTime;
             Int64 BytesWriten = 0, BuffersWriten = 0, StopCondition = 0, ErrorPos = -1;
             var LastStatus = -1;
-            const int InitMask = 0x40;
+            const int InitMask = FpgaConst.Status.LoggerToggle;
             var InitializationMask = InitMask;
             var ErrorsFound = false;
 
@@ -1397,15 +1397,15 @@ namespace VibroDAQ.Hardware
                     // A new buffer is detected by bit 0x40 toggling. InitializationMask starts at
                     // 0x40 and flips after each accepted status, so a record is written only when
                     // the bit differs from the previous buffer's.
-                    if ((Status & 0x40) == InitializationMask)
+                    if ((Status & FpgaConst.Status.LoggerToggle) == InitializationMask)
                     {
                         LastStatus = Status;
-                        InitializationMask ^= 0x40;
+                        InitializationMask ^= FpgaConst.Status.LoggerToggle;
                         this.SetStatusText(Strings.HardwareStatus_ReadingData);
 
                         // Bit 0x80 in the status flags a bad buffer. Only the first one is
                         // recorded, as the index of the buffer about to be written.
-                        if (!ErrorsFound && (Status & 0x80) != 0)
+                        if (!ErrorsFound && (Status & FpgaConst.Status.LoggerError) != 0)
                         {
                             ErrorsFound = true;
                             ErrorPos = BuffersWriten;
@@ -1592,10 +1592,10 @@ namespace VibroDAQ.Hardware
         {
             // ramData0 and ramData1 were sized to 2*BufferSize in DecodeOptions, so each read
             // fetches two bytes per sample.
-            if (this.MessageSend((ushort)545, 0, ref this.ramData0) == false)
+            if (this.MessageSend(HardwareCommand.RamBank0, HardwareCommand.Direction.Read, ref this.ramData0) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
-            if (this.MessageSend((ushort)549, 0, ref this.ramData1) == false)
+            if (this.MessageSend(HardwareCommand.RamBank1, HardwareCommand.Direction.Read, ref this.ramData1) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
             var b1 = new Byte[0];
@@ -1603,12 +1603,12 @@ namespace VibroDAQ.Hardware
             var b2 = new Byte[0];
             var syncCountArray = new Byte[2];
 
-            if (this.MessageSend((ushort)0x10d, ref b1, ref syncAddressArray) == false)
+            if (this.MessageSend(HardwareCommand.SyncAddress, ref b1, ref syncAddressArray) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
             this.syncAddress = (syncAddressArray[0] << 8) | syncAddressArray[1];
 
-            if (this.MessageSend((ushort)0x10e, ref b2, ref syncCountArray) == false)
+            if (this.MessageSend(HardwareCommand.SyncCount, ref b2, ref syncCountArray) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
             this.syncCount = (syncCountArray[0] << 8) | syncCountArray[1];
@@ -1681,7 +1681,7 @@ namespace VibroDAQ.Hardware
 
                 switch (Direction)
                 {
-                    case 0x01:
+                    case HardwareCommand.Direction.Write:
                         // A write sends the low byte of the command plus 0x80, so the device can
                         // tell it from a read of the same command. For example, 0x221 goes out as
                         // 0xA1 and the data then goes through EP2.
@@ -1693,7 +1693,7 @@ namespace VibroDAQ.Hardware
                             return this.SetErrorMessage(Message_CyUSBError);
                         break;
 
-                    case 0x00:
+                    case HardwareCommand.Direction.Read:
                         // A read sends only the low byte of the command, for example 0x221 as
                         // 0x21, and the FIFO fills HardwareMessage to its current length.
                         MessageGPIF[0] = (Byte)(0xff & Command);
@@ -1710,11 +1710,11 @@ namespace VibroDAQ.Hardware
             // reads into it. Any other Direction sends nothing and still returns true.
             switch (Direction)
             {
-                case 0x01:
+                case HardwareCommand.Direction.Write:
                     if (this.usbFX2.WriteRequest(CommandDevice, Command, 0, HardwareMessage) == false)
                         return this.SetErrorMessage(Message_CyUSBError);
                     break;
-                case 0x00:
+                case HardwareCommand.Direction.Read:
                     if (this.usbFX2.ReadRequest(CommandDevice, Command, 0, ref HardwareMessage) == false)
                         return this.SetErrorMessage(Message_CyUSBError);
                     break;
@@ -1743,7 +1743,7 @@ namespace VibroDAQ.Hardware
             } else
                 Buffer.BlockCopy(NewMessage, 0, b, 0, NewMessage.Length);
 
-            return this.usbFX2.WriteRequest(CommandDevice, 0x10c, 0, b) || this.SetErrorMessage(Message_CyUSBError);
+            return this.usbFX2.WriteRequest(CommandDevice, HardwareCommand.LcdTextDisplay, 0, b) || this.SetErrorMessage(Message_CyUSBError);
         }
         
         public Boolean MessageSend(ushort Command)
@@ -1769,12 +1769,12 @@ namespace VibroDAQ.Hardware
             var b = new Byte[0];
             var s1 = new Byte[15];
 
-            if (this.MessageSend(0x10f, ref b, ref s1) == false)
+            if (this.MessageSend(HardwareCommand.C8051F122FirmwareDate, ref b, ref s1) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
             var s2 = new Byte[15];
 
-            if (this.MessageSend(0x110, ref b, ref s2) == false)
+            if (this.MessageSend(HardwareCommand.C8051F122FirmwareTime, ref b, ref s2) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
             SetTestErrorMessage(String.Format(Strings.ServiceTestFinished, "C8051F122 firmware version check",
@@ -1813,10 +1813,10 @@ namespace VibroDAQ.Hardware
 
             this.MessageSend("Status: Cpld interface test");
 
-            if (this.MessageSend(0x229, 1, ref test) == false)
+            if (this.MessageSend(HardwareCommand.InterfaceCpldTest, HardwareCommand.Direction.Write, ref test) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
-            if (this.MessageSend(0x229, 0, ref bytes) == false)
+            if (this.MessageSend(HardwareCommand.InterfaceCpldTest, HardwareCommand.Direction.Read, ref bytes) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
             var ret = (bytes[0] == ((Byte) count));
@@ -1854,10 +1854,10 @@ namespace VibroDAQ.Hardware
 
             this.MessageSend("Status: 'i2c' interface test");
 
-            if (this.MessageSend((ushort)0x10a, 1, ref test) == false)
+            if (this.MessageSend(HardwareCommand.InterfaceI2cTest, HardwareCommand.Direction.Write, ref test) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
-            if (this.MessageSend((ushort)0x10a, 0, ref bytes) == false)
+            if (this.MessageSend(HardwareCommand.InterfaceI2cTest, HardwareCommand.Direction.Read, ref bytes) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
             var ret = (bytes[0] == test[0]);
@@ -1894,10 +1894,10 @@ namespace VibroDAQ.Hardware
 
             this.MessageSend("Status: status lines test");
 
-            if (this.MessageSend((ushort)0x107, 1, ref bytes) == false)
+            if (this.MessageSend((ushort)0x107, HardwareCommand.Direction.Write, ref bytes) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
-            if (this.MessageSend((ushort) 0x007, 0, ref test) == false)
+            if (this.MessageSend(HardwareCommand.StatusLines, HardwareCommand.Direction.Read, ref test) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
             bool ret = (test[0] == bytes[0]);
@@ -1961,44 +1961,44 @@ namespace VibroDAQ.Hardware
 
             progress.Invoke(String.Format(Strings.MsgProgressTest, 10));
 
-            UInt16 cmd = 0x0221;
+            UInt16 cmd = HardwareCommand.RamBank0;
             switch (bank)
             {
                 case 0:
-                    cmd = 0x0221;
+                    cmd = HardwareCommand.RamBank0;
                     break;
                 case 1:
-                    cmd = 0x0225;
+                    cmd = HardwareCommand.RamBank1;
                     break;
                 case 2:
-                    cmd = 0x0229;
+                    cmd = HardwareCommand.RamBank2;
                     break;
                 case 3:
-                    cmd = 0x022D;
+                    cmd = HardwareCommand.RamBank3;
                     break;
                 case 4:
-                    cmd = 0x0231;
+                    cmd = HardwareCommand.RamBank4;
                     break;
                 case 5:
-                    cmd = 0x0235;
+                    cmd = HardwareCommand.RamBank5;
                     break;
                 case 6:
-                    cmd = 0x0239;
+                    cmd = HardwareCommand.RamBank6;
                     break;
                 case 7:
-                    cmd = 0x023D;
+                    cmd = HardwareCommand.RamBank7;
                     break;
                 default:
-                    cmd = 0x0221;
+                    cmd = HardwareCommand.RamBank0;
                     break;
             }
 
-            if (this.MessageSend(cmd, 1, ref bytesOut) == false)
+            if (this.MessageSend(cmd, HardwareCommand.Direction.Write, ref bytesOut) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
             progress.Invoke(String.Format(Strings.MsgProgressTest, 90));
 
-            if (this.MessageSend(cmd, 0, ref bytesIn) == false)
+            if (this.MessageSend(cmd, HardwareCommand.Direction.Read, ref bytesIn) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
             Boolean ret = true;
@@ -2046,10 +2046,10 @@ namespace VibroDAQ.Hardware
             br.Read(ce, 32768, f1);
             br.Close();
 
-            if (this.MessageSend((ushort)0x22d, 1, ref ce) == false)
+            if (this.MessageSend(HardwareCommand.RamBank3, HardwareCommand.Direction.Write, ref ce) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
-            return this.MessageSend(0x103, 1, ref size) || this.SetErrorMessage(Message_CyUSBError);
+            return this.MessageSend(HardwareCommand.Lcd, HardwareCommand.Direction.Write, ref size) || this.SetErrorMessage(Message_CyUSBError);
         }
 
         /// <summary>
@@ -2076,13 +2076,13 @@ namespace VibroDAQ.Hardware
             if (this.MessageSend(Strings.LcdC8051F122writingTxt) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
-            if (this.MessageSend((ushort)0x235, 1, ref flash1) == false)
+            if (this.MessageSend(HardwareCommand.RamBank5, HardwareCommand.Direction.Write, ref flash1) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
-            if (this.MessageSend((ushort)0x239, 1, ref flash2) == false)
+            if (this.MessageSend(HardwareCommand.RamBank6, HardwareCommand.Direction.Write, ref flash2) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
-            return this.MessageSend((ushort)0x105) || this.SetErrorMessage(Message_CyUSBError);
+            return this.MessageSend(HardwareCommand.Firmware) || this.SetErrorMessage(Message_CyUSBError);
         }
 
         private Boolean FlashSpiErase(String FileName)
@@ -2090,7 +2090,7 @@ namespace VibroDAQ.Hardware
             if (this.MessageSend(Strings.LcdC8051F122FlashDiscEraseTxt) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
-            return this.MessageSend((ushort)0x111) || this.SetErrorMessage(Message_CyUSBError);
+            return this.MessageSend(HardwareCommand.C8051F122FlashDiscErase) || this.SetErrorMessage(Message_CyUSBError);
         }
 
 
@@ -2119,8 +2119,8 @@ namespace VibroDAQ.Hardware
             var count = new[] { (Byte)used.Length };
 
             if (this.MessageSend(Strings.LcdC8051F122writingTxt) == false ||
-                this.MessageSend((ushort)0x23D, 1, ref records) == false ||
-                this.MessageSend((ushort)0x112, 1, ref count) == false)
+                this.MessageSend(HardwareCommand.RamBank7, HardwareCommand.Direction.Write, ref records) == false ||
+                this.MessageSend((ushort)0x112, HardwareCommand.Direction.Write, ref count) == false)
                 this.SetErrorMessage(Message_CyUSBError);
         }
     }
