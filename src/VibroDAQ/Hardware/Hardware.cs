@@ -1109,7 +1109,7 @@ namespace VibroDAQ.Hardware
                 return this.SetErrorMessage(Message_CyUSBError);
 
             // The five-byte DeviceMessage (rate, buffer size, two gains and speed tolerance
-            // indexes) goes out as GPIF write 258. The display text is sent first, and a failure
+            // indexes) goes out as plain write 258. The display text is sent first, and a failure
             // there stops the sequence before any parameters are sent.
             return this.MessageSend(HardwareCommand.CaptureParameters, HardwareCommand.Direction.Write, ref this.DeviceMessage)
                    || this.SetErrorMessage(Message_CyUSBError);
@@ -1664,8 +1664,8 @@ namespace VibroDAQ.Hardware
         public Boolean MessageSend(ushort Command, Byte Direction, ref Byte[] HardwareMessage)
         {
             // Commands whose high byte is 2 (0x2xx) go through the GPIF path, and all others go
-            // through plain vendor requests. For example, 0x221 to 0x23D (the RAM banks), 0x22D
-            // (the LCD image) and 258 (capture parameters) all take the GPIF route.
+            // through plain vendor requests. For example, 0x221 to 0x23D (the RAM banks) and 0x22D
+            // (the LCD image) take the GPIF route, while 258 (capture parameters) does not.
             if ((byte)(Command >> 8) == 2)
             {
                 var MessageGPIF = new Byte[1];
