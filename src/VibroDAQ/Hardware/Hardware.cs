@@ -663,10 +663,10 @@ namespace VibroDAQ.Hardware
 
         private Measure MeasureInit(OptionBag opts)
         {
-            var nweasure = GetMeasure();
-            this.ConvertBuffer(opts, null, this.BufferSize, this.Gain[0], this.Gain[1], this.DecodedHardwareOptions.IsDemo, 0, false, nweasure);
+            var measure = GetMeasure();
+            this.ConvertBuffer(opts, null, this.BufferSize, this.Gain[0], this.Gain[1], this.DecodedHardwareOptions.IsDemo, 0, false, measure);
 
-            return nweasure;
+            return measure;
         }
 
         public override Measure GetMeasure()
@@ -709,8 +709,8 @@ namespace VibroDAQ.Hardware
                                   Int32 devMode, Boolean logview, Measure measure)
         {
             short raw;
-            var temp1 = new Double[ramSize];
-            var temp2 = new Double[ramSize];
+            var channel0 = new Double[ramSize];
+            var channel1 = new Double[ramSize];
             bool hwdata = !isDemo;
 
             if (hwdata)
@@ -722,15 +722,15 @@ namespace VibroDAQ.Hardware
                     raw = (short)((ramData0[i * 2] << 8) | ramData0[(i * 2) + 1]);
                     if (raw == Int16.MaxValue || raw == Int16.MinValue)
                         measure.AnalogOverRange[0] = true;
-                    temp1[i] = raw * gain0;
+                    channel0[i] = raw * gain0;
                     raw = (short)((ramData1[i * 2] << 8) | ramData1[(i * 2) + 1]);
                     if (raw == Int16.MaxValue || raw == Int16.MinValue)
                         measure.AnalogOverRange[1] = true;
-                    temp2[i] = raw * gain1;
+                    channel1[i] = raw * gain1;
                 }
 
-            measure.AnalogBuffer[0] = temp1;
-            measure.AnalogBuffer[1] = temp2;
+            measure.AnalogBuffer[0] = channel0;
+            measure.AnalogBuffer[1] = channel1;
         }
 
         public override Boolean RunTest(Action<String> progress, ref String TestInfo, params Object[] TestParameters)
@@ -773,9 +773,9 @@ namespace VibroDAQ.Hardware
             if (this.usbFX2 != null)
                 lock (this.usbFX2)
                 {
-                    Boolean b = (Boolean)this.HardwareContextInUse.HardwareOptions.GetOption("IsLogger");
+                    Boolean isLogger = (Boolean)this.HardwareContextInUse.HardwareOptions.GetOption("IsLogger");
 
-                    if (b)
+                    if (isLogger)
                     {
                         if (this.MeasurementLoggedCaptureInternal(dwea))
                         {
@@ -1122,8 +1122,7 @@ namespace VibroDAQ.Hardware
         /// </summary>
         private Boolean ReadStatus(ref Int32 Status)
         {
-            var m = new Byte[1];
-            var b = m;
+            var b = new Byte[1];
 
             do
             {
@@ -1450,9 +1449,9 @@ namespace VibroDAQ.Hardware
                         }
 
                         // Save buffer to file
-                        bw.Write((Int32)1);
-                        bw.Write((Int32)Status);
-                        bw.Write((Int32)BufferSize);
+                        bw.Write(1);
+                        bw.Write(Status);
+                        bw.Write(BufferSize);
                         bw.Write(LoggerArraySampleBuffer);
 
                         // The 12 bytes are the three Int32 header fields written before the
@@ -1555,18 +1554,18 @@ namespace VibroDAQ.Hardware
                 bw.Write(unused);
 
             bw.Write((Int64)4);
-            bw.Write((Int64)FirstWrongBuffer);
-            bw.Write((Int64)spos);
-            bw.Write((Int64)bufsw);
-            bw.Write((Int64)bytesw);
-            bw.Write((Int64)bufsize);
-            bw.Write((Int64)stopcnd);
-            bw.Write((Int64)dmd);
+            bw.Write(FirstWrongBuffer);
+            bw.Write(spos);
+            bw.Write(bufsw);
+            bw.Write(bytesw);
+            bw.Write(bufsize);
+            bw.Write(stopcnd);
+            bw.Write(dmd);
 
             bw.Write((Int64)1);
-            bw.Write((Int64)957254873L);
-            bw.Write((Int64)812356767L);
-            bw.Write((Int64)171512481L);
+            bw.Write(957254873L);
+            bw.Write(812356767L);
+            bw.Write(171512481L);
 
             // Closing the writer also closes the file, so the file stamp that follows can open it
             // by name.
@@ -2030,12 +2029,12 @@ namespace VibroDAQ.Hardware
         public Boolean LcdFirmwareWrite(String FileName)
         {
             var fs = new FileStream(FileName, FileMode.Open);
-            var f1 = (int)fs.Length;
+            var fileLength = (int)fs.Length;
 
             var size = new byte[2];
-            size[0] = (byte)f1;
-            size[1] = (byte)(f1 >> 8);
-            var ce = new Byte[32768 + f1];
+            size[0] = (byte)fileLength;
+            size[1] = (byte)(fileLength >> 8);
+            var ce = new Byte[32768 + fileLength];
 
             int i;
 
@@ -2043,7 +2042,7 @@ namespace VibroDAQ.Hardware
                 ce[i] = 0xff;
 
             var br = new BinaryReader(fs);
-            br.Read(ce, 32768, f1);
+            br.Read(ce, 32768, fileLength);
             br.Close();
 
             if (this.MessageSend(HardwareCommand.RamBank3, HardwareCommand.Direction.Write, ref ce) == false)
@@ -2060,11 +2059,11 @@ namespace VibroDAQ.Hardware
         private Boolean SlFirmwareWrite(String FileName)
         {
             var fs = new FileStream(FileName, FileMode.Open);
-            var f1 = (int)fs.Length;
+            var fileLength = (int)fs.Length;
 
-            var flash = new Byte[f1];
+            var flash = new Byte[fileLength];
             var flash1 = new Byte[65536];
-            var flash2 = new Byte[f1 - flash1.Length];
+            var flash2 = new Byte[fileLength - flash1.Length];
 
             var br = new BinaryReader(fs);
             br.Read(flash, 0, flash.Length);
