@@ -171,10 +171,10 @@ namespace VibroDAQ
     /// </summary>
     protected override void CreateViewModels()
     {
-      // Device mode 4 gives two planes; any other mode gives one. SignalNewDeviceMode applies the
-      // same rule when the mode changes.
+      // The 2-plane balancing mode gives two planes; any other mode gives one. SignalNewDeviceMode
+      // applies the same rule when the mode changes.
       int planesCount = 1;
-      if (this.UsedDeviceMode == 4)
+      if (this.UsedDeviceMode == (int)DeviceModeType.dmtBasicAx2Dx0Rx2Pl2)
       {
         planesCount = 2;
       }
@@ -482,8 +482,7 @@ namespace VibroDAQ
 
     protected override FrameworkElement CreateMainView()
     {
-      var mv = ServiceLocator.Current.GetInstance<VibroDAQView>();
-      return mv;
+      return ServiceLocator.Current.GetInstance<VibroDAQView>();
     }
 
 
@@ -792,22 +791,22 @@ namespace VibroDAQ
 
       switch (newpanel)
       {
-        case 0:
+        case VibroDAQViewModel.BalanceTabPanelNumber:
           CurrentZoomPanel = null;
           // Balance options are synced on tab 0 only when CanShutDown(null) allows it.
           if (CanShutDown(null))
             mBalanceViewModel.SyncOptions();
           break;
 
-        case 1:
+        case VibroDAQViewModel.SignalTabPanelNumber:
           CurrentZoomPanel = mSignalViewModel;
           break;
 
-        case 2:
+        case VibroDAQViewModel.FftTabPanelNumber:
           CurrentZoomPanel = mFftViewModel;
           break;
 
-        case 3:
+        case VibroDAQViewModel.OptionsTabPanelNumber:
           CurrentZoomPanel = null;
           break;
 
@@ -835,11 +834,11 @@ namespace VibroDAQ
       {
         if (dmg == "Sensors")
         {
-          Sensor[] tmp = mBalanceViewModel.Sensors;
-          mBalanceSignalParametersViewModelA.SensorName = GetSensorName(tmp, 0);
-          mBalanceSignalParametersViewModelB.SensorName = GetSensorName(tmp, 1);
-          mBalanceSignalParametersViewModelC.SensorName = GetSensorName(tmp, 2);
-          mBalanceSignalParametersViewModelD.SensorName = GetSensorName(tmp, 3);
+          Sensor[] sensors = mBalanceViewModel.Sensors;
+          mBalanceSignalParametersViewModelA.SensorName = GetSensorName(sensors, 0);
+          mBalanceSignalParametersViewModelB.SensorName = GetSensorName(sensors, 1);
+          mBalanceSignalParametersViewModelC.SensorName = GetSensorName(sensors, 2);
+          mBalanceSignalParametersViewModelD.SensorName = GetSensorName(sensors, 3);
 
         }
       }
