@@ -125,9 +125,9 @@ namespace VibroDAQ.ViewModels
             if (!string.IsNullOrEmpty(sessionName = sessionName.Replace('\\', '_')))
             {
                 var fileName = string.Format("{0}\\{1}.ses", DirectoryPath, sessionName);
-                var xx = VibroDaqCoordinator.UsedHardwareContext;
+                var ctx = VibroDaqCoordinator.UsedHardwareContext;
                 var sessionF = VibroDaqSessionFileHandle.Touch(fileName,
-                    xx.HardwareOptions.IntItemOption("DeviceMode", VibroDaqCoordinator.UsedVibroDaqHardware, OptionListKey.olkDeviceMode));
+                    ctx.HardwareOptions.IntItemOption("DeviceMode", VibroDaqCoordinator.UsedVibroDaqHardware, OptionListKey.olkDeviceMode));
                 sessionFiles.Add(sessionF);
                 VibroDaqCoordinator.UsedHardwareContext.Session = sessionF;
             }
@@ -176,7 +176,7 @@ namespace VibroDAQ.ViewModels
 
             var measureList = obj.Load(VibroDaqCoordinator.UsedVibroDaqHardware);
 
-            var balv = VibroDaqCoordinator.mBalanceViewModel as BalanceViewModel;
+            var balv = VibroDaqCoordinator.mBalanceViewModel;
             balv.ClearVibroSession(false);
             // Each stored measurement is replayed as a capture. Result rows are skipped so the
             // next measurement lands on a measurement row.
@@ -276,8 +276,8 @@ namespace VibroDAQ.ViewModels
                         .Where(a => a.fh.Device == "VibroDAQ" && a.fh.DevMode == devMode)
                         .OrderBy(a => DateTime.Parse(a.fh.Date + " " + a.fh.Time))
                         .Select(a => a.fh);
-                    foreach (var jj in vds)
-                        sessionFiles.Add(jj);
+                    foreach (var session in vds)
+                        sessionFiles.Add(session);
                 }
                 addSession.RaiseCanExecuteChanged();
                 SetOption("SessionSaveDirectory", directoryPath);
@@ -955,14 +955,14 @@ namespace VibroDAQ.ViewModels
                     // Stored in the option store in normalized units, under the key "MassTest"
                     // that the hardware reads, and with the limit applied. The displayed MassTest
                     // keeps the value as entered.
-                    var demporm = Helpers.LimitedNormalizedMass(value, MassTestMassUnitsSelectedIndex, MassUnitsList);
-                    SetOption("MassTest", demporm);
+                    var normalizedMass = Helpers.LimitedNormalizedMass(value, MassTestMassUnitsSelectedIndex, MassUnitsList);
+                    SetOption("MassTest", normalizedMass);
                     _masstest = value;
                     RaisePropertyChanged("MassTest");
                     // Publishes the normalized mass so other views stay in step, unless this
                     // change is itself the result of such a request.
                     if (!PropertyChangeRequestActive)
-                        Coordinator.LocalEventAggregator.GetEvent<PropertyChangeRequest>().Publish(new Tuple<string,object>("MassTest", demporm));
+                        Coordinator.LocalEventAggregator.GetEvent<PropertyChangeRequest>().Publish(new Tuple<string,object>("MassTest", normalizedMass));
                 }
             }
         }
@@ -1605,16 +1605,16 @@ namespace VibroDAQ.ViewModels
                         // breaking.
                         return;
                     case "103":
-                        int pta = 0;
+                        int slot = 0;
                         // Up to four checked sensors are sent (CanCommandVibro allows no more), with
                         // their list positions in slot order and unused slots left at -1.
-                        int[] sits = new int[4] { -1, -1, -1, -1 };
+                        int[] sensorIndexes = new int[4] { -1, -1, -1, -1 };
                         for (var i = 0; i < CheckableSensorList.Count; i++)
                         {
                             if (CheckableSensorList[i].IsSelected)
-                                sits[pta++] = i;
+                                sensorIndexes[slot++] = i;
                         }
-                        (Coordinator.UsedHardware as IVibroHardware).FlashSpiSensorsDataBaseSend(sits);
+                        (Coordinator.UsedHardware as IVibroHardware).FlashSpiSensorsDataBaseSend(sensorIndexes);
                         break;   
                 }
                 if (sensor == null) return;
@@ -1649,11 +1649,11 @@ namespace VibroDAQ.ViewModels
                         // The incoming mass is normalized. It is split back into a value and a
                         // unit index, and the unit is set first so the MassTest setter normalizes
                         // with the right unit.
-                        var demporm = (double)t1.Item2;
-                        int demorm1;
-                        demporm = Helpers.DenormalizedMass(demporm, out demorm1, MassUnitsList);
-                        MassTestMassUnitsSelectedIndex = demorm1;
-                        MassTest = demporm;
+                        var mass = (double)t1.Item2;
+                        int massUnitIndex;
+                        mass = Helpers.DenormalizedMass(mass, out massUnitIndex, MassUnitsList);
+                        MassTestMassUnitsSelectedIndex = massUnitIndex;
+                        MassTest = mass;
                         break;
                 }
                 PropertyChangeRequestActive = false;
@@ -1769,13 +1769,13 @@ namespace VibroDAQ.ViewModels
 
 
             SpeedTolerance = bag.IntOption("SpeedTolerance");
-            var demorm = (double)bag.GetOption("MassTest");
-            int demorm1;
+            var mass = (double)bag.GetOption("MassTest");
+            int massUnitIndex;
             // Same denormalization as in OnPropertyChangeRequest. The unit index must be assigned
             // before MassTest.
-            demorm = Helpers.DenormalizedMass(demorm, out demorm1, MassUnitsList);
-            MassTestMassUnitsSelectedIndex = demorm1;
-            MassTest = demorm;
+            mass = Helpers.DenormalizedMass(mass, out massUnitIndex, MassUnitsList);
+            MassTestMassUnitsSelectedIndex = massUnitIndex;
+            MassTest = mass;
 
             // BufferSize is restored before its index so the FFT work mode is derived before
             // FftBufLengthSelectedIndex is read back below.
