@@ -29,10 +29,10 @@ namespace VibroDAQ
         /// </summary>
         public VibroDAQModule()
         {
-            var dmvA = Helpers.RetrieveComponentAssemblyName( typeof( Coordinator ) );
-            DeviceModuleName = dmvA.Name;
-            DeviceModuleVersion = Helpers.RetrieveAssemblyVersion( dmvA );
-            DeviceModuleVersionLong = Helpers.RetrieveAssemblyVersionLong( dmvA );
+            var assemblyName = Helpers.RetrieveComponentAssemblyName( typeof( Coordinator ) );
+            DeviceModuleName = assemblyName.Name;
+            DeviceModuleVersion = Helpers.RetrieveAssemblyVersion( assemblyName );
+            DeviceModuleVersionLong = Helpers.RetrieveAssemblyVersionLong( assemblyName );
         }
 
         public void Initialize()
@@ -118,14 +118,12 @@ namespace VibroDAQ
 
         public IHardware GetHardware( DeviceInfo dinf )
         {
-            var hardware = new VibroDAQ.Hardware.Hardware( dinf );
-            return hardware;
+            return new VibroDAQ.Hardware.Hardware( dinf );
         }
 
         public ViewModelCoordinatorBase GetDeviceCoordinator( DeviceInfo dinf, int pgcnt )
         {
-            var coordinator = new VibroDAQ.Coordinator( dinf, pgcnt );
-            return coordinator;
+            return new VibroDAQ.Coordinator( dinf, pgcnt );
         }
     }
 }
