@@ -229,8 +229,7 @@ namespace VibroDAQ.SessionFileHandles
                     foreach ( var ab in h.AnalogBuffer )
                         foreach ( var b in ab )
                         {
-                            var v = (double)b;
-                            bw.Write( v );
+                            bw.Write( b );
                         }
                     bw.Write( h.DigitalBuffer.Count );
                     foreach ( var db in h.DigitalBuffer )
