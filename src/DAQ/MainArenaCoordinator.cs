@@ -160,47 +160,47 @@ namespace DAQ
 
         protected override void CreateViewModels()
         {
-            mConsoleViewModel = (ComponentsWPF.ViewModels.ConsoleViewModel)
+            mConsoleViewModel =
                 RegisterViewModel(new ComponentsWPF.ViewModels.ConsoleViewModel() { Tag = (int)ViewModelTags.vmtConsoleViewModel });
 
-            mMainArenaViewModel = (MainArenaViewModel)
+            mMainArenaViewModel =
                 RegisterViewModel(ServiceLocator.Current.GetInstance<IUnityContainer>().Resolve<MainArenaViewModel>());
             mMainArenaViewModel.Tag = (int)ViewModelTags.vmtMainArenaViewModel;
 
-            mJalreLixViewModel = (ComponentsWPF.ViewModels.JalreLixViewModel)RegisterViewModel(new ComponentsWPF.ViewModels.JalreLixViewModel()
+            mJalreLixViewModel = RegisterViewModel(new ComponentsWPF.ViewModels.JalreLixViewModel()
             {
                 Tag = (int)ViewModelTags.vmtJalreLixViewModel
             });
 
-            mProgrammersViewModel = (ComponentsWPF.ViewModels.ProgrammersViewModel)
+            mProgrammersViewModel =
                 RegisterViewModel(new ComponentsWPF.ViewModels.ProgrammersViewModel()
                     { 
                         Tag = (int)ViewModelTags.vmtProgrammersViewModel
                     }
                 );
 
-            mMeasurementsViewModel = (ComponentsWPF.ViewModels.MeasurementsViewModel)
+            mMeasurementsViewModel =
                 RegisterViewModel(new ComponentsWPF.ViewModels.MeasurementsViewModel()
                 {
                     Tag = (int)ViewModelTags.vmtMeasurementsViewModel
                 }
                 );
 
-            mBalanceViewModel = (ComponentsWPF.ViewModels.BalanceViewModel)
+            mBalanceViewModel =
                 RegisterViewModel(new ComponentsWPF.ViewModels.BalanceViewModel()
                     { 
                         Tag = (int)ViewModelTags.vmtBalanceViewModel
                     }
                 );
 
-            mPresentationViewModel = (ComponentsWPF.ViewModels.PresentationViewModel)
+            mPresentationViewModel =
                 RegisterViewModel(new ComponentsWPF.ViewModels.PresentationViewModel()
                     {
                         Tag = (int)ViewModelTags.vmtPresentationViewModel
                     }
                 );
 
-            mMainPresenterViewModel = (ComponentsWPF.ViewModels.MainPresenterViewModel)
+            mMainPresenterViewModel =
                 RegisterViewModel(new ComponentsWPF.ViewModels.MainPresenterViewModel()
                     { 
                         Tag = (int)ViewModelTags.vmtMainPresenterViewModel
@@ -597,7 +597,7 @@ namespace DAQ
                         // description is read from the hardware option list. The list's work mode
                         // is set from the device's option text before it is indexed with
                         // AutoModeIndex.
-                        OptionList optionList = (OptionList)di.DeviceHardware.GetOptionList(OptionListKey.olkDeviceMode, null, true);
+                        OptionList optionList = di.DeviceHardware.GetOptionList(OptionListKey.olkDeviceMode, null, true);
                         optionList.WorkMode =
                             di.DeviceHardware.GetOptionListWorkMode(OptionListKey.olkDeviceMode,
                                                           new Tuple<string>(di.OptionsText));
