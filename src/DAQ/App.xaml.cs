@@ -47,10 +47,10 @@ namespace DAQ
 			}
 
 			//Load IniConfig for this plugin
-			IniConfigSource iniddrconfig = ServiceLocator.Current.GetInstance<IniConfigSource>();
+			IniConfigSource iniconfig = ServiceLocator.Current.GetInstance<IniConfigSource>();
 			// The ShellView section exists because InitializeShell creates it whenever the ini
 			// file is new.
-			IConfig shellconfig = iniddrconfig.Configs["ShellView"];
+			IConfig shellconfig = iniconfig.Configs["ShellView"];
 			// These defaults are written when there is no complete record, so stale values in the
 			// file are overwritten rather than kept.
 			string nam = "", ser = "";
@@ -78,7 +78,7 @@ namespace DAQ
 			shellconfig.Set("LastUsedDeviceModeIndex", idx);
 
 			// Writes to the file this instance was loaded from in InitializeShell.
-			iniddrconfig.Save();
+			iniconfig.Save();
 		}
 	}
 }

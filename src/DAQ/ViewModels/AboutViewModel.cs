@@ -76,18 +76,18 @@ namespace DAQ.ViewModels
                                            Helpers.XlatExtendedString(Strings.AboutRKSCity),
                                            Helpers.XlatExtendedString(Strings.AboutRKSCountry));
             //пишем всё это в буфер обмена
-            string bj = _moduleinfotext + "\r\n";
+            string clipboardText = _moduleinfotext + "\r\n";
             // Clipboard layout: module versions, a blank line, the vendor block, the customer
             // block, then the local time in the current culture's format.
-            bj += _rksinfotext;
-            bj += "\r\n";
-            bj += _clientinfotext;
-            bj += "\r\n";
-            bj += "\r\n" + DateTime.Now.ToString();
-            bj += "\r\n";
+            clipboardText += _rksinfotext;
+            clipboardText += "\r\n";
+            clipboardText += _clientinfotext;
+            clipboardText += "\r\n";
+            clipboardText += "\r\n" + DateTime.Now.ToString();
+            clipboardText += "\r\n";
             // Clipboard access needs an STA thread and throws if the clipboard cannot be opened.
             Clipboard.Clear();
-            Clipboard.SetData(DataFormats.Text, bj);
+            Clipboard.SetData(DataFormats.Text, clipboardText);
         }
 
         #endregion
