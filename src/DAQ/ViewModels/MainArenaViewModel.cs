@@ -307,7 +307,7 @@ namespace DAQ.ViewModels
             else
             {
                 // A device without hardware is handled as no device, so CurrentDeviceMode reports
-                // UNDEFINED.
+                // dmtNone.
                 SelectedDeviceInfo = null;
             }
 
