@@ -47,9 +47,7 @@ namespace DAQ
             // The assembly-qualified name lets Prism load the type.
             Type temptype = typeof(ComponentsWPFModule);
 
-            ModuleInfo auxModuleInfoInfo = new ModuleInfo { ModuleName = temptype.Name, ModuleType = temptype.AssemblyQualifiedName };
-
-            catalog.AddModule(auxModuleInfoInfo);
+            catalog.AddModule(new ModuleInfo { ModuleName = temptype.Name, ModuleType = temptype.AssemblyQualifiedName });
 
             temptype = typeof(LogicDAQModule);
 
