@@ -663,10 +663,10 @@ namespace VibroDAQ.Hardware
 
         private Measure MeasureInit(OptionBag opts)
         {
-            var nweasure = GetMeasure();
-            this.ConvertBuffer(opts, null, this.BufferSize, this.Gain[0], this.Gain[1], this.DecodedHardwareOptions.IsDemo, 0, false, nweasure);
+            var measure = GetMeasure();
+            this.ConvertBuffer(opts, null, this.BufferSize, this.Gain[0], this.Gain[1], this.DecodedHardwareOptions.IsDemo, 0, false, measure);
 
-            return nweasure;
+            return measure;
         }
 
         public override Measure GetMeasure()
@@ -709,8 +709,8 @@ namespace VibroDAQ.Hardware
                                   Int32 devMode, Boolean logview, Measure measure)
         {
             short raw;
-            var temp1 = new Double[ramSize];
-            var temp2 = new Double[ramSize];
+            var channel0 = new Double[ramSize];
+            var channel1 = new Double[ramSize];
             bool hwdata = !isDemo;
 
             if (hwdata)
@@ -722,15 +722,15 @@ namespace VibroDAQ.Hardware
                     raw = (short)((ramData0[i * 2] << 8) | ramData0[(i * 2) + 1]);
                     if (raw == Int16.MaxValue || raw == Int16.MinValue)
                         measure.AnalogOverRange[0] = true;
-                    temp1[i] = raw * gain0;
+                    channel0[i] = raw * gain0;
                     raw = (short)((ramData1[i * 2] << 8) | ramData1[(i * 2) + 1]);
                     if (raw == Int16.MaxValue || raw == Int16.MinValue)
                         measure.AnalogOverRange[1] = true;
-                    temp2[i] = raw * gain1;
+                    channel1[i] = raw * gain1;
                 }
 
-            measure.AnalogBuffer[0] = temp1;
-            measure.AnalogBuffer[1] = temp2;
+            measure.AnalogBuffer[0] = channel0;
+            measure.AnalogBuffer[1] = channel1;
         }
 
         public override Boolean RunTest(Action<String> progress, ref String TestInfo, params Object[] TestParameters)
@@ -773,9 +773,9 @@ namespace VibroDAQ.Hardware
             if (this.usbFX2 != null)
                 lock (this.usbFX2)
                 {
-                    Boolean b = (Boolean)this.HardwareContextInUse.HardwareOptions.GetOption("IsLogger");
+                    Boolean isLogger = (Boolean)this.HardwareContextInUse.HardwareOptions.GetOption("IsLogger");
 
-                    if (b)
+                    if (isLogger)
                     {
                         if (this.MeasurementLoggedCaptureInternal(dwea))
                         {
@@ -1109,9 +1109,9 @@ namespace VibroDAQ.Hardware
                 return this.SetErrorMessage(Message_CyUSBError);
 
             // The five-byte DeviceMessage (rate, buffer size, two gains and speed tolerance
-            // indexes) goes out as GPIF write 258. The display text is sent first, and a failure
+            // indexes) goes out as plain write 258. The display text is sent first, and a failure
             // there stops the sequence before any parameters are sent.
-            return this.MessageSend((ushort)258, 1, ref this.DeviceMessage)
+            return this.MessageSend(HardwareCommand.CaptureParameters, HardwareCommand.Direction.Write, ref this.DeviceMessage)
                    || this.SetErrorMessage(Message_CyUSBError);
         }
 
@@ -1122,12 +1122,11 @@ namespace VibroDAQ.Hardware
         /// </summary>
         private Boolean ReadStatus(ref Int32 Status)
         {
-            var m = new Byte[1];
-            var b = m;
+            var b = new Byte[1];
 
             do
             {
-                if (this.MessageSend((ushort)7, 0, ref b) == false)
+                if (this.MessageSend(HardwareCommand.StatusLines, HardwareCommand.Direction.Read, ref b) == false)
                     return this.SetErrorMessage(Message_CyUSBError);
             } while ((b[0] & 0x08) != 0);
 
@@ -1137,7 +1136,7 @@ namespace VibroDAQ.Hardware
 
         private Boolean StartCaptureInternal()
         {
-            return this.MessageSend((ushort)257)
+            return this.MessageSend(HardwareCommand.Run)
                    || this.SetErrorMessage(Message_CyUSBError);
         }
 
@@ -1158,19 +1157,19 @@ namespace VibroDAQ.Hardware
                 switch (Status)
                 {
                     case 0: // waitTr ожидание синхроимпульса
-                        if (this.MessageSend((ushort)256) == false)
+                        if (this.MessageSend(HardwareCommand.Stop) == false)
                             return this.SetErrorMessage(Message_CyUSBError);
                         break;
 
                     case 2: // waitPST ожидание конца сбора данных
                         if (this.ReadStatus(ref Status) == false)
                             return this.SetErrorMessage(Message_CyUSBError);
-                        if (this.MessageSend((ushort)256) == false)
+                        if (this.MessageSend(HardwareCommand.Stop) == false)
                             return this.SetErrorMessage(Message_CyUSBError);
                         break;
 
                     case 5: // read - чтение данных
-                        if (this.MessageSend((ushort)256) == false)
+                        if (this.MessageSend(HardwareCommand.Stop) == false)
                             return this.SetErrorMessage(Message_CyUSBError);
                         break;
                 }
@@ -1199,7 +1198,7 @@ namespace VibroDAQ.Hardware
             this.IsForceTriggerRequested = false;
             var TriggerMessage = new[] { (Byte)1 };
 
-            if (this.MessageSend((ushort)262, 1, ref TriggerMessage) == false)
+            if (this.MessageSend(HardwareCommand.ForceTrigger, HardwareCommand.Direction.Write, ref TriggerMessage) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
             do
@@ -1321,7 +1320,7 @@ namespace VibroDAQ.Hardware
             var CurrentTime = StartTime;
             Int64 BytesWriten = 0, BuffersWriten = 0, StopCondition = 0, ErrorPos = -1;
             var LastStatus = -1;
-            const int InitMask = 0x40;
+            const int InitMask = FpgaConst.Status.LoggerToggle;
             var InitializationMask = InitMask;
             var ErrorsFound = false;
 
@@ -1397,15 +1396,15 @@ namespace VibroDAQ.Hardware
                     // A new buffer is detected by bit 0x40 toggling. InitializationMask starts at
                     // 0x40 and flips after each accepted status, so a record is written only when
                     // the bit differs from the previous buffer's.
-                    if ((Status & 0x40) == InitializationMask)
+                    if ((Status & FpgaConst.Status.LoggerToggle) == InitializationMask)
                     {
                         LastStatus = Status;
-                        InitializationMask ^= 0x40;
+                        InitializationMask ^= FpgaConst.Status.LoggerToggle;
                         this.SetStatusText(Strings.HardwareStatus_ReadingData);
 
                         // Bit 0x80 in the status flags a bad buffer. Only the first one is
                         // recorded, as the index of the buffer about to be written.
-                        if (!ErrorsFound && (Status & 0x80) != 0)
+                        if (!ErrorsFound && (Status & FpgaConst.Status.LoggerError) != 0)
                         {
                             ErrorsFound = true;
                             ErrorPos = BuffersWriten;
@@ -1450,9 +1449,9 @@ namespace VibroDAQ.Hardware
                         }
 
                         // Save buffer to file
-                        bw.Write((Int32)1);
-                        bw.Write((Int32)Status);
-                        bw.Write((Int32)BufferSize);
+                        bw.Write(1);
+                        bw.Write(Status);
+                        bw.Write(BufferSize);
                         bw.Write(LoggerArraySampleBuffer);
 
                         // The 12 bytes are the three Int32 header fields written before the
@@ -1555,18 +1554,18 @@ namespace VibroDAQ.Hardware
                 bw.Write(unused);
 
             bw.Write((Int64)4);
-            bw.Write((Int64)FirstWrongBuffer);
-            bw.Write((Int64)spos);
-            bw.Write((Int64)bufsw);
-            bw.Write((Int64)bytesw);
-            bw.Write((Int64)bufsize);
-            bw.Write((Int64)stopcnd);
-            bw.Write((Int64)dmd);
+            bw.Write(FirstWrongBuffer);
+            bw.Write(spos);
+            bw.Write(bufsw);
+            bw.Write(bytesw);
+            bw.Write(bufsize);
+            bw.Write(stopcnd);
+            bw.Write(dmd);
 
             bw.Write((Int64)1);
-            bw.Write((Int64)957254873L);
-            bw.Write((Int64)812356767L);
-            bw.Write((Int64)171512481L);
+            bw.Write(957254873L);
+            bw.Write(812356767L);
+            bw.Write(171512481L);
 
             // Closing the writer also closes the file, so the file stamp that follows can open it
             // by name.
@@ -1592,10 +1591,10 @@ namespace VibroDAQ.Hardware
         {
             // ramData0 and ramData1 were sized to 2*BufferSize in DecodeOptions, so each read
             // fetches two bytes per sample.
-            if (this.MessageSend((ushort)545, 0, ref this.ramData0) == false)
+            if (this.MessageSend(HardwareCommand.RamBank0, HardwareCommand.Direction.Read, ref this.ramData0) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
-            if (this.MessageSend((ushort)549, 0, ref this.ramData1) == false)
+            if (this.MessageSend(HardwareCommand.RamBank1, HardwareCommand.Direction.Read, ref this.ramData1) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
             var b1 = new Byte[0];
@@ -1603,12 +1602,12 @@ namespace VibroDAQ.Hardware
             var b2 = new Byte[0];
             var syncCountArray = new Byte[2];
 
-            if (this.MessageSend((ushort)0x10d, ref b1, ref syncAddressArray) == false)
+            if (this.MessageSend(HardwareCommand.SyncAddress, ref b1, ref syncAddressArray) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
             this.syncAddress = (syncAddressArray[0] << 8) | syncAddressArray[1];
 
-            if (this.MessageSend((ushort)0x10e, ref b2, ref syncCountArray) == false)
+            if (this.MessageSend(HardwareCommand.SyncCount, ref b2, ref syncCountArray) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
             this.syncCount = (syncCountArray[0] << 8) | syncCountArray[1];
@@ -1664,8 +1663,8 @@ namespace VibroDAQ.Hardware
         public Boolean MessageSend(ushort Command, Byte Direction, ref Byte[] HardwareMessage)
         {
             // Commands whose high byte is 2 (0x2xx) go through the GPIF path, and all others go
-            // through plain vendor requests. For example, 0x221 to 0x23D (the RAM banks), 0x22D
-            // (the LCD image) and 258 (capture parameters) all take the GPIF route.
+            // through plain vendor requests. For example, 0x221 to 0x23D (the RAM banks) and 0x22D
+            // (the LCD image) take the GPIF route, while 258 (capture parameters) does not.
             if ((byte)(Command >> 8) == 2)
             {
                 var MessageGPIF = new Byte[1];
@@ -1681,7 +1680,7 @@ namespace VibroDAQ.Hardware
 
                 switch (Direction)
                 {
-                    case 0x01:
+                    case HardwareCommand.Direction.Write:
                         // A write sends the low byte of the command plus 0x80, so the device can
                         // tell it from a read of the same command. For example, 0x221 goes out as
                         // 0xA1 and the data then goes through EP2.
@@ -1693,7 +1692,7 @@ namespace VibroDAQ.Hardware
                             return this.SetErrorMessage(Message_CyUSBError);
                         break;
 
-                    case 0x00:
+                    case HardwareCommand.Direction.Read:
                         // A read sends only the low byte of the command, for example 0x221 as
                         // 0x21, and the FIFO fills HardwareMessage to its current length.
                         MessageGPIF[0] = (Byte)(0xff & Command);
@@ -1710,11 +1709,11 @@ namespace VibroDAQ.Hardware
             // reads into it. Any other Direction sends nothing and still returns true.
             switch (Direction)
             {
-                case 0x01:
+                case HardwareCommand.Direction.Write:
                     if (this.usbFX2.WriteRequest(CommandDevice, Command, 0, HardwareMessage) == false)
                         return this.SetErrorMessage(Message_CyUSBError);
                     break;
-                case 0x00:
+                case HardwareCommand.Direction.Read:
                     if (this.usbFX2.ReadRequest(CommandDevice, Command, 0, ref HardwareMessage) == false)
                         return this.SetErrorMessage(Message_CyUSBError);
                     break;
@@ -1743,7 +1742,7 @@ namespace VibroDAQ.Hardware
             } else
                 Buffer.BlockCopy(NewMessage, 0, b, 0, NewMessage.Length);
 
-            return this.usbFX2.WriteRequest(CommandDevice, 0x10c, 0, b) || this.SetErrorMessage(Message_CyUSBError);
+            return this.usbFX2.WriteRequest(CommandDevice, HardwareCommand.LcdTextDisplay, 0, b) || this.SetErrorMessage(Message_CyUSBError);
         }
         
         public Boolean MessageSend(ushort Command)
@@ -1769,12 +1768,12 @@ namespace VibroDAQ.Hardware
             var b = new Byte[0];
             var s1 = new Byte[15];
 
-            if (this.MessageSend(0x10f, ref b, ref s1) == false)
+            if (this.MessageSend(HardwareCommand.C8051F122FirmwareDate, ref b, ref s1) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
             var s2 = new Byte[15];
 
-            if (this.MessageSend(0x110, ref b, ref s2) == false)
+            if (this.MessageSend(HardwareCommand.C8051F122FirmwareTime, ref b, ref s2) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
             SetTestErrorMessage(String.Format(Strings.ServiceTestFinished, "C8051F122 firmware version check",
@@ -1813,10 +1812,10 @@ namespace VibroDAQ.Hardware
 
             this.MessageSend("Status: Cpld interface test");
 
-            if (this.MessageSend(0x229, 1, ref test) == false)
+            if (this.MessageSend(HardwareCommand.InterfaceCpldTest, HardwareCommand.Direction.Write, ref test) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
-            if (this.MessageSend(0x229, 0, ref bytes) == false)
+            if (this.MessageSend(HardwareCommand.InterfaceCpldTest, HardwareCommand.Direction.Read, ref bytes) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
             var ret = (bytes[0] == ((Byte) count));
@@ -1854,10 +1853,10 @@ namespace VibroDAQ.Hardware
 
             this.MessageSend("Status: 'i2c' interface test");
 
-            if (this.MessageSend((ushort)0x10a, 1, ref test) == false)
+            if (this.MessageSend(HardwareCommand.InterfaceI2cTest, HardwareCommand.Direction.Write, ref test) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
-            if (this.MessageSend((ushort)0x10a, 0, ref bytes) == false)
+            if (this.MessageSend(HardwareCommand.InterfaceI2cTest, HardwareCommand.Direction.Read, ref bytes) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
             var ret = (bytes[0] == test[0]);
@@ -1894,10 +1893,10 @@ namespace VibroDAQ.Hardware
 
             this.MessageSend("Status: status lines test");
 
-            if (this.MessageSend((ushort)0x107, 1, ref bytes) == false)
+            if (this.MessageSend((ushort)0x107, HardwareCommand.Direction.Write, ref bytes) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
-            if (this.MessageSend((ushort) 0x007, 0, ref test) == false)
+            if (this.MessageSend(HardwareCommand.StatusLines, HardwareCommand.Direction.Read, ref test) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
             bool ret = (test[0] == bytes[0]);
@@ -1961,44 +1960,44 @@ namespace VibroDAQ.Hardware
 
             progress.Invoke(String.Format(Strings.MsgProgressTest, 10));
 
-            UInt16 cmd = 0x0221;
+            UInt16 cmd = HardwareCommand.RamBank0;
             switch (bank)
             {
                 case 0:
-                    cmd = 0x0221;
+                    cmd = HardwareCommand.RamBank0;
                     break;
                 case 1:
-                    cmd = 0x0225;
+                    cmd = HardwareCommand.RamBank1;
                     break;
                 case 2:
-                    cmd = 0x0229;
+                    cmd = HardwareCommand.RamBank2;
                     break;
                 case 3:
-                    cmd = 0x022D;
+                    cmd = HardwareCommand.RamBank3;
                     break;
                 case 4:
-                    cmd = 0x0231;
+                    cmd = HardwareCommand.RamBank4;
                     break;
                 case 5:
-                    cmd = 0x0235;
+                    cmd = HardwareCommand.RamBank5;
                     break;
                 case 6:
-                    cmd = 0x0239;
+                    cmd = HardwareCommand.RamBank6;
                     break;
                 case 7:
-                    cmd = 0x023D;
+                    cmd = HardwareCommand.RamBank7;
                     break;
                 default:
-                    cmd = 0x0221;
+                    cmd = HardwareCommand.RamBank0;
                     break;
             }
 
-            if (this.MessageSend(cmd, 1, ref bytesOut) == false)
+            if (this.MessageSend(cmd, HardwareCommand.Direction.Write, ref bytesOut) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
             progress.Invoke(String.Format(Strings.MsgProgressTest, 90));
 
-            if (this.MessageSend(cmd, 0, ref bytesIn) == false)
+            if (this.MessageSend(cmd, HardwareCommand.Direction.Read, ref bytesIn) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
             Boolean ret = true;
@@ -2030,12 +2029,12 @@ namespace VibroDAQ.Hardware
         public Boolean LcdFirmwareWrite(String FileName)
         {
             var fs = new FileStream(FileName, FileMode.Open);
-            var f1 = (int)fs.Length;
+            var fileLength = (int)fs.Length;
 
             var size = new byte[2];
-            size[0] = (byte)f1;
-            size[1] = (byte)(f1 >> 8);
-            var ce = new Byte[32768 + f1];
+            size[0] = (byte)fileLength;
+            size[1] = (byte)(fileLength >> 8);
+            var ce = new Byte[32768 + fileLength];
 
             int i;
 
@@ -2043,13 +2042,13 @@ namespace VibroDAQ.Hardware
                 ce[i] = 0xff;
 
             var br = new BinaryReader(fs);
-            br.Read(ce, 32768, f1);
+            br.Read(ce, 32768, fileLength);
             br.Close();
 
-            if (this.MessageSend((ushort)0x22d, 1, ref ce) == false)
+            if (this.MessageSend(HardwareCommand.RamBank3, HardwareCommand.Direction.Write, ref ce) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
-            return this.MessageSend(0x103, 1, ref size) || this.SetErrorMessage(Message_CyUSBError);
+            return this.MessageSend(HardwareCommand.Lcd, HardwareCommand.Direction.Write, ref size) || this.SetErrorMessage(Message_CyUSBError);
         }
 
         /// <summary>
@@ -2060,11 +2059,11 @@ namespace VibroDAQ.Hardware
         private Boolean SlFirmwareWrite(String FileName)
         {
             var fs = new FileStream(FileName, FileMode.Open);
-            var f1 = (int)fs.Length;
+            var fileLength = (int)fs.Length;
 
-            var flash = new Byte[f1];
+            var flash = new Byte[fileLength];
             var flash1 = new Byte[65536];
-            var flash2 = new Byte[f1 - flash1.Length];
+            var flash2 = new Byte[fileLength - flash1.Length];
 
             var br = new BinaryReader(fs);
             br.Read(flash, 0, flash.Length);
@@ -2076,13 +2075,13 @@ namespace VibroDAQ.Hardware
             if (this.MessageSend(Strings.LcdC8051F122writingTxt) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
-            if (this.MessageSend((ushort)0x235, 1, ref flash1) == false)
+            if (this.MessageSend(HardwareCommand.RamBank5, HardwareCommand.Direction.Write, ref flash1) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
-            if (this.MessageSend((ushort)0x239, 1, ref flash2) == false)
+            if (this.MessageSend(HardwareCommand.RamBank6, HardwareCommand.Direction.Write, ref flash2) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
-            return this.MessageSend((ushort)0x105) || this.SetErrorMessage(Message_CyUSBError);
+            return this.MessageSend(HardwareCommand.Firmware) || this.SetErrorMessage(Message_CyUSBError);
         }
 
         private Boolean FlashSpiErase(String FileName)
@@ -2090,7 +2089,7 @@ namespace VibroDAQ.Hardware
             if (this.MessageSend(Strings.LcdC8051F122FlashDiscEraseTxt) == false)
                 return this.SetErrorMessage(Message_CyUSBError);
 
-            return this.MessageSend((ushort)0x111) || this.SetErrorMessage(Message_CyUSBError);
+            return this.MessageSend(HardwareCommand.C8051F122FlashDiscErase) || this.SetErrorMessage(Message_CyUSBError);
         }
 
 
@@ -2119,8 +2118,8 @@ namespace VibroDAQ.Hardware
             var count = new[] { (Byte)used.Length };
 
             if (this.MessageSend(Strings.LcdC8051F122writingTxt) == false ||
-                this.MessageSend((ushort)0x23D, 1, ref records) == false ||
-                this.MessageSend((ushort)0x112, 1, ref count) == false)
+                this.MessageSend(HardwareCommand.RamBank7, HardwareCommand.Direction.Write, ref records) == false ||
+                this.MessageSend((ushort)0x112, HardwareCommand.Direction.Write, ref count) == false)
                 this.SetErrorMessage(Message_CyUSBError);
         }
     }
