@@ -363,7 +363,7 @@ namespace LogicDAQ.Hardware
 
             /// <summary>
             /// conversion ns offset -> value*5ns offset 
-            /// OffsetTable[devicemode,coupling]
+            /// Offset[devicemode,samplingrate]
             /// </summary>
             internal static sbyte[,] Offset = new sbyte[,]
             {
@@ -566,13 +566,13 @@ namespace LogicDAQ.Hardware
                 case OptionKey.okHardwareType:
                     return HardwareType;
                 case OptionKey.okTriggerOffset:
-                    // Expects (device mode, coupling index); any other argument or an unlisted
+                    // Expects (device mode, sampling-rate index); any other argument or an unlisted
                     // mode gives 0. Rows of Trigger.Offset follow typeMode: Slow, Fast, Slow with
                     // PG, PG only. An index past the 27 columns throws IndexOutOfRangeException.
                     Tuple<DeviceModeType, int> tpl = arg as Tuple<DeviceModeType, int>;
                     if (tpl == null)
                         return 0;
-                    int analogCoupling = tpl.Item2;
+                    int samplingRateIndex = tpl.Item2;
                     int typeMode;
                     switch (tpl.Item1)
                     {
@@ -594,7 +594,7 @@ namespace LogicDAQ.Hardware
                     }
                     if (typeMode < 0)
                         return 0;
-                    return (int)Trigger.Offset[typeMode, analogCoupling];
+                    return (int)Trigger.Offset[typeMode, samplingRateIndex];
                 case OptionKey.okAUXDividerResolutionFactor:
                     return AUXDividerResolutionFactor;
                 default:
