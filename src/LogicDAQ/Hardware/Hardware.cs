@@ -562,7 +562,7 @@ namespace LogicDAQ.Hardware
                 case OptionKey.okMaxFftBufferSize:
                     return 32;
                 case OptionKey.okFPGAPresent:
-                    return true;
+                    return FPGAPresentInHardware;
                 case OptionKey.okHardwareType:
                     return HardwareType;
                 case OptionKey.okTriggerOffset:
@@ -958,8 +958,9 @@ namespace LogicDAQ.Hardware
                     {
                         SetStatusText(Strings.HardwareStatus_ReadingData);
                         Thread.Sleep(20);
-                        // Five steps of DemoTime / 6 = 100 ms, about 500 ms in all, report 16, 33,
-                        // 50, 66 and 83 percent. The loop starts at 1, so 100 % is never reported.
+                        // Five steps of DemoTime / DemoSteps = 100 ms, about 500 ms in all, report
+                        // 16, 33, 50, 66 and 83 percent. The loop starts at 1, so 100 % is never
+                        // reported.
                         for (int i = 1; i < DemoSteps; i++)
                         {
                             if (worker.CancellationPending)
@@ -967,7 +968,7 @@ namespace LogicDAQ.Hardware
                                 dwea.Cancel = true;
                                 break;
                             }
-                            Thread.Sleep(DemoTime / 6);
+                            Thread.Sleep(DemoTime / DemoSteps);
                             if (worker.CancellationPending)
                             {
                                 dwea.Cancel = true;
