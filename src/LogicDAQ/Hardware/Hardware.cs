@@ -1685,7 +1685,7 @@ namespace LogicDAQ.Hardware
             // Level byte = 127 × (3 × val / Range + 1), clamped to 0..255, so a level of 0 maps to
             // 127. With Range 20000, val 5000 gives 222 and val −7000 gives 0. Both channels are
             // scaled with the Range of the analog source channel.
-            conv = 127 * (((double)((2 * val) * 1.5)) / DecodedHardwareOptions.trigger.analog.channel[DecodedHardwareOptions.trigger.analog.Source].Range + 1);
+            conv = 127 * (((2 * val) * 1.5) / DecodedHardwareOptions.trigger.analog.channel[DecodedHardwareOptions.trigger.analog.Source].Range + 1);
             if (conv > 255)
                 val = 255;
             else if (conv < 0)
@@ -1700,7 +1700,7 @@ namespace LogicDAQ.Hardware
             ch = 1;
             val = bag.IntOption("AnalogTriggerLevel", ch);
             conv = 0;
-            conv = 127 * (((double)((2 * val) * 1.5)) / DecodedHardwareOptions.trigger.analog.channel[DecodedHardwareOptions.trigger.analog.Source].Range + 1);
+            conv = 127 * (((2 * val) * 1.5) / DecodedHardwareOptions.trigger.analog.channel[DecodedHardwareOptions.trigger.analog.Source].Range + 1);
             if (conv > 255)
                 val = 255;
             else if (conv < 0)
@@ -2932,7 +2932,7 @@ namespace LogicDAQ.Hardware
                 // C# masks an int shift count to its low 5 bits, so the pattern repeats every 32
                 // words: word 31 is int.MinValue and word 32 is 1 again.
                 for (int i = 0; i < len; i++)
-                    testdata[i] = unchecked((int)(1 << i));
+                    testdata[i] = unchecked(1 << i);
             }
             if (!formatok)
                 return SetTestErrorMessage(String.Format(Strings.ServiceTestRAMWrongTestType));
@@ -2963,8 +2963,6 @@ namespace LogicDAQ.Hardware
             {
                 if (testdata[i] != passdata[i])
                 {
-                    var tst = passdata[i];
-                    var tsd = testdata[i];
                     errcount++;
                     // Stops at the 51st mismatch, so at most 50 mismatches are listed
                     // individually.
