@@ -2922,9 +2922,9 @@ namespace LogicDAQ.Hardware
                 formatok = true;
                 // Random is seeded from the clock, so the data differs between runs. Next excludes
                 // its upper bound, so int.MaxValue never appears.
-                var range = new Random();
+                var rnd = new Random();
                 for (int i = 0; i < len; i++)
-                    testdata[i] = range.Next(int.MinValue, int.MaxValue);
+                    testdata[i] = rnd.Next(int.MinValue, int.MaxValue);
             }
             if (dt == 2) // bit shifts
             {
