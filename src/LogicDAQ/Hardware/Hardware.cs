@@ -1822,7 +1822,7 @@ namespace LogicDAQ.Hardware
         {
             Console.WriteLine("SetCaptureParameters:  Kanał 0: {0}, kanał 1: {1}", DecodedHardwareOptions.trigger.digital.edge[0].Channel, DecodedHardwareOptions.trigger.digital.edge[1].Channel);
 
-            if (!usbFX2.Write(3, DecodedHardwareOptions.trigger.digital.Tresholds))
+            if (!usbFX2.Write(FpgaConst.Address.CS_THRESHOLD, DecodedHardwareOptions.trigger.digital.Tresholds))
                 return SetErrorMessage(Message_CyUSBError);
 
             int val = 0;
@@ -1840,13 +1840,13 @@ namespace LogicDAQ.Hardware
             val2 |= (DecodedHardwareOptions.trigger.analog.channel[1].ACDC ? 1 : 0) << 25;
             // The two halves share no bits, so the sum equals a bitwise OR.
             val3 = val2 + val;
-            if (!usbFX2.Write(27, val3))
+            if (!usbFX2.Write(FpgaConst.Address.CS_GAIN, val3))
                 return SetErrorMessage(Message_CyUSBError);
             Thread.Sleep(150);
 
-            if (!usbFX2.Write(5, DecodedHardwareOptions.divider.InternalReload))
+            if (!usbFX2.Write(FpgaConst.Address.CS_DIV0, DecodedHardwareOptions.divider.InternalReload))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(6, DecodedHardwareOptions.divider.ExternalReload))
+            if (!usbFX2.Write(FpgaConst.Address.CS_DIV1, DecodedHardwareOptions.divider.ExternalReload))
                 return SetErrorMessage(Message_CyUSBError);
             // Control word layout: ram.Mode in bits 0-3, ram.SubMode from bit 4, pg.Mode from bit
             // 6 and pg.SubMode from bit 9. For example, ram.Mode 4, ram.SubMode 0, pg.Mode 2 and
@@ -1856,41 +1856,41 @@ namespace LogicDAQ.Hardware
                                  (DecodedHardwareOptions.ram.SubMode << 4) |
                                   DecodedHardwareOptions.ram.Mode))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(7, DecodedHardwareOptions.divider.Mode))
+            if (!usbFX2.Write(FpgaConst.Address.CS_DSETUP, DecodedHardwareOptions.divider.Mode))
                 return SetErrorMessage(Message_CyUSBError);
             // The buffer length is sent as Size − 1 in the low 22 bits, with RamSize above them.
             // Size 262144 goes out as 262143 (0x3FFFF); Size has to stay at most 4194304 to fit
             // the field.
-            if (!usbFX2.Write(4, (usedDeviceInfo.RamSize << 22) |
-                                 (DecodedHardwareOptions.ram.Size - 1)))
+            if (!usbFX2.Write(FpgaConst.Address.CS_SIZE, (usedDeviceInfo.RamSize << 22) |
+                                                         (DecodedHardwareOptions.ram.Size - 1)))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(22, DecodedHardwareOptions.trigger.digital.edge[0].Channel))
+            if (!usbFX2.Write(FpgaConst.Address.CS_EDGE0, DecodedHardwareOptions.trigger.digital.edge[0].Channel))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(24, DecodedHardwareOptions.trigger.digital.edge[0].SkipValue))
+            if (!usbFX2.Write(FpgaConst.Address.CS_ESKIP0, DecodedHardwareOptions.trigger.digital.edge[0].SkipValue))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(16, DecodedHardwareOptions.trigger.digital.pattern[0].Value))
+            if (!usbFX2.Write(FpgaConst.Address.CS_PATTERN0, DecodedHardwareOptions.trigger.digital.pattern[0].Value))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(18, DecodedHardwareOptions.trigger.digital.pattern[0].Mask))
+            if (!usbFX2.Write(FpgaConst.Address.CS_MASK0, DecodedHardwareOptions.trigger.digital.pattern[0].Mask))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(20, DecodedHardwareOptions.trigger.digital.pattern[0].Width))
+            if (!usbFX2.Write(FpgaConst.Address.CS_WIDTH0, DecodedHardwareOptions.trigger.digital.pattern[0].Width))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(12, DecodedHardwareOptions.trigger.mode[0].Value))
+            if (!usbFX2.Write(FpgaConst.Address.CS_CONDITION0, DecodedHardwareOptions.trigger.mode[0].Value))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(23, DecodedHardwareOptions.trigger.digital.edge[1].Channel))
+            if (!usbFX2.Write(FpgaConst.Address.CS_EDGE1, DecodedHardwareOptions.trigger.digital.edge[1].Channel))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(25, DecodedHardwareOptions.trigger.digital.edge[1].SkipValue))
+            if (!usbFX2.Write(FpgaConst.Address.CS_ESKIP1, DecodedHardwareOptions.trigger.digital.edge[1].SkipValue))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(17, DecodedHardwareOptions.trigger.digital.pattern[1].Value))
+            if (!usbFX2.Write(FpgaConst.Address.CS_PATTERN1, DecodedHardwareOptions.trigger.digital.pattern[1].Value))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(19, DecodedHardwareOptions.trigger.digital.pattern[1].Mask))
+            if (!usbFX2.Write(FpgaConst.Address.CS_MASK1, DecodedHardwareOptions.trigger.digital.pattern[1].Mask))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(21, DecodedHardwareOptions.trigger.digital.pattern[1].Width))
+            if (!usbFX2.Write(FpgaConst.Address.CS_WIDTH1, DecodedHardwareOptions.trigger.digital.pattern[1].Width))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(13, DecodedHardwareOptions.trigger.mode[1].Value))
+            if (!usbFX2.Write(FpgaConst.Address.CS_CONDITION1, DecodedHardwareOptions.trigger.mode[1].Value))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(11, DecodedHardwareOptions.trigger.digital.InterLevelMode))
+            if (!usbFX2.Write(FpgaConst.Address.CS_SELECTOR, DecodedHardwareOptions.trigger.digital.InterLevelMode))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(15, DecodedHardwareOptions.trigger.Delay))
+            if (!usbFX2.Write(FpgaConst.Address.CS_DELAY, DecodedHardwareOptions.trigger.Delay))
                 return SetErrorMessage(Message_CyUSBError);
             // The post-trigger count is sent minus one and shifted by the RAM sub mode: no shift
             // for 0, one bit for 1 and 3, two bits for 2. PostTriggerValue 131072 with SubMode 1
@@ -1898,27 +1898,27 @@ namespace LogicDAQ.Hardware
             switch (DecodedHardwareOptions.ram.SubMode)
             {
                 case 0:
-                    if (!usbFX2.Write(14, DecodedHardwareOptions.trigger.PostTriggerValue - 1))
+                    if (!usbFX2.Write(FpgaConst.Address.CS_POST_TRIG, DecodedHardwareOptions.trigger.PostTriggerValue - 1))
                         return SetErrorMessage(Message_CyUSBError);
                     break;
                 case 1:
-                    if (!usbFX2.Write(14, (DecodedHardwareOptions.trigger.PostTriggerValue - 1) << 1))
+                    if (!usbFX2.Write(FpgaConst.Address.CS_POST_TRIG, (DecodedHardwareOptions.trigger.PostTriggerValue - 1) << 1))
                         return SetErrorMessage(Message_CyUSBError);
                     break;
                 case 2:
-                    if (!usbFX2.Write(14, (DecodedHardwareOptions.trigger.PostTriggerValue - 1) << 2))
+                    if (!usbFX2.Write(FpgaConst.Address.CS_POST_TRIG, (DecodedHardwareOptions.trigger.PostTriggerValue - 1) << 2))
                         return SetErrorMessage(Message_CyUSBError);
                     break;
                 case 3:
-                    if (!usbFX2.Write(14, (DecodedHardwareOptions.trigger.PostTriggerValue - 1) << 1))
+                    if (!usbFX2.Write(FpgaConst.Address.CS_POST_TRIG, (DecodedHardwareOptions.trigger.PostTriggerValue - 1) << 1))
                         return SetErrorMessage(Message_CyUSBError);
                     break;
                 default:
-                    if (!usbFX2.Write(14, (DecodedHardwareOptions.trigger.PostTriggerValue - 1)))
+                    if (!usbFX2.Write(FpgaConst.Address.CS_POST_TRIG, (DecodedHardwareOptions.trigger.PostTriggerValue - 1)))
                         return SetErrorMessage(Message_CyUSBError);
                     break;
             }
-            if (!usbFX2.Write(26, DecodedHardwareOptions.trigger.Space))
+            if (!usbFX2.Write(FpgaConst.Address.CS_SPACE, DecodedHardwareOptions.trigger.Space))
                 return SetErrorMessage(Message_CyUSBError);
             val = 0;
             // Per-channel analog trigger word: level in bits 0-7, noise rejection from bit 8,
@@ -1926,13 +1926,13 @@ namespace LogicDAQ.Hardware
             val = DecodedHardwareOptions.trigger.analog.Source << 12;
             val |= DecodedHardwareOptions.trigger.analog.channel[0].Histereze << 8;
             val |= DecodedHardwareOptions.trigger.analog.channel[0].Level;
-            if (!usbFX2.Write(29, val))
+            if (!usbFX2.Write(FpgaConst.Address.CS_ANALOG0, val))
                 return SetErrorMessage(Message_CyUSBError);
             val = 0;
             val = DecodedHardwareOptions.trigger.analog.Source << 12;
             val |= DecodedHardwareOptions.trigger.analog.channel[1].Histereze << 8;
             val |= DecodedHardwareOptions.trigger.analog.channel[1].Level;
-            if (!usbFX2.Write(30, val))
+            if (!usbFX2.Write(FpgaConst.Address.CS_ANALOG1, val))
                 return SetErrorMessage(Message_CyUSBError);
             // PG settings and the pattern are sent only when the decoded device mode set IsPG.
             if (DecodedHardwareOptions.IsPG)
@@ -1971,7 +1971,7 @@ namespace LogicDAQ.Hardware
 
         private Boolean ReadStatus(ref int FpgaStatus)
         {
-            return usbFX2.Read(0, out FpgaStatus) ? true : SetErrorMessage(Message_CyUSBError);
+            return usbFX2.Read(FpgaConst.Address.CS_STATUS, out FpgaStatus) ? true : SetErrorMessage(Message_CyUSBError);
         }
 
         private Boolean ReadExternalRAM()
@@ -1982,20 +1982,20 @@ namespace LogicDAQ.Hardware
                                  (DecodedHardwareOptions.pg.Mode << 6) |
                                   2))
                 return SetErrorMessage(Message_CyUSBError);
-            return usbFX2.Read(8, ref DecodedHardwareOptions.ram.ExtBuffer) ? true : SetErrorMessage(Message_CyUSBError);
+            return usbFX2.Read(FpgaConst.Address.CS_RAM, ref DecodedHardwareOptions.ram.ExtBuffer) ? true : SetErrorMessage(Message_CyUSBError);
         }
 
         private Boolean ReadExternalRAM(int dlen)
         {
             // The stop word from index 31 is kept for ConvertBuffer, which takes its top two bits
             // as the RAM mode and the rest as the position.
-            if (!usbFX2.Read(31, out DecodedHardwareOptions.ram.StopPosition))
+            if (!usbFX2.Read(FpgaConst.Address.CS_ADDRESS, out DecodedHardwareOptions.ram.StopPosition))
                 return SetErrorMessage(Message_CyUSBError);
             if (!usbFX2.Write(0, (DecodedHardwareOptions.pg.SubMode << 9) |
                                  (DecodedHardwareOptions.pg.Mode << 6) |
                                   2))
                 return SetErrorMessage(Message_CyUSBError);
-            return usbFX2.Read(8, ref DecodedHardwareOptions.ram.ExtBuffer, dlen) ? true : SetErrorMessage(Message_CyUSBError);
+            return usbFX2.Read(FpgaConst.Address.CS_RAM, ref DecodedHardwareOptions.ram.ExtBuffer, dlen) ? true : SetErrorMessage(Message_CyUSBError);
         }
 
         /// <summary>
@@ -2004,7 +2004,7 @@ namespace LogicDAQ.Hardware
         /// </summary>
         private Boolean ReadLoggerExternalRAM(ref Byte[] Data, int dlen)
         {
-            return usbFX2.Read(8, ref Data, dlen) ? true : SetErrorMessage(Message_CyUSBError);
+            return usbFX2.Read(FpgaConst.Address.CS_RAM, ref Data, dlen) ? true : SetErrorMessage(Message_CyUSBError);
         }
         private Boolean WriteExternalRAM()
         {
@@ -2013,7 +2013,7 @@ namespace LogicDAQ.Hardware
                                  (DecodedHardwareOptions.ram.SubMode << 4) |
                                   1))
                 return SetErrorMessage(Message_CyUSBError);
-            return usbFX2.Write(8, ref DecodedHardwareOptions.ram.ExtBuffer) ? true : SetErrorMessage(Message_CyUSBError);
+            return usbFX2.Write(FpgaConst.Address.CS_RAM, ref DecodedHardwareOptions.ram.ExtBuffer) ? true : SetErrorMessage(Message_CyUSBError);
         }
 
         private Boolean WriteInternalRAM()
@@ -2032,10 +2032,10 @@ namespace LogicDAQ.Hardware
                 return SetErrorMessage(Message_CyUSBError);
             // Sends SequenceLenght words from IntBuffer; the default PGPattern array has
             // FpgaConst.MaxIntRamSize entries.
-            if (!usbFX2.Write(9, ref DecodedHardwareOptions.pg.IntBuffer, DecodedHardwareOptions.pg.SequenceLenght))
+            if (!usbFX2.Write(FpgaConst.Address.CS_IRAM0, ref DecodedHardwareOptions.pg.IntBuffer, DecodedHardwareOptions.pg.SequenceLenght))
                 return SetErrorMessage(Message_CyUSBError);
             // The length is sent as SequenceLenght − 2, so the default 64 is written as 62.
-            if (!usbFX2.Write(9, DecodedHardwareOptions.pg.SequenceLenght - 2))
+            if (!usbFX2.Write(FpgaConst.Address.CS_IRAM0, DecodedHardwareOptions.pg.SequenceLenght - 2))
                 return SetErrorMessage(Message_CyUSBError);
             // The control word left behind has no pg.Mode bits; StartCaptureInternal writes the
             // full word again.
@@ -2055,7 +2055,7 @@ namespace LogicDAQ.Hardware
                                  (DecodedHardwareOptions.ram.SubMode << 4) |
                                   DecodedHardwareOptions.ram.Mode))
                 return SetErrorMessage(Message_CyUSBError);
-            return usbFX2.Read(9, ref DecodedHardwareOptions.pg.IntBuffer) ? true : SetErrorMessage(Message_CyUSBError);
+            return usbFX2.Read(FpgaConst.Address.CS_IRAM0, ref DecodedHardwareOptions.pg.IntBuffer) ? true : SetErrorMessage(Message_CyUSBError);
         }
 
         private Boolean StopPosition()
@@ -2067,13 +2067,13 @@ namespace LogicDAQ.Hardware
         {
             // Writes trigger mode 12 to both levels, then restores the decoded modes.
             // SetTriggerLevelCondition never produces 12 itself.
-            if (!usbFX2.Write(12, (short)12))
+            if (!usbFX2.Write(FpgaConst.Address.CS_CONDITION0, (short)12))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(13, (short)12))
+            if (!usbFX2.Write(FpgaConst.Address.CS_CONDITION1, (short)12))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(12, DecodedHardwareOptions.trigger.mode[0].Value))
+            if (!usbFX2.Write(FpgaConst.Address.CS_CONDITION0, DecodedHardwareOptions.trigger.mode[0].Value))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(13, DecodedHardwareOptions.trigger.mode[1].Value))
+            if (!usbFX2.Write(FpgaConst.Address.CS_CONDITION1, DecodedHardwareOptions.trigger.mode[1].Value))
                 return SetErrorMessage(Message_CyUSBError);
             // The request is cleared only after all four writes succeed, so a failed attempt
             // leaves it pending.
@@ -2085,9 +2085,9 @@ namespace LogicDAQ.Hardware
         {
             // Index 2 gets a 1-then-0 pulse, and the control word is zeroed before the full one is
             // written.
-            if (!usbFX2.Write(2, 0x01))
+            if (!usbFX2.Write(FpgaConst.Address.CS_CLR, 0x01))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(2, 0x00))
+            if (!usbFX2.Write(FpgaConst.Address.CS_CLR, 0x00))
                 return SetErrorMessage(Message_CyUSBError);
             if (!usbFX2.Write(0, 0x00))
                 return SetErrorMessage(Message_CyUSBError);
@@ -2104,7 +2104,7 @@ namespace LogicDAQ.Hardware
                 val |= 2;
             if (DecodedHardwareOptions.IsLogger)
                 val |= 4;
-            return usbFX2.Write(1, val) ? true : SetErrorMessage(Message_CyUSBError);
+            return usbFX2.Write(FpgaConst.Address.CS_RUN, val) ? true : SetErrorMessage(Message_CyUSBError);
         }
 
         private Boolean StopCaptureInternal()
@@ -2115,7 +2115,7 @@ namespace LogicDAQ.Hardware
                 return SetErrorMessage(Message_CyUSBError);
             if (!usbFX2.EndPointsReset())
                 return SetErrorMessage(Message_CyUSBError);
-            return usbFX2.Write(1, 0) ? true : SetErrorMessage(Message_CyUSBError);
+            return usbFX2.Write(FpgaConst.Address.CS_RUN, 0) ? true : SetErrorMessage(Message_CyUSBError);
         }
         #endregion
 
@@ -2883,9 +2883,9 @@ namespace LogicDAQ.Hardware
                 return SetTestErrorMessage(Message_CyUSBError);
             // Writes the value to index 28 and reads it back; the test passes only on an exact
             // echo.
-            if (!usbFX2.Write(28, testdata))
+            if (!usbFX2.Write(FpgaConst.Address.CS_TEST, testdata))
                 return SetTestErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Read(28, out passdata))
+            if (!usbFX2.Read(FpgaConst.Address.CS_TEST, out passdata))
                 return SetTestErrorMessage(Message_CyUSBError);
             bool ok = passdata == testdata;
             SetTestErrorMessage(String.Format(Strings.ServiceTestFinished, "InterfaceTest", ok ? Strings.ServiceTestFinishedOk : String.Format(Strings.ServiceTestFinishedErr, 1)));
@@ -2937,8 +2937,8 @@ namespace LogicDAQ.Hardware
             if (!formatok)
                 return SetTestErrorMessage(String.Format(Strings.ServiceTestRAMWrongTestType));
             // Here the length goes out as len, with RamSize from bit 22.
-            if (!usbFX2.Write(4, (usedDeviceInfo.RamSize << 22) |
-                                 len))
+            if (!usbFX2.Write(FpgaConst.Address.CS_SIZE, (usedDeviceInfo.RamSize << 22) |
+                                                         len))
                 return SetTestErrorMessage(Message_CyUSBError);
             // The control word is set to 0 then 1 before writing index 8, and to 0 then 2 before
             // reading it back.
@@ -2948,14 +2948,14 @@ namespace LogicDAQ.Hardware
                 return SetTestErrorMessage(Message_CyUSBError);
             // progress must be non-null; it gets 10 % after setup and 90 % after the write.
             progress.Invoke(String.Format(Strings.MsgProgressTest, 10));
-            if (!usbFX2.Write(8, ref testdata))
+            if (!usbFX2.Write(FpgaConst.Address.CS_RAM, ref testdata))
                 return SetTestErrorMessage(Message_CyUSBError);
             progress.Invoke(String.Format(Strings.MsgProgressTest, 90));
             if (!usbFX2.Write(0, 0))
                 return SetTestErrorMessage(Message_CyUSBError);
             if (!usbFX2.Write(0, 2))
                 return SetTestErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Read(8, ref passdata))
+            if (!usbFX2.Read(FpgaConst.Address.CS_RAM, ref passdata))
                 return SetTestErrorMessage(Message_CyUSBError);
             Boolean ok = true;
             int errcount = 0;
