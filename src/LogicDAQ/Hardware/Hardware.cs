@@ -2099,11 +2099,11 @@ namespace LogicDAQ.Hardware
             // Start word: bit 0 always, bit 1 for PG, bit 2 for logger. PG and logger together
             // give 7.
             int val = 0;
-            val = 1;
+            val = FpgaConst.Control.RUN;
             if (DecodedHardwareOptions.IsPG)
-                val |= 2;
+                val |= FpgaConst.Control.PATGEN;
             if (DecodedHardwareOptions.IsLogger)
-                val |= 4;
+                val |= FpgaConst.Control.LOGGER;
             return usbFX2.Write(FpgaConst.Address.CS_RUN, val) ? true : SetErrorMessage(Message_CyUSBError);
         }
 
@@ -2155,11 +2155,11 @@ namespace LogicDAQ.Hardware
                     if (!ForceTriggerInternal())
                         return SetErrorMessage(Message_CyUSBError);
                 }
-                if ((FpgaStatus & 1) == 0)
+                if ((FpgaStatus & FpgaConst.Status.PreTrig) == 0)
                 {
                     SetStatusText(Strings.HardwareStatus_WaitingPreTrigger);
                 }
-                else if ((FpgaStatus & 2) == 0)
+                else if ((FpgaStatus & FpgaConst.Status.Trig0) == 0)
                 {
                     // In auto mode a trigger is forced on every pass while level 1 or level 2 is
                     // pending.
@@ -2177,18 +2177,18 @@ namespace LogicDAQ.Hardware
                     }
                     SetStatusText(Strings.HardwareStatus_WaitingTriggerL1);
                 }
-                else if ((FpgaStatus & 4) == 0)
+                else if ((FpgaStatus & FpgaConst.Status.Trig1) == 0)
                 {
                     if (DecodedHardwareOptions.Mode == (int)GeneralModeType.GENERALMODE_AUTO)
                         if (!ForceTriggerInternal())
                             return SetErrorMessage(Message_CyUSBError);
                     SetStatusText(Strings.HardwareStatus_WaitingTriggerL2);
                 }
-                else if ((FpgaStatus & 8) == 0)
+                else if ((FpgaStatus & FpgaConst.Status.PostTrig) == 0)
                 {
                     SetStatusText(Strings.HardwareStatus_WaitingPostTrigger);
                 }
-                else if ((FpgaStatus & 16) == 0)
+                else if ((FpgaStatus & FpgaConst.Status.DelayTrig) == 0)
                 {
                     SetStatusText(Strings.HardwareStatus_WaitingDelayedTrigger);
                 }
@@ -2196,7 +2196,7 @@ namespace LogicDAQ.Hardware
                 // newer value.
                 if (!ReadStatus(ref FpgaStatus))
                     return SetErrorMessage(Message_CyUSBError);
-                if ((FpgaStatus & 2) != 0 || (FpgaStatus & 4) != 0)
+                if ((FpgaStatus & FpgaConst.Status.Trig0) != 0 || (FpgaStatus & FpgaConst.Status.Trig1) != 0)
                     if (DecodedHardwareOptions.IsBeeper)
                     {
                         // Stop followed by Play restarts the sound. It runs on every pass while
@@ -2205,11 +2205,11 @@ namespace LogicDAQ.Hardware
                         Beeper.Play();
                     }
 				// finish reading ram, testing condition
-                if ((FpgaStatus & 8) != 0)
+                if ((FpgaStatus & FpgaConst.Status.PostTrig) != 0)
                 {
                     // Data is read out only when both post-trigger (8) and delayed trigger (16)
                     // are done.
-                    if ((FpgaStatus & 16) != 0)
+                    if ((FpgaStatus & FpgaConst.Status.DelayTrig) != 0)
                     {
                         SetStatusText(Strings.HardwareStatus_ReadingData);
                         if (captureWorker.CancellationPending)
@@ -2295,7 +2295,7 @@ namespace LogicDAQ.Hardware
             long StopCond = 0;
             long FirstWrongBuffer = -1; // for semples out of range
             int PreviousStatus = -1;
-            int loopstep = 64;
+            int loopstep = FpgaConst.Status.LoggerToggle;
             Boolean TestError = false;
             // File.Create replaces any existing file of that name and opens it without sharing.
             // The options header goes first, ahead of all data records.
@@ -2389,13 +2389,13 @@ namespace LogicDAQ.Hardware
                     // Buffers are taken on alternating values of bit 64: first when it is set,
                     // then when it is clear, and so on, with loopstep flipping after each handled
                     // buffer. A status whose bit 64 does not match the expected phase is ignored.
-                    if ((FpgaStatus & 64) == loopstep) // prepare for next loop 
+                    if ((FpgaStatus & FpgaConst.Status.LoggerToggle) == loopstep) // prepare for next loop 
                     {
                         PreviousStatus = FpgaStatus;
-                        loopstep ^= 64;
+                        loopstep ^= FpgaConst.Status.LoggerToggle;
                         SetStatusText(Strings.HardwareStatus_ReadingData);
                         // finish reading ram, testing condition
-                        if (!TestError && (FpgaStatus & 128) != 0) // flag is once updated, so we can use mirror variable
+                        if (!TestError && (FpgaStatus & FpgaConst.Status.LoggerError) != 0) // flag is once updated, so we can use mirror variable
                         {
                             // Only the first error is recorded. FirstWrongBuffer is the number of
                             // buffers already written, which is the zero-based index of the
