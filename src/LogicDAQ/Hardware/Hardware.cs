@@ -236,8 +236,8 @@ namespace LogicDAQ.Hardware
         /// </summary>
         private static readonly OptionItem[] ChannelEdge = new OptionItem[]
         {
-            new OptionItem(OptionListKey.olkChannelEdge,10,"Rising",(byte)0),
-            new OptionItem(OptionListKey.olkChannelEdge,20,"Falling",(byte)1)
+            new OptionItem(OptionListKey.olkChannelEdge,10,"Rising",FpgaConst.EdgeRising),
+            new OptionItem(OptionListKey.olkChannelEdge,20,"Falling",FpgaConst.EdgeFalling)
         };
 
         /// <summary>
@@ -1440,25 +1440,25 @@ namespace LogicDAQ.Hardware
                                 switch (edg)
                                 {
                                     case DigitalChannelEdgeType.NONE:
-                                        mode[lvl] = 3;
+                                        mode[lvl] = FpgaConst.Trigger.AnyEdge;
                                         break;
                                     case DigitalChannelEdgeType.RISING:
-                                        mode[lvl] = 2;
+                                        mode[lvl] = FpgaConst.Trigger.RisingEdge;
                                         break;
                                     case DigitalChannelEdgeType.FALLING:
-                                        mode[lvl] = 1;
+                                        mode[lvl] = FpgaConst.Trigger.FallingEdge;
                                         break;
                                     case DigitalChannelEdgeType.BOTH:
-                                        mode[lvl] = 3;
+                                        mode[lvl] = FpgaConst.Trigger.AnyEdge;
                                         break;
                                     default:
-                                        mode[lvl] = 3;
+                                        mode[lvl] = FpgaConst.Trigger.AnyEdge;
                                         break;
                                 }
                             }
                             break;
                         case LevelConditionType.Pattern:
-                            mode[lvl] = 4;
+                            mode[lvl] = FpgaConst.Trigger.Pattern;
                             break;
                         case LevelConditionType.EdgeAndPattern:
                             {
@@ -1466,19 +1466,19 @@ namespace LogicDAQ.Hardware
                                 switch (edg)
                                 {
                                     case DigitalChannelEdgeType.NONE:
-                                        mode[lvl] = 7;
+                                        mode[lvl] = FpgaConst.Trigger.PatternAndAnyEdge;
                                         break;
                                     case DigitalChannelEdgeType.RISING:
-                                        mode[lvl] = 6;
+                                        mode[lvl] = FpgaConst.Trigger.PatternAndRisingEdge;
                                         break;
                                     case DigitalChannelEdgeType.FALLING:
-                                        mode[lvl] = 5;
+                                        mode[lvl] = FpgaConst.Trigger.PatternAndFallingEdge;
                                         break;
                                     case DigitalChannelEdgeType.BOTH:
-                                        mode[lvl] = 7;
+                                        mode[lvl] = FpgaConst.Trigger.PatternAndAnyEdge;
                                         break;
                                     default:
-                                        mode[lvl] = 7;
+                                        mode[lvl] = FpgaConst.Trigger.PatternAndAnyEdge;
                                         break;
                                 }
                             }
@@ -1489,19 +1489,19 @@ namespace LogicDAQ.Hardware
                                 switch (edg)
                                 {
                                     case DigitalChannelEdgeType.NONE:
-                                        mode[lvl] = 10;
+                                        mode[lvl] = FpgaConst.Trigger.PatternOrAnyEdge;
                                         break;
                                     case DigitalChannelEdgeType.RISING:
-                                        mode[lvl] = 9;
+                                        mode[lvl] = FpgaConst.Trigger.PatternOrRisingEdge;
                                         break;
                                     case DigitalChannelEdgeType.FALLING:
-                                        mode[lvl] = 8;
+                                        mode[lvl] = FpgaConst.Trigger.PatternOrFallingEdge;
                                         break;
                                     case DigitalChannelEdgeType.BOTH:
-                                        mode[lvl] = 10;
+                                        mode[lvl] = FpgaConst.Trigger.PatternOrAnyEdge;
                                         break;
                                     default:
-                                        mode[lvl] = 10;
+                                        mode[lvl] = FpgaConst.Trigger.PatternOrAnyEdge;
                                         break;
                                 }
                             }
@@ -1512,20 +1512,20 @@ namespace LogicDAQ.Hardware
                                 // "Falling" entry.
                                 byte ch = (byte)bag.GetItemOption("AnalogChannelEdge", 0, this, OptionListKey.olkChannelEdge, null);
                                 AnalogSource = 0;
-                                if (ch == 1)
-                                    mode[lvl] = 15;
+                                if (ch == FpgaConst.EdgeFalling)
+                                    mode[lvl] = FpgaConst.Trigger.AnalogAFalling;
                                 else
-                                    mode[lvl] = 14;
+                                    mode[lvl] = FpgaConst.Trigger.AnalogARising;
                             }
                             break;
                         case LevelConditionType.AnalogB_TRIG:
                             {
                                 byte ch = (byte)bag.GetItemOption("AnalogChannelEdge", 1, this, OptionListKey.olkChannelEdge, null);
                                 AnalogSource = 1;
-                                if (ch == 1)
-                                    mode[lvl] = 17;
+                                if (ch == FpgaConst.EdgeFalling)
+                                    mode[lvl] = FpgaConst.Trigger.AnalogBFalling;
                                 else
-                                    mode[lvl] = 16;
+                                    mode[lvl] = FpgaConst.Trigger.AnalogBRising;
                             }
                             break;
                     }
