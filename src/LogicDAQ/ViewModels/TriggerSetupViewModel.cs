@@ -313,10 +313,9 @@ namespace LogicDAQ.ViewModels
                     _generatorinputfrequencyUnitSelectedIndex = value;
                     RaisePropertyChanged("GeneratorInputFrequencyUnitSelectedIndex");
                     var t = Helpers.NormalizedFrequency(GeneratorInputFrequency, GeneratorInputFrequencyUnitSelectedIndex, FrequencyUnitsList);
-                    var gff = t;
                     // The stored generator frequency is an int. Any fraction left after
                     // normalising is cut off, not rounded.
-                    SetOption("GIFValue", (int)gff);
+                    SetOption("GIFValue", (int)t);
                 }
             }
         }
@@ -333,7 +332,7 @@ namespace LogicDAQ.ViewModels
                     var t = (int)Helpers.NormalizedFrequency(GeneratorOutputFrequency, GeneratorOutputFrequencyUnitSelectedIndex, FrequencyUnitsList);
                     // Converted to int like the input frequency, so fractions of the base unit are
                     // dropped.
-                    SetOption("GOFValue", (int)t);
+                    SetOption("GOFValue", t);
                 }
             }
         }
@@ -788,16 +787,15 @@ namespace LogicDAQ.ViewModels
                 if (_generatorinputfrequency != value)
                 {
                     var t = Helpers.NormalizedFrequency(value, GeneratorInputFrequencyUnitSelectedIndex, FrequencyUnitsList);
-                    var gff = t;
                     // The stored and published generator frequency is truncated to whole base
                     // units. In generator mode it also drives the acquisition time, hence the
                     // recalculation.
-                    SetOption("GIFValue", (int)gff);
+                    SetOption("GIFValue", (int)t);
                     _generatorinputfrequency = value;
                     RaisePropertyChanged("GeneratorInputFrequency");
                     CalcAcquisitionTime();
                     if (!PropertyChangeRequestActive)
-                        Coordinator.LocalEventAggregator.GetEvent<PropertyChangeRequest>().Publish(new Tuple<string, object>( "GeneratorInputFrequency", gff));
+                        Coordinator.LocalEventAggregator.GetEvent<PropertyChangeRequest>().Publish(new Tuple<string, object>( "GeneratorInputFrequency", t));
                 }
             }
         }
@@ -938,8 +936,7 @@ namespace LogicDAQ.ViewModels
                 var rate = d.Item1;
                 if (rate == 0) // 0 = Generator
                 {
-                    var freqins = Helpers.NormalizedFrequency(GeneratorInputFrequency, GeneratorInputFrequencyUnitSelectedIndex, FrequencyUnitsList);
-                    var freq = freqins;
+                    var freq = Helpers.NormalizedFrequency(GeneratorInputFrequency, GeneratorInputFrequencyUnitSelectedIndex, FrequencyUnitsList);
                     // In generator mode the rate is the generator input frequency, truncated to an
                     // int. If that frequency is 0, the result stays "?".
                     rate = (int)freq;
