@@ -972,19 +972,19 @@ namespace LogicDAQ.ViewModels
         }
         /// <summary>
         /// Publishes the trigger cursor position in memory points. It is the pre-trigger point
-        /// count times the RAM multiplier of the device mode, plus the oscillator offset for the
-        /// selected rate, clamped to the buffer.
+        /// count times the RAM multiplier of the device mode, plus the hardware's trigger offset
+        /// for the device mode and selected rate, clamped to the buffer.
         /// </summary>
         private void SetupCursorT()
         {
-            var osc = 0;
+            var trigOffset = 0;
             // With no hardware, the offset is 0 and the cursor uses the pre-trigger count alone.
             if (Coordinator.UsedHardware != null)
-            osc = (int) Coordinator.UsedHardware.GetOption(OptionKey.okTriggerOffset,
+            trigOffset = (int) Coordinator.UsedHardware.GetOption(OptionKey.okTriggerOffset,
                     new Tuple<DeviceModeType, int>((DeviceModeType) Coordinator.UsedDeviceMode,
                         SamplingRateSelectedIndex));
             var multiplier = Helpers.RAMMultiplier((DeviceModeType)Coordinator.UsedDeviceMode);
-            var prect = multiplier*PrePost + osc;
+            var prect = multiplier*PrePost + trigOffset;
             // Example: multiplier 2, BufferSize 4096, PrePost 4096 and offset 10 give 8202. That
             // is at least 8192, so the cursor goes to 8190. A negative sum is raised to 0.
             if (prect >= multiplier * BufferSize)

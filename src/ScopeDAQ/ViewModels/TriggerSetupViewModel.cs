@@ -1099,7 +1099,7 @@ namespace ScopeDAQ.ViewModels
 
 			AcquisitionTime = value;
 			// Every recalculation also republishes the T cursor, because changes to device mode,
-			// rate and buffer all affect the usable-total offset.
+			// rate and buffer all affect its position.
 			SetupCursorT();
 		}
 
@@ -1108,23 +1108,23 @@ namespace ScopeDAQ.ViewModels
 		#region Private Methods
 		void SetupCursorT()
 		{
-			int ut = 0;
+			int trigOffset = 0;
 			if (Coordinator.UsedHardware != null)
 			{
-				ut = (int) Coordinator.UsedHardware.GetOption( Infrastructure.OptionKey.okTriggerOffset, new System.Tuple<Infrastructure.DeviceModeType, Int32>( (Infrastructure.DeviceModeType) Coordinator.UsedDeviceMode, SamplingRateSelectedIndex));
+				trigOffset = (int) Coordinator.UsedHardware.GetOption( Infrastructure.OptionKey.okTriggerOffset, new System.Tuple<Infrastructure.DeviceModeType, Int32>( (Infrastructure.DeviceModeType) Coordinator.UsedDeviceMode, SamplingRateSelectedIndex));
 			}
 			int mul = Infrastructure.Helpers.RAMMultiplier( (Infrastructure.DeviceModeType) Coordinator.UsedDeviceMode);
 			// The cursor position is measured in memory units. The pre-trigger count is scaled by
-			// the RAM multiplier for the active device mode, and then offset by the usable-total
-			// value the hardware reports for that mode and sampling clock. For example, with mul =
-			// 2, PrePost = 1352 and ut = 10, the cursor goes to 2714.
-			int toT = mul * PrePost + ut;
+			// the RAM multiplier for the active device mode, and then offset by the trigger
+			// offset the hardware reports for that mode and sampling clock. For example, with mul =
+			// 2, PrePost = 1352 and trigOffset = 10, the cursor goes to 2714.
+			int toT = mul * PrePost + trigOffset;
 			// This keeps the cursor two units short of the end of the scaled buffer, so it always
 			// lands inside it. With mul = 2 and BufferSize = 4096, any position of 8192 or more
 			// becomes 8190.
 			if (toT >= mul * BufferSize)
 				toT = mul * BufferSize - 2;
-			// A negative usable-total offset could push the position below zero, so the position
+			// A negative trigger offset could push the position below zero, so the position
 			// is floored at the buffer start.
 			if (toT < 0)
 				toT = 0;
