@@ -155,8 +155,8 @@ namespace LogicDAQ.ViewModels
                 {
                     _devicemodeselectedindex = value;
                     RaisePropertyChanged("DeviceModeSelectedIndex");
-                    // The acquisition time depends on the device mode, because LA24 modes use
-                    // twice the memory per sample.
+                    // The acquisition time depends on the device mode, because the 2xRAM modes
+                    // use twice the memory per sample.
                     CalcAcquisitionTime();
                     SetOption("DeviceMode", DeviceModeSelectedIndex);
                     // Changing the device mode changes which sampling rates are allowed, so the
@@ -946,7 +946,7 @@ namespace LogicDAQ.ViewModels
                 // calculate acquisition time
                 if (rate != 0)
                 {
-                    // Example: 65536 points at 1000000 samples per second in an LA24 mode gives
+                    // Example: 65536 points at 1000000 samples per second in a 2xRAM mode gives
                     // 65536 / 1000000 × 2 = 0.131072 s.
                     double tm = (BufferSize/(double)rate)*multiplier;
                     string un;
