@@ -30,7 +30,7 @@ namespace LogicDAQ
 
     public void Initialize()
     {
-      ServiceLocator.Current.GetInstance<DeviceModuleRegistry>().Register(new DeviceModuleInfo(DeviceModuleName, DeviceModuleVersion, typeof(Views.LogicDAQView), ( IDeviceModule)this));
+      ServiceLocator.Current.GetInstance<DeviceModuleRegistry>().Register(new DeviceModuleInfo(DeviceModuleName, DeviceModuleVersion, typeof(Views.LogicDAQView), this));
     }
 
     public string GetModuleName()
@@ -114,8 +114,7 @@ namespace LogicDAQ
 
     public IHardware GetHardware(DeviceInfo dinf)
     {
-      Hardware.Hardware hx = new Hardware.Hardware(dinf);
-      return hx;
+      return new Hardware.Hardware(dinf);
     }
 
     /// <summary>

@@ -165,9 +165,7 @@ namespace ScopeDAQ
         public IHardware GetHardware(DeviceInfo dinf)
         {
             // A new hardware object is created on every call.
-            Hardware.Hardware hd = new Hardware.Hardware(dinf);
-
-            return hd;
+            return new Hardware.Hardware(dinf);
         }
 
         /// <summary>

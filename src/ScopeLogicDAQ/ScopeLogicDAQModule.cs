@@ -116,8 +116,7 @@ namespace ScopeLogicDAQ {
 			return res;
 		}
 		public IHardware GetHardware(DeviceInfo dinf) {
-			Hardware.Hardware res = new Hardware.Hardware(dinf);
-			return res;
+			return new Hardware.Hardware(dinf);
 		}
 		public ViewModelCoordinatorBase GetDeviceCoordinator(DeviceInfo dinf, int pgcnt) {
 			return new Coordinator(dinf, pgcnt);
