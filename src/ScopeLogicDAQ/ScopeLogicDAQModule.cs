@@ -105,11 +105,11 @@ namespace ScopeLogicDAQ {
 				// The last dot must be at least four characters after the first, so the middle
 				// holds at least "x.y".
 				if (ei > 0 && si > 0 && ei - si >= 4) {
-					string pa = fi.Name.Substring(si + 1, ei - si - 1);
-					String[] aki = pa.Split(spl);
-					Int32 akoo, akpp;
-					if (aki.Length == 2 && Int32.TryParse(aki[0], out akoo) && Int32.TryParse(aki[1], out akpp)) {
-						res.Add(String.Format("{0}.{1}", akoo, akpp));
+					string ver = fi.Name.Substring(si + 1, ei - si - 1);
+					String[] parts = ver.Split(spl);
+					Int32 major, minor;
+					if (parts.Length == 2 && Int32.TryParse(parts[0], out major) && Int32.TryParse(parts[1], out minor)) {
+						res.Add(String.Format("{0}.{1}", major, minor));
 					}
 				}
 			}
