@@ -185,16 +185,16 @@ namespace ScopeLogicDAQ {
 					});
 			}
 
-			int lpch = 0;
+			int digchncount = 0;
 			if (UsedHardware != null) {
 				object val = UsedHardware.GetOption(OptionKey.okDigitalChannelsMaxCount);
 				if (val != null)
-					lpch = (int)val;
+					digchncount = (int)val;
 			}
 			// The channel list is created before the signal and pattern view models because both
 			// take it as UsedDigitalChannelsList.
 			mDigitalChannelListViewModel =
-				RegisterViewModel(new DigitalChannelListViewModel((int)ViewModelTags.vmtDigitalChannelListViewModel, lpch, actualPGChannelsCount) {
+				RegisterViewModel(new DigitalChannelListViewModel((int)ViewModelTags.vmtDigitalChannelListViewModel, digchncount, actualPGChannelsCount) {
 					LogicOptionsEnabled = digitalEnabled,
 					ScopeOptionsEnabled = analogEnabled,
 					UsedCursorGroup = mCursorGroupViewModel
