@@ -349,22 +349,22 @@ namespace LogicDAQ
       mPGViewModel.SaveIni();
       switch (newpanel)
       {
-        case 0: 
+        case ViewModels.LogicDAQViewModel.SignalTabPanelNumber: 
           CurrentZoomPanel = mSignalViewModel;
           if (mSignalViewModel.DigitalScrollViewer == null)
           {
             shallrefreshscrollbars = true;
           }
           break;
-        case 1: 
+        case ViewModels.LogicDAQViewModel.PGTabPanelNumber: 
           CurrentZoomPanel = mPGViewModel;
           if (mPGViewModel.DigitalScrollViewer == null)
           {
             shallrefreshscrollbars = true;
           }
           break;
-        // Panel 2 and any other index have no zoomable panel.
-        case 2: CurrentZoomPanel = null; break;
+        // The options panel and any other index have no zoomable panel.
+        case ViewModels.LogicDAQViewModel.OptionsTabPanelNumber: CurrentZoomPanel = null; break;
         default: CurrentZoomPanel = null; break;
       }
     

@@ -491,17 +491,17 @@ namespace ScopeDAQ
 
             switch (newpanel)
             {
-                case 0:
+                case ScopeDAQViewModel.SignalTabPanelNumber:
                     this.CurrentZoomPanel = mSignalViewModel;
                     break;
 
-                case 1:
+                case ScopeDAQViewModel.FftTabPanelNumber:
                     this.CurrentZoomPanel = mFftViewModel;
                     break;
 
-                // Any panel other than 0 or 1 leaves no zoom target.
+                // Any panel other than signal or spectrum leaves no zoom target.
                 default:
-                case 2:
+                case ScopeDAQViewModel.OptionsTabPanelNumber:
                     this.CurrentZoomPanel = null;
                     break;
             }

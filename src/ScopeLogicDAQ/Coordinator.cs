@@ -423,20 +423,20 @@ namespace ScopeLogicDAQ {
 			mFftViewModel.SaveIni();
 
 			switch (newpanel) {
-				case 0:
+				case ScopeLogicDAQViewModel.SignalTabPanelNumber:
 					CurrentZoomPanel = mSignalViewModel;
 					if (mSignalViewModel.DigitalScrollViewer == null)
 						refrscrlbars = true;
 					break;
-				case 2:
+				case ScopeLogicDAQViewModel.PGTabPanelNumber:
 					CurrentZoomPanel = mPGViewModel;
 					if (mPGViewModel.DigitalScrollViewer == null)
 						refrscrlbars = true;
 					break;
-				case 1:
+				case ScopeLogicDAQViewModel.FftTabPanelNumber:
 					CurrentZoomPanel = mFftViewModel;
 					break;
-				case 3:
+				case ScopeLogicDAQViewModel.OptionsTabPanelNumber:
 					CurrentZoomPanel = null;
 					break;
 				default:
