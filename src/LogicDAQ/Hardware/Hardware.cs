@@ -810,13 +810,13 @@ namespace LogicDAQ.Hardware
                         return 0;
                     return 1;
                 case OptionListKey.olkDeviceMode:
-                    Tuple<string> dic = arg as Tuple<string>;
-                    string hist = dic.Item1;
-                    // Compared with the localized texts GetOption returns for GeneralMode:
+                    Tuple<string> tpl = arg as Tuple<string>;
+                    string opttext = tpl.Item1;
+                    // Compared with the localized texts GetOption returns for okOptionsText:
                     // OptionsTextBasic gives 1, OptionsTextStandart gives 3, any other text 0.
-                    if (hist == Strings.OptionsTextBasic)
+                    if (opttext == Strings.OptionsTextBasic)
                         return 1;
-                    if (hist == Strings.OptionsTextStandart)
+                    if (opttext == Strings.OptionsTextStandart)
                         return 3;
                     return 0;
                 case OptionListKey.olkWindowTension:
