@@ -132,13 +132,13 @@ namespace LogicDAQ.ViewModels
 				// set again.
 				if (this._currenttabpanel != value) // Изменение свойства сработает только при смене номера вкладки
 				{
-					int left = this._currenttabpanel; // Запоминаем старое значение свойства
+					int oldTab = this._currenttabpanel; // Запоминаем старое значение свойства
                     this._currenttabpanel = value; // Обновляем на новое значение
 					RaisePropertyChanged("CurrentTabPanel"); // Уведомляем об изменении свойства
 					// The coordinator gets the old and new tab numbers after the field is updated
 					// and listeners are notified, so it sees the new CurrentTabPanel value when it
 					// runs.
-					this.Coordinator.OnTabPanelChanged(left, this._currenttabpanel);
+					this.Coordinator.OnTabPanelChanged(oldTab, this._currenttabpanel);
 				}
 			}
 		}
