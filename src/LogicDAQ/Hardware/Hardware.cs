@@ -2564,14 +2564,14 @@ namespace LogicDAQ.Hardware
         /// <summary>
         /// Appends a fixed 240-byte trailer after the last record, little-endian as BinaryWriter
         /// always writes. It holds 7 zero doubles, Gain0, Gain1, the sample rate (byte 72 of the
-        /// trailer) and 8 zero longs. Then follow 12 longs: 3, FirstWrongBuffer, header length,
-        /// buffer count, byte count, words per buffer, stop condition, device mode, 1 and three
-        /// marker values.
+        /// trailer) and 8 zero longs. Then follow 12 longs: HardwareType, FirstWrongBuffer, header
+        /// length, buffer count, byte count, words per buffer, stop condition, device mode, 1 and
+        /// three marker values.
         /// </summary>
         private void FinishLogfile(BinaryWriter bw, long spos, long bufsw, long bytesw, long bufsize, long stopcnd, long dmd, double Gain0, double Gain1)
         {
             long StopCond = stopcnd; // for dialog content change test in gui
-            long IsLogger = 0;
+            long zerolong = 0;
             double zerovalue = 0.000;
             double SampleRate = currentLoggerState.SamplingRate;
             long FirstWrongBuffer = currentLoggerState.FirstWrongBuffer;
@@ -2585,8 +2585,8 @@ namespace LogicDAQ.Hardware
             bw.Write(Gain1);
             bw.Write(SampleRate);            // 72
             for (int k = 0; k <= 7; k++)      // 8 * 8 = 64 bytes free                      
-                bw.Write(IsLogger);
-            bw.Write(3L);                     // prepared to contain some values in future
+                bw.Write(zerolong);
+            bw.Write((long)HardwareType);     // hardware type, matched by LoggerData
             bw.Write(FirstWrongBuffer);       //
             bw.Write(spos);                   // off 120 stop position
             bw.Write(bufsw);                  // off 128 converted buffer in file
