@@ -236,8 +236,8 @@ namespace LogicDAQ.Hardware
         /// </summary>
         private static readonly OptionItem[] ChannelEdge = new OptionItem[]
         {
-            new OptionItem(OptionListKey.olkChannelEdge,10,"Rising",(byte)0),
-            new OptionItem(OptionListKey.olkChannelEdge,20,"Falling",(byte)1)
+            new OptionItem(OptionListKey.olkChannelEdge,10,"Rising",FpgaConst.EdgeRising),
+            new OptionItem(OptionListKey.olkChannelEdge,20,"Falling",FpgaConst.EdgeFalling)
         };
 
         /// <summary>
@@ -363,7 +363,7 @@ namespace LogicDAQ.Hardware
 
             /// <summary>
             /// conversion ns offset -> value*5ns offset 
-            /// OffsetTable[devicemode,coupling]
+            /// Offset[devicemode,samplingrate]
             /// </summary>
             internal static sbyte[,] Offset = new sbyte[,]
             {
@@ -562,17 +562,17 @@ namespace LogicDAQ.Hardware
                 case OptionKey.okMaxFftBufferSize:
                     return 32;
                 case OptionKey.okFPGAPresent:
-                    return true;
+                    return FPGAPresentInHardware;
                 case OptionKey.okHardwareType:
                     return HardwareType;
                 case OptionKey.okTriggerOffset:
-                    // Expects (device mode, coupling index); any other argument or an unlisted
+                    // Expects (device mode, sampling-rate index); any other argument or an unlisted
                     // mode gives 0. Rows of Trigger.Offset follow typeMode: Slow, Fast, Slow with
                     // PG, PG only. An index past the 27 columns throws IndexOutOfRangeException.
                     Tuple<DeviceModeType, int> tpl = arg as Tuple<DeviceModeType, int>;
                     if (tpl == null)
                         return 0;
-                    int analogCoupling = tpl.Item2;
+                    int samplingRateIndex = tpl.Item2;
                     int typeMode;
                     switch (tpl.Item1)
                     {
@@ -594,7 +594,7 @@ namespace LogicDAQ.Hardware
                     }
                     if (typeMode < 0)
                         return 0;
-                    return (int)Trigger.Offset[typeMode, analogCoupling];
+                    return (int)Trigger.Offset[typeMode, samplingRateIndex];
                 case OptionKey.okAUXDividerResolutionFactor:
                     return AUXDividerResolutionFactor;
                 default:
@@ -810,13 +810,13 @@ namespace LogicDAQ.Hardware
                         return 0;
                     return 1;
                 case OptionListKey.olkDeviceMode:
-                    Tuple<string> dic = arg as Tuple<string>;
-                    string hist = dic.Item1;
-                    // Compared with the localized texts GetOption returns for GeneralMode:
+                    Tuple<string> tpl = arg as Tuple<string>;
+                    string opttext = tpl.Item1;
+                    // Compared with the localized texts GetOption returns for okOptionsText:
                     // OptionsTextBasic gives 1, OptionsTextStandart gives 3, any other text 0.
-                    if (hist == Strings.OptionsTextBasic)
+                    if (opttext == Strings.OptionsTextBasic)
                         return 1;
-                    if (hist == Strings.OptionsTextStandart)
+                    if (opttext == Strings.OptionsTextStandart)
                         return 3;
                     return 0;
                 case OptionListKey.olkWindowTension:
@@ -958,8 +958,9 @@ namespace LogicDAQ.Hardware
                     {
                         SetStatusText(Strings.HardwareStatus_ReadingData);
                         Thread.Sleep(20);
-                        // Five steps of DemoTime / 6 = 100 ms, about 500 ms in all, report 16, 33,
-                        // 50, 66 and 83 percent. The loop starts at 1, so 100 % is never reported.
+                        // Five steps of DemoTime / DemoSteps = 100 ms, about 500 ms in all, report
+                        // 16, 33, 50, 66 and 83 percent. The loop starts at 1, so 100 % is never
+                        // reported.
                         for (int i = 1; i < DemoSteps; i++)
                         {
                             if (worker.CancellationPending)
@@ -967,7 +968,7 @@ namespace LogicDAQ.Hardware
                                 dwea.Cancel = true;
                                 break;
                             }
-                            Thread.Sleep(DemoTime / 6);
+                            Thread.Sleep(DemoTime / DemoSteps);
                             if (worker.CancellationPending)
                             {
                                 dwea.Cancel = true;
@@ -1439,25 +1440,25 @@ namespace LogicDAQ.Hardware
                                 switch (edg)
                                 {
                                     case DigitalChannelEdgeType.NONE:
-                                        mode[lvl] = 3;
+                                        mode[lvl] = FpgaConst.Trigger.AnyEdge;
                                         break;
                                     case DigitalChannelEdgeType.RISING:
-                                        mode[lvl] = 2;
+                                        mode[lvl] = FpgaConst.Trigger.RisingEdge;
                                         break;
                                     case DigitalChannelEdgeType.FALLING:
-                                        mode[lvl] = 1;
+                                        mode[lvl] = FpgaConst.Trigger.FallingEdge;
                                         break;
                                     case DigitalChannelEdgeType.BOTH:
-                                        mode[lvl] = 3;
+                                        mode[lvl] = FpgaConst.Trigger.AnyEdge;
                                         break;
                                     default:
-                                        mode[lvl] = 3;
+                                        mode[lvl] = FpgaConst.Trigger.AnyEdge;
                                         break;
                                 }
                             }
                             break;
                         case LevelConditionType.Pattern:
-                            mode[lvl] = 4;
+                            mode[lvl] = FpgaConst.Trigger.Pattern;
                             break;
                         case LevelConditionType.EdgeAndPattern:
                             {
@@ -1465,19 +1466,19 @@ namespace LogicDAQ.Hardware
                                 switch (edg)
                                 {
                                     case DigitalChannelEdgeType.NONE:
-                                        mode[lvl] = 7;
+                                        mode[lvl] = FpgaConst.Trigger.PatternAndAnyEdge;
                                         break;
                                     case DigitalChannelEdgeType.RISING:
-                                        mode[lvl] = 6;
+                                        mode[lvl] = FpgaConst.Trigger.PatternAndRisingEdge;
                                         break;
                                     case DigitalChannelEdgeType.FALLING:
-                                        mode[lvl] = 5;
+                                        mode[lvl] = FpgaConst.Trigger.PatternAndFallingEdge;
                                         break;
                                     case DigitalChannelEdgeType.BOTH:
-                                        mode[lvl] = 7;
+                                        mode[lvl] = FpgaConst.Trigger.PatternAndAnyEdge;
                                         break;
                                     default:
-                                        mode[lvl] = 7;
+                                        mode[lvl] = FpgaConst.Trigger.PatternAndAnyEdge;
                                         break;
                                 }
                             }
@@ -1488,19 +1489,19 @@ namespace LogicDAQ.Hardware
                                 switch (edg)
                                 {
                                     case DigitalChannelEdgeType.NONE:
-                                        mode[lvl] = 10;
+                                        mode[lvl] = FpgaConst.Trigger.PatternOrAnyEdge;
                                         break;
                                     case DigitalChannelEdgeType.RISING:
-                                        mode[lvl] = 9;
+                                        mode[lvl] = FpgaConst.Trigger.PatternOrRisingEdge;
                                         break;
                                     case DigitalChannelEdgeType.FALLING:
-                                        mode[lvl] = 8;
+                                        mode[lvl] = FpgaConst.Trigger.PatternOrFallingEdge;
                                         break;
                                     case DigitalChannelEdgeType.BOTH:
-                                        mode[lvl] = 10;
+                                        mode[lvl] = FpgaConst.Trigger.PatternOrAnyEdge;
                                         break;
                                     default:
-                                        mode[lvl] = 10;
+                                        mode[lvl] = FpgaConst.Trigger.PatternOrAnyEdge;
                                         break;
                                 }
                             }
@@ -1511,20 +1512,20 @@ namespace LogicDAQ.Hardware
                                 // "Falling" entry.
                                 byte ch = (byte)bag.GetItemOption("AnalogChannelEdge", 0, this, OptionListKey.olkChannelEdge, null);
                                 AnalogSource = 0;
-                                if (ch == 1)
-                                    mode[lvl] = 15;
+                                if (ch == FpgaConst.EdgeFalling)
+                                    mode[lvl] = FpgaConst.Trigger.AnalogAFalling;
                                 else
-                                    mode[lvl] = 14;
+                                    mode[lvl] = FpgaConst.Trigger.AnalogARising;
                             }
                             break;
                         case LevelConditionType.AnalogB_TRIG:
                             {
                                 byte ch = (byte)bag.GetItemOption("AnalogChannelEdge", 1, this, OptionListKey.olkChannelEdge, null);
                                 AnalogSource = 1;
-                                if (ch == 1)
-                                    mode[lvl] = 17;
+                                if (ch == FpgaConst.EdgeFalling)
+                                    mode[lvl] = FpgaConst.Trigger.AnalogBFalling;
                                 else
-                                    mode[lvl] = 16;
+                                    mode[lvl] = FpgaConst.Trigger.AnalogBRising;
                             }
                             break;
                     }
@@ -1684,7 +1685,7 @@ namespace LogicDAQ.Hardware
             // Level byte = 127 × (3 × val / Range + 1), clamped to 0..255, so a level of 0 maps to
             // 127. With Range 20000, val 5000 gives 222 and val −7000 gives 0. Both channels are
             // scaled with the Range of the analog source channel.
-            conv = 127 * (((double)((2 * val) * 1.5)) / DecodedHardwareOptions.trigger.analog.channel[DecodedHardwareOptions.trigger.analog.Source].Range + 1);
+            conv = 127 * (((2 * val) * 1.5) / DecodedHardwareOptions.trigger.analog.channel[DecodedHardwareOptions.trigger.analog.Source].Range + 1);
             if (conv > 255)
                 val = 255;
             else if (conv < 0)
@@ -1699,7 +1700,7 @@ namespace LogicDAQ.Hardware
             ch = 1;
             val = bag.IntOption("AnalogTriggerLevel", ch);
             conv = 0;
-            conv = 127 * (((double)((2 * val) * 1.5)) / DecodedHardwareOptions.trigger.analog.channel[DecodedHardwareOptions.trigger.analog.Source].Range + 1);
+            conv = 127 * (((2 * val) * 1.5) / DecodedHardwareOptions.trigger.analog.channel[DecodedHardwareOptions.trigger.analog.Source].Range + 1);
             if (conv > 255)
                 val = 255;
             else if (conv < 0)
@@ -1821,7 +1822,7 @@ namespace LogicDAQ.Hardware
         {
             Console.WriteLine("SetCaptureParameters:  Kanał 0: {0}, kanał 1: {1}", DecodedHardwareOptions.trigger.digital.edge[0].Channel, DecodedHardwareOptions.trigger.digital.edge[1].Channel);
 
-            if (!usbFX2.Write(3, DecodedHardwareOptions.trigger.digital.Tresholds))
+            if (!usbFX2.Write(FpgaConst.Address.CS_THRESHOLD, DecodedHardwareOptions.trigger.digital.Tresholds))
                 return SetErrorMessage(Message_CyUSBError);
 
             int val = 0;
@@ -1839,13 +1840,13 @@ namespace LogicDAQ.Hardware
             val2 |= (DecodedHardwareOptions.trigger.analog.channel[1].ACDC ? 1 : 0) << 25;
             // The two halves share no bits, so the sum equals a bitwise OR.
             val3 = val2 + val;
-            if (!usbFX2.Write(27, val3))
+            if (!usbFX2.Write(FpgaConst.Address.CS_GAIN, val3))
                 return SetErrorMessage(Message_CyUSBError);
             Thread.Sleep(150);
 
-            if (!usbFX2.Write(5, DecodedHardwareOptions.divider.InternalReload))
+            if (!usbFX2.Write(FpgaConst.Address.CS_DIV0, DecodedHardwareOptions.divider.InternalReload))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(6, DecodedHardwareOptions.divider.ExternalReload))
+            if (!usbFX2.Write(FpgaConst.Address.CS_DIV1, DecodedHardwareOptions.divider.ExternalReload))
                 return SetErrorMessage(Message_CyUSBError);
             // Control word layout: ram.Mode in bits 0-3, ram.SubMode from bit 4, pg.Mode from bit
             // 6 and pg.SubMode from bit 9. For example, ram.Mode 4, ram.SubMode 0, pg.Mode 2 and
@@ -1855,41 +1856,41 @@ namespace LogicDAQ.Hardware
                                  (DecodedHardwareOptions.ram.SubMode << 4) |
                                   DecodedHardwareOptions.ram.Mode))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(7, DecodedHardwareOptions.divider.Mode))
+            if (!usbFX2.Write(FpgaConst.Address.CS_DSETUP, DecodedHardwareOptions.divider.Mode))
                 return SetErrorMessage(Message_CyUSBError);
             // The buffer length is sent as Size − 1 in the low 22 bits, with RamSize above them.
             // Size 262144 goes out as 262143 (0x3FFFF); Size has to stay at most 4194304 to fit
             // the field.
-            if (!usbFX2.Write(4, (usedDeviceInfo.RamSize << 22) |
-                                 (DecodedHardwareOptions.ram.Size - 1)))
+            if (!usbFX2.Write(FpgaConst.Address.CS_SIZE, (usedDeviceInfo.RamSize << 22) |
+                                                         (DecodedHardwareOptions.ram.Size - 1)))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(22, DecodedHardwareOptions.trigger.digital.edge[0].Channel))
+            if (!usbFX2.Write(FpgaConst.Address.CS_EDGE0, DecodedHardwareOptions.trigger.digital.edge[0].Channel))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(24, DecodedHardwareOptions.trigger.digital.edge[0].SkipValue))
+            if (!usbFX2.Write(FpgaConst.Address.CS_ESKIP0, DecodedHardwareOptions.trigger.digital.edge[0].SkipValue))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(16, DecodedHardwareOptions.trigger.digital.pattern[0].Value))
+            if (!usbFX2.Write(FpgaConst.Address.CS_PATTERN0, DecodedHardwareOptions.trigger.digital.pattern[0].Value))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(18, DecodedHardwareOptions.trigger.digital.pattern[0].Mask))
+            if (!usbFX2.Write(FpgaConst.Address.CS_MASK0, DecodedHardwareOptions.trigger.digital.pattern[0].Mask))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(20, DecodedHardwareOptions.trigger.digital.pattern[0].Width))
+            if (!usbFX2.Write(FpgaConst.Address.CS_WIDTH0, DecodedHardwareOptions.trigger.digital.pattern[0].Width))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(12, DecodedHardwareOptions.trigger.mode[0].Value))
+            if (!usbFX2.Write(FpgaConst.Address.CS_CONDITION0, DecodedHardwareOptions.trigger.mode[0].Value))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(23, DecodedHardwareOptions.trigger.digital.edge[1].Channel))
+            if (!usbFX2.Write(FpgaConst.Address.CS_EDGE1, DecodedHardwareOptions.trigger.digital.edge[1].Channel))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(25, DecodedHardwareOptions.trigger.digital.edge[1].SkipValue))
+            if (!usbFX2.Write(FpgaConst.Address.CS_ESKIP1, DecodedHardwareOptions.trigger.digital.edge[1].SkipValue))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(17, DecodedHardwareOptions.trigger.digital.pattern[1].Value))
+            if (!usbFX2.Write(FpgaConst.Address.CS_PATTERN1, DecodedHardwareOptions.trigger.digital.pattern[1].Value))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(19, DecodedHardwareOptions.trigger.digital.pattern[1].Mask))
+            if (!usbFX2.Write(FpgaConst.Address.CS_MASK1, DecodedHardwareOptions.trigger.digital.pattern[1].Mask))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(21, DecodedHardwareOptions.trigger.digital.pattern[1].Width))
+            if (!usbFX2.Write(FpgaConst.Address.CS_WIDTH1, DecodedHardwareOptions.trigger.digital.pattern[1].Width))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(13, DecodedHardwareOptions.trigger.mode[1].Value))
+            if (!usbFX2.Write(FpgaConst.Address.CS_CONDITION1, DecodedHardwareOptions.trigger.mode[1].Value))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(11, DecodedHardwareOptions.trigger.digital.InterLevelMode))
+            if (!usbFX2.Write(FpgaConst.Address.CS_SELECTOR, DecodedHardwareOptions.trigger.digital.InterLevelMode))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(15, DecodedHardwareOptions.trigger.Delay))
+            if (!usbFX2.Write(FpgaConst.Address.CS_DELAY, DecodedHardwareOptions.trigger.Delay))
                 return SetErrorMessage(Message_CyUSBError);
             // The post-trigger count is sent minus one and shifted by the RAM sub mode: no shift
             // for 0, one bit for 1 and 3, two bits for 2. PostTriggerValue 131072 with SubMode 1
@@ -1897,27 +1898,27 @@ namespace LogicDAQ.Hardware
             switch (DecodedHardwareOptions.ram.SubMode)
             {
                 case 0:
-                    if (!usbFX2.Write(14, DecodedHardwareOptions.trigger.PostTriggerValue - 1))
+                    if (!usbFX2.Write(FpgaConst.Address.CS_POST_TRIG, DecodedHardwareOptions.trigger.PostTriggerValue - 1))
                         return SetErrorMessage(Message_CyUSBError);
                     break;
                 case 1:
-                    if (!usbFX2.Write(14, (DecodedHardwareOptions.trigger.PostTriggerValue - 1) << 1))
+                    if (!usbFX2.Write(FpgaConst.Address.CS_POST_TRIG, (DecodedHardwareOptions.trigger.PostTriggerValue - 1) << 1))
                         return SetErrorMessage(Message_CyUSBError);
                     break;
                 case 2:
-                    if (!usbFX2.Write(14, (DecodedHardwareOptions.trigger.PostTriggerValue - 1) << 2))
+                    if (!usbFX2.Write(FpgaConst.Address.CS_POST_TRIG, (DecodedHardwareOptions.trigger.PostTriggerValue - 1) << 2))
                         return SetErrorMessage(Message_CyUSBError);
                     break;
                 case 3:
-                    if (!usbFX2.Write(14, (DecodedHardwareOptions.trigger.PostTriggerValue - 1) << 1))
+                    if (!usbFX2.Write(FpgaConst.Address.CS_POST_TRIG, (DecodedHardwareOptions.trigger.PostTriggerValue - 1) << 1))
                         return SetErrorMessage(Message_CyUSBError);
                     break;
                 default:
-                    if (!usbFX2.Write(14, (DecodedHardwareOptions.trigger.PostTriggerValue - 1)))
+                    if (!usbFX2.Write(FpgaConst.Address.CS_POST_TRIG, (DecodedHardwareOptions.trigger.PostTriggerValue - 1)))
                         return SetErrorMessage(Message_CyUSBError);
                     break;
             }
-            if (!usbFX2.Write(26, DecodedHardwareOptions.trigger.Space))
+            if (!usbFX2.Write(FpgaConst.Address.CS_SPACE, DecodedHardwareOptions.trigger.Space))
                 return SetErrorMessage(Message_CyUSBError);
             val = 0;
             // Per-channel analog trigger word: level in bits 0-7, noise rejection from bit 8,
@@ -1925,13 +1926,13 @@ namespace LogicDAQ.Hardware
             val = DecodedHardwareOptions.trigger.analog.Source << 12;
             val |= DecodedHardwareOptions.trigger.analog.channel[0].Histereze << 8;
             val |= DecodedHardwareOptions.trigger.analog.channel[0].Level;
-            if (!usbFX2.Write(29, val))
+            if (!usbFX2.Write(FpgaConst.Address.CS_ANALOG0, val))
                 return SetErrorMessage(Message_CyUSBError);
             val = 0;
             val = DecodedHardwareOptions.trigger.analog.Source << 12;
             val |= DecodedHardwareOptions.trigger.analog.channel[1].Histereze << 8;
             val |= DecodedHardwareOptions.trigger.analog.channel[1].Level;
-            if (!usbFX2.Write(30, val))
+            if (!usbFX2.Write(FpgaConst.Address.CS_ANALOG1, val))
                 return SetErrorMessage(Message_CyUSBError);
             // PG settings and the pattern are sent only when the decoded device mode set IsPG.
             if (DecodedHardwareOptions.IsPG)
@@ -1970,7 +1971,7 @@ namespace LogicDAQ.Hardware
 
         private Boolean ReadStatus(ref int FpgaStatus)
         {
-            return usbFX2.Read(0, out FpgaStatus) ? true : SetErrorMessage(Message_CyUSBError);
+            return usbFX2.Read(FpgaConst.Address.CS_STATUS, out FpgaStatus) ? true : SetErrorMessage(Message_CyUSBError);
         }
 
         private Boolean ReadExternalRAM()
@@ -1981,20 +1982,20 @@ namespace LogicDAQ.Hardware
                                  (DecodedHardwareOptions.pg.Mode << 6) |
                                   2))
                 return SetErrorMessage(Message_CyUSBError);
-            return usbFX2.Read(8, ref DecodedHardwareOptions.ram.ExtBuffer) ? true : SetErrorMessage(Message_CyUSBError);
+            return usbFX2.Read(FpgaConst.Address.CS_RAM, ref DecodedHardwareOptions.ram.ExtBuffer) ? true : SetErrorMessage(Message_CyUSBError);
         }
 
         private Boolean ReadExternalRAM(int dlen)
         {
             // The stop word from index 31 is kept for ConvertBuffer, which takes its top two bits
             // as the RAM mode and the rest as the position.
-            if (!usbFX2.Read(31, out DecodedHardwareOptions.ram.StopPosition))
+            if (!usbFX2.Read(FpgaConst.Address.CS_ADDRESS, out DecodedHardwareOptions.ram.StopPosition))
                 return SetErrorMessage(Message_CyUSBError);
             if (!usbFX2.Write(0, (DecodedHardwareOptions.pg.SubMode << 9) |
                                  (DecodedHardwareOptions.pg.Mode << 6) |
                                   2))
                 return SetErrorMessage(Message_CyUSBError);
-            return usbFX2.Read(8, ref DecodedHardwareOptions.ram.ExtBuffer, dlen) ? true : SetErrorMessage(Message_CyUSBError);
+            return usbFX2.Read(FpgaConst.Address.CS_RAM, ref DecodedHardwareOptions.ram.ExtBuffer, dlen) ? true : SetErrorMessage(Message_CyUSBError);
         }
 
         /// <summary>
@@ -2003,7 +2004,7 @@ namespace LogicDAQ.Hardware
         /// </summary>
         private Boolean ReadLoggerExternalRAM(ref Byte[] Data, int dlen)
         {
-            return usbFX2.Read(8, ref Data, dlen) ? true : SetErrorMessage(Message_CyUSBError);
+            return usbFX2.Read(FpgaConst.Address.CS_RAM, ref Data, dlen) ? true : SetErrorMessage(Message_CyUSBError);
         }
         private Boolean WriteExternalRAM()
         {
@@ -2012,7 +2013,7 @@ namespace LogicDAQ.Hardware
                                  (DecodedHardwareOptions.ram.SubMode << 4) |
                                   1))
                 return SetErrorMessage(Message_CyUSBError);
-            return usbFX2.Write(8, ref DecodedHardwareOptions.ram.ExtBuffer) ? true : SetErrorMessage(Message_CyUSBError);
+            return usbFX2.Write(FpgaConst.Address.CS_RAM, ref DecodedHardwareOptions.ram.ExtBuffer) ? true : SetErrorMessage(Message_CyUSBError);
         }
 
         private Boolean WriteInternalRAM()
@@ -2031,10 +2032,10 @@ namespace LogicDAQ.Hardware
                 return SetErrorMessage(Message_CyUSBError);
             // Sends SequenceLenght words from IntBuffer; the default PGPattern array has
             // FpgaConst.MaxIntRamSize entries.
-            if (!usbFX2.Write(9, ref DecodedHardwareOptions.pg.IntBuffer, DecodedHardwareOptions.pg.SequenceLenght))
+            if (!usbFX2.Write(FpgaConst.Address.CS_IRAM0, ref DecodedHardwareOptions.pg.IntBuffer, DecodedHardwareOptions.pg.SequenceLenght))
                 return SetErrorMessage(Message_CyUSBError);
             // The length is sent as SequenceLenght − 2, so the default 64 is written as 62.
-            if (!usbFX2.Write(9, DecodedHardwareOptions.pg.SequenceLenght - 2))
+            if (!usbFX2.Write(FpgaConst.Address.CS_IRAM0, DecodedHardwareOptions.pg.SequenceLenght - 2))
                 return SetErrorMessage(Message_CyUSBError);
             // The control word left behind has no pg.Mode bits; StartCaptureInternal writes the
             // full word again.
@@ -2054,7 +2055,7 @@ namespace LogicDAQ.Hardware
                                  (DecodedHardwareOptions.ram.SubMode << 4) |
                                   DecodedHardwareOptions.ram.Mode))
                 return SetErrorMessage(Message_CyUSBError);
-            return usbFX2.Read(9, ref DecodedHardwareOptions.pg.IntBuffer) ? true : SetErrorMessage(Message_CyUSBError);
+            return usbFX2.Read(FpgaConst.Address.CS_IRAM0, ref DecodedHardwareOptions.pg.IntBuffer) ? true : SetErrorMessage(Message_CyUSBError);
         }
 
         private Boolean StopPosition()
@@ -2066,13 +2067,13 @@ namespace LogicDAQ.Hardware
         {
             // Writes trigger mode 12 to both levels, then restores the decoded modes.
             // SetTriggerLevelCondition never produces 12 itself.
-            if (!usbFX2.Write(12, (short)12))
+            if (!usbFX2.Write(FpgaConst.Address.CS_CONDITION0, (short)12))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(13, (short)12))
+            if (!usbFX2.Write(FpgaConst.Address.CS_CONDITION1, (short)12))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(12, DecodedHardwareOptions.trigger.mode[0].Value))
+            if (!usbFX2.Write(FpgaConst.Address.CS_CONDITION0, DecodedHardwareOptions.trigger.mode[0].Value))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(13, DecodedHardwareOptions.trigger.mode[1].Value))
+            if (!usbFX2.Write(FpgaConst.Address.CS_CONDITION1, DecodedHardwareOptions.trigger.mode[1].Value))
                 return SetErrorMessage(Message_CyUSBError);
             // The request is cleared only after all four writes succeed, so a failed attempt
             // leaves it pending.
@@ -2084,9 +2085,9 @@ namespace LogicDAQ.Hardware
         {
             // Index 2 gets a 1-then-0 pulse, and the control word is zeroed before the full one is
             // written.
-            if (!usbFX2.Write(2, 0x01))
+            if (!usbFX2.Write(FpgaConst.Address.CS_CLR, 0x01))
                 return SetErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Write(2, 0x00))
+            if (!usbFX2.Write(FpgaConst.Address.CS_CLR, 0x00))
                 return SetErrorMessage(Message_CyUSBError);
             if (!usbFX2.Write(0, 0x00))
                 return SetErrorMessage(Message_CyUSBError);
@@ -2098,12 +2099,12 @@ namespace LogicDAQ.Hardware
             // Start word: bit 0 always, bit 1 for PG, bit 2 for logger. PG and logger together
             // give 7.
             int val = 0;
-            val = 1;
+            val = FpgaConst.Control.RUN;
             if (DecodedHardwareOptions.IsPG)
-                val |= 2;
+                val |= FpgaConst.Control.PATGEN;
             if (DecodedHardwareOptions.IsLogger)
-                val |= 4;
-            return usbFX2.Write(1, val) ? true : SetErrorMessage(Message_CyUSBError);
+                val |= FpgaConst.Control.LOGGER;
+            return usbFX2.Write(FpgaConst.Address.CS_RUN, val) ? true : SetErrorMessage(Message_CyUSBError);
         }
 
         private Boolean StopCaptureInternal()
@@ -2114,7 +2115,7 @@ namespace LogicDAQ.Hardware
                 return SetErrorMessage(Message_CyUSBError);
             if (!usbFX2.EndPointsReset())
                 return SetErrorMessage(Message_CyUSBError);
-            return usbFX2.Write(1, 0) ? true : SetErrorMessage(Message_CyUSBError);
+            return usbFX2.Write(FpgaConst.Address.CS_RUN, 0) ? true : SetErrorMessage(Message_CyUSBError);
         }
         #endregion
 
@@ -2154,11 +2155,11 @@ namespace LogicDAQ.Hardware
                     if (!ForceTriggerInternal())
                         return SetErrorMessage(Message_CyUSBError);
                 }
-                if ((FpgaStatus & 1) == 0)
+                if ((FpgaStatus & FpgaConst.Status.PreTrig) == 0)
                 {
                     SetStatusText(Strings.HardwareStatus_WaitingPreTrigger);
                 }
-                else if ((FpgaStatus & 2) == 0)
+                else if ((FpgaStatus & FpgaConst.Status.Trig0) == 0)
                 {
                     // In auto mode a trigger is forced on every pass while level 1 or level 2 is
                     // pending.
@@ -2176,18 +2177,18 @@ namespace LogicDAQ.Hardware
                     }
                     SetStatusText(Strings.HardwareStatus_WaitingTriggerL1);
                 }
-                else if ((FpgaStatus & 4) == 0)
+                else if ((FpgaStatus & FpgaConst.Status.Trig1) == 0)
                 {
                     if (DecodedHardwareOptions.Mode == (int)GeneralModeType.GENERALMODE_AUTO)
                         if (!ForceTriggerInternal())
                             return SetErrorMessage(Message_CyUSBError);
                     SetStatusText(Strings.HardwareStatus_WaitingTriggerL2);
                 }
-                else if ((FpgaStatus & 8) == 0)
+                else if ((FpgaStatus & FpgaConst.Status.PostTrig) == 0)
                 {
                     SetStatusText(Strings.HardwareStatus_WaitingPostTrigger);
                 }
-                else if ((FpgaStatus & 16) == 0)
+                else if ((FpgaStatus & FpgaConst.Status.DelayTrig) == 0)
                 {
                     SetStatusText(Strings.HardwareStatus_WaitingDelayedTrigger);
                 }
@@ -2195,7 +2196,7 @@ namespace LogicDAQ.Hardware
                 // newer value.
                 if (!ReadStatus(ref FpgaStatus))
                     return SetErrorMessage(Message_CyUSBError);
-                if ((FpgaStatus & 2) != 0 || (FpgaStatus & 4) != 0)
+                if ((FpgaStatus & FpgaConst.Status.Trig0) != 0 || (FpgaStatus & FpgaConst.Status.Trig1) != 0)
                     if (DecodedHardwareOptions.IsBeeper)
                     {
                         // Stop followed by Play restarts the sound. It runs on every pass while
@@ -2204,11 +2205,11 @@ namespace LogicDAQ.Hardware
                         Beeper.Play();
                     }
 				// finish reading ram, testing condition
-                if ((FpgaStatus & 8) != 0)
+                if ((FpgaStatus & FpgaConst.Status.PostTrig) != 0)
                 {
                     // Data is read out only when both post-trigger (8) and delayed trigger (16)
                     // are done.
-                    if ((FpgaStatus & 16) != 0)
+                    if ((FpgaStatus & FpgaConst.Status.DelayTrig) != 0)
                     {
                         SetStatusText(Strings.HardwareStatus_ReadingData);
                         if (captureWorker.CancellationPending)
@@ -2294,7 +2295,7 @@ namespace LogicDAQ.Hardware
             long StopCond = 0;
             long FirstWrongBuffer = -1; // for semples out of range
             int PreviousStatus = -1;
-            int loopstep = 64;
+            int loopstep = FpgaConst.Status.LoggerToggle;
             Boolean TestError = false;
             // File.Create replaces any existing file of that name and opens it without sharing.
             // The options header goes first, ahead of all data records.
@@ -2388,13 +2389,13 @@ namespace LogicDAQ.Hardware
                     // Buffers are taken on alternating values of bit 64: first when it is set,
                     // then when it is clear, and so on, with loopstep flipping after each handled
                     // buffer. A status whose bit 64 does not match the expected phase is ignored.
-                    if ((FpgaStatus & 64) == loopstep) // prepare for next loop 
+                    if ((FpgaStatus & FpgaConst.Status.LoggerToggle) == loopstep) // prepare for next loop 
                     {
                         PreviousStatus = FpgaStatus;
-                        loopstep ^= 64;
+                        loopstep ^= FpgaConst.Status.LoggerToggle;
                         SetStatusText(Strings.HardwareStatus_ReadingData);
                         // finish reading ram, testing condition
-                        if (!TestError && (FpgaStatus & 128) != 0) // flag is once updated, so we can use mirror variable
+                        if (!TestError && (FpgaStatus & FpgaConst.Status.LoggerError) != 0) // flag is once updated, so we can use mirror variable
                         {
                             // Only the first error is recorded. FirstWrongBuffer is the number of
                             // buffers already written, which is the zero-based index of the
@@ -2563,14 +2564,14 @@ namespace LogicDAQ.Hardware
         /// <summary>
         /// Appends a fixed 240-byte trailer after the last record, little-endian as BinaryWriter
         /// always writes. It holds 7 zero doubles, Gain0, Gain1, the sample rate (byte 72 of the
-        /// trailer) and 8 zero longs. Then follow 12 longs: 3, FirstWrongBuffer, header length,
-        /// buffer count, byte count, words per buffer, stop condition, device mode, 1 and three
-        /// marker values.
+        /// trailer) and 8 zero longs. Then follow 12 longs: HardwareType, FirstWrongBuffer, header
+        /// length, buffer count, byte count, words per buffer, stop condition, device mode, 1 and
+        /// three marker values.
         /// </summary>
         private void FinishLogfile(BinaryWriter bw, long spos, long bufsw, long bytesw, long bufsize, long stopcnd, long dmd, double Gain0, double Gain1)
         {
             long StopCond = stopcnd; // for dialog content change test in gui
-            long IsLogger = 0;
+            long zerolong = 0;
             double zerovalue = 0.000;
             double SampleRate = currentLoggerState.SamplingRate;
             long FirstWrongBuffer = currentLoggerState.FirstWrongBuffer;
@@ -2584,8 +2585,8 @@ namespace LogicDAQ.Hardware
             bw.Write(Gain1);
             bw.Write(SampleRate);            // 72
             for (int k = 0; k <= 7; k++)      // 8 * 8 = 64 bytes free                      
-                bw.Write(IsLogger);
-            bw.Write(3L);                     // prepared to contain some values in future
+                bw.Write(zerolong);
+            bw.Write((long)HardwareType);     // hardware type, matched by LoggerData
             bw.Write(FirstWrongBuffer);       //
             bw.Write(spos);                   // off 120 stop position
             bw.Write(bufsw);                  // off 128 converted buffer in file
@@ -2882,9 +2883,9 @@ namespace LogicDAQ.Hardware
                 return SetTestErrorMessage(Message_CyUSBError);
             // Writes the value to index 28 and reads it back; the test passes only on an exact
             // echo.
-            if (!usbFX2.Write(28, testdata))
+            if (!usbFX2.Write(FpgaConst.Address.CS_TEST, testdata))
                 return SetTestErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Read(28, out passdata))
+            if (!usbFX2.Read(FpgaConst.Address.CS_TEST, out passdata))
                 return SetTestErrorMessage(Message_CyUSBError);
             bool ok = passdata == testdata;
             SetTestErrorMessage(String.Format(Strings.ServiceTestFinished, "InterfaceTest", ok ? Strings.ServiceTestFinishedOk : String.Format(Strings.ServiceTestFinishedErr, 1)));
@@ -2921,9 +2922,9 @@ namespace LogicDAQ.Hardware
                 formatok = true;
                 // Random is seeded from the clock, so the data differs between runs. Next excludes
                 // its upper bound, so int.MaxValue never appears.
-                var range = new Random();
+                var rnd = new Random();
                 for (int i = 0; i < len; i++)
-                    testdata[i] = range.Next(int.MinValue, int.MaxValue);
+                    testdata[i] = rnd.Next(int.MinValue, int.MaxValue);
             }
             if (dt == 2) // bit shifts
             {
@@ -2931,13 +2932,13 @@ namespace LogicDAQ.Hardware
                 // C# masks an int shift count to its low 5 bits, so the pattern repeats every 32
                 // words: word 31 is int.MinValue and word 32 is 1 again.
                 for (int i = 0; i < len; i++)
-                    testdata[i] = unchecked((int)(1 << i));
+                    testdata[i] = unchecked(1 << i);
             }
             if (!formatok)
                 return SetTestErrorMessage(String.Format(Strings.ServiceTestRAMWrongTestType));
             // Here the length goes out as len, with RamSize from bit 22.
-            if (!usbFX2.Write(4, (usedDeviceInfo.RamSize << 22) |
-                                 len))
+            if (!usbFX2.Write(FpgaConst.Address.CS_SIZE, (usedDeviceInfo.RamSize << 22) |
+                                                         len))
                 return SetTestErrorMessage(Message_CyUSBError);
             // The control word is set to 0 then 1 before writing index 8, and to 0 then 2 before
             // reading it back.
@@ -2947,14 +2948,14 @@ namespace LogicDAQ.Hardware
                 return SetTestErrorMessage(Message_CyUSBError);
             // progress must be non-null; it gets 10 % after setup and 90 % after the write.
             progress.Invoke(String.Format(Strings.MsgProgressTest, 10));
-            if (!usbFX2.Write(8, ref testdata))
+            if (!usbFX2.Write(FpgaConst.Address.CS_RAM, ref testdata))
                 return SetTestErrorMessage(Message_CyUSBError);
             progress.Invoke(String.Format(Strings.MsgProgressTest, 90));
             if (!usbFX2.Write(0, 0))
                 return SetTestErrorMessage(Message_CyUSBError);
             if (!usbFX2.Write(0, 2))
                 return SetTestErrorMessage(Message_CyUSBError);
-            if (!usbFX2.Read(8, ref passdata))
+            if (!usbFX2.Read(FpgaConst.Address.CS_RAM, ref passdata))
                 return SetTestErrorMessage(Message_CyUSBError);
             Boolean ok = true;
             int errcount = 0;
@@ -2962,8 +2963,6 @@ namespace LogicDAQ.Hardware
             {
                 if (testdata[i] != passdata[i])
                 {
-                    var tst = passdata[i];
-                    var tsd = testdata[i];
                     errcount++;
                     // Stops at the 51st mismatch, so at most 50 mismatches are listed
                     // individually.

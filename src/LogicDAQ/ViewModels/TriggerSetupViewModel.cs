@@ -155,8 +155,8 @@ namespace LogicDAQ.ViewModels
                 {
                     _devicemodeselectedindex = value;
                     RaisePropertyChanged("DeviceModeSelectedIndex");
-                    // The acquisition time depends on the device mode, because LA24 modes use
-                    // twice the memory per sample.
+                    // The acquisition time depends on the device mode, because the 2xRAM modes
+                    // use twice the memory per sample.
                     CalcAcquisitionTime();
                     SetOption("DeviceMode", DeviceModeSelectedIndex);
                     // Changing the device mode changes which sampling rates are allowed, so the
@@ -313,10 +313,9 @@ namespace LogicDAQ.ViewModels
                     _generatorinputfrequencyUnitSelectedIndex = value;
                     RaisePropertyChanged("GeneratorInputFrequencyUnitSelectedIndex");
                     var t = Helpers.NormalizedFrequency(GeneratorInputFrequency, GeneratorInputFrequencyUnitSelectedIndex, FrequencyUnitsList);
-                    var gff = t;
                     // The stored generator frequency is an int. Any fraction left after
                     // normalising is cut off, not rounded.
-                    SetOption("GIFValue", (int)gff);
+                    SetOption("GIFValue", (int)t);
                 }
             }
         }
@@ -333,7 +332,7 @@ namespace LogicDAQ.ViewModels
                     var t = (int)Helpers.NormalizedFrequency(GeneratorOutputFrequency, GeneratorOutputFrequencyUnitSelectedIndex, FrequencyUnitsList);
                     // Converted to int like the input frequency, so fractions of the base unit are
                     // dropped.
-                    SetOption("GOFValue", (int)t);
+                    SetOption("GOFValue", t);
                 }
             }
         }
@@ -788,16 +787,15 @@ namespace LogicDAQ.ViewModels
                 if (_generatorinputfrequency != value)
                 {
                     var t = Helpers.NormalizedFrequency(value, GeneratorInputFrequencyUnitSelectedIndex, FrequencyUnitsList);
-                    var gff = t;
                     // The stored and published generator frequency is truncated to whole base
                     // units. In generator mode it also drives the acquisition time, hence the
                     // recalculation.
-                    SetOption("GIFValue", (int)gff);
+                    SetOption("GIFValue", (int)t);
                     _generatorinputfrequency = value;
                     RaisePropertyChanged("GeneratorInputFrequency");
                     CalcAcquisitionTime();
                     if (!PropertyChangeRequestActive)
-                        Coordinator.LocalEventAggregator.GetEvent<PropertyChangeRequest>().Publish(new Tuple<string, object>( "GeneratorInputFrequency", gff));
+                        Coordinator.LocalEventAggregator.GetEvent<PropertyChangeRequest>().Publish(new Tuple<string, object>( "GeneratorInputFrequency", t));
                 }
             }
         }
@@ -938,8 +936,7 @@ namespace LogicDAQ.ViewModels
                 var rate = d.Item1;
                 if (rate == 0) // 0 = Generator
                 {
-                    var freqins = Helpers.NormalizedFrequency(GeneratorInputFrequency, GeneratorInputFrequencyUnitSelectedIndex, FrequencyUnitsList);
-                    var freq = freqins;
+                    var freq = Helpers.NormalizedFrequency(GeneratorInputFrequency, GeneratorInputFrequencyUnitSelectedIndex, FrequencyUnitsList);
                     // In generator mode the rate is the generator input frequency, truncated to an
                     // int. If that frequency is 0, the result stays "?".
                     rate = (int)freq;
@@ -949,7 +946,7 @@ namespace LogicDAQ.ViewModels
                 // calculate acquisition time
                 if (rate != 0)
                 {
-                    // Example: 65536 points at 1000000 samples per second in an LA24 mode gives
+                    // Example: 65536 points at 1000000 samples per second in a 2xRAM mode gives
                     // 65536 / 1000000 × 2 = 0.131072 s.
                     double tm = (BufferSize/(double)rate)*multiplier;
                     string un;
@@ -975,19 +972,19 @@ namespace LogicDAQ.ViewModels
         }
         /// <summary>
         /// Publishes the trigger cursor position in memory points. It is the pre-trigger point
-        /// count times the RAM multiplier of the device mode, plus the oscillator offset for the
-        /// selected rate, clamped to the buffer.
+        /// count times the RAM multiplier of the device mode, plus the hardware's trigger offset
+        /// for the device mode and selected rate, clamped to the buffer.
         /// </summary>
         private void SetupCursorT()
         {
-            var osc = 0;
+            var trigOffset = 0;
             // With no hardware, the offset is 0 and the cursor uses the pre-trigger count alone.
             if (Coordinator.UsedHardware != null)
-            osc = (int) Coordinator.UsedHardware.GetOption(OptionKey.okTriggerOffset,
+            trigOffset = (int) Coordinator.UsedHardware.GetOption(OptionKey.okTriggerOffset,
                     new Tuple<DeviceModeType, int>((DeviceModeType) Coordinator.UsedDeviceMode,
                         SamplingRateSelectedIndex));
             var multiplier = Helpers.RAMMultiplier((DeviceModeType)Coordinator.UsedDeviceMode);
-            var prect = multiplier*PrePost + osc;
+            var prect = multiplier*PrePost + trigOffset;
             // Example: multiplier 2, BufferSize 4096, PrePost 4096 and offset 10 give 8202. That
             // is at least 8192, so the cursor goes to 8190. A negative sum is raised to 0.
             if (prect >= multiplier * BufferSize)
