@@ -2594,10 +2594,10 @@ namespace LogicDAQ.Hardware
             bw.Write(bufsize);                // off 144 int (sample) len
             bw.Write(stopcnd);                //
             bw.Write(dmd);                    // off 160
-            bw.Write(1L);                     // off 168
-            bw.Write(0x390E8CD9L);            // off 176 file mark
-            bw.Write(0x306B949FL);            // off 184
-            bw.Write(0x0A3912A1L);            // off 192
+            bw.Write(Constants.LogFileVersion); // off 168
+            bw.Write(Constants.MagicLog3);    // off 176 file mark
+            bw.Write(Constants.MagicLog2);    // off 184
+            bw.Write(Constants.MagicLog1);    // off 192
             // Closing the writer also closes the FileStream. File.Create opened it without
             // sharing, so this must happen before the file is opened again by name for the stamp.
             bw.Close();

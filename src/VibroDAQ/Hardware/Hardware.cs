@@ -1553,7 +1553,7 @@ namespace VibroDAQ.Hardware
             for (var i = 0; i <= 7; i++)
                 bw.Write(unused);
 
-            bw.Write((Int64)4);
+            bw.Write((Int64)HardwareType);
             bw.Write(FirstWrongBuffer);
             bw.Write(spos);
             bw.Write(bufsw);
@@ -1562,10 +1562,10 @@ namespace VibroDAQ.Hardware
             bw.Write(stopcnd);
             bw.Write(dmd);
 
-            bw.Write((Int64)1);
-            bw.Write(957254873L);
-            bw.Write(812356767L);
-            bw.Write(171512481L);
+            bw.Write(Constants.LogFileVersion);
+            bw.Write(Constants.MagicLog3);
+            bw.Write(Constants.MagicLog2);
+            bw.Write(Constants.MagicLog1);
 
             // Closing the writer also closes the file, so the file stamp that follows can open it
             // by name.
