@@ -89,7 +89,7 @@ namespace Infrastructure.Calculations
                     break;
 
                 case RotorType.RotorA:
-                    // Each plane is allowed half the total, divided by that plane's diameter to
+                    // Each plane is allowed half the total, divided by that plane's radius to
                     // give a mass.
                     MaxPlaneDisbalance[0] = quality/2.0/dA;
                     MaxPlaneDisbalance[1] = quality/2.0/dB;
@@ -139,7 +139,7 @@ namespace Infrastructure.Calculations
                     // calculate disbalance
                     MaxPlaneDisbalance[0] = Math.Abs(MaxDisbalance)/dA;
                     // Plane B gets the same limit scaled by Coeff1, and each plane's limit is
-                    // divided by its own diameter.
+                    // divided by its own radius.
                     MaxPlaneDisbalance[1] = Math.Abs(MaxDisbalance*Coeff1)/dB;
 
                     break;
