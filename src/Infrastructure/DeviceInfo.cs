@@ -1543,14 +1543,14 @@ namespace Infrastructure
             }
             //-- read whole file and clear Hex text string  -
             StreamReader sr = new StreamReader(fileFpga.FullName);
-            String All = sr.ReadToEnd();
+            String All = sr.ReadToEnd().TrimEnd();
             sr.Close();
 
-            // The file is read as hex text, two characters to a byte; the loop stops one pair
-            // early, so the last byte stays zero.
+            // The file is read as hex text, two characters to a byte, up to its last pair; a line
+            // break at its end is not part of the image.
             Byte[] fw = new byte[All.Length / 2];
             String temp = "";
-            for (Int32 i = 0; i < All.Length / 2 - 1; i++)
+            for (Int32 i = 0; i < All.Length / 2; i++)
             {
                 char c = All[i * 2];
                 temp = c + All[i * 2 + 1].ToString(); ;

@@ -816,15 +816,15 @@ namespace Infrastructure
 
         /// <summary>
         /// Writes one file per interpreter, named by inserting "-" and the interpreter name before
-        /// ".csv" or ".txt". If fName contains neither, ipos is -1 and Insert throws outside the
-        /// try. Time is the sample index divided by the sampling rate.
+        /// ".csv" or ".txt", in either case. If fName contains neither, ipos is -1 and Insert
+        /// throws outside the try. Time is the sample index divided by the sampling rate.
         /// </summary>
         public static void WriteInterpreters(string fName, string sep, IEnumerable<Interfaces.IInterpreter> interpreters, Measure measure)
         {
-            int ipos = fName.IndexOf(".csv");
+            int ipos = fName.IndexOf(".csv", StringComparison.OrdinalIgnoreCase);
             if (ipos == -1)
             {
-                ipos = fName.IndexOf(".txt");
+                ipos = fName.IndexOf(".txt", StringComparison.OrdinalIgnoreCase);
             }
 
             double timer_pe = 1.0 / measure.SamplingRate;
@@ -877,10 +877,10 @@ namespace Infrastructure
         /// </summary>
         public static void WriteDigitalCsv(string fName, string sep, Measure measure, IEnumerable<Tuple<string, int>> data)
         {
-            int ipos = fName.IndexOf(".csv");
+            int ipos = fName.IndexOf(".csv", StringComparison.OrdinalIgnoreCase);
             if (ipos == -1)
             {
-                ipos = fName.IndexOf(".txt");
+                ipos = fName.IndexOf(".txt", StringComparison.OrdinalIgnoreCase);
             }
 
             string fn = fName.Insert(ipos, "-digital");

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows;
 using Infrastructure.Calculations;
@@ -329,8 +330,34 @@ namespace Infrastructure {
         }
 
         public static OptionBag Open(Stream file) {
-            var deserializer = new BinaryFormatter();
+            var deserializer = new BinaryFormatter { Binder = new OptionTypesBinder() };
             return (OptionBag) deserializer.Deserialize(file);
+        }
+
+        /// <summary>
+        /// An options file may build only what a bag holds: the bag, enums, primitives, strings,
+        /// decimals, dates, arrays of these and the generic collections over them. Any other type
+        /// is refused before it is made.
+        /// </summary>
+        sealed class OptionTypesBinder : SerializationBinder {
+            public override Type BindToType(string assemblyName, string typeName) {
+                Type type = Type.GetType(string.Format("{0}, {1}", typeName, assemblyName));
+                if (type == null || !IsOptionType(type)) {
+                    throw new SerializationException(string.Format("{0} is not an option type.", typeName));
+                }
+                return type;
+            }
+
+            static bool IsOptionType(Type type) {
+                if (type.IsArray) {
+                    return IsOptionType(type.GetElementType());
+                }
+                if (type == typeof(OptionBag) || type == typeof(object) || type == typeof(string) || type.IsPrimitive || type.IsEnum
+                    || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(TimeSpan)) {
+                    return true;
+                }
+                return type.IsGenericType && type.Namespace == "System.Collections.Generic" && type.GetGenericArguments().All(IsOptionType);
+            }
         }
 
 

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using CommonServiceLocator;
 using CyUSB;
 using Infrastructure;
@@ -37,6 +39,30 @@ namespace DAQ.Tests
             CyTransfer read = Assert.Single(dev.ControlEndPt.Transfers);
             Assert.Equal(new object[] { CyConst.REQ_VENDOR, (byte)0xA2, (ushort)0x5000, 128 },
                          new object[] { read.ReqType, read.ReqCode, read.Value, read.Data.Length });
+        }
+
+        /// <summary>
+        /// As the shell opens a device: the hex file set, then the module, whose hardware has an
+        /// FPGA; the image goes out as request 0xB3 value 2, in 64-byte chunks.
+        /// </summary>
+        [Fact]
+        public void TheModulesHardwareLoadsTheWholeFpgaImage()
+        {
+            CyUSBDevice dev;
+            DeviceInfo di = TestDevice.Opened("LogicDAQ", out dev);
+            string hex = Path.GetTempFileName();
+            File.WriteAllText(hex, "0A0B0C");
+            try
+            {
+                di.HexFile = hex;
+                di.DeviceModule = new LogicDAQ.LogicDAQModule();
+            }
+            finally
+            {
+                File.Delete(hex);
+            }
+            CyTransfer image = Assert.Single(dev.ControlEndPt.Written, t => t.ReqCode == 0xB3 && t.Value == 2);
+            Assert.Equal(new byte[] { 0x0A, 0x0B, 0x0C }, image.Data.Take(3));
         }
 
         [Fact]

@@ -48,6 +48,13 @@ namespace DAQ.Tests
             // The Hanning window halves the line (its coherent gain) and keeps its frequency.
             Assert.Equal(625, m.getAnalogSignalFrequency(1), 9);
             Assert.Equal(1, m.GetFftDataBuffer(1)[Bin], 2);
+
+            // A 512-point FFT chosen for this 256-sample capture falls back to a length that fits.
+            Measure shorter = TestDevice.VibroMeasure(Length, o => o.SetOption("FftBufferSize", 1));
+            shorter.AnalogBuffer[0] = m.AnalogBuffer[0];
+            shorter.AnalogBuffer[1] = m.AnalogBuffer[1];
+            shorter.DoFFT();
+            Assert.Equal(2, shorter.GetFftDataBuffer(0)[Bin], 9);
         }
     }
 }

@@ -1,4 +1,7 @@
+using System;
 using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using Infrastructure;
 using Xunit;
 
@@ -35,6 +38,12 @@ namespace DAQ.Tests
             Assert.Equal("0x0F", opened.StringOption("Pattern", 1, 4));
             Assert.True(opened.HasOption("AnalogChannelGain", 1));
             Assert.False(opened.HasOption("AnalogChannelGain", 2));
+
+            // A file that holds anything but an option bag is refused before its objects are made.
+            var other = new MemoryStream();
+            new BinaryFormatter().Serialize(other, new Version(1, 2));
+            other.Position = 0;
+            Assert.Throws<SerializationException>(() => OptionBag.Open(other));
         }
 
         /// <summary>

@@ -443,5 +443,13 @@ namespace DAQ.Tests
             info = "StatusLinesTest";
             Assert.False(hardware.RunTest(s => { }, ref info, 3));
         }
+
+        [Fact]
+        public void TheNewHardwareStopsTheDevice()
+        {
+            device.ControlEndPt.Queue(new byte[0x800]);
+            Assert.True(new HardwareNew(new DeviceInfo(device)).StopCapture());
+            Assert.Equal(185, device.ControlEndPt.Written.Last().ReqCode);
+        }
     }
 }

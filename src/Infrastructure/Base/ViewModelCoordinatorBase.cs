@@ -212,8 +212,6 @@ namespace Infrastructure.Base
 					dr.LastUsedDeviceMode = this.UsedDeviceInfo.IniDeviceMode;
 					dr.LastUsedDeviceModeIndex = this.UsedDeviceInfo.LastUsedDeviceModeIndex;
 				}
-				this.SetupAnalogDigital((DeviceModeType)this.UsedDeviceInfo.IniDeviceMode);
-
 				this.baseTimer = new DispatcherTimer();
 				this.baseTimer.Interval = timerIntervallSpan;
 				this.baseTimer.Stop();
@@ -228,6 +226,7 @@ namespace Infrastructure.Base
 				{
 					this.maximumDigitalChannelsCount = (int)o;
 				}
+				this.SetupAnalogDigital((DeviceModeType)this.UsedDeviceInfo.IniDeviceMode);
 
 				CoordinatorRegistry cr = ServiceLocator.Current.GetInstance<CoordinatorRegistry>();
 				// Tries "Name", then "Name - (1)", "Name - (2)" and so on. ArenaID holds each
@@ -482,6 +481,7 @@ namespace Infrastructure.Base
 		    catch (Exception e)
 		    {
 			    Console.WriteLine(e.Message);
+				MessageBox.Show(string.Format(Infrastructure.Resources.Strings.FileOutputSaveException, fname), Infrastructure.Resources.Strings.MsgBoxTitleError, MessageBoxButton.OK);
 				return false;
 		    }
 			return true;
@@ -1419,12 +1419,12 @@ namespace Infrastructure.Base
 			if (ms.AnalogChannelsCount >= 1 && orderedChannels.Length > 0)
 			{
 
-				// fname must contain ".csv" or ".txt"; "-analog" goes before the first one found,
-				// so "data.csv" becomes "data-analog.csv".
-				int dotExt = fname.IndexOf(".csv");
+				// fname must contain ".csv" or ".txt", in either case; "-analog" goes before the
+				// first one found, so "data.csv" becomes "data-analog.csv".
+				int dotExt = fname.IndexOf(".csv", StringComparison.OrdinalIgnoreCase);
 				if (dotExt == -1)
 				{
-					dotExt = fname.IndexOf(".txt");
+					dotExt = fname.IndexOf(".txt", StringComparison.OrdinalIgnoreCase);
 				}
 				string fnameAll = fname.Insert(dotExt, "-analog");
 				string ha0 = Infrastructure.Resources.Strings.FileOutputHeaderX;
@@ -1818,13 +1818,13 @@ namespace Infrastructure.Base
 							}
 							break;
 						case 2:
-							if (this.SaveSignalsAsCsvTxt(dlg.FileName, "\t"))
+							if (this.SaveSignalsAsCsvTxt(dlg.FileName, ","))
 							{
 								saveok = true;
 							}
 							break;
 						case 3:
-							if (this.SaveSignalsAsCsvTxt(dlg.FileName, ","))
+							if (this.SaveSignalsAsCsvTxt(dlg.FileName, "\t"))
 							{
 								saveok = true;
 							}

@@ -73,12 +73,15 @@ namespace Infrastructure.Calculations
             // Stratum requires big FFT buffer size - apply
             if (AnalogBuffer.Count > 0)
             {
-                // When the configured FFT length is larger than the capture it falls back to 512.
-                // Masking with ~1 then clears the low bit, so a value of 1023 becomes 1022.
+                // When the configured FFT length is larger than the capture it falls back to 512,
+                // halved until it fits a shorter capture. Masking with ~1 then clears the low bit,
+                // so a value of 1023 becomes 1022.
                 this.FftBufferSize = CaptureOptions.IntItemOption("FftBufferSize", hardwareBase, OptionListKey.olkFftBufLengths);
                 // new hardware can have maximum FFT length less than BufferSize
                 if (FftBufferSize > BufferSize)
                     FftBufferSize = 512;
+                while (FftBufferSize > BufferSize && FftBufferSize > 1)
+                    FftBufferSize >>= 1;
                 // buffer size should be even for correct FFT-algorithm
                 FftBufferSize = FftBufferSize & ~1;
             }

@@ -1218,8 +1218,8 @@ namespace LogicDAQ.ViewModels
             bag.SetOption("PostTriggerPercent", 100 - PrePostPercent);
             bag.SetOption("BeepOnTrigger", BeepOnTrigger);
             bag.SetOption("GeneratorEdge", GeneratorEdge);
-            bag.SetOption("GIFValue", (int)Helpers.NormalizedTime(GeneratorInputFrequency, GeneratorInputFrequencyUnitSelectedIndex, FrequencyUnitsList));
-            bag.SetOption("GOFValue", (int)Helpers.NormalizedTime(GeneratorOutputFrequency, GeneratorOutputFrequencyUnitSelectedIndex, FrequencyUnitsList));
+            bag.SetOption("GIFValue", (int)Helpers.NormalizedFrequency(GeneratorInputFrequency, GeneratorInputFrequencyUnitSelectedIndex, FrequencyUnitsList));
+            bag.SetOption("GOFValue", (int)Helpers.NormalizedFrequency(GeneratorOutputFrequency, GeneratorOutputFrequencyUnitSelectedIndex, FrequencyUnitsList));
             bag.SetOption("PGSequenceLength", PGSequenceLength);
             bag.SetOption("PGAutoLength", PGAutoLength);
             bag.SetOption("IsLogger", IsLogger);

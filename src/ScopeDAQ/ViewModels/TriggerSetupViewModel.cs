@@ -1405,8 +1405,8 @@ namespace ScopeDAQ.ViewModels
 			bag.SetOption( "BeepOnTrigger", BeepOnTrigger);
 			bag.SetOption( "GeneratorEdge", GeneratorEdge);
 			{
-				bag.SetOption( "GIFValue", (int) Infrastructure.Helpers.NormalizedTime(GeneratorInputFrequency, GeneratorInputFrequencyUnitSelectedIndex, FrequencyUnitsList));
-				bag.SetOption( "GOFValue", (int) Infrastructure.Helpers.NormalizedTime(GeneratorOutputFrequency, GeneratorOutputFrequencyUnitSelectedIndex, FrequencyUnitsList));
+				bag.SetOption( "GIFValue", (int) Infrastructure.Helpers.NormalizedFrequency(GeneratorInputFrequency, GeneratorInputFrequencyUnitSelectedIndex, FrequencyUnitsList));
+				bag.SetOption( "GOFValue", (int) Infrastructure.Helpers.NormalizedFrequency(GeneratorOutputFrequency, GeneratorOutputFrequencyUnitSelectedIndex, FrequencyUnitsList));
 			}
 			bag.SetOption( "PGSequenceLength", PGSequenceLength);
 			bag.SetOption( "PGAutoLength", PGAutoLength);

@@ -6,8 +6,9 @@ namespace VibroDAQ.Hardware
     {
         Infrastructure.USBFX2 usbFX2;
 
-        public HardwareNew()
+        public HardwareNew(Infrastructure.DeviceInfo usedDeviceInfo)
         {
+            usbFX2 = usedDeviceInfo.UsbFX2;
         }
 
         public bool StopCapture()

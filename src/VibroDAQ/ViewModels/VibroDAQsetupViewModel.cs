@@ -215,9 +215,9 @@ namespace VibroDAQ.ViewModels
                 {
                     var proposedSessionName = string.Format("Session{0:00}", sessionFiles.Count);
                     var sessionName = PromptWindowView.ShowPrompt("Session name:", proposedSessionName);
-                    // Backslashes are replaced so the name cannot reach into subfolders. If the
-                    // prompt returns null, Replace throws.
-                    if (force || !string.IsNullOrEmpty(sessionName = sessionName.Replace('\\', '_')))
+                    // Backslashes are replaced so the name cannot reach into subfolders. A
+                    // cancelled prompt returns null and saves nothing.
+                    if (force || !string.IsNullOrEmpty(sessionName = sessionName?.Replace('\\', '_')))
                     {
                         // A forced save ignores the name from the prompt and uses a timestamped
                         // name. Characters a file name can't hold (the date's '/') become '_'.
@@ -262,11 +262,11 @@ namespace VibroDAQ.ViewModels
             set
             {
                 directoryPath = value;
-                if (!String.IsNullOrWhiteSpace(directoryPath))
+                if (!String.IsNullOrWhiteSpace(directoryPath) && Directory.Exists(directoryPath))
                 {
-                    // Any non-empty path replaces the list with that folder's sessions, ordered
-                    // oldest first. An empty path keeps the old list but is still stored as the
-                    // option.
+                    // Any existing folder replaces the list with its sessions, ordered oldest
+                    // first. An empty or missing path keeps the old list but is still stored as
+                    // the option.
                     sessionFiles.Clear();
                     var ctx = VibroDaqCoordinator.UsedHardwareContext;
                     var devMode = ctx.HardwareOptions.IntItemOption("DeviceMode", VibroDaqCoordinator.UsedVibroDaqHardware, OptionListKey.olkDeviceMode);
